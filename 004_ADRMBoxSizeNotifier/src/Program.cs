@@ -1,0 +1,19 @@
+namespace ADRMBoxSizeNotifier
+{
+    using System.ServiceProcess;
+
+    static class Program
+    {
+        /// <summary>
+        /// ServiceBase.Run blocks until the service stops and works only when started by the
+        /// service control manager.
+        /// </summary>
+        static void Main()
+        {
+            ServiceBase[] ServicesToRun;
+            ServicesToRun = new ServiceBase[] { new ADRMBoxSizeNotifier() };
+            ServiceBase.Run(ServicesToRun);
+
+        }
+    }
+}

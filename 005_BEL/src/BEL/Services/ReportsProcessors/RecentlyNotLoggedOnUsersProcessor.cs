@@ -1,0 +1,571 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using TortatiaStringConstants;
+using SoldeVik.BFL;
+using SoldeVik.QueryHelper;
+using SoldeVik.Logger;
+using MireVo.Reports.ReportBase;
+using MireVo.Reports.ReportBase.Entities;
+using DalsaTra.ActiveDirectory.Managers;
+using DalsaTra.ActiveDirectory.Utils;
+using DalsaTra.Entities;
+using SoldeVik.ADM.Common.Helper;
+using System.Security.Principal;
+
+using DalsaTra.Utils;
+using DalsaTra;
+using BEL.Services.ReportsWithService;
+using DalsaTra.Persistance;
+using System.Net.Mail;
+
+
+namespace BEL.Services.ReportsProcessors
+{
+    public class RecentlyNotLoggedOnUsersProcessor : IReportProcessor
+    {
+        private IUser iUser;
+        private MasterFacade objMaster = null;
+        private string[] lstInActiveTables = new string[] { "REPORTS_FROM_SERVICE", "RPT_SERVICE_SAVED_DOMAINS", "RPT_SERVICE_SAVED_FILTER_PARAMS" };
+        private BEL.Services.ReportsWithService.ReportsByServiceManager objReportByServiceManager = null;
+
+        /// <summary>
+        /// Builds and stores the report once per scheduled domain. A failure in one domain is
+        /// logged and does not stop the others. A failure before the loop, such as no
+        /// REPORTS_FROM_SERVICE row, is logged and the method returns an empty string.
+        /// </summary>
+        public string GenerateReoprt(int reportID, string reportCode)
+        {
+            string retVal = string.Empty;
+            string userGuid = string.Empty;
+            DataSet dsReportConfigData = null;
+            List<int> lstScheduledDomainsIncludingLog = null;
+            List<string> lstScheduledOus = null;
+            List<string> lstPasswordConfigurationAttr = null;
+            Dictionary<string, string> dicReportAttributes = null;
+            Dictionary<string, KeyValuePair<string, string>> dicAdditionalProperties = null;
+            try
+            {
+
+                // Every directory query in this run uses this fixed super-admin user, not the user
+                // who scheduled the report. That user's GUID is only used for auditing and for the
+                // principal passed to saves.
+                this.iUser = new User();
+                iUser.UserName = "admin";
+                iUser.IsSuperAdmin = true;
+                iUser.ImpersonationEnabled = true;
+                iUser.UserGuid = "1";
+
+                dsReportConfigData = new DataSet();
+                objReportByServiceManager = new BEL.Services.ReportsWithService.ReportsByServiceManager();
+                lstScheduledDomainsIncludingLog = new List<int>();
+                
+
+                DalsaTra.Persistance.DBParameter dbParReportCode = new DalsaTra.Persistance.DBParameter("REPORT_CODE", reportCode);
+                dsReportConfigData = DalsaTra.Persistance.DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_REPORTSERVICE_DTLS_BY_REPORTCODE"), lstInActiveTables, dbParReportCode);
+                // This throws if the report code has no REPORTS_FROM_SERVICE row. The outer catch
+                // then logs it and no domain is processed.
+                userGuid = dsReportConfigData.Tables["REPORTS_FROM_SERVICE"].Rows[0]["USER_GUID"].ToString();
+                IIdentity iUserIdentity = new GenericIdentity(userGuid);
+                GenericPrincipal iUserPrincipal = new GenericPrincipal(iUserIdentity, null);
+                //to update the status in reports_from_service table
+                UpdateReportStatusInDatabase(userGuid, reportCode, reportID, "", iUserPrincipal);
+
+
+                //get the domains list
+                lstScheduledDomainsIncludingLog = objReportByServiceManager.GetScheduledDomainForServiceReport(dsReportConfigData);
+
+
+                foreach (int domainID in lstScheduledDomainsIncludingLog)
+                {
+                    
+                    DataTable dtReportResult = null;
+                    try
+                    {
+                        // These are rebuilt for each domain because the finally block below nulls
+                        // them after every iteration.
+                        lstScheduledOus = new List<string>();
+
+                        lstPasswordConfigurationAttr = new List<string>();
+
+                        dicReportAttributes = new Dictionary<string, string>();
+                        dicAdditionalProperties = new Dictionary<string, KeyValuePair<string, string>>();
+
+                        dtReportResult = new DataTable();
+
+
+
+                        #region GetConfigurationParameterValues
+        
+                        lstPasswordConfigurationAttr = objReportByServiceManager.GetScheduleConfigParameterValuesForServiceReport(dsReportConfigData);
+
+                        #endregion
+
+                        #region getReportAttributes
+                //here we are getting only attributes which the report will use to get the data---
+                        dicReportAttributes = objReportByServiceManager.GetAllAttributesForServiceReport(reportID);
+                       
+                        // ouname and expirationtime are not read as plain attributes. They are
+                        // produced by the mapper from distinguishedname and pwdlastset through
+                        // dicAdditionalProperties below, so they are removed here to avoid
+                        // requesting them twice.
+                        if (dicReportAttributes.ContainsKey("ouname"))
+                        {
+                            dicReportAttributes.Remove("ouname");
+                        }
+                        if (dicReportAttributes.ContainsKey("expirationtime"))
+                        {
+                            dicReportAttributes.Remove("expirationtime");
+                        }
+
+                        dicAdditionalProperties.Add("ouname",new KeyValuePair<string,string>("distinguishedname","ouname"));
+                        dicAdditionalProperties.Add("expirationtime",new KeyValuePair<string,string>("pwdlastset","expirationtime"));
+
+
+                        #endregion
+                        
+
+                        #region passOUS
+                        // Nothing is ever added to the OU list, so the report always gets null
+                        // here instead of an empty list.
+                        if (lstScheduledOus.Count == 0)
+                        {
+                            lstScheduledOus = null;
+                        }
+                        #endregion
+
+                        #region map
+
+                        DalsaTra.Utils.IResultMapper objResultMapper = new DalsaTra.ActiveDirectory.Utils.ResultTableMapper();
+                        ((DalsaTra.ActiveDirectory.Utils.ResultTableMapper)objResultMapper).AdditionalProperties = dicAdditionalProperties;
+                        #endregion
+
+         
+                        // Domains holds only the current domain, so each generated table covers
+                        // exactly one domain.
+                        ReportParameters reportParameters = new ReportParameters
+                        {
+                            Domains = new List<int>() { domainID },
+                            OUs = lstScheduledOus,
+                            PageCode = reportCode,
+                            FilterParameters = lstPasswordConfigurationAttr,
+                            IUser = this.iUser,
+                            ReportType = objReportByServiceManager.GetReportType(reportCode),
+                            ReportAttributes = dicReportAttributes
+                        };
+        
+
+                        dtReportResult = ReportBaseManager.GenerateReport(reportParameters, objResultMapper);
+                       
+                      
+                       
+
+                        DumpDataToDatabase(dtReportResult, domainID, reportID, reportCode, userGuid, iUserPrincipal);
+
+                        // The domain is marked IS_SYNC_COMPLETED both on success and in the catch
+                        // below. A domain that failed is therefore still flagged as completed.
+                        UpdateDomainReportStatusInDatabase(userGuid, new List<int>() { domainID }, reportCode, reportID, iUserPrincipal);
+
+                    }
+                    catch (Exception ex)
+                    {
+                        SoldeVik.Logger.LogError.Publish(ex);
+                        UpdateDomainReportStatusInDatabase(userGuid, new List<int>() { domainID }, reportCode, reportID, iUserPrincipal);
+                    }
+                    finally
+                    {
+                        if (dtReportResult != null)
+                        {
+                            dtReportResult.Dispose();
+                            dtReportResult = null;
+                        }
+
+                        /* Releasing as garbage values */
+
+
+
+                        lstScheduledOus = null;
+                        
+                        lstPasswordConfigurationAttr = null;
+                        
+                        dicReportAttributes = null;
+                        dicAdditionalProperties = null;
+                    }
+                }
+
+                // Any non-blank reportStatus sets REPORT_STATUS to "Y". This only runs after every
+                // domain has been tried, whatever their outcome.
+                UpdateReportStatusInDatabase(userGuid, reportCode, reportID, "", iUserPrincipal, "Y");
+
+            }
+            catch (Exception ex)
+            {
+                LogError.Publish(ex);
+            }
+            finally
+            {
+                #region dispose objects
+
+                objReportByServiceManager = null;
+                if (dsReportConfigData != null)
+                {
+                    dsReportConfigData.Dispose();
+                    dsReportConfigData = null;
+                }
+
+                lstScheduledDomainsIncludingLog = null;
+
+                lstScheduledOus = null;
+                lstPasswordConfigurationAttr = null;
+
+                dicReportAttributes = null;
+                dicAdditionalProperties = null;
+
+                // Runs on both the success and the failure path. Each helper method also forces a
+                // full collection of its own.
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                GC.Collect();
+                #endregion
+            }
+            return retVal;
+        }
+
+
+        /// <summary>
+        /// Replaces this report's stored rows for one domain: columns are added to the result, rows
+        /// are stamped, old rows are deleted, and the table is inserted. The table passed in is
+        /// disposed here, so the caller must not use it afterwards.
+        /// </summary>
+        public string DumpDataToDatabase(DataTable dtReport, int domainId, int reportId, string reportCode, string userGuid, IPrincipal iPrincipal)
+        {
+            string retVal = string.Empty;
+            string listDomains = string.Empty;
+            List<int> lstDomains = null;
+            SearchManager objSearchManager = null;
+            Dictionary<string, string> ouIdDic = null;
+            DataSet dsUserLogonReports = null;
+            try
+            {
+                #region Codevelop_Commented
+                objMaster = new MasterFacade();
+                lstDomains = new List<int>();
+                ouIdDic = new Dictionary<string, string>();
+
+
+                // Audit and key columns are added only when the generated result lacks them, so
+                // extra report attributes in the result are kept.
+                if (!dtReport.Columns.Contains("REPORT_ID"))
+                {
+                    dtReport.Columns.Add("REPORT_ID");
+                }
+
+                if (!dtReport.Columns.Contains("REPORT_CODE"))
+                {
+                    dtReport.Columns.Add("REPORT_CODE");
+                }
+
+
+                if (!dtReport.Columns.Contains("NO_OF_DAYS_LOGIN"))
+                {
+                    dtReport.Columns.Add("NO_OF_DAYS_LOGIN");
+                }
+
+                if (!dtReport.Columns.Contains("LASTLOGONTIMESTAMP"))
+                {
+                    dtReport.Columns.Add("LASTLOGONTIMESTAMP");
+                }
+                if (!dtReport.Columns.Contains("USER_LOGON_REPORTS_ID"))
+                {
+                    dtReport.Columns.Add("USER_LOGON_REPORTS_ID", typeof(int));
+                }
+
+                // Renamed so the column matches the USER_LOGON_REPORTS name.
+                if (dtReport.Columns.Contains("Domain Name")) //lets rename it to DOMAIN NAME
+                {
+                    dtReport.Columns["Domain Name"].ColumnName = "DOMAIN_NAME";
+                }
+
+                //add new domain_id column
+                if (!dtReport.Columns.Contains("DOMAIN_ID"))
+                {
+                    dtReport.Columns.Add("DOMAIN_ID");
+                }
+
+
+
+                if (!dtReport.Columns.Contains("CONTAINERGUID"))
+                {
+                    dtReport.Columns.Add("CONTAINERGUID");
+                }
+
+                if (!dtReport.Columns.Contains("CREATED_BY"))
+                {
+                    dtReport.Columns.Add("CREATED_BY");
+                }
+
+                if (!dtReport.Columns.Contains("CREATED_DATE"))
+                {
+                    dtReport.Columns.Add("CREATED_DATE");
+                }
+
+                if (!dtReport.Columns.Contains("LAST_UPDT_BY"))
+                {
+                    dtReport.Columns.Add("LAST_UPDT_BY");
+                }
+
+                if (!dtReport.Columns.Contains("LAST_UPDT_DATE"))
+                {
+                    dtReport.Columns.Add("LAST_UPDT_DATE");
+                }
+
+                dtReport.TableName = "USER_LOGON_REPORTS";
+                // Ids are also assigned explicitly below, starting at 1 for each domain call, so
+                // they are only unique within this table.
+                dtReport.Columns["USER_LOGON_REPORTS_ID"].AutoIncrement = true;
+
+
+                // This list only ever holds domainId, so the IN list built below is never empty.
+                if (!lstDomains.Contains(domainId))
+                {
+                    lstDomains.Add(domainId);
+                }
+
+
+
+                objSearchManager = new SearchManager(domainId, iUser);
+                ouIdDic = objSearchManager.GetAllOUContainerGuidAndDistingName();
+
+
+
+                int id = 1;
+                foreach (DataRow dr in dtReport.Rows)
+                {
+                    try
+                    {
+                        dr["REPORT_ID"] = reportId;
+                        dr["REPORT_CODE"] = reportCode;
+                        dr["USER_LOGON_REPORTS_ID"] = id++;
+                        dr["DOMAIN_ID"] = domainId;
+                        // OUNAME is read without checking that the column exists. If it is
+                        // missing, the exception is swallowed per row, and that row keeps only the
+                        // values set before the failure.
+                        if (ouIdDic.ContainsKey(dr["OUNAME"].ToString()))
+                        {
+                            dr["CONTAINERGUID"] = ouIdDic[dr["OUNAME"].ToString()];
+                        }
+
+                        //retrieve the last value from the objectclass
+                        if (dtReport.Columns.Contains("OBJECTCLASS") && dr["objectClass"] != null)
+                        {
+                            if (dr["objectClass"].ToString() != "" && dr["objectClass"].ToString().Contains(ReportsByServiceManager.objectClassSeprator))
+                            {
+                                // Keeps only the last value of a multi-valued objectClass. It
+                                // splits on MultiValueSeparator but is gated on
+                                // objectClassSeprator, so the two constants must agree.
+                                string[] objectClassPart = dr["objectClass"].ToString().Split(ReportsByServiceManager.MultiValueSeparator);
+                                dr["OBJECTCLASS"] = (objectClassPart[(objectClassPart.Length - 1)]).ToString();
+                            }
+                        }
+
+                        dr["CREATED_BY"] = userGuid;
+                        dr["CREATED_DATE"] = DateTime.Now;
+                        dr["LAST_UPDT_BY"] = userGuid;
+                        dr["LAST_UPDT_DATE"] = DateTime.Now;
+
+                        // AcceptChanges followed by SetAdded leaves every row in the Added state,
+                        // so Create inserts all of them.
+                        dr.AcceptChanges();
+                        dr.SetAdded();
+                    }
+                    catch
+                    {
+                        // ignored
+                    }
+                }
+                dtReport.PrimaryKey = new DataColumn[] { dtReport.Columns["USER_LOGON_REPORTS_ID"] };
+
+
+
+                //Save the datatable
+
+                foreach (int domId in lstDomains)
+                {
+                    listDomains = listDomains + domId.ToString() + ",";
+                }
+
+                // Drops the trailing comma. For example, "7," becomes "7".
+                listDomains = listDomains.Substring(0, listDomains.Length - 1);
+
+                // Deleting first lets a rerun replace the earlier rows instead of duplicating
+                // them. If the delete fails, the error is ignored and the insert still runs.
+                try
+                {
+                    DalsaTra.Persistance.DBAccess.ExecuteNonQuery("DELETE FROM USER_LOGON_REPORTS WHERE REPORT_ID='" + reportId + "' AND REPORT_CODE='" + (reportCode ?? string.Empty).Replace("'", "''") + "' AND DOMAIN_ID IN (" + listDomains + ")");
+                }
+                catch
+                {
+                }
+
+                dsUserLogonReports = new DataSet();
+                // Adding the table to the DataSet requires that it is not already owned by another
+                // DataSet.
+                dsUserLogonReports.Tables.Add(dtReport);
+
+                retVal = objMaster.Create(dsUserLogonReports, "USER_LOGON_REPORTS", "TABLE_GENERAL", iPrincipal);
+
+                #endregion
+            }
+
+            catch (Exception)
+            {
+                throw;
+            }
+            finally
+            {
+                objMaster = null;
+                objSearchManager = null;
+                if (dtReport != null)
+                {
+                    dtReport.Dispose();
+                }
+                if (dsUserLogonReports != null)
+                {
+                    dsUserLogonReports.Dispose();
+                    dsUserLogonReports = null;
+                }
+                lstDomains = null;
+                ouIdDic = null;
+
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                GC.Collect();
+            }
+            return retVal;
+        }
+
+
+        /// <summary>
+        /// Updates only the first REPORTS_FROM_SERVICE row returned for this report id. Errors are
+        /// logged, not thrown, and an empty string is returned.
+        /// </summary>
+        public string UpdateReportStatusInDatabase(string userGuid, string ReportCode, int reportId, string statusMessage, IPrincipal iPrincipal, string reportStatus = null)
+        {
+            string retVal = string.Empty;
+            DataSet dsReports = null;
+
+            try
+            {
+                objMaster = new MasterFacade();
+
+                dsReports = new DataSet();
+
+
+                // The id is an int, so concatenating it into the filter cannot inject quotes.
+                dsReports = DalsaTra.Persistance.DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_REPORTS_FROM_SERVICE", "REPORT_ID='" + reportId + "'"), "REPORTS_FROM_SERVICE");
+
+                if (dsReports.Tables["REPORTS_FROM_SERVICE"].Rows.Count > 0)
+                {
+                    // A primary key is set so that Update can locate the row.
+                    dsReports.Tables["REPORTS_FROM_SERVICE"].PrimaryKey = new DataColumn[] { dsReports.Tables["REPORTS_FROM_SERVICE"].Columns["REPORTS_FROM_SERVICE_ID"] };
+
+                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_ID"] = reportId;
+                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_CODE"] = ReportCode;
+                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["USER_GUID"] = userGuid;
+                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["IS_SCHEDULED"] = "N";
+                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["STATUS_MESSAGE"] = statusMessage;
+                    if (!string.IsNullOrWhiteSpace(reportStatus))
+                    {
+                        dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_STATUS"] = "Y";
+                    }
+                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["LAST_UPDT_BY"] = userGuid;
+                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["LAST_UPDT_DATE"] = DateTime.Now;
+
+                    retVal = objMaster.Update(dsReports, "REPORTS_FROM_SERVICE", "TABLE_GENERAL", iPrincipal);
+                }
+
+            }
+            catch (Exception ex)
+            {
+                LogError.Publish(ex);
+            }
+            finally
+            {
+                objMaster = null;
+                if (dsReports != null)
+                {
+                    dsReports.Dispose();
+                    dsReports = null;
+                }
+
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                GC.Collect();
+            }
+            return retVal;
+        }
+
+
+
+
+
+        /// <summary>
+        /// Flags each saved domain row whose DOMAIN_ID is in domainIds. Other rows are saved
+        /// unchanged. Errors are logged and swallowed.
+        /// </summary>
+        public string UpdateDomainReportStatusInDatabase(string userGuid, List<int> domainIds, string ReportCode, int reportId, IPrincipal iPrincipal)
+        {
+            string retVal = string.Empty;
+            DataSet dsScheduledDomains = null;
+
+            try
+            {
+                objMaster = new MasterFacade();
+
+                dsScheduledDomains = new DataSet();
+                DalsaTra.Persistance.DBParameter dbParReportId = new DalsaTra.Persistance.DBParameter("REPORT_ID", reportId);
+                DalsaTra.Persistance.DBParameter dbParReportCode = new DalsaTra.Persistance.DBParameter("REPORT_CODE", ReportCode);
+                dsScheduledDomains = DalsaTra.Persistance.DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_RPT_SERVICE_SAVED_DOMAINS_BY_RPTID"), "RPT_SERVICE_SAVED_DOMAINS", dbParReportId, dbParReportCode);
+
+                if (dsScheduledDomains.Tables["RPT_SERVICE_SAVED_DOMAINS"].Rows.Count > 0)
+                {
+                    dsScheduledDomains.Tables["RPT_SERVICE_SAVED_DOMAINS"].PrimaryKey = new DataColumn[] { dsScheduledDomains.Tables["RPT_SERVICE_SAVED_DOMAINS"].Columns["RPT_SERVICE_SAVED_DOMAIN_ID"] };
+
+                    foreach (DataRow dr in dsScheduledDomains.Tables["RPT_SERVICE_SAVED_DOMAINS"].Rows)
+                    {
+                        // This throws if DOMAIN_ID is null or not numeric. The whole update then
+                        // fails and is only logged.
+                        if (domainIds.Contains(Convert.ToInt32(dr["DOMAIN_ID"].ToString())))
+                        {
+                            dr["IS_SYNC_COMPLETED"] = "Y";
+                        }
+                    }
+
+                    retVal = objMaster.Update(dsScheduledDomains, "RPT_SERVICE_SAVED_DOMAINS", "TABLE_GENERAL", iPrincipal);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogError.Publish(ex);
+            }
+
+            finally
+            {
+                objMaster = null;
+                if (dsScheduledDomains != null)
+                {
+                    dsScheduledDomains.Dispose();
+                    dsScheduledDomains = null;
+                }
+
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                GC.Collect();
+            }
+
+            return retVal;
+        }
+
+
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using DalsaTra.ActiveDirectory.Objects;
+using DalsaTra.Persistance.BusinessEntity;
+using DalsaTra.Entities;
+using ActiveDirectoryManager.Common;
+using System.Security.Principal;
+using DataClasses.Entities;
+using DalsaTra.ActiveDirectory.Managers;
+using DalsaTra.Registry.Objects;
+using SoldeVik.BFL;
+
+namespace BEL.Site
+{
+    /// <summary>
+    /// Site-link bridges support only create and perform-operation, and both go straight to the
+    /// data layer. Delete and Update throw NotSupportedException.
+    /// </summary>
+    public class SiteLinkBridgeBL : IBusinessEntityFacade<SiteLinkBridge>
+    {
+        #region IBusinessEntityFacade<SiteLink> Members
+
+        public TortatiaMessage Create(SiteLinkBridge Tenity, int domianId, string containerGuid, IUser iUser, Dictionary<string, object> miscParams = null)
+        {
+            DAL.Site.SiteLinkBridgeDL BL = new DAL.Site.SiteLinkBridgeDL();
+            // miscParams is not passed on to the data layer.
+            return BL.Create(Tenity, domianId, containerGuid, iUser);
+        }
+
+        public TortatiaMessage Delete(SiteLinkBridge Tenity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
+        {
+            throw new NotSupportedException();
+        }
+
+        public TortatiaMessage PerformOperation(SiteLinkBridge Tenity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
+        {
+            DAL.Site.SiteLinkBridgeDL BL = new DAL.Site.SiteLinkBridgeDL();
+            return BL.PerformOperation(Tenity, domianId, iUser);
+        }
+
+        public TortatiaMessage Update(SiteLinkBridge Tenity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
+        {
+            throw new NotSupportedException();
+        }
+
+        #endregion
+    }
+}
