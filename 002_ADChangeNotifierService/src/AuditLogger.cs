@@ -19,15 +19,15 @@ namespace ADChangeNotifierService
             string strLogFileDir = @"AuditLog\";
             // There is one file per day under AuditLog. It is named MM-dd-yyyy.log from the local
             // clock at write time, not from the Date argument.
-            string strLogPath = strDir + strLogFileDir + DateTime.Now.ToString("MM-dd-yyyy") + ".log";
+            string strLogPath = System.IO.Path.Combine(strDir, strLogFileDir + DateTime.Now.ToString("MM-dd-yyyy") + ".log");
 
             FileStream objFilestream = null;
             //Check If File Already Exists
             bool isFileExisted = false;
             //Check if Directory Exists
-            if (!Directory.Exists(AppDomain.CurrentDomain.BaseDirectory + "AuditLog"))
+            if (!Directory.Exists(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AuditLog")))
             {
-                Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "AuditLog");
+                Directory.CreateDirectory(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AuditLog"));
             }
             // The header is written only when this call creates the file, so it appears once at
             // the top of each day's file.

@@ -120,7 +120,7 @@ namespace ADChangeNotifierService
                 DataSet _dsSettings = new DataSet();
                 try
                 {
-                    _dsSettings.ReadXml(AppDomain.CurrentDomain.BaseDirectory + @"settings.xml");
+                    _dsSettings.ReadXml(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"settings.xml"));
                 }
                 catch (Exception ex)
                 {
@@ -181,7 +181,7 @@ namespace ADChangeNotifierService
             String fileName = String.Empty;
             try
             {
-                fileName = AppDomain.CurrentDomain.BaseDirectory + "SqlConfig.xml";
+                fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlConfig.xml");
                 if (File.Exists(fileName))
                 {
                     xdoc = new XmlDocument();
@@ -231,7 +231,7 @@ namespace ADChangeNotifierService
             try
             {
                 xdoc = new XmlDocument();
-                fileName = AppDomain.CurrentDomain.BaseDirectory + "config.xml";
+                fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.xml");
                 xdoc = Driver.Decrypt(fileName, "CONFIG_KEY_USER", "CONFIG_KEY_PASSWORD");
                 xlist = xdoc.GetElementsByTagName("Server");
                 // GetElementsByTagName never returns null. An empty list makes xlist[0] null, and
@@ -554,7 +554,7 @@ namespace ADChangeNotifierService
                 if (currentTime == "10:21")
                 {
                     String strConnStr = "";
-                    string fileName = AppDomain.CurrentDomain.BaseDirectory + "SqlConfig.xml";
+                    string fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlConfig.xml");
                     if (File.Exists(fileName))
                     {
                         xdoc = new XmlDocument();
@@ -638,7 +638,7 @@ namespace ADChangeNotifierService
                     Save();
                 }
                 xdoc = new XmlDocument();
-                fileName = AppDomain.CurrentDomain.BaseDirectory + "config.xml";
+                fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.xml");
                 xdoc = Driver.Decrypt(fileName, "CONFIG_KEY_USER", "CONFIG_KEY_PASSWORD");
                 XmlNodeList xlist = xdoc.GetElementsByTagName("Server");
                 XmlNodeList xlist1 = xdoc.GetElementsByTagName("Email");
@@ -707,7 +707,7 @@ namespace ADChangeNotifierService
         {
             try
             {
-                if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + "config.xml"))
+                if (File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.xml")))
                 {
                     if (TrialCheck())
                     {
@@ -1110,7 +1110,7 @@ namespace ADChangeNotifierService
             // Rules_Settings.xml is loaded without resolving external entities. Its root is
             // SET_RULES/DOMAIN_RULES, with DISABLE_RULES and RULE1 to RULE4.
             xdoc.XmlResolver = null;
-            path = AppDomain.CurrentDomain.BaseDirectory + "Rules_Settings.xml";
+            path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Rules_Settings.xml");
             xdoc.Load(path);
             // Load errors here happen outside the try below, so they reach the async callback
             // unhandled.
@@ -1708,16 +1708,16 @@ namespace ADChangeNotifierService
             string target = filePath;
             try
             {
-                if (!Directory.Exists(AppDomain.CurrentDomain.BaseDirectory + @"Completed"))
+                if (!Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Completed")))
                 {
-                    Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + @"Completed");
+                    Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Completed"));
                 }
                 int pos = target.LastIndexOf(@"\") + 1;
                 String sResult = target.Substring(pos);
                 // The file name must contain a dot. Without one, IndexOf returns -1, Insert
                 // throws, the error is logged, and the file stays where it is.
                 sResult = sResult.Insert(sResult.IndexOf('.'), "-Time" + DateTime.Now.TimeOfDay.ToString().Substring(0, 5)).Replace(":", "-");
-                String sPath = AppDomain.CurrentDomain.BaseDirectory + @"Completed\" + sResult;
+                String sPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Completed\") + sResult;
                 File.Move(target, sPath);
             }
             catch (Exception Ex)
@@ -1854,10 +1854,10 @@ namespace ADChangeNotifierService
             SqlConnection con = null;
             try
             {
-                if (Directory.Exists(AppDomain.CurrentDomain.BaseDirectory + "AuditLog"))
+                if (Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AuditLog")))
                 {
-                    String[] files = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory + @"AuditLog");
-                    string fileName = AppDomain.CurrentDomain.BaseDirectory + "SqlConfig.xml";
+                    String[] files = Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"AuditLog"));
+                    string fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlConfig.xml");
                     if (File.Exists(fileName))
                     {
                         xdoc = new XmlDocument();
@@ -1933,8 +1933,8 @@ namespace ADChangeNotifierService
         }
 
         /// <summary>
-        /// Reads the XML file into a DataSet and writes it back over the same path through
-        /// XMLEncryptor. Errors are logged and the file is left as it was.
+        /// Reads the XML file, plain or already encrypted, into a DataSet and writes it back over
+        /// the same path through XMLEncryptor. Errors are logged and the file is left as it was.
         /// </summary>
         public static void Encrypt(String xmlFilePath, String user, String pass)
         {
@@ -1944,7 +1944,7 @@ namespace ADChangeNotifierService
             {
                 objXMLEncryptor = new XMLEncryptor(user, pass);
                 dsResult = new DataSet();
-                dsResult.ReadXml(xmlFilePath);
+                dsResult.ReadXml(new XmlNodeReader(objXMLEncryptor.ReadEncryptedXML(xmlFilePath)));
                 objXMLEncryptor.WriteEncryptedXML(dsResult, xmlFilePath);
             }
             catch (Exception ex)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.DirectoryServices;
 using System.Text;
 using System.Data;
-using ErrorLog;
 using System.Net.Mail;
 using System.IO;
 using System.Collections;
@@ -1244,7 +1243,7 @@ namespace ADChangeNotifierService
             try
             {
                 DataSet aDataSet = new DataSet();
-                aDataSet.ReadXml(AppDomain.CurrentDomain.BaseDirectory + "Rpt_Attributes.xml");
+                aDataSet.ReadXml(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Rpt_Attributes.xml"));
                 return aDataSet;
             }
             catch (Exception)

@@ -58,9 +58,8 @@ namespace SoldeVik.Logger
                 {
                     string fileName = "ApplicationLog";
 
-                    // The configured folder is concatenated directly onto the base directory, so
-                    // its value must not start with a separator.
-                    string folderLocation = AppDomain.CurrentDomain.BaseDirectory + (ConfigurationManager.GetProperty("LogFileFolder"));
+                    // The configured folder is a path relative to the base directory.
+                    string folderLocation = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.GetProperty("LogFileFolder"));
                     string filesize = ConfigurationManager.GetProperty("logFileMaxSizeInMB").ToString();
                     string NoOfLines = ConfigurationManager.GetProperty("NoOfLinesToRemoveInLogFile").ToString();
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Web;
-using SoldeVik.Base;
 using System.Data.SqlTypes;
 
 namespace SoldeVik.QueryHelper

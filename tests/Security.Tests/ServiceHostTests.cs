@@ -1,0 +1,56 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace Security.Tests
+{
+    public class ServiceHostTests
+    {
+        private static string Run(string arguments)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("bash", arguments)
+            {
+                WorkingDirectory = TestPaths.Repo,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            using (Process process = Process.Start(info))
+            {
+                string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
+        }
+
+        private static bool IsRunning(int pid)
+        {
+            return File.Exists("/proc/" + pid + "/cmdline")
+                && File.ReadAllText("/proc/" + pid + "/cmdline").Contains("ADChangeNotifierService.exe");
+        }
+
+        [Fact]
+        public void ChangeNotifierStartsPollsAndStopsFromTheReadmeCommands()
+        {
+            string lockFile = Path.Combine(TestPaths.Repo, ".run", "adcn", "service.lock");
+            string log = Path.Combine(TestPaths.Repo, "002_ADChangeNotifierService", "bin", "Debug", "net48", "Logs", "Log_ApplicationLog.log");
+            long logLength = TestPaths.Length(log);
+
+            Assert.Contains("adcn started", Run("scripts/service.sh adcn start"));
+            int pid = int.Parse(File.ReadAllText(lockFile).Trim());
+            try
+            {
+                Assert.True(IsRunning(pid));
+                // The poll timer fires after a minute; its first poll leaves an entry in the error log
+                // (the trial check finds no expiry file here).
+                Assert.True(TestPaths.WaitFor(() => TestPaths.Length(log) > logLength, 90));
+            }
+            finally
+            {
+                Assert.Contains("adcn stopped", Run("scripts/service.sh adcn stop"));
+            }
+            Assert.False(IsRunning(pid));
+        }
+    }
+}
