@@ -667,8 +667,12 @@ namespace ADChangeNotifierService
                 }
                 NetworkCredential ntCred = new NetworkCredential(sUsername, sPassword);
 
-                // A new connection is created on each run. endPollDirectory disposes it after
-                // auditing, so it is never reused across polls.
+                // A new connection is created on each run, and the previous poll's connection,
+                // done with once its response has arrived, is disposed.
+                if (connect != null)
+                {
+                    connect.Dispose();
+                }
                 connect = new LdapConnection(server);
                 connect.Credential = ntCred;
                 connect.AutoBind = true;
@@ -1178,6 +1182,9 @@ namespace ADChangeNotifierService
                         // Fallback modifier, for example "A.B\System", used when no event matches
                         // the change time.
                         defaultName = DomainDC.ToUpper() + "\\System";
+                        // The rules decide for each change whether it is mailed; every change
+                        // starts from the switch that config.xml gives for the batch.
+                        String configuredNotification = EmailNotification;
                         if (EmailNotification == "YES")
                         {
                             sbMail.Append("<TABLE BORDER='2' ALIGN='CENTER' CELLSPACING='0' STYLE='border: 1px solid #d9e6f7;'>");
@@ -1206,6 +1213,7 @@ namespace ADChangeNotifierService
                             // The flags and the action are reset for every entry, because
                             // AuditSettings only ever sets flags.
                             boolCreate = false; boolModify = false; boolDelete = false;
+                            EmailNotification = configuredNotification;
                             action = String.Empty; modifytime = string.Empty; timefilter = string.Empty;
                             String gpoName = String.Empty;
                             String gpoGUID = String.Empty;
@@ -1337,9 +1345,7 @@ namespace ADChangeNotifierService
                                             SAddModify.Append("</TR>");
                                             #region Change Notification Rule
                                             // RULE1 is a comma-separated list of modifiers whose
-                                            // changes send no mail. Setting the field to "NO" also
-                                            // drops later rows in this batch, until run reloads
-                                            // the value.
+                                            // changes send no mail.
                                             if (!lockAllrules)
                                             {
                                                 String rule1 = xdoc.SelectSingleNode("/SET_RULES/DOMAIN_RULES/RULE1").InnerText;
@@ -1360,8 +1366,8 @@ namespace ADChangeNotifierService
                                             if (EmailNotification == "YES")
                                             {
                                                 sbMail.Append(SAddModify.ToString());
+                                                changenotification = true;
                                             }
-                                            changenotification = true;
                                         }
                                     }
                                     else if (boolModify && !(entry.Attributes.Contains("lastLogonTimeStamp")))
@@ -1497,9 +1503,8 @@ namespace ADChangeNotifierService
                                         if (EmailNotification == "YES")
                                         {
                                             sbMail.Append(SAddModify.ToString());
+                                            changenotification = true;
                                         }
-
-                                        changenotification = true;
                                     }
 
                                     // An empty modifytime means this entry produced no row, so
@@ -1609,8 +1614,8 @@ namespace ADChangeNotifierService
                                                     if (EmailNotification == "YES")
                                                     {
                                                         sbMail.Append("</TR>");
+                                                        changenotification = true;
                                                     }
-                                                    changenotification = true;
                                                     // Deletes are always logged, whether or not mail is
                                                     // on. Backslashes in the DN become '/' in both path
                                                     // and details.
@@ -1637,9 +1642,9 @@ namespace ADChangeNotifierService
                                 sDelete = null;
                             }
                         }
-                        // The closing tag is added only when mail is still on at the end of the
-                        // batch. The mail is sent only if at least one change was recorded.
-                        if (EmailNotification == "YES")
+                        // The closing tag is added when mail is on for the batch. The mail is sent
+                        // only if at least one change went into it.
+                        if (configuredNotification == "YES")
                         {
                             sbMail.Append("</TABLE>");
                             if (changenotification)

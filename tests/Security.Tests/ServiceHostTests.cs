@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -7,23 +6,6 @@ namespace Security.Tests
 {
     public class ServiceHostTests
     {
-        private static string Run(string arguments)
-        {
-            ProcessStartInfo info = new ProcessStartInfo("bash", arguments)
-            {
-                WorkingDirectory = TestPaths.Repo,
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            using (Process process = Process.Start(info))
-            {
-                string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                return output;
-            }
-        }
-
         private static bool IsRunning(int pid)
         {
             return File.Exists("/proc/" + pid + "/cmdline")
@@ -37,7 +19,7 @@ namespace Security.Tests
             string log = Path.Combine(TestPaths.Repo, "002_ADChangeNotifierService", "bin", "Debug", "net48", "Logs", "Log_ApplicationLog.log");
             long logLength = TestPaths.Length(log);
 
-            Assert.Contains("adcn started", Run("scripts/service.sh adcn start"));
+            Assert.Contains("adcn started", TestPaths.Run("scripts/service.sh adcn start"));
             int pid = int.Parse(File.ReadAllText(lockFile).Trim());
             try
             {
@@ -48,7 +30,7 @@ namespace Security.Tests
             }
             finally
             {
-                Assert.Contains("adcn stopped", Run("scripts/service.sh adcn stop"));
+                Assert.Contains("adcn stopped", TestPaths.Run("scripts/service.sh adcn stop"));
             }
             Assert.False(IsRunning(pid));
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 
@@ -74,6 +75,26 @@ namespace Security.Tests
             }
             while (length != Length(path));
             return File.Exists(path) ? File.ReadAllText(path) : string.Empty;
+        }
+
+        /// <summary>
+        /// Runs a command line with bash in the repository and returns its output.
+        /// </summary>
+        public static string Run(string arguments)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("bash", arguments)
+            {
+                WorkingDirectory = Repo,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            using (Process process = Process.Start(info))
+            {
+                string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
         }
     }
 }
