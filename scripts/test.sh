@@ -8,11 +8,13 @@ export MONO_IOMAP=all
 dotnet build Security.sln -nologo -v q || { echo "0 passed, 1 failed"; exit 1; }
 scripts/dc.sh start >/dev/null
 scripts/smtp.sh start >/dev/null
+scripts/sql.sh stop >/dev/null; rm -rf .run/sql/data; scripts/sql.sh start >/dev/null
 OUT=$ROOT/.run/tests; mkdir -p "$OUT"; rm -f "$OUT/results.xml"
 BIN=tests/Security.Tests/bin/Debug/net48
 mono --debug $BIN/xunit.console.exe $BIN/Security.Tests.dll -nologo -noappdomain -parallel none -xml "$OUT/results.xml"
 rc=$?
 scripts/smtp.sh stop >/dev/null
+scripts/sql.sh stop >/dev/null
 scripts/dc.sh stop 2>/dev/null
 if [ -f "$OUT/results.xml" ]; then
   read -r passed failed < <(grep -o '<assembly [^>]*>' "$OUT/results.xml" | \

@@ -1717,8 +1717,7 @@ namespace ADChangeNotifierService
                 {
                     Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Completed"));
                 }
-                int pos = target.LastIndexOf(@"\") + 1;
-                String sResult = target.Substring(pos);
+                String sResult = Path.GetFileName(target);
                 // The file name must contain a dot. Without one, IndexOf returns -1, Insert
                 // throws, the error is logged, and the file stays where it is.
                 sResult = sResult.Insert(sResult.IndexOf('.'), "-Time" + DateTime.Now.TimeOfDay.ToString().Substring(0, 5)).Replace(":", "-");
@@ -1738,9 +1737,9 @@ namespace ADChangeNotifierService
         }
 
         /// <summary>
-        /// Inserts one audit line into ADCN_EVENTS. Only positions 3 to 5 of values are used, as
-        /// change type, object type and path. It returns the number of rows affected, or 0 on any
-        /// error.
+        /// Inserts one audit line into ADCN_EVENTS. Only positions 1, 3 and 5 of values (the
+        /// line's tab-separated fields) are used, as change type, object type and path. It returns
+        /// the number of rows affected, or 0 on any error.
         /// </summary>
         public static int InsertData(String ChangedDate, System.Collections.ArrayList values, String ChangedDetails, String ModifiedBy, System.Data.SqlClient.SqlConnection con)
         {
@@ -1748,15 +1747,14 @@ namespace ADChangeNotifierService
             SqlCommand cmd = null;
             try
             {
-                // Parsing only checks that the date is valid. The raw string is what gets sent,
-                // and SQL Server converts it.
+                // The date was written in this machine's culture and is read back in it.
                 DateTime dt = Convert.ToDateTime(ChangedDate);
                 String str = @"Insert into ADCN_EVENTS(CHANGED_DATE_TIME,CHANGE_TYPE,OBJECT_TYPE,OBJECT_PATH,CHANGED_ATTRIBUTES,MODIFIED_BY) values(@changedDate, @changeType, @objectType, @objectPath, @changedDetails, @modifiedBy)";
 
                 cmd = new SqlCommand(str, con);
-                cmd.Parameters.AddWithValue("@changedDate", ChangedDate);
-                cmd.Parameters.AddWithValue("@changeType", (string)values[3]);
-                cmd.Parameters.AddWithValue("@objectType", (string)values[4]);
+                cmd.Parameters.AddWithValue("@changedDate", dt);
+                cmd.Parameters.AddWithValue("@changeType", (string)values[1]);
+                cmd.Parameters.AddWithValue("@objectType", (string)values[3]);
                 cmd.Parameters.AddWithValue("@objectPath", (string)values[5]);
                 cmd.Parameters.AddWithValue("@changedDetails", ChangedDetails);
                 cmd.Parameters.AddWithValue("@modifiedBy", ModifiedBy);
@@ -1784,7 +1782,6 @@ namespace ADChangeNotifierService
         public static void inserting(String filePath, SqlConnection con)
         {
             String file = "", dateTime = "";
-            char[] delimiterChars = { ' ', '\t' };
             if (File.Exists(filePath))
             {
                 StreamReader reader = null;
@@ -1798,35 +1795,12 @@ namespace ADChangeNotifierService
                         // The first three lines are a header and are skipped.
                         if (i > 3)
                         {
-                            ArrayList values = new ArrayList();
-                            // Splitting on every space and tab leaves empty strings between
-                            // repeated separators. Those are dropped, so values holds only the
-                            // real fields.
-                            String[] words = file.Split(delimiterChars);
-                            for (int j = 0; j < words.Length; j++)
-                            {
-                                if (words[j] != "")
-                                {
-                                    values.Add(words[j]);
-                                    // j is the raw word index, so this fires only when the fourth
-                                    // raw word is non-empty. It joins the date with the time and
-                                    // AM/PM, leaving no space between the last two, for example
-                                    // "10:05:09" and "PM" become "10:05:09PM".
-                                    if (j == 3)
-                                    {
-                                        dateTime = values[0] + " " + values[1] + values[2];
-                                    }
-                                }
-                            }
-
-                            String ChangedDetails = "";
-                            // Fields from index 6 up to the one before the last are joined with no
-                            // separator to form the details. The last field is the modifier.
-                            for (int k = 6; k < values.Count - 1; k++)
-                            {
-                                ChangedDetails += values[k];
-                            }
-                            String ModifiedBy = (string)values[values.Count - 1];
+                            // AuditLogger writes the fields separated by tabs: date, change
+                            // type, "", object type, "", path, changed details, modifier.
+                            ArrayList values = new ArrayList(file.Split('\t'));
+                            dateTime = (string)values[0];
+                            String ChangedDetails = (string)values[6];
+                            String ModifiedBy = (string)values[7];
 
                             InsertData(dateTime, values, ChangedDetails, ModifiedBy, con);
                         }
