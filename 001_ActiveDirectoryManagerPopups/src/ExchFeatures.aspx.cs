@@ -39,7 +39,7 @@ namespace ActiveDirectoryManager.Popups
         {
             MailboxFeatures.UserMailboxFeatures objMailboxFeatures = new MailboxFeatures.UserMailboxFeatures();
 
-            DalsaTra.Entities.TortatiaMessage objMessage = TortatiaUtils.MessageBuilder.CreateMessage();
+            DataClasses.Entities.TortatiaMessage objMessage = TortatiaUtils.MessageBuilder.CreateMessage();
 
             List<MailboxFeatures.User> usrList = new List<MailboxFeatures.User>();
             try

@@ -117,11 +117,19 @@ namespace System.DirectoryServices
         }
 
         /// <summary>
-        /// ADSI's COM object does not exist here; attributes are read through Properties.
+        /// ADSI's COM object: an ActiveDs.IADsUser for a user object; other COM objects do not exist
+        /// here (attributes are read through Properties).
         /// </summary>
         public object NativeObject
         {
-            get { throw new NotSupportedException("ADSI COM objects do not exist on this platform; use Properties."); }
+            get
+            {
+                if (!Properties["objectClass"].Contains("user"))
+                {
+                    throw new NotSupportedException("ADSI COM objects do not exist on this platform; use Properties.");
+                }
+                return new AdsUser(this);
+            }
         }
 
         /// <summary>

@@ -33,6 +33,7 @@ namespace Security.Tests
         public void AuditLinesLandInTheirColumnsAndTheFileMovesOnce()
         {
             Database.EnsureCreated();
+            TestPaths.RestoreSample("SqlConfig.xml");
             foreach (string dir in new[] { AuditLog, Completed })
             {
                 if (Directory.Exists(dir))
@@ -66,6 +67,7 @@ namespace Security.Tests
             Load(service);
 
             Assert.Equal(2, Convert.ToInt32(DBAccess.ExecuteScalar("SELECT COUNT(*) FROM ADCN_EVENTS")));
+            TestPaths.RestoreSample("SqlConfig.xml");
         }
     }
 }

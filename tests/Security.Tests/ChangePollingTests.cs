@@ -14,90 +14,35 @@ namespace Security.Tests
     /// </summary>
     public class ChangePollingTests
     {
-        private const string Ldap = "LDAP://127.0.0.1/";
-        private const string Domain = "DC=test,DC=local";
-        private static readonly string AuditLog = Path.Combine(TestPaths.BaseDir, "AuditLog");
-        private static readonly string MailLog = Path.Combine(TestPaths.Repo, ".run", "smtp", "mail.log");
-
-        private static DirectoryEntry Entry(string dn)
-        {
-            return new DirectoryEntry(Ldap + dn, "Administrator@test.local", "Passw0rd!Test");
-        }
-
-        private static void CreateUser(string name)
-        {
-            using (DirectoryEntry users = Entry("CN=Users," + Domain))
-            using (DirectoryEntry user = users.Children.Add("CN=" + name, "user"))
-            {
-                user.Properties["sAMAccountName"].Value = name;
-                user.CommitChanges();
-            }
-        }
-
-        private static void Reset()
-        {
-            TestPaths.Run("scripts/dc.sh reset");
-            if (Directory.Exists(AuditLog))
-            {
-                Directory.Delete(AuditLog, true);
-            }
-        }
-
-        /// <summary>
-        /// Starts a service whose first poll drains the baseline.
-        /// </summary>
-        private static Service1 StartDrained()
-        {
-            Service1 service = new Service1();
-            Poll(service);
-            FieldInfo doAudit = typeof(Service1).GetField("doAudit", BindingFlags.Instance | BindingFlags.NonPublic);
-            Assert.True(TestPaths.WaitFor(() => (bool)doAudit.GetValue(service), 60));
-            return service;
-        }
-
-        private static void Poll(Service1 service)
-        {
-            typeof(Service1).GetMethod("_timer_Elapsed", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, new object[] { null, null });
-        }
-
-        private static string[] PollForLines(Service1 service, Func<string, bool> until)
-        {
-            Poll(service);
-            string text = string.Empty;
-            TestPaths.WaitFor(() =>
-            {
-                string[] files = Directory.Exists(AuditLog) ? Directory.GetFiles(AuditLog) : new string[0];
-                text = files.Length == 0 ? string.Empty : File.ReadAllText(files[0]);
-                return until(text);
-            }, 30);
-            return text.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-        }
+        private const string Domain = Notifier.Domain;
+        private static readonly string AuditLog = Notifier.AuditLog;
+        private static readonly string MailLog = Notifier.MailLog;
 
         [Fact]
         public void ChangesAfterTheBaselineAreAuditedAndMailedOnce()
         {
-            Reset();
-            using (DirectoryEntry root = Entry(Domain))
+            Notifier.Reset();
+            using (DirectoryEntry root = Notifier.Entry(Domain))
             using (DirectoryEntry ou = root.Children.Add("OU=PollGone", "organizationalUnit"))
             {
                 ou.CommitChanges();
             }
-            Service1 service = StartDrained();
+            Service1 service = Notifier.StartDrained();
             Assert.False(Directory.Exists(AuditLog) && Directory.GetFiles(AuditLog).Length > 0);
             long mailLength = TestPaths.Length(MailLog);
 
-            CreateUser("polluser");
-            using (DirectoryEntry group = Entry("CN=Domain Guests,CN=Users," + Domain))
+            Notifier.CreateUser("polluser");
+            using (DirectoryEntry group = Notifier.Entry("CN=Domain Guests,CN=Users," + Domain))
             {
                 group.Properties["member"].Add("CN=polluser,CN=Users," + Domain);
                 group.CommitChanges();
             }
-            using (DirectoryEntry ou = Entry("OU=PollGone," + Domain))
+            using (DirectoryEntry ou = Notifier.Entry("OU=PollGone," + Domain))
             {
                 ou.DeleteTree();
             }
 
-            string[] lines = PollForLines(service, t => t.Contains("\tDELETE\t") && t.Contains("polluser") && t.Contains("Domain Guests"));
+            string[] lines = Notifier.PollForLines(service, t => t.Contains("\tDELETE\t") && t.Contains("polluser") && t.Contains("Domain Guests"));
 
             // DirSync gives only what changed after the cookie: the header and these three lines.
             Assert.Equal(5, lines.Length);
@@ -121,17 +66,17 @@ namespace Security.Tests
                 .Replace("<OBJECT_NAME>Users</OBJECT_NAME><IS_CRT_ENABLED>Y", "<OBJECT_NAME>Users</OBJECT_NAME><IS_CRT_ENABLED>N"));
             try
             {
-                Reset();
-                Service1 service = StartDrained();
+                Notifier.Reset();
+                Service1 service = Notifier.StartDrained();
 
-                CreateUser("unaudited");
-                using (DirectoryEntry users = Entry("CN=Users," + Domain))
+                Notifier.CreateUser("unaudited");
+                using (DirectoryEntry users = Notifier.Entry("CN=Users," + Domain))
                 using (DirectoryEntry group = users.Children.Add("CN=auditedgroup", "group"))
                 {
                     group.CommitChanges();
                 }
 
-                string[] lines = PollForLines(service, t => t.Contains("auditedgroup"));
+                string[] lines = Notifier.PollForLines(service, t => t.Contains("auditedgroup"));
                 Assert.Contains(lines, l => l.Contains("\tADD\t\tgroup\t\ttest.local/CN=Users/CN=auditedgroup\t"));
                 Assert.DoesNotContain(lines, l => l.Contains("unaudited"));
             }

@@ -35,7 +35,7 @@ namespace Security.Tests
         public void SaveEncryptsAPlainSqlConfigInPlaceAndKeepsItReadable()
         {
             string path = Path.Combine(TestPaths.BaseDir, "SqlConfig.xml");
-            string sample = File.ReadAllText(path);
+            TestPaths.RestoreSample("SqlConfig.xml");
             Directory.CreateDirectory(Path.Combine(TestPaths.BaseDir, "AuditLog"));
             MethodInfo save = typeof(Service1).GetMethod("Save", BindingFlags.Instance | BindingFlags.NonPublic);
             try
@@ -50,7 +50,7 @@ namespace Security.Tests
             }
             finally
             {
-                File.WriteAllText(path, sample);
+                TestPaths.RestoreSample("SqlConfig.xml");
             }
         }
     }

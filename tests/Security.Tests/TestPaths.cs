@@ -96,5 +96,13 @@ namespace Security.Tests
                 return output;
             }
         }
+
+        /// <summary>
+        /// Puts the change notifier's shipped settings file back beside the tests.
+        /// </summary>
+        public static void RestoreSample(string name)
+        {
+            File.Copy(Path.Combine(Repo, "002_ADChangeNotifierService", name), Path.Combine(BaseDir, name), true);
+        }
     }
 }

@@ -15,6 +15,7 @@ using DalsaTra.ActiveDirectory.Persistance;
 using ActiveDs;
 using DalsaTra.ActiveDirectory.Objects;
 using DalsaTra.Entities;
+using DataClasses.Entities;
 using DalsaTra.ActiveDirectory.Attributes;
 using DalsaTra.ActiveDirectory.Utils;
 using System.Web;
@@ -133,7 +134,7 @@ public class ACLManager: BaseManager
 
     public TortatiaMessage RemoveDelegation(string objectGuid, AccessControlEntry aceObj)
     {
-       TortatiaMessage message = MessageBuilder.CreateMessage(null, null, null, DalsaTra.Utils.AppConstants.TortatiaMessageType.SUCCESS);
+       TortatiaMessage message = MessageBuilder.CreateMessage(null, null, null, DalsaTra.Utils.AppConstants.TortatiaMessageType.Success);
         try
         {
             using (ActiveDirectoryAccess disDirEntry = new ActiveDirectoryAccess(DomainId,
@@ -637,7 +638,7 @@ public class ACLManager: BaseManager
                 {
                     string filter2 = "(&(objectcategory=classSchema)(systemPossSuperiors=" + EscapeLdapFilterValue(classname) + "))";
 
-                    ActiveDirectorySearcher Search = new ActiveDirectorySearcher(disDirEntry, filter2);
+                    ActiveDirectorySearcher Search = new ActiveDirectorySearcher(disDirEntry1, filter2);
                     SearchResultCollection res2 = Search.DirectorySearcher.FindAll();
                     foreach (SearchResult sr in res2)
                     {

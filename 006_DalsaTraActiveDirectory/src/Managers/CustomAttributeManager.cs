@@ -226,14 +226,14 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 using (ActiveDirectoryAccess ada = new ActiveDirectoryAccess(Convert.ToInt32(domainId), entryPath, true, _iUser))
                 {
-                    ActiveDirectorySearcher searcher = new ActiveDirectorySearcher(ada, "(objectClass=attributeSchema)", new List<string>() { "systemOnly", "cn", "name" });
+                    ActiveDirectorySearcher searcher = new ActiveDirectorySearcher(ada, "(objectClass=attributeSchema)", new List<string>() { "systemOnly", "cn", "name", "lDAPDisplayName" });
                     List<ADCustomAttribute> lstCustomAttributes = searcher.ParseSearchResults<ADCustomAttribute>(searcher.FindAll(), null);
 
                     foreach (ADCustomAttribute customAttribute in lstCustomAttributes)
                     {
                         if (string.IsNullOrWhiteSpace(customAttribute.SYSTEMONLY) && !customAttribute.CN.ToLower().Contains("ms-exch-") && !customAttribute.CN.ToLower().Contains("subschemasubentry") && !customAttribute.CN.ToLower().Contains("msexch"))
                         {
-                            customAttributes.Add(customAttribute.CN.ToLower());
+                            customAttributes.Add(customAttribute.LDAPDISPLAYNAME.ToLower());
                         }
                     }
                 }

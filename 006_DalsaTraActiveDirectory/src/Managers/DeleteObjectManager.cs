@@ -109,7 +109,7 @@ namespace DalsaTra.ActiveDirectory.Managers
         {
             try
             {
-                ResultTableMapper dTableMapper = (ResultTableMapper)resultMapper;
+                DalsaTra.Utils.ResultTableMapper dTableMapper = (DalsaTra.Utils.ResultTableMapper)resultMapper;
                 dTableMapper.MappedProperties = mappedProperties;
                 var impersonateUser = IUser.ImpersonationEnabled;
                 foreach (var domainId in domainIds)

@@ -93,7 +93,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                             foreach (System.DirectoryServices.ActiveDirectory.Domain dmn in forest.Domains)
                             {
                                 // Domain names are compared without regard to case.
-                                var vDomain = lDomains.Where(dm => dm.FriendlyDomainName.ToLower() == dmn.Name.ToLower()).FirstOrDefault();
+                                var vDomain = lDomains.Where(dm => string.Equals(dm.FriendlyDomainName, dmn.Name, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
                                 if (vDomain == null)
                                 {
                                     lDomain.Add(dmn.Name, "-1");

@@ -4,6 +4,7 @@ using DalsaTra.ActiveDirectory.Objects;
 using DalsaTra.ActiveDirectory.Persistance;
 using DalsaTra.ActiveDirectory.Utils;
 using DalsaTra.Entities;
+using DataClasses.Entities;
 using DalsaTra.Filters;
 using DalsaTra.Utils;
 

@@ -12,6 +12,7 @@ using DalsaTra.ActiveDirectory.Persistance;
 using DalsaTra.ActiveDirectory.Persistance.Exchange;
 using DalsaTra.ActiveDirectory.Utils;
 using DalsaTra.Entities;
+using DataClasses.Entities;
 using DalsaTra.Filters;
 using DalsaTra.Utils;
 using DalsaTra.Persistance;

@@ -7,6 +7,7 @@ using DalsaTra.ActiveDirectory.Utils;
 using System.Management;
 using DalsaTra.ActiveDirectory.Objects.WmiObjects;
 using DalsaTra.Entities;
+using DataClasses.Entities;
 using System.Management.Automation.Runspaces;
 using System.Management.Automation;
 #endregion

@@ -7,6 +7,7 @@ using DalsaTra.ActiveDirectory.Managers;
 using DalsaTra.ActiveDirectory.Utils;
 using DalsaTra.ActiveDirectory.Repository;
 using DalsaTra.Entities;
+using DataClasses.Entities;
 using DalsaTra.ActiveDirectory.Objects;
 using DalsaTra.ActiveDirectory.Objects.Audit;
 using DalsaTra.Utils;

@@ -7,6 +7,7 @@ using DalsaTra.ActiveDirectory.Objects.WmiObjects;
 using DalsaTra.ActiveDirectory.Persistance;
 using DalsaTra.ActiveDirectory.Utils;
 using DalsaTra.Entities;
+using DataClasses.Entities;
 using DalsaTra.Filters;
 using DalsaTra.Utils;
 using DalsaTra.Utils;

@@ -38,8 +38,8 @@ namespace DalsaTra.ActiveDirectory.Managers
                 EntryPathBuilder EntPath = new EntryPathBuilder();
                 #region  Extended Rights
                 {
-                    EntPath.AddAttribute("CN", FilterOperator.EqualTo, "Extended-Rights");
-                    EntPath.AddAttribute("CN", FilterOperator.EqualTo, "Configuration");
+                    EntPath.AddAttribute("CN", FilterOperator.Equal, "Extended-Rights");
+                    EntPath.AddAttribute("CN", FilterOperator.Equal, "Configuration");
                 }
                 #endregion
 
@@ -65,8 +65,8 @@ namespace DalsaTra.ActiveDirectory.Managers
                 EntPath = new EntryPathBuilder();
                 #region get active directory attribute names
                 {
-                    EntPath.AddAttribute("CN", FilterOperator.EqualTo, "Schema");
-                    EntPath.AddAttribute("CN", FilterOperator.EqualTo, "Configuration");
+                    EntPath.AddAttribute("CN", FilterOperator.Equal, "Schema");
+                    EntPath.AddAttribute("CN", FilterOperator.Equal, "Configuration");
                 }
                 using (ActiveDirectoryAccess rootDSE = new ActiveDirectoryAccess(DomainId, EntPath, IUser))
                 {

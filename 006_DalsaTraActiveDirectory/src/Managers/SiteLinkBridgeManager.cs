@@ -5,6 +5,7 @@ using DalsaTra.ActiveDirectory.Attributes;
 using DalsaTra.ActiveDirectory.Objects;
 using DalsaTra.ActiveDirectory.Persistance;
 using DalsaTra.Entities;
+using DataClasses.Entities;
 using DalsaTra.Filters;
 using DalsaTra.ActiveDirectory.Utils;
 

@@ -2,6 +2,7 @@ using DalsaTra.ActiveDirectory.Objects;
 using DalsaTra.ActiveDirectory.Persistance;
 using DalsaTra.ActiveDirectory.Utils;
 using DalsaTra.Entities;
+using DataClasses.Entities;
 using DalsaTra.Filters;
 using System;
 using System.Collections.Generic;
@@ -28,10 +29,10 @@ namespace DalsaTra.ActiveDirectory.Managers
             EntryPathBuilder entryPath = new EntryPathBuilder();
             // The path is built from the leaf upward: CN=folder,CN=Inter-Site
             // Transports,CN=Sites,CN=Configuration.
-            entryPath.AddAttribute("CN", FilterOperator.EqualTo, siteLinkObj.Folder);
-            entryPath.AddAttribute("CN", FilterOperator.EqualTo, "Inter-Site Transports");
-            entryPath.AddAttribute("CN", FilterOperator.EqualTo, "Sites");
-            entryPath.AddAttribute("CN", FilterOperator.EqualTo, "Configuration");
+            entryPath.AddAttribute("CN", FilterOperator.Equal, siteLinkObj.Folder);
+            entryPath.AddAttribute("CN", FilterOperator.Equal, "Inter-Site Transports");
+            entryPath.AddAttribute("CN", FilterOperator.Equal, "Sites");
+            entryPath.AddAttribute("CN", FilterOperator.Equal, "Configuration");
             // cn has to be set before creation, because it names the new object.
             siteLinkObj.cn = siteLinkObj.SiteLinkName;
             using (ActiveDirectoryAccess siteLinkEntity = new ActiveDirectoryAccess(DomainId, entryPath, true, IUser))

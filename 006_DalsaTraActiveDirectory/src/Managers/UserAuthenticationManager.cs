@@ -135,9 +135,9 @@ namespace DalsaTra.ActiveDirectory.Managers
             iUser.UserDomainName = ValidValuesFinder.GetFriendlyDomainName(domainId);
             iUser.IsSuperAdmin = false;
             iUser.ImpersonationEnabled = false;
-            using (ActiveDirectoryAccess DomainDirectoryAccess = new ActiveDirectoryAccess(domainId, iUser))
+            try
             {
-                try
+                using (ActiveDirectoryAccess DomainDirectoryAccess = new ActiveDirectoryAccess(domainId, iUser))
                 {
                     // A failed bind surfaces as an exception or a null entry; both count as
                     // invalid credentials.
@@ -150,10 +150,10 @@ namespace DalsaTra.ActiveDirectory.Managers
                         return false;
                     }
                 }
-                catch (Exception)
-                {
-                    return false;
-                }
+            }
+            catch (Exception)
+            {
+                return false;
             }
         }
         /// <summary>

@@ -10,12 +10,12 @@ using System.Collections.ObjectModel;
 using System.Management;
 
 
-using errorlog = ErrorLog;
 using DalsaTra.ActiveDirectory.Persistance;
 using DalsaTra.ActiveDirectory.Utils;
 using DalsaTra.ActiveDirectory.Objects;
 using DalsaTra.Utils;
 using DalsaTra.Entities;
+using DataClasses.Entities;
 using DalsaTra.Utils;
 using System.DirectoryServices.AccountManagement;
 using DalsaTra.ActiveDirectory.Objects.WmiObjects;

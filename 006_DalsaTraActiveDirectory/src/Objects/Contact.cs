@@ -10,7 +10,6 @@ using DalsaTra.ActiveDirectory;
 using DalsaTra.ActiveDirectory.Attributes;
 using DalsaTra.ActiveDirectory.Persistance;
 using DalsaTra.ActiveDirectory.Utils;
-using errorlog = ErrorLog;
 
 namespace DalsaTra.ActiveDirectory.Objects
 {

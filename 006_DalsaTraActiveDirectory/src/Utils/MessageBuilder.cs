@@ -1,5 +1,6 @@
 using DalsaTra.Entities;
 using DalsaTra.Utils;
+using DataClasses.Entities;
 using System.Collections.Generic;
 
 namespace DalsaTra.ActiveDirectory.Utils
@@ -19,6 +20,27 @@ namespace DalsaTra.ActiveDirectory.Utils
             ALERT_MESSAGE,
             INFO_MESSAGE_WITH_DETAILS,
             ALERT_MESSAGE_WITH_DETAILS
+        }
+
+        /// <summary>
+        /// This method defines an empty success message
+        /// </summary>
+        /// <returns>TortatiaMessage</returns>
+        public static TortatiaMessage CreateMessage()
+        {
+            return CreateMessage(null, null, null);
+        }
+
+        /// <summary>
+        /// This method defines a success message based on input parameters given
+        /// </summary>
+        /// <param name="code">Message Code</param>
+        /// <param name="messageParameters">Message parameters</param>
+        /// <param name="messageDetails">Message details</param>
+        /// <returns>TortatiaMessage</returns>
+        public static TortatiaMessage CreateMessage(string code, List<string> messageParameters, List<TortatiaMessageDetails> messageDetails)
+        {
+            return CreateMessage(code, messageParameters, messageDetails, AppConstants.TortatiaMessageType.Success);
         }
 
         /// <summary>

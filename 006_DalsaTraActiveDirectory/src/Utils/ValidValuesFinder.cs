@@ -1,5 +1,4 @@
 using DalsaTra.ActiveDirectory.Persistance;
-using DalsaTra.Constraints;
 using DalsaTra.Entities;
 using DalsaTra.Persistance;
 using System;

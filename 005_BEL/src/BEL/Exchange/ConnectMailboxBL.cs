@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using DalsaTra.Persistance.BusinessEntity;
 using DalsaTra.ActiveDirectory.Objects.Exchange;
 using DalsaTra.Entities;
+using DataClasses.Entities;
 using DAL.Exchange;
 using ActiveDirectoryManager.BFL.ExchangeManager;
 using DalsaTra.Exceptions;

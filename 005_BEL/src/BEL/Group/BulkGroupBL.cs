@@ -7,6 +7,7 @@ using BEL.Common;
 using MireVo.ADM.Common.ConvertData.DBQuery;
 using DAL.Group;
 using DalsaTra.Entities;
+using DataClasses.Entities;
 using DalsaTra.Persistance.BusinessEntity;
 using DalsaTra.ActiveDirectory.Objects;
 using SoldeVik.BFL;
@@ -84,10 +85,10 @@ namespace BEL.Group
                         {
                             // Success is reported under the UPDATE operation, the same as the
                             // update path.
-                            msgList.Add(ADOperationValidator.ParseTortatiaMessage(wfObject.ObjectName+"  Request", ActiveDirectoryConstants.ADOperation.UPDATE));
+                            msgList.Add(ADOperationValidator.ParseTortatiaMessage(wfObject.ObjectName+"  Request", ActiveDirectoryConstants.ADOperation.Update));
                         }
                 }
-                return ADOperationValidator.ParseTortatiaMessageForBulkOperation("Request", msgList, ActiveDirectoryConstants.ADOperation.UPDATE);
+                return ADOperationValidator.ParseTortatiaMessageForBulkOperation("Request", msgList, ActiveDirectoryConstants.ADOperation.Update);
             }
         }
 
@@ -153,10 +154,10 @@ namespace BEL.Group
                      }
                      else
                      {
-                         msgList.Add(ADOperationValidator.ParseTortatiaMessage(wfObject.ObjectName + "  Request", ActiveDirectoryConstants.ADOperation.UPDATE));
+                         msgList.Add(ADOperationValidator.ParseTortatiaMessage(wfObject.ObjectName + "  Request", ActiveDirectoryConstants.ADOperation.Update));
                      }
                  }
-                 return ADOperationValidator.ParseTortatiaMessageForBulkOperation("Request", msgList, ActiveDirectoryConstants.ADOperation.UPDATE);
+                 return ADOperationValidator.ParseTortatiaMessageForBulkOperation("Request", msgList, ActiveDirectoryConstants.ADOperation.Update);
 
              }
         }

@@ -9,6 +9,7 @@ using SoldeVik.BEL;
 
 
 using DalsaTra.Entities;
+using DataClasses.Entities;
 using DalsaTra.Persistance.BusinessEntity;
 using MireVo.ADM.Common.ConvertData.DBQuery;
 using DalsaTra.ActiveDirectory.Objects;

@@ -21,6 +21,11 @@ namespace DataClasses.Entities
         /// Null until assigned; nothing creates an empty list.
         /// </summary>
         public List<TortatiaMessageDetails> MessageDetails { get; set; }
+
+        /// <summary>
+        /// True when the message reports a failure.
+        /// </summary>
+        public bool IsError { get; set; }
     }
 
     /// <summary>
