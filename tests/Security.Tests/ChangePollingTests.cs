@@ -34,6 +34,7 @@ namespace Security.Tests
             Notifier.CreateUser("polluser");
             using (DirectoryEntry group = Notifier.Entry("CN=Domain Guests,CN=Users," + Domain))
             {
+                Notifier.WaitPastAddWindow(group);
                 group.Properties["member"].Add("CN=polluser,CN=Users," + Domain);
                 group.CommitChanges();
             }

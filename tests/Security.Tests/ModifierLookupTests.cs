@@ -92,6 +92,7 @@ namespace Security.Tests
             System.Threading.Thread.Sleep(1100);
             using (DirectoryEntry guest = Notifier.Entry("CN=Guest,CN=Users," + Notifier.Domain))
             {
+                Notifier.WaitPastAddWindow(guest);
                 guest.Properties["description"].Value = "changed by the lockout test";
                 guest.CommitChanges();
             }

@@ -72,5 +72,18 @@ namespace Security.Tests
             return text.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
         }
 
+
+        /// <summary>
+        /// A change within 30 seconds of an object's creation counts as its ADD; on a domain
+        /// controller provisioned a moment ago, waits until the object is older than that.
+        /// </summary>
+        public static void WaitPastAddWindow(DirectoryEntry entry)
+        {
+            TimeSpan age = DateTime.UtcNow - (DateTime)entry.Properties["whenCreated"].Value;
+            if (age.TotalSeconds < 32)
+            {
+                System.Threading.Thread.Sleep(TimeSpan.FromSeconds(32) - age);
+            }
+        }
     }
 }
