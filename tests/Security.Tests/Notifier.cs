@@ -13,14 +13,13 @@ namespace Security.Tests
     /// </summary>
     internal static class Notifier
     {
-        public const string Ldap = "LDAP://127.0.0.1/";
-        public const string Domain = "DC=test,DC=local";
+        public const string Domain = TestDomain.Dn;
         public static readonly string AuditLog = Path.Combine(TestPaths.BaseDir, "AuditLog");
         public static readonly string MailLog = Path.Combine(TestPaths.Repo, ".run", "smtp", "mail.log");
 
         public static DirectoryEntry Entry(string dn)
         {
-            return new DirectoryEntry(Ldap + dn, "Administrator@test.local", "Passw0rd!Test");
+            return TestDomain.Entry(dn);
         }
 
         public static void CreateUser(string name)
@@ -35,7 +34,7 @@ namespace Security.Tests
 
         public static void Reset()
         {
-            TestPaths.Run("scripts/dc.sh reset");
+            TestDomain.Reset();
             if (Directory.Exists(AuditLog))
             {
                 Directory.Delete(AuditLog, true);
