@@ -16,8 +16,9 @@ namespace Security.Tests
         {
             lock (created)
             {
-                DatabaseInstaller installer = new DatabaseInstaller(new ConfigParams().ConfigurationParameters);
-                if (!installer.CheckDatabaseExistence(Server, "TORTATIA_AD_MANAGER_PRO"))
+                ConfigurationParameters parameters = new ConfigParams().ConfigurationParameters;
+                DatabaseInstaller installer = new DatabaseInstaller(parameters);
+                if (!installer.CheckDatabaseExistence(Server, parameters.DatabaseName))
                 {
                     installer.CreateDatabase(Server);
                 }
