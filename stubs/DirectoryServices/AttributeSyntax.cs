@@ -39,8 +39,9 @@ namespace System.DirectoryServices
         }
 
         /// <summary>
-        /// The values of an LDAP attribute as ADSI types: byte[] for octet strings, SIDs and security
-        /// descriptors, bool, int, DateTime (UTC), LargeInteger (long when largeAsLong), else string.
+        /// The values of an LDAP attribute as ADSI types: byte[] for octet strings and SIDs, bool, int,
+        /// DateTime (UTC), LargeInteger and SecurityDescriptor objects (long and byte[] when largeAsLong,
+        /// as in search results), else string.
         /// </summary>
         internal static List<object> Convert(LdapSession session, N.LdapAttribute attribute, bool largeAsLong)
         {
@@ -51,8 +52,10 @@ namespace System.DirectoryServices
                 string text = IsBinary(syntax) ? null : Encoding.UTF8.GetString(raw);
                 switch (syntax)
                 {
-                    case "2.5.5.10":
                     case "2.5.5.15":
+                        values.Add(largeAsLong ? raw : (object)new ActiveDs.SecurityDescriptorClass(raw, sid => SecurityPrincipals.NameOf(session, sid), name => SecurityPrincipals.SidOf(session, name)));
+                        break;
+                    case "2.5.5.10":
                     case "2.5.5.17":
                         values.Add(raw);
                         break;
@@ -94,6 +97,10 @@ namespace System.DirectoryServices
             if (value is byte[])
             {
                 return (byte[])value;
+            }
+            if (value is ActiveDs.SecurityDescriptorClass)
+            {
+                return ((ActiveDs.SecurityDescriptorClass)value).GetBytes();
             }
             if (value is bool)
             {

@@ -99,7 +99,8 @@ namespace System.DirectoryServices
         }
 
         /// <summary>
-        /// Closes the connection.
+        /// Closes the connection (Novell's disconnect can fail with a NullReferenceException when its
+        /// reader thread ends at the same time; the connection is gone either way).
         /// </summary>
         internal void Close()
         {
@@ -107,7 +108,7 @@ namespace System.DirectoryServices
             {
                 conn.Disconnect();
             }
-            catch (N.LdapException)
+            catch (Exception)
             {
             }
         }

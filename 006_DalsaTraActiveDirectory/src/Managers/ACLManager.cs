@@ -9,7 +9,6 @@ using System.Data;
 using System.DirectoryServices;
 
 using System.Web.UI.WebControls;
-using DalsaTra.ActiveDirectory.Filters;
 using DalsaTra.Filters;
 using DalsaTra.ActiveDirectory.Persistance;
 using ActiveDs;
@@ -20,7 +19,6 @@ using DalsaTra.ActiveDirectory.Attributes;
 using DalsaTra.ActiveDirectory.Utils;
 using System.Web;
 
-using DalsaTra.ActiveDirectory.Operations;
 using System.Data.SqlClient;
 namespace DalsaTra.ActiveDirectory.Managers
 {
@@ -33,6 +31,19 @@ public class ACLManager: BaseManager
     /// </summary>
     private static Hashtable hastable;
 
+    /// <summary>
+    /// The directory service rights of an access mask.
+    /// </summary>
+    public static class ACLRIGHTS
+    {
+        public const int _ADS_RIGHT_DS_CREATE_CHILD = 0x1;
+        public const int _ADS_RIGHT_DS_DELETE_CHILD = 0x2;
+        public const int _ADS_RIGHT_DS_READ_PROP = 0x10;
+        public const int _ADS_RIGHT_DS_WRITE_PROP = 0x20;
+        public const int _ADS_RIGHT_DS_DELETE_TREE = 0x40;
+        public const int _ADS_RIGHT_DS_CONTROL_ACCESS = 0x100;
+        public const int _ADS_RIGHT_GENERIC_ALL = 0x10000000;
+    }
 
 
     public ACLManager(int domainId,IUser iUser)

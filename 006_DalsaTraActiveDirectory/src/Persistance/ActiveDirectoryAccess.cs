@@ -35,12 +35,14 @@ namespace DalsaTra.ActiveDirectory.Persistance
         }
 
         /// <summary>
-        /// The object with the objectGUID; the domain's root when objectGuid is null or empty.
+        /// The object with the objectGUID (or the DN the pickers give as an object's path); the
+        /// domain's root when objectGuid is null or empty.
         /// </summary>
         public ActiveDirectoryAccess(int domainId, string objectGuid, IUser user)
         {
+            Guid guid;
             Open(domainId, user);
-            Bind(string.IsNullOrEmpty(objectGuid) ? domain.DefaultNamingContext : "<GUID=" + objectGuid + ">");
+            Bind(string.IsNullOrEmpty(objectGuid) ? domain.DefaultNamingContext : Guid.TryParse(objectGuid, out guid) ? "<GUID=" + objectGuid + ">" : objectGuid);
         }
 
         /// <summary>

@@ -9,7 +9,6 @@ using SoldeVik.Logger;
 using DalsaTra.ActiveDirectory.Managers;
 using DalsaTra.ActiveDirectory.Utils;
 using System.Collections;
-using DalsaTra.DataBase.QueryBuilder;
 using DataClasses.Entities;
 
 namespace SoldeVik.BEL
@@ -51,8 +50,8 @@ namespace SoldeVik.BEL
                            for (int Permissions = 0; Permissions < Roles.Rows.Count; Permissions++)
                            {
                                ActiveDs.AccessControlEntry accOU1 = new ActiveDs.AccessControlEntryClass();
-                               // Flags starts at 0 because the OBJECT_GUID check below adds 2 to
-                               // it. Setting Flags anywhere else first would change that sum.
+                               // Flags starts at 0 because the object type and OBJECT_GUID checks
+                               // below add their bits (1 and 2) to it.
                                accOU1.Flags = (int)0;
                                // AceFlags of 10 combines the ADS inherit flags with values 2 and
                                // 8.
@@ -186,13 +185,24 @@ namespace SoldeVik.BEL
                                        }
                                        else
                                        {
-                                           accOU1.AccessMask = accOU1.AccessMask = System.Convert.ToInt32(RightAndRightValue[1]);
+                                           accOU1.AccessMask = string.IsNullOrEmpty(RightAndRightValue[1]) ? 0 : System.Convert.ToInt32(RightAndRightValue[1]);
                                        }
                                        break;
                                    // An unknown code leaves AccessMask unset, but the ACE is still
                                    // added below.
                                    default:
                                        break;
+                               }
+
+                               // A rights GUID in PERMISSION_VALUE is the entry's object type
+                               // (CT's is OBJECT_GUID, set above); it counts only with its flag.
+                               if (accOU1.ObjectType == null && Guid.TryParse(RightAndRightValue[1], out guidtemp))
+                               {
+                                   accOU1.ObjectType = "{" + guidtemp.ToString().ToUpper() + "}";
+                               }
+                               if (accOU1.ObjectType != null)
+                               {
+                                   accOU1.Flags += (int)ActiveDs.ADS_FLAGTYPE_ENUM.ADS_FLAG_OBJECT_TYPE_PRESENT;
                                }
 
                                // An OBJECT_GUID of "0" marks a role with no object type. Any other

@@ -10,20 +10,10 @@ using SoldeVik.BEL;
 
 using DalsaTra.Entities;
 using DataClasses.Entities;
-using DalsaTra.Persistance.BusinessEntity;
-using MireVo.ADM.Common.ConvertData.DBQuery;
 using DalsaTra.ActiveDirectory.Objects;
 using DalsaTra.ActiveDirectory.Managers;
-using TortatiaDataSysems;
-using MireVo.ADM.Common.ConvertData;
-using DalsaTra.ActiveDirectory.Objects.Schema;
-using MireVo.ADM.Common.Utils;
-using ActiveDirectoryManager.Common;
-using MireVo.ADM.Common.Utils;
-using BEL.Common;
 using Schema = DalsaTra.ActiveDirectory.Objects.Schema;
 
-using ActiveDirectoryManager.BFL.Common;
 using DalsaTra.ActiveDirectory.Utils;
 
 namespace SoldeVik.BEL
@@ -170,10 +160,9 @@ namespace SoldeVik.BEL
             }
             catch (Exception ex)
             {
-                // These values are replaced by the Create result below, because the next block
-                // runs whether or not the try failed.
                 retMsgIntegration.Description = "Delegation Failed";
                 retMsgIntegration.Code = "APPLY_DELG_FAIL_MSG";
+                return retMsgIntegration;
             }
             {
                 global::BEL.EntityFacade entityFacade = new global::BEL.EntityFacade();
@@ -371,12 +360,12 @@ namespace SoldeVik.BEL
                                     // any class.
                                     acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("GP-Options"), "", ruleNumber));
                                     break;
-                                case "General Resultant Set of policy(Planning)":
+                                case "Generate Resultant Set of policy(Planning)":
                                     ruleNumber = 256;
 
                                     acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("Generate-RSoP-Planning"), null, ruleNumber));
                                     break;
-                                case "General Resultant Set of policy(Logging)":
+                                case "Generate Resultant Set of policy(Logging)":
                                     ruleNumber = 256;
                                     acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("Generate-RSoP-Logging"), null, ruleNumber));
 
