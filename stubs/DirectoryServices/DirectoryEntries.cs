@@ -33,6 +33,10 @@ namespace System.DirectoryServices
         /// </summary>
         public DirectoryEntry Find(string name, string schemaClassName)
         {
+            if (parent.WinNT != null)
+            {
+                return parent.WinNT.Find(parent, name, schemaClassName);
+            }
             DirectoryEntry child = parent.Child(name + "," + parent.Dn, null);
             child.RefreshCache();
             if (schemaClassName != null && !schemaClassName.Equals(child.SchemaClassName, StringComparison.OrdinalIgnoreCase))

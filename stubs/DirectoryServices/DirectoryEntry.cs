@@ -13,6 +13,7 @@ namespace System.DirectoryServices
     /// A directory object named by an ADSI path ("LDAP://server/DN", "LDAP://server",
     /// "LDAP://server/RootDSE", "LDAP://server/&lt;GUID=...&gt;"). A path without server goes to
     /// appSettings "DirectoryServer" or 127.0.0.1; without credentials the bind is anonymous.
+    /// "WinNT://" paths name a computer's local accounts (WinNTObject).
     /// </summary>
     public class DirectoryEntry : IDisposable
     {
@@ -24,6 +25,7 @@ namespace System.DirectoryServices
         private bool isNew;
         private string newClass;
         private PropertyCollection properties;
+        private WinNTObject winNT;
 
         /// <summary>
         /// An entry bound anonymously.
@@ -56,7 +58,7 @@ namespace System.DirectoryServices
         public string Path
         {
             get { return path; }
-            set { Close(); path = value; properties = null; }
+            set { Close(); path = value; properties = null; winNT = null; }
         }
 
         /// <summary>
@@ -124,6 +126,10 @@ namespace System.DirectoryServices
         {
             get
             {
+                if (WinNT != null)
+                {
+                    return WinNT.Native();
+                }
                 if (!Properties["objectClass"].Contains("user"))
                 {
                     throw new NotSupportedException("ADSI COM objects do not exist on this platform; use Properties.");
@@ -139,6 +145,13 @@ namespace System.DirectoryServices
         {
             if (properties == null)
             {
+                return;
+            }
+            if (WinNT != null)
+            {
+                WinNT.Commit(isNew, properties);
+                isNew = false;
+                properties.Invalidate();
                 return;
             }
             if (isNew)
@@ -188,6 +201,12 @@ namespace System.DirectoryServices
         /// </summary>
         public void Rename(string newName)
         {
+            if (WinNT != null)
+            {
+                path = WinNT.Rename(newName);
+                properties = null;
+                return;
+            }
             string parent;
             Rdn(Dn, out parent);
             Session.Rename(Dn, newName, null);
@@ -246,6 +265,10 @@ namespace System.DirectoryServices
         {
             try
             {
+                if (WinNT != null && !methodName.Equals("Put", StringComparison.OrdinalIgnoreCase))
+                {
+                    return WinNT.Invoke(isNew, methodName, args);
+                }
                 List<N.LdapModification> mods = new List<N.LdapModification>();
                 switch (methodName.ToLowerInvariant())
                 {
@@ -298,7 +321,7 @@ namespace System.DirectoryServices
         }
 
         /// <summary>
-        /// The bound session (binds on first use; WinNT and other providers fail as an unreachable
+        /// The bound LDAP session (binds on first use; other providers fail as an unreachable
         /// computer does).
         /// </summary>
         internal LdapSession Session
@@ -330,11 +353,19 @@ namespace System.DirectoryServices
         }
 
         /// <summary>
+        /// The local account or computer of a WinNT path; null for an LDAP path.
+        /// </summary>
+        internal WinNTObject WinNT
+        {
+            get { return winNT ?? (winNT = WinNTObject.Parse(path)); }
+        }
+
+        /// <summary>
         /// A new entry below this one, committed by CommitChanges.
         /// </summary>
         internal DirectoryEntry NewChild(string name, string schemaClassName)
         {
-            DirectoryEntry e = new DirectoryEntry(AdsPath.Parse(path).For(name + "," + Dn), username, password, AuthenticationType);
+            DirectoryEntry e = new DirectoryEntry(WinNT != null ? WinNT.ChildPath(name) : AdsPath.Parse(path).For(name + "," + Dn), username, password, AuthenticationType);
             e.isNew = true;
             e.newClass = schemaClassName;
             e.Properties["objectClass"].Value = schemaClassName;

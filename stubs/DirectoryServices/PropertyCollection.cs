@@ -79,6 +79,16 @@ namespace System.DirectoryServices
         /// </summary>
         internal void Load(string[] names)
         {
+            if (entry.WinNT != null)
+            {
+                values.Clear();
+                foreach (KeyValuePair<string, object> p in entry.WinNT.Load())
+                {
+                    values[p.Key] = new PropertyValueCollection(p.Key, p.Value == null ? new List<object>() : new List<object> { p.Value });
+                }
+                loaded = true;
+                return;
+            }
             List<N.LdapControl> controls = new List<N.LdapControl>();
             if (entry.Dn.Length > 0)
             {

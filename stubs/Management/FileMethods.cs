@@ -14,11 +14,12 @@ namespace System.Management
     internal static class FileMethods
     {
         /// <summary>
-        /// WMI's form of a path: lower case, '\' separators, no trailing '\' except on a drive root ("c:\").
+        /// WMI's form of a path: lower case, single '\' separators (Windows takes "c:\\a" as "c:\a"), no trailing
+        /// '\' except on a drive root ("c:\").
         /// </summary>
         internal static string Normalize(string path)
         {
-            path = (path ?? string.Empty).Replace('/', '\\').ToLowerInvariant().TrimEnd('\\');
+            path = Regex.Replace((path ?? string.Empty).Replace('/', '\\'), @"\\+", @"\").ToLowerInvariant().TrimEnd('\\');
             return path.Length == 2 && path[1] == ':' ? path + "\\" : path;
         }
 
@@ -105,7 +106,8 @@ namespace System.Management
         }
 
         /// <summary>
-        /// Carries out what a started command does to the file system: only "cmd /C mkdir|md path" creates folders.
+        /// Carries out what a started command does to the file system: only "cmd /C mkdir|md path" creates folders,
+        /// and only below a folder (mkdir fails below a file).
         /// </summary>
         internal static void RunCommand(XmlElement computer, string command, string directory)
         {
@@ -117,7 +119,12 @@ namespace System.Management
             string path = m.Groups[3].Value;
             string current = Normalize(directory ?? "c:\\");
             path = Normalize(path.Length > 1 && path[1] == ':' ? path : path.StartsWith("\\") ? current.Substring(0, 2) + path : current.TrimEnd('\\') + "\\" + path);
-            if (path.Length < 3 || Find(computer, path.Substring(0, 3)) == null)
+            string existing = path;
+            while (existing != null && Find(computer, existing) == null)
+            {
+                existing = Parent(existing);
+            }
+            if (existing == null || Find(computer, existing).LocalName != "Win32_Directory")
             {
                 return;
             }

@@ -45,6 +45,7 @@ namespace System.Management
             "Win32_Account" + Account,
             "Win32_UserAccount:Win32_Account" + Account,
             "Win32_Group:Win32_Account" + Account,
+            "Win32_GroupUser|GroupComponent,PartComponent|GroupComponent PartComponent",
             "Win32_SID|SID|AccountName BinaryRepresentation:u8[] ReferencedDomainName SID SidLength:u32",
             "StdRegProv||"
                 + "|GetStringValue(" + RegKey + ">sValue) SetStringValue(" + RegKey + " sValue)"

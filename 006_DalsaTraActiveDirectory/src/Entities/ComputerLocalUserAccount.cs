@@ -77,7 +77,7 @@ namespace DalsaTra.ActiveDirectory.Entities
                {
                    if (UserName.ToUpper() != NewName.ToUpper())
                    {
-                       using (PrincipalContext cont = new PrincipalContext(ContextType.Machine))
+                       using (PrincipalContext cont = new PrincipalContext(ContextType.Machine, CompName))
                        {
                            UserPrincipal user = UserPrincipal.FindByIdentity(cont, IdentityType.SamAccountName, UserName);
                            if (user == null) { using (DirectoryEntry user1 = RootEntry.Children.Find(beforeuser, "user")) { if (user1 != null) { user1.Rename(NewName); } } }//if after user is created and not refreshed again during modify

@@ -8,8 +8,6 @@ using System.Management;
 using DalsaTra.ActiveDirectory.Objects.WmiObjects;
 using DalsaTra.Entities;
 using DataClasses.Entities;
-using System.Management.Automation.Runspaces;
-using System.Management.Automation;
 #endregion
 
 namespace DalsaTra.ActiveDirectory.Managers
@@ -419,7 +417,8 @@ namespace DalsaTra.ActiveDirectory.Managers
                                     using (ManagementBaseObject outParameters = objManagementClass.InvokeMethod("Create", inParameters, null))
                                     {
                                         Int32 retValue = Convert.ToInt32(outParameters.Properties["ReturnValue"].Value);
-                                        if (retValue.ToString() == "0")
+                                        // 0 only says cmd.exe started: the folder must exist afterwards.
+                                        if (retValue.ToString() == "0" && searcher.Get().Count > 0)
                                         {
                                             //Adding Audit History
 
@@ -431,7 +430,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                                         else
                                         {
                                             tortatiaMsgDetails.IsError = true;
-                                            tortatiaMsgDetails.Description = dicErrorCodes.ContainsKey(Convert.ToInt32(retValue.ToString())) ? dicErrorCodes[Convert.ToInt32(retValue.ToString())] : "Specified path is not valid ";
+                                            tortatiaMsgDetails.Description = retValue != 0 && dicErrorCodes.ContainsKey(Convert.ToInt32(retValue.ToString())) ? dicErrorCodes[Convert.ToInt32(retValue.ToString())] : "Specified path is not valid ";
                                         }
                                     }
                                 }
@@ -529,7 +528,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                             }
                             else
                             {
-                                tortatiaMsgDetails.Description = dicErrorCodes.ContainsKey(Convert.ToInt32(result.ToString())) ? dicErrorCodes[Convert.ToInt32(result.ToString())] : "Specified path is not valid ";
+                                tortatiaMsgDetails.Description = dicCopyDirectoryErrorCodes.ContainsKey(Convert.ToInt32(result.ToString())) ? dicCopyDirectoryErrorCodes[Convert.ToInt32(result.ToString())] : "Specified path is not valid ";
                                 tortatiaMsgDetails.IsError = true;
                             }
                         }
@@ -651,7 +650,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                                 else
                                 {
 
-                                    tortatiaMsgDetails.Description = dicErrorCodes.ContainsKey(Convert.ToInt32(result.ToString())) ? dicErrorCodes[Convert.ToInt32(result.ToString())] : "Specified path is not valid ";
+                                    tortatiaMsgDetails.Description = dicCopyDirectoryErrorCodes.ContainsKey(Convert.ToInt32(result.ToString())) ? dicCopyDirectoryErrorCodes[Convert.ToInt32(result.ToString())] : "Specified path is not valid ";
                                     tortatiaMsgDetails.IsError = true;
                                 }
                             }

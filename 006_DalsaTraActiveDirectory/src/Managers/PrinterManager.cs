@@ -54,7 +54,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                     try
                     {
 
-                        ObjectQuery queryObj = new ObjectQuery("SELECT * FROM Win32_Printer where Name LIKE '" + EscapeWqlValue(lstPrints.PrinterName) + "%'");
+                        ObjectQuery queryObj = new ObjectQuery("SELECT * FROM Win32_Printer where Name = '" + EscapeWqlValue(lstPrints.PrinterName) + "'");
                         mgmtObjSearcher = new ManagementObjectSearcher(mgmtScope, queryObj);
                         mgmtObjCollection = mgmtObjSearcher.Get();
 
@@ -140,7 +140,8 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 mgmtScope.Connect();
 
-                ObjectQuery queryObj = new ObjectQuery("SELECT * FROM Win32_PrintJob");
+                // A job's Name is "<printer name>, <job id>"; without a printer name every job is listed.
+                ObjectQuery queryObj = new ObjectQuery("SELECT * FROM Win32_PrintJob" + (string.IsNullOrEmpty(printerObj.PrinterName) ? "" : " where Name LIKE '" + EscapeWqlValue(printerObj.PrinterName) + ", %'"));
                 mgmtObjSearcher = new ManagementObjectSearcher(mgmtScope, queryObj);
                 mgmtObjCollection = mgmtObjSearcher.Get();
 

@@ -186,12 +186,16 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 foreach (ShareObject _share in lstShareObj)
                 {
+                    // A name that no share on the computer has gets "Net Name Not Found".
+                    if (!shares.Cast<ManagementObject>().Any(share => Convert.ToString(share["Name"]).ToLower().Equals(_share.ShareName.ToLower())))
+                    {
+                        _tortatiaMessageList.Add(GetErrorMessage(25));
+                    }
                     foreach (ManagementObject share in shares)
                     {
                         try
                         {
-                            // Names are compared ignoring case. A requested name with no share on
-                            // the computer adds no message at all.
+                            // Names are compared ignoring case.
                             if (Convert.ToString(share["Name"]).ToLower().Equals(_share.ShareName.ToLower()))
                             {
                                 returnResponse = (uint)share.InvokeMethod("Delete", new object[] { });
@@ -240,8 +244,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                     shares.Dispose();
 
             }
-            // A single-item list returns its one message directly. If that share wasn't found the
-            // list is empty and indexing it throws.
+            // A single-item list returns its one message directly.
             return lstShareObj.Count > 1 ? ADOperationValidator.ParseTortatiaMessageForBulkOperation("Shares", _tortatiaMessageList, ActiveDirectoryConstants.ADOperation.BulkDelete) : _tortatiaMessageList[0];
         }
 
@@ -1238,18 +1241,9 @@ namespace DalsaTra.ActiveDirectory.Managers
                 }
                 else
                 {
-                    // Resizing to the same length leaves the array as it is; the null branch above
-                    // can't be reached here because the loop would already have thrown on a null
-                    // DACL.
-                    Array.Resize(ref accessArr, accessArr.Length);
+                    // The matched entry is left out, so the DACL is one entry shorter.
+                    accessArr = accessArr.Where((ace, i) => i != userExit).ToArray();
                 }
-
-                securityDescriptor = new ManagementObject();
-
-                // The matched entry is overwritten with an empty ManagementObject in place rather
-                // than removed, so the array keeps its length. What WMI makes of that empty entry
-                // is decided by the provider, not here.
-                accessArr[userExit] = securityDescriptor;
 
                 outParams.Properties["DACL"].Value = accessArr;
 

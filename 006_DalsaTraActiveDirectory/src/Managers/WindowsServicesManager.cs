@@ -274,8 +274,9 @@ namespace DalsaTra.ActiveDirectory.Managers
                                 // ServiceType, ErrorControl, StartMode, DesktopInteract,
                                 // StartName, StartPassword, LoadOrderGroup,
                                 // LoadOrderGroupDependencies, ServiceDependencies. A null argument
-                                // leaves that setting unchanged.
-                                resultCode = (uint)mo.InvokeMethod("Change", new object[] { serviceObj.DisplayName, null, null, null, serviceObj.StartUpType, serviceObj.DesktopInteract, serviceObj.LogOnAs, serviceObj.StartPassword, null, null, null });
+                                // leaves that setting unchanged. StartMode reads "Auto" where Change
+                                // takes "Automatic".
+                                resultCode = (uint)mo.InvokeMethod("Change", new object[] { serviceObj.DisplayName, null, null, null, serviceObj.StartUpType == "Auto" ? "Automatic" : serviceObj.StartUpType, serviceObj.DesktopInteract, serviceObj.LogOnAs, serviceObj.StartPassword, null, null, null });
                                 if (resultCode.ToString() == "0")
                                 {
                                     AuditManager.AuditObject<ServicesObject>(serviceObj, DomainId, ActiveDirectoryConstants.ActionType.Update, IUser);

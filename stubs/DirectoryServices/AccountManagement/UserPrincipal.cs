@@ -1,6 +1,8 @@
 // Stand-in for System.DirectoryServices.AccountManagement.UserPrincipal (not in Mono at all): a user
-// account of a PrincipalContext; for the Machine context a local account of /etc/passwd.
-using System.IO;
+// account of a PrincipalContext; for the Machine context a local account of the computer in the WMI
+// stand-in's data file (stubs/Management, LocalAccounts).
+using System.Collections.Generic;
+using System.Management;
 
 namespace System.DirectoryServices.AccountManagement
 {
@@ -30,15 +32,8 @@ namespace System.DirectoryServices.AccountManagement
         /// </summary>
         public static UserPrincipal FindByIdentity(PrincipalContext context, IdentityType identityType, string identityValue)
         {
-            foreach (string line in File.ReadAllLines("/etc/passwd"))
-            {
-                string name = line.Split(':')[0];
-                if (name.Equals(identityValue, StringComparison.OrdinalIgnoreCase))
-                {
-                    return new UserPrincipal(name);
-                }
-            }
-            return null;
+            Dictionary<string, object> found = LocalAccounts.Find(context.Name, identityValue, "user");
+            return found == null ? null : new UserPrincipal((string)found["Name"]);
         }
     }
 }

@@ -12,10 +12,12 @@ namespace DalsaTra.ActiveDirectory.Persistance.ShellCommand
             string result = string.Empty;
             try
             {
-                string filepath = string.Format(CultureInfo.InvariantCulture, @"{0}\cmd.exe", Environment.SystemDirectory);
+                // Off Windows there is no cmd.exe: the command goes to the POSIX shell.
+                bool windows = Environment.OSVersion.Platform == PlatformID.Win32NT;
+                string filepath = windows ? string.Format(CultureInfo.InvariantCulture, @"{0}\cmd.exe", Environment.SystemDirectory) : "/bin/sh";
 
                 string commandExtender = string.Format(CultureInfo.InvariantCulture, @"{0}", command);
-                commandExtender = string.Format(" /C \"{0}\"", commandExtender);
+                commandExtender = string.Format(windows ? " /C \"{0}\"" : "-c \"{0}\"", commandExtender);
                 ProcessStartInfo procStartInfo = new ProcessStartInfo(filepath, commandExtender);
                 procStartInfo.RedirectStandardOutput = true;
                 procStartInfo.RedirectStandardError = true;
