@@ -74,8 +74,8 @@ namespace DalsaTra.ActiveDirectory.Managers
             string filterStr = string.Empty;
             // The {0} slot holds one "(name=...)" clause per permitted OU. With OUs "Sales" and
             // "HR" the filter becomes
-            // "(&(objectclass=organizationalunit)((|(name=Sales)(name=HR))))".
-            var filter = "(&(objectclass=organizationalunit)((|{0})))";
+            // "(&(objectclass=organizationalunit)(|(name=Sales)(name=HR)))".
+            var filter = "(&(objectclass=organizationalunit)(|{0}))";
             foreach (var item in IUser.UserPermissionOUs)
             {
                 // Names are escaped so that a permitted OU whose name contains *, ( or ) matches
@@ -173,7 +173,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             try
             {
                 // With full rights the search covers the whole domain in one pass. Otherwise it
-                // runs once per permitted OU, limited to that OU's own entry (base scope).
+                // runs once per permitted OU, over that OU and everything below it.
                 if (IUser.ImpersonationEnabled)
                 {
                     BindToDataTable(dtresult, Filter, Objects, "");
@@ -218,9 +218,9 @@ namespace DalsaTra.ActiveDirectory.Managers
             string objGuid = string.Empty;
             string myobject = string.Empty;
 
-            // Base scope means only the OU entry itself is returned when ouGuid is set. An empty
-            // ouGuid uses the searcher's default scope from the root.
-            SearchResultCollection results = GetSearchResultCollection(Filter, ouGuid, SearchScope.Base);
+            // When ouGuid is set the OU's whole subtree is searched. An empty ouGuid uses the
+            // searcher's default scope from the root.
+            SearchResultCollection results = GetSearchResultCollection(Filter, ouGuid, SearchScope.Subtree);
             foreach (SearchResult r in results)
             {
                 try
@@ -832,10 +832,9 @@ namespace DalsaTra.ActiveDirectory.Managers
                                 continue; //Skip the current OU
                             }
                         }
-                        // IsOUPermitted is passed a DN here while the permission list holds guids.
-                        // For a restricted user with an OU list, the parent check therefore always
-                        // fails, and the child's own guid check decides.
-                        if ((!IsOUPermitted(tnParent.Value)) && (!IsOUPermitted(objGuid)) && (!checkPermissionChildsPresent(objGuid)))
+                        // The parent node's Value is a DN here, so the parent is checked by the guid
+                        // of the entry it was bound to.
+                        if ((!IsOUPermitted(objDE.Guid.ToString())) && (!IsOUPermitted(objGuid)) && (!checkPermissionChildsPresent(objGuid)))
                         {
                             continue; //Skip the current OU
                         }
@@ -1047,10 +1046,9 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 using (ActiveDirectoryAccess rootDiretoryAccess = new ActiveDirectoryAccess(DomainId, strParentGuid, IUser))
                 {
-                    // The search uses the searcher's default scope, so it can return the start
-                    // entry and deeper descendants as well as direct children. The self-check and
-                    // the duplicate check below keep each OU only once and stop endless recursion.
-                    ActiveDirectorySearcher objADsrchr = new ActiveDirectorySearcher(rootDiretoryAccess, "(|(&(|(objectClass=ORGANIZATIONALUNIT)(objectClass=CONTAINER)))(objectClass=organizationalunit))");
+                    // Only the direct children are searched, so each OU is recorded under its own
+                    // parent. The self-check and the duplicate check below keep each OU only once.
+                    ActiveDirectorySearcher objADsrchr = new ActiveDirectorySearcher(rootDiretoryAccess, "(|(&(|(objectClass=ORGANIZATIONALUNIT)(objectClass=CONTAINER)))(objectClass=organizationalunit))", SearchScope.OneLevel);
                     SearchResultCollection results = objADsrchr.DirectorySearcher.FindAll();
 
                     foreach (SearchResult result in results)

@@ -15,7 +15,25 @@ namespace DalsaTra.ActiveDirectory.Managers
         /// </summary>
         public static void FillDomainsinList<T>(ref List<T> items, int domainId)
         {
-            PropertyInfo property = typeof(T).GetProperty("DomainName");
+            FillDomainName(items, typeof(T).GetProperty("DomainName"), domainId);
+        }
+
+        /// <summary>
+        /// Fills what a search cannot give the report objects: the domain's friendly name, into the
+        /// property that mappedProperties names for "domainname" (objects that have none yet).
+        /// </summary>
+        public static List<T> FillAddionalProperties<T>(List<T> items, int domainId, Dictionary<string, string> mappedProperties)
+        {
+            string propertyName;
+            if (mappedProperties.TryGetValue("domainname", out propertyName))
+            {
+                FillDomainName(items, typeof(T).GetProperty(propertyName), domainId);
+            }
+            return items;
+        }
+
+        private static void FillDomainName<T>(List<T> items, PropertyInfo property, int domainId)
+        {
             if (property == null)
             {
                 return;

@@ -8,6 +8,7 @@ using DalsaTra.ActiveDirectory.Persistance;
 using DalsaTra.ActiveDirectory.Utils;
 using DalsaTra.Entities;
 using DalsaTra.Utils;
+using ResultTableMapper = DalsaTra.Utils.ResultTableMapper;
 
 using TSUSEREXLib;
 
@@ -437,7 +438,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             DataTable dataTable = new DataTable();
             DataTable Table = new DataTable();
 
-            ResultMapper.MappedProperties = mappedProerties;
+            ((ResultTableMapper)resultMapper).MappedProperties = mappedProerties;
             if (lstSelectedDomainOUs == null || lstSelectedDomainOUs.Count == 0)
             {
                 using (var objActiveDirectoryAccess = new ActiveDirectoryAccess(DomainId, IUser))
@@ -583,10 +584,10 @@ namespace DalsaTra.ActiveDirectory.Managers
                             break;
                         case "RPT_USERSTERMINALSERV":
                         case "RPT_USERSTERMINALSERVACC":
-                            // For the two full terminal reports, every session and profile value
-                            // is written onto the row that already has this user's Guid. If no
-                            // such row exists, indexing [0] throws, the catch runs and the switch
-                            // breaks out.
+                            // For the two full terminal reports, every user gets a row and every
+                            // session and profile value is written onto it. A user without such
+                            // settings, or a missing column, ends the filling; the row stays.
+                            resultMapper.Map<Object>(item);
                             try
                             {
                                 ((ResultTableMapper)resultMapper).ResultMappedTable.Select("Guid='" + item.GetDirectoryEntry().Guid.ToString() + "'")[0]["Max Disconnection Time"] = ADsTSUser.MaxDisconnectionTime;
@@ -612,15 +613,11 @@ namespace DalsaTra.ActiveDirectory.Managers
                                     strOUNAME = strOnlyUserType[1].Substring(3);
                                 }
                                 ((ResultTableMapper)resultMapper).ResultMappedTable.Select("Guid='" + item.GetDirectoryEntry().Guid.ToString() + "'")[0]["OU Name"] = strOUNAME;
-                                // Once the row has been filled, the table is returned from inside
-                                // the loop, so no further search results in this collection are
-                                // processed.
-                                return ((ResultTableMapper)resultMapper).ResultMappedTable;
                             }
                             catch (Exception ex)
                             {
                             }
-                            break;
+                            continue;
                     }
 
                     // A user is kept only when the setting read for the report equals the
