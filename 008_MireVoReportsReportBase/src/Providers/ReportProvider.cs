@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using DalsaTra.Utils;
+using MireVo.Reports.ReportBase.Entities;
+using MireVo.Reports.ReportBase.Utils;
+
+namespace MireVo.Reports.ReportBase.Providers
+{
+    /// <summary>
+    /// A source of report rows; each provider overrides the forms it serves (the others give no
+    /// rows).
+    /// </summary>
+    public class ReportProvider
+    {
+        public virtual DataTable GenerateReport(ReportParameters reportParameters, IResultMapper resultMapper)
+        {
+            return new DataTable();
+        }
+
+        public virtual List<ReportObject> GenerateReport(ReportParameters reportParameters)
+        {
+            return new List<ReportObject>();
+        }
+
+        public virtual List<ReportObject> GetReportData(ReportParameters reportParameters, string reportFilter)
+        {
+            return new List<ReportObject>();
+        }
+
+        /// <summary>
+        /// The page's stored LDAP filter, narrowed by the filter parameters that are LDAP filters
+        /// themselves (other values, such as markers and numbers, are left to the providers).
+        /// </summary>
+        public string ParseReportFilter(ReportParameters reportParameters)
+        {
+            string filter = ReportHelper.GetReportfilter(reportParameters);
+            List<string> parts = (reportParameters.FilterParameters ?? new List<string>()).Where(p => p.StartsWith("(", StringComparison.Ordinal)).ToList();
+            return parts.Count == 0 ? filter : "(&" + filter + string.Concat(parts) + ")";
+        }
+    }
+}
