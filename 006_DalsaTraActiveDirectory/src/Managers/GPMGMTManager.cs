@@ -5,7 +5,6 @@ using GPMGMTLib;
 using DalsaTra.ActiveDirectory.Persistance;
 using DalsaTra.ActiveDirectory.Managers;
 using DalsaTra.ActiveDirectory.Utils;
-using DalsaTra.ActiveDirectory.Repository;
 using DalsaTra.Entities;
 using DataClasses.Entities;
 using DalsaTra.ActiveDirectory.Objects;
@@ -17,7 +16,6 @@ using System.DirectoryServices;
 using WMIL = Microsoft.Win32;
 using System.Security.Principal;
 using DalsaTra.Filters;
-using Administration = DalsaTra.ActiveDirectory.Repository.ActiveDirectory;
 using System.Management;
 
 namespace DalsaTra.ActiveDirectory.Managers
@@ -112,7 +110,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                     objGPOCollection = objDomain.SearchGPOs(objSearchCriteria);
                     // GPM collections are 1-based, so [1] is the first match. If nothing matches,
                     // the indexer throws and the catch turns that into the returned message.
-                    objGPO = objGPOCollection[1];
+                    objGPO = (GPMGPO)objGPOCollection[1];
 
                     // Import takes progress and cancel arguments by ref and reports status through
                     // the out argument. They stay null because the call runs synchronously.
@@ -243,8 +241,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 int count;
                 for (count = 0; count < lstGPOS.Count; count++)
                 {
-                    // The backup is looked up by the item's GPOId, not by its BackupID.
-                    gpmBackupDir.GetBackup(lstGPOS[count].GPOId).Delete();
+                    gpmBackupDir.GetBackup(lstGPOS[count].BackupID).Delete();
                     AuditManager.AuditObject(lstGPOS[count], DomainId, ActiveDirectoryConstants.ActionType.Delete, IUser);
                 }
                 
@@ -282,10 +279,8 @@ namespace DalsaTra.ActiveDirectory.Managers
                     // separate save call follows.
                     gpmGPO.DisplayName = NewName;
                     cmessage.Code = "";
+                    AuditManager.AuditObject(gpmgmtObj, DomainId, ActiveDirectoryConstants.ActionType.Update, IUser);
                 }
-                // This runs even when no GPO matched, so an audit entry can exist without a rename
-                // having happened.
-                AuditManager.AuditObject(gpmgmtObj, DomainId, ActiveDirectoryConstants.ActionType.Update, IUser);
             }
             catch (Exception ex)
             {
@@ -417,15 +412,16 @@ namespace DalsaTra.ActiveDirectory.Managers
                 if (GPOID != null && GPOID != "")
                 {
 
-                    gpmSearchCriteria.Add(GPMSearchProperty.GPOID, GPMSearchOperation.opEquals, GPOID);
+                    gpmSearchCriteria.Add(GPMSearchProperty.gpoID, GPMSearchOperation.opEquals, GPOID);
                 }
 
                 GPMBackupCollection gpmBackupCollection = gpmBackupDir.SearchBackups(gpmSearchCriteria);
                 foreach (GPMBackup gpmBackup in gpmBackupCollection)
                 {
                     // The comparison upper-cases both sides so GUID letter case does not matter.
-                    // Backups of other GPOs are skipped even if the search returned them.
-                    if (gpmBackup.GPOID.ToUpper() == GPOID.ToUpper())
+                    // Backups of other GPOs are skipped even if the search returned them; an empty
+                    // id keeps all.
+                    if (string.IsNullOrEmpty(GPOID) || gpmBackup.GPOID.ToUpper() == GPOID.ToUpper())
                     
                     {
                         objGPOBackup = new GPOBackup();
@@ -475,7 +471,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 foreach (GPMGMT gm in lstGPMGMT)
                 {
                     gpmSearchCriteria = gpm.CreateSearchCriteria();
-                    gpmSearchCriteria.Add(GPMSearchProperty.GPOID, GPMSearchOperation.opEquals, gm.GPOId);
+                    gpmSearchCriteria.Add(GPMSearchProperty.gpoID, GPMSearchOperation.opEquals, gm.GPOId);
                     ResGPOCollection = domain.SearchGPOs(gpmSearchCriteria);
 
                     // An inner try per GPO means one failed backup does not stop the rest. Each
@@ -543,7 +539,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 {
                     try
                     {
-                        // Deletes by BackupID, unlike DeleteBackupGPO. Each item has its own try,
+                        // Deletes by BackupID. Each item has its own try,
                         // so the remaining deletions still run after a failure.
                         gpmBackupDir.GetBackup(gpmgmt.BackupID).Delete();
                         // The label joins GPO name and backup id, for example "Policy-{…}", for
@@ -614,7 +610,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 // not inheritable.
                 GPMPermission gmpmPermission = gmpm.CreatePermission(selectedDN, GPMPermissionType.permGPOApply, false);
                 GPMSearchCriteria gmpmSearchCriteria = gmpm.CreateSearchCriteria();
-                gmpmSearchCriteria.Add(GPMSearchProperty.GPOID, GPMSearchOperation.opEquals, GpoObj.GPOID);
+                gmpmSearchCriteria.Add(GPMSearchProperty.gpoID, GPMSearchOperation.opEquals, GpoObj.GPOID);
                 GPMGPOCollection gmpmGPOCollection = gmpmDomain.SearchGPOs(gmpmSearchCriteria);
                 // The search is on the GUID, so [1] (1-based) is the target GPO. If there is no
                 // match, this throws into the outer catch.
@@ -690,9 +686,6 @@ namespace DalsaTra.ActiveDirectory.Managers
                     // is read as the planning domain controller.
                     gmpmRSOP.PlanningDomainController = axs.Server;
 
-                    // Assigning PlanningFlags replaces the whole value, including any flag set in
-                    // the branch above.
-                    gmpmRSOP.PlanningFlags = 131072;
                     // CreateQueryResults must run before the report, because GenerateReportToFile
                     // reports on the stored query results.
                     gmpmRSOP.CreateQueryResults();
@@ -755,7 +748,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 GPMConstants gpmConstants = gpmObj.GetConstants();
                 GPMDomain gpmDomain = gpmObj.GetDomain(DomainName, "", gpmConstants.UseAnyDC);
                 GPMSearchCriteria gpmSearchCriteria = gpmObj.CreateSearchCriteria();
-                gpmSearchCriteria.Add(GPMSearchProperty.GPOID, GPMSearchOperation.opEquals, gpmGPO.GPOId);
+                gpmSearchCriteria.Add(GPMSearchProperty.gpoID, GPMSearchOperation.opEquals, gpmGPO.GPOId);
                 GPMGPOCollection gpmGPOCollection = gpmDomain.SearchGPOs(gpmSearchCriteria);
                 foreach (GPMGPO gpmgpo in gpmGPOCollection)
                 {
