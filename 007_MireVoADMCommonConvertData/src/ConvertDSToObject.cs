@@ -12,10 +12,9 @@ namespace MireVo.ADM.Common.ConvertData
     {
         #region Local Method
         /// <summary>
-        /// Packs the three ActiveSync flags into one code. Only six of the eight combinations are
-        /// listed. Outlook-mobile on with user-initiated sync off and up-to-date on, and the same
-        /// with Outlook-mobile off, match no branch and keep the starting 0. Example: mobile=false,
-        /// initSync=true, upToDate=false gives 3.
+        /// Packs the three ActiveSync flags into one code (msExchOmaAdminWirelessEnable): 1 when
+        /// up-to-date notifications are off, 2 when Outlook mobile access is off, 4 when
+        /// user-initiated sync is off. Example: mobile=false, initSync=true, upToDate=false gives 3.
         /// </summary>
         private int MobileServices(bool EXCHOUTLOOKMOBILE, bool EXCHUSERINITSYNC, bool EXCHUPTODATE)
         {
@@ -38,9 +37,17 @@ namespace MireVo.ADM.Common.ConvertData
             {
                 mobilevalue = 3;
             }
+            else if (EXCHOUTLOOKMOBILE && !EXCHUSERINITSYNC && EXCHUPTODATE != false)
+            {
+                mobilevalue = 4;
+            }
             else if (EXCHOUTLOOKMOBILE && !EXCHUSERINITSYNC && !EXCHUPTODATE)
             {
                 mobilevalue = 5;
+            }
+            else if (!EXCHOUTLOOKMOBILE && !EXCHUSERINITSYNC && EXCHUPTODATE != false)
+            {
+                mobilevalue = 6;
             }
             else if (!EXCHOUTLOOKMOBILE && !EXCHUSERINITSYNC && !EXCHUPTODATE)
             {
@@ -234,11 +241,9 @@ namespace MireVo.ADM.Common.ConvertData
                         {
                             ApUser.Telephones.Office = ds.Tables["AD_USER_GENERAL"].Rows[0]["OFFICEADDRESS"].ToString();
                         }
-                        // TELEPHONENO is written to HomePhoneNumber. HOMEPHONE in AD_USER_CONTACT
-                        // is read later and wins when both are set.
                         if (!string.IsNullOrWhiteSpace(ds.Tables["AD_USER_GENERAL"].Rows[0]["TELEPHONENO"].ToString()))
                         {
-                            ApUser.Telephones.HomePhoneNumber = ds.Tables["AD_USER_GENERAL"].Rows[0]["TELEPHONENO"].ToString();
+                            ApUser.Telephones.TelephoneNumber = ds.Tables["AD_USER_GENERAL"].Rows[0]["TELEPHONENO"].ToString();
                         }
                         if (!string.IsNullOrWhiteSpace(ds.Tables["AD_USER_GENERAL"].Rows[0]["EMAIL"].ToString()))
                         {
@@ -307,7 +312,7 @@ namespace MireVo.ADM.Common.ConvertData
                         {
                             if (ds.Tables["AD_USER_ACCOUNT"].Rows[0]["DAIL_IN_PERMISSION"].ToString() == "1" || ds.Tables["AD_USER_ACCOUNT"].Rows[0]["DAIL_IN_PERMISSION"].ToString() == "0")
                             {
-                                ApUser.DailIn.DailinPermission = Convert.ToBoolean(ds.Tables["AD_USER_ACCOUNT"].Rows[0]["DAIL_IN_PERMISSION"].ToString());
+                                ApUser.DailIn.DailinPermission = ds.Tables["AD_USER_ACCOUNT"].Rows[0]["DAIL_IN_PERMISSION"].ToString() == "1";
                             }
                         }
                         if (!string.IsNullOrWhiteSpace(ds.Tables["AD_USER_ACCOUNT"].Rows[0]["CALLBACKOPTTION"].ToString()))
@@ -395,8 +400,6 @@ namespace MireVo.ADM.Common.ConvertData
                 {
                     try
                     {
-                        // This overrides the HomePhoneNumber taken from TELEPHONENO in
-                        // AD_USER_GENERAL.
                         if (!string.IsNullOrWhiteSpace(ds.Tables["AD_USER_CONTACT"].Rows[0]["HOMEPHONE"].ToString()))
                         {
                             ApUser.Telephones.HomePhoneNumber = ds.Tables["AD_USER_CONTACT"].Rows[0]["HOMEPHONE"].ToString();
@@ -637,9 +640,9 @@ namespace MireVo.ADM.Common.ConvertData
                         {
                             ApUser.Terminal.ProgramToStartWhenLogon = ds.Tables["AD_USER_TERMINAL"].Rows[0]["PROGARMFILENAME"].ToString();
                         }
-                        if (!string.IsNullOrWhiteSpace(ds.Tables["AD_USER_TERMINAL"].Rows[0]["ALLOWLOGONTERMINALSERVER"].ToString()))
+                        if (!string.IsNullOrWhiteSpace(ds.Tables["AD_USER_TERMINAL"].Rows[0]["STARTIN"].ToString()))
                         {
-                            ApUser.Terminal.TerminalServicesWorkDirectory = ds.Tables["AD_USER_TERMINAL"].Rows[0]["ALLOWLOGONTERMINALSERVER"].ToString();
+                            ApUser.Terminal.TerminalServicesWorkDirectory = ds.Tables["AD_USER_TERMINAL"].Rows[0]["STARTIN"].ToString();
                         }
                         if (!string.IsNullOrWhiteSpace(ds.Tables["AD_USER_TERMINAL"].Rows[0]["CONNECTCLIENTDRIVESATLOGON"].ToString()))
                         {

@@ -14,6 +14,7 @@ namespace DalsaTra.ActiveDirectory.Objects
     {
         private readonly Dictionary<string, bool> changedProperties = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
         private readonly List<string> primaryKeyAttributes = new List<string>();
+        private readonly Dictionary<string, object> customAttributes = new Dictionary<string, object>();
 
         /// <summary>
         /// Names of the properties that identify the object.
@@ -21,6 +22,14 @@ namespace DalsaTra.ActiveDirectory.Objects
         public List<string> PrimaryKeyAttributes
         {
             get { return primaryKeyAttributes; }
+        }
+
+        /// <summary>
+        /// Values of the domain's custom attributes, by attribute name.
+        /// </summary>
+        public Dictionary<string, object> CustomAttributes
+        {
+            get { return customAttributes; }
         }
 
         /// <summary>
