@@ -210,12 +210,14 @@ namespace System.DirectoryServices
         }
 
         /// <summary>
-        /// Modifies an entry (permissive modify and SD flags 7, as ADSI sends them).
+        /// Modifies an entry (permissive modify and SD flags 7, as ADSI sends them, and the given controls).
         /// </summary>
-        internal void Modify(string dn, List<N.LdapModification> mods)
+        internal void Modify(string dn, List<N.LdapModification> mods, List<N.LdapControl> controls = null)
         {
             N.LdapConstraints cons = new N.LdapConstraints();
-            cons.setControls(new[] { Control(PermissiveModifyOid, false, null), Control(SdFlagsOid, true, Ber.Sequence(7)) });
+            List<N.LdapControl> all = new List<N.LdapControl> { Control(PermissiveModifyOid, false, null), Control(SdFlagsOid, true, Ber.Sequence(7)) };
+            all.AddRange(controls ?? new List<N.LdapControl>());
+            cons.setControls(all.ToArray());
             Run(() => conn.Modify(dn, mods.ToArray(), cons));
         }
 

@@ -48,6 +48,16 @@ namespace DalsaTra.ActiveDirectory.Objects
 
         public int DomainId { get; set; }
         public string ContainerGuid { get; set; }
+
+        /// <summary>
+        /// The group's name (cn), as the business layer names it.
+        /// </summary>
+        public string CommonName { get { return Name; } set { Name = value; } }
+
+        /// <summary>
+        /// The users that a request about the group concerns (object[]).
+        /// </summary>
+        public object SecurityUsers { get; set; }
         #endregion
 
         [EntryCollectionProperty]

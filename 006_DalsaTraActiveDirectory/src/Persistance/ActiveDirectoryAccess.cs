@@ -103,6 +103,17 @@ namespace DalsaTra.ActiveDirectory.Persistance
         }
 
         /// <summary>
+        /// A connection to the same controller with the same account, for requests that need
+        /// controls (such as reviving a deleted object).
+        /// </summary>
+        public System.DirectoryServices.Protocols.LdapConnection Connection()
+        {
+            System.DirectoryServices.Protocols.LdapConnection connection = new System.DirectoryServices.Protocols.LdapConnection(controller.DomainControllerName);
+            connection.Credential = new System.Net.NetworkCredential(userName, password);
+            return connection;
+        }
+
+        /// <summary>
         /// Creates the entity as a child of the bound object (class from its DirectoryType, name
         /// CN=GetCnValue()) with the attributes set on it; the access then stands on the new object.
         /// </summary>

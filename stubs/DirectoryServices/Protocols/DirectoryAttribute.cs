@@ -17,7 +17,25 @@ namespace System.DirectoryServices.Protocols
             InnerList.AddRange(values);
         }
 
-        internal string Name { get; private set; }
+        /// <summary>
+        /// An attribute without values (for a modification).
+        /// </summary>
+        public DirectoryAttribute()
+        {
+        }
+
+        /// <summary>
+        /// The attribute's name.
+        /// </summary>
+        public string Name { get; set; }
+
+        /// <summary>
+        /// Adds a value.
+        /// </summary>
+        public int Add(string value)
+        {
+            return InnerList.Add(value);
+        }
 
         /// <summary>
         /// One value.

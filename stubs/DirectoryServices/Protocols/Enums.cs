@@ -33,4 +33,17 @@ namespace System.DirectoryServices.Protocols
         /// <summary>All results come at the end.</summary>
         NoPartialResultSupport = 0
     }
+
+    /// <summary>
+    /// What a DirectoryAttributeModification does.
+    /// </summary>
+    public enum DirectoryAttributeOperation
+    {
+        /// <summary>Adds the values.</summary>
+        Add = 0,
+        /// <summary>Deletes the values, or the attribute when none are given.</summary>
+        Delete = 1,
+        /// <summary>Puts the values in place of the attribute's.</summary>
+        Replace = 2
+    }
 }

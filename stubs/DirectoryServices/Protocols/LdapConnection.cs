@@ -68,6 +68,24 @@ namespace System.DirectoryServices.Protocols
         }
 
         /// <summary>
+        /// Sends a modify; an error from the server is thrown.
+        /// </summary>
+        public void SendRequest(ModifyRequest request)
+        {
+            List<N.LdapModification> mods = new List<N.LdapModification>();
+            foreach (DirectoryAttributeModification m in request.Modifications)
+            {
+                List<byte[]> values = new List<byte[]>();
+                foreach (object v in m)
+                {
+                    values.Add(AttributeSyntax.ToLdap(v));
+                }
+                mods.Add(new N.LdapModification((int)m.Operation, LdapSession.Attribute(m.Name, values)));
+            }
+            Session().Modify(request.DistinguishedName, mods, request.Controls.ConvertAll(c => c.ToLdap(false)));
+        }
+
+        /// <summary>
         /// Closes the connection.
         /// </summary>
         public void Dispose()
@@ -82,9 +100,8 @@ namespace System.DirectoryServices.Protocols
             }
         }
 
-        private SearchResponse Send(SearchRequest request)
+        private LdapSession Session()
         {
-            LdapSession s;
             lock (this)
             {
                 if (session == null)
@@ -92,8 +109,13 @@ namespace System.DirectoryServices.Protocols
                     string user = credential == null ? null : string.IsNullOrEmpty(credential.Domain) ? credential.UserName : credential.Domain + "\\" + credential.UserName;
                     session = LdapSession.Open(server, user, credential == null ? null : credential.Password);
                 }
-                s = session;
+                return session;
             }
+        }
+
+        private SearchResponse Send(SearchRequest request)
+        {
+            LdapSession s = Session();
             N.LdapControl[] responseControls;
             List<N.LdapEntry> found;
             try

@@ -2,13 +2,10 @@ using System.Data;
 using System.Collections.Generic;
 using System.Security.Principal;
 
-using BEL.AccountCreation;
-using BEL.Common;
 using MireVo.ADM.Common.ConvertData.DBQuery;
 using DAL.Group;
 using DalsaTra.Entities;
 using DataClasses.Entities;
-using DalsaTra.Persistance.BusinessEntity;
 using DalsaTra.ActiveDirectory.Objects;
 using SoldeVik.BFL;
 using MireVo.ADM.Common.ConvertData;

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using DalsaTra.ActiveDirectory.Objects;
-using DalsaTra.Persistance.BusinessEntity;
 using DalsaTra.Entities;
 using ActiveDirectoryManager.Common;
 using System.Security.Principal;
 using DataClasses.Entities;
 using DalsaTra.ActiveDirectory.Managers;
-using DalsaTra.Registry.Objects;
 using SoldeVik.BFL;
 
 namespace BEL.Site

@@ -4,9 +4,7 @@ using SoldeVik.BFL;
 using DAL.User;
 using DalsaTra.ActiveDirectory.Utils;
 using DalsaTra.ActiveDirectory.Objects;
-using ADMSCHEMA = DalsaTra.ADMSchema;
 using DalsaTra.Entities;
-using DalsaTra.Persistance.BusinessEntity;
 using ActiveDirectoryManager.Common;
 using DataClasses.Entities;
 using ADUser = DalsaTra.ActiveDirectory.Objects.User;
@@ -37,19 +35,18 @@ namespace BEL.User
             string resource = string.Empty;
             List<string> msgPlaceHolder = null;
 
-            // On the direct path only the last user's message is returned, so earlier results are
-            // overwritten.
             if (SecurityHelper.IsADOperation(iUser))
             {
                 UserDL userBL = null;
+                List<TortatiaMessage> restored = new List<TortatiaMessage>();
                 foreach (ADUser user in Tenity)
                 {
                     // A new UserDL is created and called with a one-item list for each user, so
                     // every user is written separately.
                     userBL = new UserDL();
-                    message = userBL.Create(new List<ADUser>() { user }, domianId, containerGuid, iUser, null);
+                    restored.Add(userBL.Create(new List<ADUser>() { user }, domianId, containerGuid, iUser, null));
                 }
-                return message;
+                return restored.Count == 1 ? restored[0] : ADOperationValidator.ParseTortatiaMessageForBulkOperation("Users", restored, ActiveDirectoryConstants.ADOperation.BulkCreate);
             }
             else
             {

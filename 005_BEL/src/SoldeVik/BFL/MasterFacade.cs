@@ -19,6 +19,14 @@ namespace SoldeVik.BFL
         public const string Success = "Success";
 
         /// <summary>
+        /// Stores the new rows of every table, the named table first (the same rule as Update).
+        /// </summary>
+        public string Create(DataSet ds, string tableName, string configKey, IPrincipal principal)
+        {
+            return Update(ds, tableName, configKey, principal);
+        }
+
+        /// <summary>
         /// Saves the changes of every table; configKey names the caller's configuration (the same
         /// saving rule serves every one). Returns "Success" or the error's message.
         /// </summary>
@@ -42,10 +50,23 @@ namespace SoldeVik.BFL
                         List<DataColumn> columns = table.Columns.Cast<DataColumn>()
                             .Where(c => !c.AutoIncrement && (added ? row[c] != DBNull.Value : !table.PrimaryKey.Contains(c))).ToList();
                         DBParameter[] values = columns.Select(c => new DBParameter(c.ColumnName, row[c])).ToArray();
-                        DBAccess.ExecuteNonQuery(added
-                            ? "INSERT INTO " + table.TableName + " (" + string.Join(", ", columns.Select(c => c.ColumnName)) + ") VALUES (" + string.Join(", ", columns.Select(c => "@" + c.ColumnName)) + ")"
-                            : "UPDATE " + table.TableName + " SET " + string.Join(", ", columns.Select(c => c.ColumnName + "=@" + c.ColumnName)) + " WHERE " + KeyCondition(table),
-                            added ? values : values.Concat(KeyParameters(table, row, DataRowVersion.Current)).ToArray());
+                        DataColumn identity = table.PrimaryKey.FirstOrDefault(c => c.AutoIncrement);
+                        if (added)
+                        {
+                            // The key the database gives passes on to the child rows through the
+                            // DataSet's relations.
+                            object id = DBAccess.ExecuteScalar("INSERT INTO " + table.TableName + " (" + string.Join(", ", columns.Select(c => c.ColumnName)) + ") VALUES ("
+                                + string.Join(", ", columns.Select(c => "@" + c.ColumnName)) + ");SELECT SCOPE_IDENTITY()", values);
+                            if (identity != null)
+                            {
+                                row[identity] = Convert.ChangeType(id, identity.DataType);
+                            }
+                        }
+                        else
+                        {
+                            DBAccess.ExecuteNonQuery("UPDATE " + table.TableName + " SET " + string.Join(", ", columns.Select(c => c.ColumnName + "=@" + c.ColumnName))
+                                + " WHERE " + KeyCondition(table), values.Concat(KeyParameters(table, row, DataRowVersion.Current)).ToArray());
+                        }
                     }
                 }
                 ds.AcceptChanges();
