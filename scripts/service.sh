@@ -1,14 +1,16 @@
 #!/bin/bash
 # Starts or stops one of the Windows services from its build output under mono-service.
-# usage: scripts/service.sh adcn start|stop
+# usage: scripts/service.sh adcn|adrs start|stop
 #   adcn  ADChangeNotification (002_ADChangeNotifierService)
+#   adrs  ADReporterSchedulerService (003_ADReporterScheduler)
 # The lock file under .run/<name>/ holds the service's pid; stop sends it SIGTERM (OnStop).
 set -euo pipefail
 ROOT=$(cd "$(dirname "$0")/.." && pwd)
 export MONO_IOMAP=all
 case "${1:-}" in
   adcn) BIN=$ROOT/002_ADChangeNotifierService/bin/${CONFIG:-Debug}/net48; EXE=ADChangeNotifierService.exe ;;
-  *) echo "usage: $0 adcn start|stop"; exit 2 ;;
+  adrs) BIN=$ROOT/003_ADReporterScheduler/bin/${CONFIG:-Debug}/net48; EXE=ADReporterScheduler.exe ;;
+  *) echo "usage: $0 adcn|adrs start|stop"; exit 2 ;;
 esac
 RUN=$ROOT/.run/$1; LOCK=$RUN/service.lock
 mkdir -p "$RUN"
