@@ -1,14 +1,16 @@
 #!/bin/bash
 # Starts or stops one of the Windows services from its build output under mono-service.
-# usage: scripts/service.sh adcn start|stop
+# usage: scripts/service.sh adcn|adrm start|stop
 #   adcn  ADChangeNotification (002_ADChangeNotifierService)
+#   adrm  ADRMBoxSizeNotifier, the service reports (004_ADRMBoxSizeNotifier)
 # The lock file under .run/<name>/ holds the service's pid; stop sends it SIGTERM (OnStop).
 set -euo pipefail
 ROOT=$(cd "$(dirname "$0")/.." && pwd)
 export MONO_IOMAP=all
 case "${1:-}" in
   adcn) BIN=$ROOT/002_ADChangeNotifierService/bin/${CONFIG:-Debug}/net48; EXE=ADChangeNotifierService.exe ;;
-  *) echo "usage: $0 adcn start|stop"; exit 2 ;;
+  adrm) BIN=$ROOT/004_ADRMBoxSizeNotifier/bin/${CONFIG:-Debug}/net48; EXE=ADRMBoxSizeNotifier.exe ;;
+  *) echo "usage: $0 adcn|adrm start|stop"; exit 2 ;;
 esac
 RUN=$ROOT/.run/$1; LOCK=$RUN/service.lock
 mkdir -p "$RUN"

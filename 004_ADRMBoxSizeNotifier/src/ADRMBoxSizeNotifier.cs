@@ -1,7 +1,6 @@
 namespace ADRMBoxSizeNotifier
 {
     using DalsaTra.Utils;
-    using BEL.Services.JobInitiators;
     using SoldeVik.Logger;
     using System;
     using System.Collections.Generic;
@@ -342,8 +341,10 @@ namespace ADRMBoxSizeNotifier
             {
                 // A new initiator on every tick, so no state carries over from one minute to the
                 // next.
+#if COMPUTER_AND_PERMISSION_REPORTS
                 SendAsAndAllowToAuthInitiator sendAsAndAllowToAuth = new SendAsAndAllowToAuthInitiator();
                 sendAsAndAllowToAuth.GenerateReportIfSheduled();
+#endif
 
             }
             catch (Exception ex)
@@ -552,8 +553,10 @@ namespace ADRMBoxSizeNotifier
         {
             try
             {
+#if COMPUTER_AND_PERMISSION_REPORTS
                 IEDetailsInitiator init = new IEDetailsInitiator();
                 init.ProcessServiceReport();
+#endif
 
 
             }
@@ -571,8 +574,10 @@ namespace ADRMBoxSizeNotifier
         {
             try
             {
+#if COMPUTER_AND_PERMISSION_REPORTS
                 JavaDetailsInitiator init = new JavaDetailsInitiator();
                 init.ProcessServiceReport();
+#endif
 
 
             }
@@ -590,8 +595,10 @@ namespace ADRMBoxSizeNotifier
         {
             try
             {
+#if COMPUTER_AND_PERMISSION_REPORTS
                 ListofApplicationsInitiator init = new ListofApplicationsInitiator();
                 init.ProcessServiceReport();
+#endif
 
 
             }
@@ -609,8 +616,10 @@ namespace ADRMBoxSizeNotifier
         {
             try
             {
+#if COMPUTER_AND_PERMISSION_REPORTS
                 DetailsofApplicationsInitiator init = new DetailsofApplicationsInitiator();
                 init.ProcessServiceReport();
+#endif
 
 
             }
@@ -629,8 +638,10 @@ namespace ADRMBoxSizeNotifier
             try
             {
                 // A run that outlasts one minute overlaps the next tick of this same timer.
+#if COMPUTER_AND_PERMISSION_REPORTS
                 FullControlPermissionObjectsInitiator init = new FullControlPermissionObjectsInitiator();
                 init.ProcessServiceReport();
+#endif
 
 
             }
@@ -648,8 +659,10 @@ namespace ADRMBoxSizeNotifier
         {
             try
             {
+#if COMPUTER_AND_PERMISSION_REPORTS
                 NonInheritableObjectsInitiator init = new NonInheritableObjectsInitiator();
                 init.ProcessServiceReport();
+#endif
 
 
             }
@@ -670,8 +683,10 @@ namespace ADRMBoxSizeNotifier
             {
                 // Each handler builds its own initiator, so concurrent reports share no initiator
                 // instance.
+#if COMPUTER_AND_PERMISSION_REPORTS
                 AccessControlListForForestInitiator init = new AccessControlListForForestInitiator();
                 init.ProcessServiceReport();
+#endif
 
 
             }
@@ -689,8 +704,10 @@ namespace ADRMBoxSizeNotifier
         {
             try
             {
+#if COMPUTER_AND_PERMISSION_REPORTS
                 ListAllPermissionsOfGroupInitiator init = new ListAllPermissionsOfGroupInitiator();
                 init.ProcessServiceReport();
+#endif
 
 
             }
@@ -708,8 +725,10 @@ namespace ADRMBoxSizeNotifier
         {
             try
             {
+#if COMPUTER_AND_PERMISSION_REPORTS
                 NonInheritableFoldersOrFilesInitiator init = new NonInheritableFoldersOrFilesInitiator();
                 init.ProcessServiceReport();
+#endif
 
 
             }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.DirectoryServices;
 using DalsaTra.ActiveDirectory.Persistance;
 using DalsaTra.Entities;
 
@@ -28,6 +30,23 @@ namespace DalsaTra.ActiveDirectory.Managers
                 searchers.Add(new ActiveDirectorySearcher(new ActiveDirectoryAccess(domainId, ou, IUser), filter, propertiesToLoad));
             }
             return searchers;
+        }
+
+        /// <summary>
+        /// The domain's OUs and containers: distinguished name -> objectGUID.
+        /// </summary>
+        public Dictionary<string, string> GetAllOUContainerGuidAndDistingName()
+        {
+            Dictionary<string, string> containers = new Dictionary<string, string>();
+            using (ActiveDirectoryAccess access = new ActiveDirectoryAccess(DomainId, IUser))
+            using (ActiveDirectorySearcher searcher = new ActiveDirectorySearcher(access, "(|(objectClass=organizationalUnit)(objectClass=container))", new List<string> { "distinguishedName", "objectGUID" }))
+            {
+                foreach (SearchResult result in searcher.FindAll())
+                {
+                    containers[result.Properties["distinguishedName"][0].ToString()] = new Guid((byte[])result.Properties["objectGUID"][0]).ToString();
+                }
+            }
+            return containers;
         }
     }
 }

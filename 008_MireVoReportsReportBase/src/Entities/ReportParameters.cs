@@ -5,8 +5,9 @@ namespace MireVo.Reports.ReportBase.Entities
 {
     /// <summary>
     /// What a report is run with: its page code, the domains (and OUs, by objectGUID) it covers,
-    /// the values of its filter controls, the attributes it shows (attribute, column) and the user
-    /// who runs it. An explicit Filter replaces the page's stored filter.
+    /// the values of its filter controls, the attributes it shows (attribute, column), the user
+    /// who runs it and its type (the provider that generates it). An explicit Filter replaces the
+    /// page's stored filter.
     /// </summary>
     public class ReportParameters
     {
@@ -23,5 +24,7 @@ namespace MireVo.Reports.ReportBase.Entities
         public IUser IUser { get; set; }
 
         public Dictionary<string, string> ReportAttributes { get; set; }
+
+        public ReportType ReportType { get; set; }
     }
 }

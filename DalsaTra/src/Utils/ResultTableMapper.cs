@@ -43,9 +43,10 @@ namespace DalsaTra.Utils
             }
             if (AdditionalProperties != null)
             {
-                foreach (KeyValuePair<string, string> source in AdditionalProperties.Values)
+                foreach (KeyValuePair<string, KeyValuePair<string, string>> additional in AdditionalProperties)
                 {
-                    cells[source.Value] = result.Properties.Contains(source.Key) ? ColumnValue(source.Key, result.Properties[source.Key]) : source.Key;
+                    KeyValuePair<string, string> source = additional.Value;
+                    cells[source.Value] = result.Properties.Contains(source.Key) ? AdditionalValue(additional.Key, source.Key, result.Properties[source.Key]) : source.Key;
                 }
             }
             foreach (string column in cells.Keys)
@@ -79,6 +80,15 @@ namespace DalsaTra.Utils
                 texts[i] = Text(attribute, values[i]);
             }
             return string.Join(", ", texts);
+        }
+
+        /// <summary>
+        /// The cell of an additional column (by its key) made from the source attribute's values;
+        /// here the values themselves.
+        /// </summary>
+        protected virtual object AdditionalValue(string key, string attribute, ResultPropertyValueCollection values)
+        {
+            return ColumnValue(attribute, values);
         }
 
         /// <summary>

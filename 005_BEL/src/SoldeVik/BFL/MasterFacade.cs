@@ -19,24 +19,37 @@ namespace SoldeVik.BFL
         public const string Success = "Success";
 
         /// <summary>
+        /// Inserts the rows marked Added of every table, as Update does.
+        /// </summary>
+        public string Create(DataSet ds, string tableName, string configKey, IPrincipal principal)
+        {
+            return Save(ds, tableName, DataViewRowState.Added);
+        }
+
+        /// <summary>
         /// Saves the changes of every table; configKey names the caller's configuration (the same
         /// saving rule serves every one). Returns "Success" or the error's message.
         /// </summary>
         public string Update(DataSet ds, string tableName, string configKey, IPrincipal principal)
+        {
+            return Save(ds, tableName, DataViewRowState.Deleted | DataViewRowState.Added | DataViewRowState.ModifiedCurrent);
+        }
+
+        private static string Save(DataSet ds, string tableName, DataViewRowState states)
         {
             try
             {
                 List<DataTable> tables = ds.Tables.Cast<DataTable>().OrderBy(t => t.TableName == tableName ? 0 : 1).ToList();
                 foreach (DataTable table in Enumerable.Reverse(tables))
                 {
-                    foreach (DataRow row in table.Select(null, null, DataViewRowState.Deleted))
+                    foreach (DataRow row in table.Select(null, null, states & DataViewRowState.Deleted))
                     {
                         DBAccess.ExecuteNonQuery("DELETE FROM " + table.TableName + " WHERE " + KeyCondition(table), KeyParameters(table, row, DataRowVersion.Original));
                     }
                 }
                 foreach (DataTable table in tables)
                 {
-                    foreach (DataRow row in table.Select(null, null, DataViewRowState.Added | DataViewRowState.ModifiedCurrent))
+                    foreach (DataRow row in table.Select(null, null, states & (DataViewRowState.Added | DataViewRowState.ModifiedCurrent)))
                     {
                         bool added = row.RowState == DataRowState.Added;
                         List<DataColumn> columns = table.Columns.Cast<DataColumn>()

@@ -13,15 +13,10 @@ using MireVo.Reports.ReportBase.Entities;
 using SoldeVik.BFL;
 using System.DirectoryServices;
 using SoldeVik.QueryHelper;
-using BELReports.Utils;
-using SoldeVik.AdReportsSchedulerService.ServiceReports;
 using SoldeVik.Logger;
 using DalsaTra.ActiveDirectory.Managers;
 using DataClasses;
 using DataClasses.Entities;
-using DataClasses.Managers;
-using SoldeVik.Utils;
-using BEL.Utils;
 using BEL.Services.ReportsWithService;
 
 #endregion using statement
@@ -255,7 +250,7 @@ namespace BEL.Services.ReportsProcessors
                 }
                 if (!dtReport.Columns.Contains("CREATED_DATE"))
                 {
-                    dtReport.Columns.Add("CREATED_DATE");
+                    dtReport.Columns.Add("CREATED_DATE", typeof(DateTime));
                 }
                 if (!dtReport.Columns.Contains("LAST_UPDT_BY"))
                 {
@@ -263,7 +258,7 @@ namespace BEL.Services.ReportsProcessors
                 }
                 if (!dtReport.Columns.Contains("LAST_UPDT_DATE"))
                 {
-                    dtReport.Columns.Add("LAST_UPDT_DATE");
+                    dtReport.Columns.Add("LAST_UPDT_DATE", typeof(DateTime));
                 }
                 dtReport.TableName = "USER_LOGON_REPORTS";
                 // AutoIncrement is set here, but the ids are still written by hand in the loop
@@ -394,26 +389,28 @@ namespace BEL.Services.ReportsProcessors
             {
                 objMaster = new MasterFacade();
                 objDataSet = new DataSet();
-                // reportId is built straight into the filter text, while the status is updated
-                // only on the first matching row.
+                // reportId is built straight into the filter text; every row of the report is
+                // updated.
                 objDataSet = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORTS_FROM_SERVICE", "REPORT_ID='" + reportId + "'"), "REPORTS_FROM_SERVICE");
                 if (objDataSet.Tables["REPORTS_FROM_SERVICE"].Rows.Count > 0)
                 {
                     // Update needs a primary key on the table to write back the changed row.
                     objDataSet.Tables["REPORTS_FROM_SERVICE"].PrimaryKey = new DataColumn[] { objDataSet.Tables["REPORTS_FROM_SERVICE"].Columns["REPORTS_FROM_SERVICE_ID"] };
-                    objDataSet.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_ID"] = reportId;
-                    objDataSet.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_CODE"] = ReportCode;
-                    objDataSet.Tables["REPORTS_FROM_SERVICE"].Rows[0]["USER_GUID"] = userGuid;
-                    objDataSet.Tables["REPORTS_FROM_SERVICE"].Rows[0]["IS_SCHEDULED"] = "N";
-                    objDataSet.Tables["REPORTS_FROM_SERVICE"].Rows[0]["STATUS_MESSAGE"] = statusMessage;
-                    // Any value that is not blank sets the status to "Y", whatever text the caller
-                    // passes.
-                    if (!string.IsNullOrWhiteSpace(reportStatus))
+                    foreach (DataRow serviceRow in objDataSet.Tables["REPORTS_FROM_SERVICE"].Rows)
                     {
-                        objDataSet.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_STATUS"] = "Y";
+                        serviceRow["REPORT_ID"] = reportId;
+                        serviceRow["REPORT_CODE"] = ReportCode;
+                        serviceRow["IS_SCHEDULED"] = "N";
+                        serviceRow["STATUS_MESSAGE"] = statusMessage;
+                        // Any value that is not blank sets the status to "Y", whatever text the
+                        // caller passes.
+                        if (!string.IsNullOrWhiteSpace(reportStatus))
+                        {
+                            serviceRow["REPORT_STATUS"] = "Y";
+                        }
+                        serviceRow["LAST_UPDT_BY"] = userGuid;
+                        serviceRow["LAST_UPDT_DATE"] = DateTime.Now;
                     }
-                    objDataSet.Tables["REPORTS_FROM_SERVICE"].Rows[0]["LAST_UPDT_BY"] = userGuid;
-                    objDataSet.Tables["REPORTS_FROM_SERVICE"].Rows[0]["LAST_UPDT_DATE"] = DateTime.Now;
                     strResult = objMaster.Update(objDataSet, "REPORTS_FROM_SERVICE", "TABLE_GENERAL", iPrincipal);
                 }
             }

@@ -237,7 +237,7 @@ namespace BEL.Services.ReportsProcessors
                 }
                 if (!dtReport.Columns.Contains("CREATED_DATE"))
                 {
-                    dtReport.Columns.Add("CREATED_DATE");
+                    dtReport.Columns.Add("CREATED_DATE", typeof(DateTime));
                 }
                 if (!dtReport.Columns.Contains("LAST_UPDT_BY"))
                 {
@@ -245,7 +245,7 @@ namespace BEL.Services.ReportsProcessors
                 }
                 if (!dtReport.Columns.Contains("LAST_UPDT_DATE"))
                 {
-                    dtReport.Columns.Add("LAST_UPDT_DATE");
+                    dtReport.Columns.Add("LAST_UPDT_DATE", typeof(DateTime));
                 }
 
                 dtReport.TableName = "USER_LOGON_REPORTS";
@@ -392,19 +392,21 @@ namespace BEL.Services.ReportsProcessors
                 {
 
                     dsService.Tables["REPORTS_FROM_SERVICE"].PrimaryKey = new DataColumn[] { dsService.Tables["REPORTS_FROM_SERVICE"].Columns["REPORTS_FROM_SERVICE_ID"] };
-                    dsService.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_ID"] = reportId;
-                    dsService.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_CODE"] = ReportCode;
-                    dsService.Tables["REPORTS_FROM_SERVICE"].Rows[0]["USER_GUID"] = userGuid;
-                    dsService.Tables["REPORTS_FROM_SERVICE"].Rows[0]["IS_SCHEDULED"] = "N";
-                    dsService.Tables["REPORTS_FROM_SERVICE"].Rows[0]["STATUS_MESSAGE"] = statusMessage;
-
-                    if (!string.IsNullOrWhiteSpace(reportStatus))
+                    foreach (DataRow serviceRow in dsService.Tables["REPORTS_FROM_SERVICE"].Rows)
                     {
-                        dsService.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_STATUS"] = "Y";
-                    }
+                        serviceRow["REPORT_ID"] = reportId;
+                        serviceRow["REPORT_CODE"] = ReportCode;
+                        serviceRow["IS_SCHEDULED"] = "N";
+                        serviceRow["STATUS_MESSAGE"] = statusMessage;
 
-                    dsService.Tables["REPORTS_FROM_SERVICE"].Rows[0]["LAST_UPDT_BY"] = userGuid;
-                    dsService.Tables["REPORTS_FROM_SERVICE"].Rows[0]["LAST_UPDT_DATE"] = DateTime.Now;
+                        if (!string.IsNullOrWhiteSpace(reportStatus))
+                        {
+                            serviceRow["REPORT_STATUS"] = "Y";
+                        }
+
+                        serviceRow["LAST_UPDT_BY"] = userGuid;
+                        serviceRow["LAST_UPDT_DATE"] = DateTime.Now;
+                    }
 
                     result = objMaster.Update(dsService, "REPORTS_FROM_SERVICE", "TABLE_GENERAL", iPrincipal);
                 }

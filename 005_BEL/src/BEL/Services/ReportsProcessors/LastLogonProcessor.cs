@@ -269,7 +269,7 @@ namespace BEL.Services.ReportsProcessors
                 }
                 if (!dtReport.Columns.Contains("CREATED_DATE"))
                 {
-                    dtReport.Columns.Add("CREATED_DATE");
+                    dtReport.Columns.Add("CREATED_DATE", typeof(DateTime));
                 }
                 if (!dtReport.Columns.Contains("LAST_UPDT_BY"))
                 {
@@ -277,7 +277,7 @@ namespace BEL.Services.ReportsProcessors
                 }
                 if (!dtReport.Columns.Contains("LAST_UPDT_DATE"))
                 {
-                    dtReport.Columns.Add("LAST_UPDT_DATE");
+                    dtReport.Columns.Add("LAST_UPDT_DATE", typeof(DateTime));
                 }
 
 
@@ -406,8 +406,8 @@ namespace BEL.Services.ReportsProcessors
         }
 
         /// <summary>
-        /// Writes the run status to the first REPORTS_FROM_SERVICE row for the report id. Errors
-        /// are logged, not thrown.
+        /// Writes the run status to the REPORTS_FROM_SERVICE rows for the report id. Errors are
+        /// logged, not thrown.
         /// </summary>
         public string UpdateReportStatusInDatabase(string userGuid, string ReportCode, int reportId, string statusMessage, IPrincipal iPrincipal, string reportStatus = null)
         {
@@ -427,19 +427,21 @@ namespace BEL.Services.ReportsProcessors
                 if (dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].Rows.Count > 0)
                 {
                     dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].PrimaryKey = new DataColumn[] { dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].Columns["REPORTS_FROM_SERVICE_ID"] };
-                    dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_ID"] = reportId;
-                    dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_CODE"] = ReportCode;
-                    dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].Rows[0]["USER_GUID"] = userGuid;
-                    dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].Rows[0]["IS_SCHEDULED"] = "N";
-                    dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].Rows[0]["STATUS_MESSAGE"] = statusMessage;
-                    // Any non-blank value sets the status to Y. The value passed in is never
-                    // stored itself.
-                    if (!(string.IsNullOrWhiteSpace(reportStatus)))
+                    foreach (DataRow serviceRow in dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].Rows)
                     {
-                        dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_STATUS"] = "Y";
+                        serviceRow["REPORT_ID"] = reportId;
+                        serviceRow["REPORT_CODE"] = ReportCode;
+                        serviceRow["IS_SCHEDULED"] = "N";
+                        serviceRow["STATUS_MESSAGE"] = statusMessage;
+                        // Any non-blank value sets the status to Y. The value passed in is never
+                        // stored itself.
+                        if (!(string.IsNullOrWhiteSpace(reportStatus)))
+                        {
+                            serviceRow["REPORT_STATUS"] = "Y";
+                        }
+                        serviceRow["LAST_UPDT_BY"] = userGuid;
+                        serviceRow["LAST_UPDT_DATE"] = DateTime.Now;
                     }
-                    dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].Rows[0]["LAST_UPDT_BY"] = userGuid;
-                    dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].Rows[0]["LAST_UPDT_DATE"] = DateTime.Now;
                     strResult = objMaster.Update(dsTreeViewPathData, "REPORTS_FROM_SERVICE", "TABLE_GENERAL", iPrincipal);
                 }
             }

@@ -2,23 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using SoldeVik.BFL;
-using TortatiaStringConstants;
 using SoldeVik.QueryHelper;
 using SoldeVik.Logger;
-using SoldeVik.ADM.Common;
 using MireVo.Reports.ReportBase;
 using MireVo.Reports.ReportBase.Entities;
 using DalsaTra.ActiveDirectory.Managers;
 using DalsaTra.ActiveDirectory.Utils;
 using DalsaTra.Entities;
-using SoldeVik.ADM.Common.Exchange;
 using System.Security.Principal;
-using MireVo.Utility;
 
 using DalsaTra;
 using BEL.Services.ReportsWithService;
 
-using SoldeVik.ADM.Common.Helper;
 using System.Net.Mail;
 
 
@@ -295,7 +290,7 @@ namespace BEL.Services.ReportsProcessors
 
                 if (!dtReport.Columns.Contains("CREATED_DATE"))
                 {
-                    dtReport.Columns.Add("CREATED_DATE");
+                    dtReport.Columns.Add("CREATED_DATE", typeof(DateTime));
                 }
 
                 if (!dtReport.Columns.Contains("LAST_UPDT_BY"))
@@ -305,7 +300,7 @@ namespace BEL.Services.ReportsProcessors
 
                 if (!dtReport.Columns.Contains("LAST_UPDT_DATE"))
                 {
-                    dtReport.Columns.Add("LAST_UPDT_DATE");
+                    dtReport.Columns.Add("LAST_UPDT_DATE", typeof(DateTime));
                 }
 
                 dtReport.TableName = "USER_LOGON_REPORTS";
@@ -430,7 +425,7 @@ namespace BEL.Services.ReportsProcessors
 
 
         /// <summary>
-        /// Only the first matching row is updated. Errors are logged, not thrown.
+        /// Every matching row is updated. Errors are logged, not thrown.
         /// </summary>
         public string UpdateReportStatusInDatabase(string userGuid, string ReportCode, int reportId, string statusMessage, IPrincipal iPrincipal, string reportStatus = null)
         {
@@ -451,17 +446,19 @@ namespace BEL.Services.ReportsProcessors
                     // The key lets Update find the row.
                     dsReports.Tables["REPORTS_FROM_SERVICE"].PrimaryKey = new DataColumn[] { dsReports.Tables["REPORTS_FROM_SERVICE"].Columns["REPORTS_FROM_SERVICE_ID"] };
 
-                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_ID"] = reportId;
-                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_CODE"] = ReportCode;
-                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["USER_GUID"] = userGuid;
-                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["IS_SCHEDULED"] = "N";
-                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["STATUS_MESSAGE"] = statusMessage;
-                    if (!string.IsNullOrWhiteSpace(reportStatus))
+                    foreach (DataRow serviceRow in dsReports.Tables["REPORTS_FROM_SERVICE"].Rows)
                     {
-                        dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_STATUS"] = "Y";
+                        serviceRow["REPORT_ID"] = reportId;
+                        serviceRow["REPORT_CODE"] = ReportCode;
+                        serviceRow["IS_SCHEDULED"] = "N";
+                        serviceRow["STATUS_MESSAGE"] = statusMessage;
+                        if (!string.IsNullOrWhiteSpace(reportStatus))
+                        {
+                            serviceRow["REPORT_STATUS"] = "Y";
+                        }
+                        serviceRow["LAST_UPDT_BY"] = userGuid;
+                        serviceRow["LAST_UPDT_DATE"] = DateTime.Now;
                     }
-                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["LAST_UPDT_BY"] = userGuid;
-                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["LAST_UPDT_DATE"] = DateTime.Now;
 
                     retVal = objMaster.Update(dsReports, "REPORTS_FROM_SERVICE", "TABLE_GENERAL", iPrincipal);
                 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using TortatiaStringConstants;
 using SoldeVik.BFL;
 using SoldeVik.QueryHelper;
 using SoldeVik.Logger;
@@ -10,7 +9,6 @@ using MireVo.Reports.ReportBase.Entities;
 using DalsaTra.ActiveDirectory.Managers;
 using DalsaTra.ActiveDirectory.Utils;
 using DalsaTra.Entities;
-using SoldeVik.ADM.Common.Helper;
 using System.Security.Principal;
 
 using DalsaTra.Utils;
@@ -306,7 +304,7 @@ namespace BEL.Services.ReportsProcessors
 
                 if (!dtReport.Columns.Contains("CREATED_DATE"))
                 {
-                    dtReport.Columns.Add("CREATED_DATE");
+                    dtReport.Columns.Add("CREATED_DATE", typeof(DateTime));
                 }
 
                 if (!dtReport.Columns.Contains("LAST_UPDT_BY"))
@@ -316,7 +314,7 @@ namespace BEL.Services.ReportsProcessors
 
                 if (!dtReport.Columns.Contains("LAST_UPDT_DATE"))
                 {
-                    dtReport.Columns.Add("LAST_UPDT_DATE");
+                    dtReport.Columns.Add("LAST_UPDT_DATE", typeof(DateTime));
                 }
 
                 dtReport.TableName = "USER_LOGON_REPORTS";
@@ -446,8 +444,8 @@ namespace BEL.Services.ReportsProcessors
 
 
         /// <summary>
-        /// Updates only the first REPORTS_FROM_SERVICE row returned for this report id. Errors are
-        /// logged, not thrown, and an empty string is returned.
+        /// Updates the REPORTS_FROM_SERVICE rows returned for this report id. Errors are logged,
+        /// not thrown, and an empty string is returned.
         /// </summary>
         public string UpdateReportStatusInDatabase(string userGuid, string ReportCode, int reportId, string statusMessage, IPrincipal iPrincipal, string reportStatus = null)
         {
@@ -469,17 +467,19 @@ namespace BEL.Services.ReportsProcessors
                     // A primary key is set so that Update can locate the row.
                     dsReports.Tables["REPORTS_FROM_SERVICE"].PrimaryKey = new DataColumn[] { dsReports.Tables["REPORTS_FROM_SERVICE"].Columns["REPORTS_FROM_SERVICE_ID"] };
 
-                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_ID"] = reportId;
-                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_CODE"] = ReportCode;
-                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["USER_GUID"] = userGuid;
-                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["IS_SCHEDULED"] = "N";
-                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["STATUS_MESSAGE"] = statusMessage;
-                    if (!string.IsNullOrWhiteSpace(reportStatus))
+                    foreach (DataRow serviceRow in dsReports.Tables["REPORTS_FROM_SERVICE"].Rows)
                     {
-                        dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_STATUS"] = "Y";
+                        serviceRow["REPORT_ID"] = reportId;
+                        serviceRow["REPORT_CODE"] = ReportCode;
+                        serviceRow["IS_SCHEDULED"] = "N";
+                        serviceRow["STATUS_MESSAGE"] = statusMessage;
+                        if (!string.IsNullOrWhiteSpace(reportStatus))
+                        {
+                            serviceRow["REPORT_STATUS"] = "Y";
+                        }
+                        serviceRow["LAST_UPDT_BY"] = userGuid;
+                        serviceRow["LAST_UPDT_DATE"] = DateTime.Now;
                     }
-                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["LAST_UPDT_BY"] = userGuid;
-                    dsReports.Tables["REPORTS_FROM_SERVICE"].Rows[0]["LAST_UPDT_DATE"] = DateTime.Now;
 
                     retVal = objMaster.Update(dsReports, "REPORTS_FROM_SERVICE", "TABLE_GENERAL", iPrincipal);
                 }
