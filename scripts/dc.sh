@@ -23,7 +23,7 @@ log() { echo "[dc] $*" >&2; }
 
 install_packages() {
   local p missing=""
-  for p in samba samba-ad-provision samba-dsdb-modules samba-vfs-modules ldap-utils attr openssl; do
+  for p in samba samba-ad-provision samba-dsdb-modules samba-vfs-modules ldap-utils ldb-tools attr openssl; do
     dpkg-query -W -f='${Status}' "$p" 2>/dev/null | grep -q "install ok installed" || missing="$missing $p"
   done
   [ -z "$missing" ] && return 0
@@ -59,6 +59,16 @@ provision() {
   done
   samba-tool domain passwordsettings set -s "$CONF" --complexity=off --min-pwd-age=0 --history-length=0 \
     --min-pwd-length=1 >/dev/null
+  # The Exchange attributes and classes the code uses (exchange-schema.ldif), in the passes its
+  # schemaUpdateNow entries separate: offline, a schema change is seen only by the next ldbmodify run.
+  local part schema="CN=Schema,CN=Configuration,DC=${DC_REALM,,}"
+  sed "s/@SCHEMA@/${schema//./,DC=}/" "$ROOT/scripts/exchange-schema.ldif" \
+    | awk -v out="$DC_DIR/schema" 'BEGIN { RS = ""; ORS = "\n\n" } /schemaUpdateNow/ { n++; next } { print > (out (n + 0) ".ldif") }'
+  for part in "$DC_DIR"/schema?.ldif; do
+    ldbmodify -H "$DC_DIR/private/sam.ldb" --option="dsdb:schema update allowed=true" "$part" >>"$DC_DIR.provision.log" 2>&1 \
+      || { log "schema extension failed, see $DC_DIR.provision.log"; exit 1; }
+  done
+  rm -f "$DC_DIR"/schema?.ldif
   # A key made now spares samba generating a 4096-bit one (about 11 s) on first start.
   local tls="$DC_DIR/private/tls"; mkdir -p "$tls"
   openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=dc1.${DC_REALM,,}" \

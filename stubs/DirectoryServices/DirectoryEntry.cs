@@ -119,8 +119,8 @@ namespace System.DirectoryServices
         }
 
         /// <summary>
-        /// ADSI's COM object: an ActiveDs.IADsUser for a user object; other COM objects do not exist
-        /// here (attributes are read through Properties).
+        /// ADSI's COM object: an ActiveDs.IADsUser for a user object, with the ADSI extensions present
+        /// (AdsExtensions); other COM objects do not exist here (attributes are read through Properties).
         /// </summary>
         public object NativeObject
         {
@@ -134,7 +134,7 @@ namespace System.DirectoryServices
                 {
                     throw new NotSupportedException("ADSI COM objects do not exist on this platform; use Properties.");
                 }
-                return new AdsUser(this);
+                return AdsExtensions.Aggregate(this, new AdsUser(this));
             }
         }
 

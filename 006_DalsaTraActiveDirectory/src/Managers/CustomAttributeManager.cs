@@ -30,7 +30,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             try
             {
 
-                IUser _iUser = new User();
+                IUser _iUser = new DalsaTra.Entities.User();
                 _iUser.UserName = "admin";
                 _iUser.IsSuperAdmin = true;
                 _iUser.ImpersonationEnabled = true;
@@ -219,7 +219,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 entryPath.AddAttribute("CN", FilterOperator.Equal, "Schema");
                 entryPath.AddAttribute("CN", FilterOperator.Equal, "Configuration");
 
-                IUser _iUser = new User();
+                IUser _iUser = new DalsaTra.Entities.User();
                 _iUser.UserName = "admin";
                 _iUser.IsSuperAdmin = true;
                 _iUser.ImpersonationEnabled = true;

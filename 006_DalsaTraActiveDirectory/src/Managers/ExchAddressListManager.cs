@@ -27,7 +27,7 @@ namespace DalsaTra.ActiveDirectory.Managers
         /// </summary>
         private static IUser GetImpersonatedUser(IUser _iUser)
         {
-            IUser iUser = new User();
+            IUser iUser = new DalsaTra.Entities.User();
 
             iUser.ImpersonationEnabled = true;
             iUser.IsSuperAdmin = _iUser.IsSuperAdmin;

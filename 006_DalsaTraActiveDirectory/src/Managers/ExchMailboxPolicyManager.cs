@@ -21,7 +21,7 @@ namespace DalsaTra.ActiveDirectory.Managers
         }
         private static IUser GetImpersonatedUser(IUser _iUser)
         {
-            IUser objUser = new User();
+            IUser objUser = new DalsaTra.Entities.User();
             objUser.ImpersonationEnabled = true;
             objUser.IsSuperAdmin = _iUser.IsSuperAdmin;
             objUser.Password = _iUser.Password;

@@ -5,7 +5,7 @@ using System.Management.Automation.Runspaces;
 using System.Security;
 using System.Management.Automation;
 using DalsaTra.ActiveDirectory.Persistance.PowerShell.Entities;
-using DalsaTra.ActiveDirectory.Persistance.Winrm;
+using DalsaTra.ActiveDirectory.Persistance.PowerShell.DataAccess;
 
 
 namespace DalsaTra.ActiveDirectory.Persistance.Exchange

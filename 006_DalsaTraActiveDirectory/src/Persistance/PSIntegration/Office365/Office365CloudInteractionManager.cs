@@ -4,6 +4,7 @@ using System.Management.Automation.Runspaces;
 using System.Management.Automation;
 using System.Collections.ObjectModel;
 using DalsaTra.ActiveDirectory.Persistance.PSIntegration.Entities;
+using DalsaTra.ActiveDirectory.Persistance.PowerShell.Entities;
 
 namespace DalsaTra.ActiveDirectory.Persistance.PSIntegration.Office365
 {

@@ -1,9 +1,11 @@
 using DalsaTra.ActiveDirectory.Persistance.PSIntegration.Entities;
+using DalsaTra.ActiveDirectory.Persistance.PowerShell.Entities;
 using System;
 using System.Collections.ObjectModel;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace DalsaTra.ActiveDirectory.Persistance.PSIntegration.Office365
 {
@@ -126,11 +128,11 @@ namespace DalsaTra.ActiveDirectory.Persistance.PSIntegration.Office365
             string cmdlets_s = cmdlets;
             if (cmdlets.ToUpper().Contains("-CREDENTIAL"))
             {
-                cmdlets_s = cmdlets.ToUpper().Replace("-CREDENTIAL", " ");
+                cmdlets_s = Regex.Replace(cmdlets, "-CREDENTIAL", " ", RegexOptions.IgnoreCase);
             }
             else if (cmdlets.ToUpper().Contains("CREDENTIAL"))
             {
-                cmdlets_s = cmdlets.ToUpper().Replace("CREDENTIAL", " ");
+                cmdlets_s = Regex.Replace(cmdlets, "CREDENTIAL", " ", RegexOptions.IgnoreCase);
             }
             Runspace runspace = GetRunspace();
             Collection<PSObject> results = null;

@@ -1,4 +1,5 @@
 using DalsaTra.ActiveDirectory.Persistance.PSIntegration.Entities;
+using DalsaTra.ActiveDirectory.Persistance.PowerShell.Entities;
 using System.Collections.ObjectModel;
 using System.Management.Automation;
 using System.Text;
@@ -8,6 +9,7 @@ namespace DalsaTra.ActiveDirectory.Persistance.PSIntegration.Office365
 {
     public class Office365Provisioning
     {
+        private Office365InteractionManager psIneractionManager;
 
         /// <summary>
         /// Converts string buildin cmdlets to a PsCmdlet pipeline
@@ -22,7 +24,7 @@ namespace DalsaTra.ActiveDirectory.Persistance.PSIntegration.Office365
         /// <returns></returns>
         public string ExecutePSCmdlets(string adminUserName, string adminPassword,string psCmdlet, bool useCredentials, string userName, string password,string operation)
         {
-            Office365InteractionManager psIneractionManager = new Office365InteractionManager();
+            psIneractionManager = new Office365InteractionManager();
             LoginCredentials adminLoginCreds = new LoginCredentials(adminUserName, adminPassword);
             PSCredential psAdminCreds=psIneractionManager.GetCredentials(adminLoginCreds);
 
@@ -69,7 +71,6 @@ namespace DalsaTra.ActiveDirectory.Persistance.PSIntegration.Office365
             PSCmdlets[] cmdlets = new PSCmdlets[1];
             cmdlets[0] = new PSCmdlets("Get-Variable");
             cmdlets[0].AddParameter("Name", "cmdlet_error");
-            Office365InteractionManager psIneractionManager = new Office365InteractionManager();
             Collection<PSObject> results = psIneractionManager.ExecuteCmdlets(cmdlets);
 
             foreach (PSObject result in results)

@@ -1,3 +1,4 @@
+using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 
 using DalsaTra.ActiveDirectory.Persistance.PowerShell.Entities;

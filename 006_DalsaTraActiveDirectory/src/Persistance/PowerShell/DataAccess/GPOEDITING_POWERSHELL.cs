@@ -5,6 +5,8 @@ using System.DirectoryServices;
 using System.DirectoryServices.ActiveDirectory;
 using System.Management.Automation;
 using DalsaTra.ActiveDirectory.Persistance.PowerShell.DataAccess;
+using DalsaTra.ActiveDirectory.Persistance.Exchange;
+using DalsaTra.ActiveDirectory.PowerShell;
 using System.Management.Automation.Runspaces;
 
 namespace DalsaTra.ActiveDirectory.Persistance.PowerShell.DataAccess

@@ -6,6 +6,7 @@ using System.Security;
 using System.Text;
 
 using DalsaTra.ActiveDirectory.Persistance.PowerShell.Entities;
+using DalsaTra.ActiveDirectory.PowerShell;
 
 namespace DalsaTra.ActiveDirectory.Persistance.PowerShell.DataAccess
 {
@@ -99,8 +100,9 @@ namespace DalsaTra.ActiveDirectory.Persistance.PowerShell.DataAccess
             {
                 Pipeline pipeline = runspace.CreatePipeline();
 
-                // Implementation for arbitrary cmdlets
-                Command command = new Command(shellCmd.Command);
+                // Implementation for arbitrary cmdlets; a text with more than a command name (a whole
+                // script line) runs as a script
+                Command command = new Command(shellCmd.Command, shellCmd.Command.Trim().Contains(" "));
 
                 foreach (String param in shellCmd.GetParameterNames())
                 {

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Collections;
 using System.Security;
+using DalsaTra.ActiveDirectory.Objects;
 
 namespace DalsaTra.ActiveDirectory.Persistance.PowerShell.Entities
 {
