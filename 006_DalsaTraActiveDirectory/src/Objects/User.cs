@@ -8,7 +8,7 @@ namespace DalsaTra.ActiveDirectory.Objects
     /// directory entry. DomainId, ContainerGuid and the schedule fields belong to the request, not
     /// to the directory.
     /// </summary>
-    [DirectoryType("User")]
+    [DirectoryType("user")]
     public class User : EntryObject
     {
         #region Properties
@@ -74,6 +74,10 @@ namespace DalsaTra.ActiveDirectory.Objects
         /// DateTime.MinValue when the request is not scheduled.
         /// </summary>
         public DateTime ScheduledDate { get; set; }
+        /// <summary>
+        /// The mailbox rights to delegate: Exchange's access right names (FullAccess, SendAs ...).
+        /// </summary>
+        public string MailBoxRights { get; set; }
         #endregion
 
         #region Tabs
@@ -87,6 +91,8 @@ namespace DalsaTra.ActiveDirectory.Objects
         public UserEnvironment Environment { get; set; }
         [EntryCollectionProperty]
         public UserExchGeneral ExchGeneral { get; set; }
+        [EntryCollectionProperty]
+        public UserExchCustAttributes UserExchCustAttributes { get; set; }
         [EntryCollectionProperty]
         public UserExchMailFlowSettings ExchMailFlowSettings { get; set; }
         [EntryCollectionProperty]

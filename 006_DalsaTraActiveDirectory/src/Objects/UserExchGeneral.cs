@@ -6,7 +6,7 @@ namespace DalsaTra.ActiveDirectory.Objects
     /// <summary>
     /// Exchange General tab of a user: the mailbox and how it shows in the address lists.
     /// </summary>
-    [DirectoryType("User")]
+    [DirectoryType("user")]
     public class UserExchGeneral : EntryObject
     {
         #region Properties

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DalsaTra.ActiveDirectory.Persistance.Exchange;
 using DalsaTra.ActiveDirectory.PowerShell;
 using DalsaTra.ActiveDirectory.Utils;
-using DalsaTra.Logging;
 using SoldeVik.QueryHelper;
 #endregion
 
