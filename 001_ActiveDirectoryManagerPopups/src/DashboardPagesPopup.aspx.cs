@@ -232,6 +232,21 @@ namespace ActiveDirectoryManager.Popups
                         }
                     }
                 }
+                else
+                {
+                    foreach (GridViewRow currRow in gridRows)
+                    {
+                        if (((CheckBox)currRow.FindControl("chksel")).Checked)
+                        {
+                            objDashboardPagesRow = dsDashboard.DASHBOARD_PAGES.NewDASHBOARD_PAGESRow();
+                            objDashboardPagesRow.PAGE_ID = ((HiddenField)currRow.FindControl("hdnPageId")).Value;
+                            objDashboardPagesRow.DESCRIPTION = ((TextBox)currRow.FindControl("txtPage")).Text;
+                            objDashboardPagesRow.PAGE_GROUP_ID = hdnGrpId.Value;
+                            objDashboardPagesRow.USER_ID = Login_User_Id;
+                            dsDashboard.DASHBOARD_PAGES.AddDASHBOARD_PAGESRow(objDashboardPagesRow);
+                        }
+                    }
+                }
 
                 bool blDescp = false;
                 for (int k = 0; k < ((DataTable)dsDashboard.DASHBOARD_PAGES).Rows.Count; k++)
@@ -249,19 +264,16 @@ namespace ActiveDirectoryManager.Popups
                     string strupdResult = objMaster.Update(dsDashboard, dsDashboard.Tables["DASHBOARD_GROUPS"].TableName, "DASHBOARD_SETTINGS", User);
                     if (strupdResult.ToLower() == "success")
                         objMaster.Update(dsDashboard, dsDashboard.Tables["DASHBOARD_PAGES"].TableName, "DASHBOARD_SETTINGS", User);
+                    ScriptManager.RegisterClientScriptBlock(this, GetType(), "SaveSuccess", "jPopUpParentCallBack();jPopUpParentClose()", true);
                 }
                 else
                 {
                     Page.RegisterStartupScript("expire", "<script>javascript:showMessage('alertbox','Names Visible As should not be Empty');</script>");
                 }
-                ScriptManager.RegisterClientScriptBlock(this, GetType(), "SaveSuccess", "jPopUpParentCallBack();jPopUpParentClose()", true);
             }
             catch (Exception ex)
             {
                 LogError.Publish(ex);
-            }
-            finally
-            {
                 ScriptManager.RegisterClientScriptBlock(this, GetType(), "SaveSuccess", "jPopUpParentCallBack();jPopUpParentClose()", true);
             }
         }

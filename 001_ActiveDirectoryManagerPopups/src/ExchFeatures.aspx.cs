@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.DirectoryServices;
 using System.DirectoryServices.Protocols;
-using ADSchema = DalsaTra.ActiveDirectory.Schema;
 using MailboxFeatures = DalsaTra.ActiveDirectory.Objects;
 using DalsaTra.Entities;
 using TortatiaUtils = DalsaTra.ActiveDirectory.Utils;
@@ -61,9 +60,17 @@ namespace ActiveDirectoryManager.Popups
                 {
                     nMobileService = 3;
                 }
+                else if (rbtnOutLookMobAccessEnable.Checked && !rbtnInitSyncEnable.Checked && rbtnNotifiEnable.Checked)
+                {
+                    nMobileService = 4;
+                }
                 else if (rbtnOutLookMobAccessEnable.Checked && !rbtnInitSyncEnable.Checked && !rbtnNotifiEnable.Checked)
                 {
                     nMobileService = 5;
+                }
+                else if (!rbtnOutLookMobAccessEnable.Checked && !rbtnInitSyncEnable.Checked && rbtnNotifiEnable.Checked)
+                {
+                    nMobileService = 6;
                 }
                 else if (!rbtnOutLookMobAccessEnable.Checked && !rbtnInitSyncEnable.Checked && !rbtnNotifiEnable.Checked)
                 {

@@ -7,11 +7,10 @@ using ActiveDirectoryManager.Controls;
 using DalsaTra.Persistance;
 using MireVo.ADM.Common.Utils;
 using SoldeVik.BFL;
-using SoldeVik.Common;
-using SoldeVik.Formatter;
 using SoldeVik.Logger;
 using SoldeVik.QueryHelper;
 using DalsaTra.Utils;
+using AppConstants = MireVo.ADM.Common.Utils.AppConstants;
 using ActiveDirectoryManager.Common;
 
 namespace ActiveDirectoryManager.Popups
@@ -51,7 +50,8 @@ namespace ActiveDirectoryManager.Popups
                 this.uclDsplayPageSize.PageSize = 10;
             }
             SearchPageDataSource = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_CUSTOM_ATTRIBUTES", " CLASS_NAME='COMPUTER' AND DOMAIN_ID=" + DmnId)).Tables[0];
-            SortColumn = "ATTR_NAME";
+            if (!IsPostBack)
+                SortColumn = "ATTR_NAME";
             if (SearchPageDataSource != null && SearchPageDataSource.Rows != null)
             {
                 BindDataSource(this.gridCustomAttributes, this.uclDsplayPageSize.PageSize,null);

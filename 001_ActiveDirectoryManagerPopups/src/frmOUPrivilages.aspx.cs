@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using SoldeVik.BFL;
 using DalsaTra.Persistance;
 using QH = SoldeVik.QueryHelper.QueryHelper;
-using WUF = DalsaTra.Utils.WebUtilityFunctions;
-using DalsaTra.ActiveDirectory.ADMEntities;
 using DalsaTra.ActiveDirectory.Managers;
 using DalsaTra.ActiveDirectory.Utils;
 using ActiveDirectoryManager.Common;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using System.Web.UI.DataVisualization.Charting;
 using System.Data;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -72,6 +71,8 @@ namespace ActiveDirectoryManager.Popups
 
         protected void Page_Load(object sender, EventArgs e)
         {
+            if (!IsPostBack)
+                RoleId = Convert.ToInt32(Request.QueryString["RoleId"]);
             TortatiaUtils utils = new TortatiaUtils();
             if (hdnLstMembers.Value.Length > 0)
             {
@@ -94,7 +95,7 @@ namespace ActiveDirectoryManager.Popups
                 DataSet dset = new DataSet();
                 DataTable dt = new DataTable();
                 dt.TableName = "SECURITY_USER_ROLES";
-                dt.Columns.Add("USER_ID");
+                dt.Columns.Add("USER_GUID");
                 dt.Columns.Add("ROLE_ID");
                 dt.Columns.Add("USER_NAME");
                 dt.Columns.Add("CREATED_BY");
@@ -108,7 +109,7 @@ namespace ActiveDirectoryManager.Popups
                     if (hdnlist[rowId] != "")
                     {
                         DataRow dr = dt.NewRow();
-                        dr["USER_ID"] = hdnlist[rowId].ToString().Substring(hdnlist[rowId].LastIndexOf('♠') + 1);
+                        dr["USER_GUID"] = hdnlist[rowId].ToString().Substring(hdnlist[rowId].LastIndexOf('♠') + 1);
                         dr["ROLE_ID"] = RoleId;
                         dr["USER_NAME"] = lstMembers.Items[rowId].Text;
                         dt.Rows.Add(dr);
@@ -222,7 +223,7 @@ namespace ActiveDirectoryManager.Popups
                 else
                 {
                     Message = Result;
-                    string disply = string.Format(MireVo.ADM.Common.Utils.AppConstants.DisplayMessageFunction, MireVo.ADM.Common.Utils.AppConstants.DisplayMessageType.SUCCESS.ToString(), Message);
+                    string disply = string.Format(MireVo.ADM.Common.Utils.AppConstants.DisplayMessageFunction, MireVo.ADM.Common.Utils.AppConstants.DisplayMessageType.Error.ToString(), Message);
                     ScriptManager.RegisterStartupScript(Page, GetType(), "DispMsg", disply, true);
                 }
 

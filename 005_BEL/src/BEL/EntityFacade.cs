@@ -3,15 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using DalsaTra.ActiveDirectory.Managers;
 using DalsaTra.ActiveDirectory.Objects;
+using DalsaTra.ActiveDirectory.Persistance;
 using DalsaTra.ActiveDirectory.Utils;
 using DalsaTra.Entities;
 using DataClasses.Entities;
+using ADUser = DalsaTra.ActiveDirectory.Objects.User;
 
 namespace BEL
 {
     /// <summary>
     /// Carries out an operation on an entity by its entity code: "ACLDELEGATION" (a
-    /// List&lt;Delegation&gt;) writes or removes permissions through ACLManager.
+    /// List&lt;Delegation&gt;) writes or removes permissions through ACLManager;
+    /// "USER_EXCH_MODIFY" (a List&lt;User&gt;) writes the users' Exchange mailbox features.
     /// </summary>
     public class EntityFacade
     {
@@ -44,6 +47,43 @@ namespace BEL
                         : ADOperationValidator.ParseTortatiaMessageForBulkOperation("Permissions", messages, ActiveDirectoryConstants.ADOperation.Remove);
                 default:
                     throw new NotSupportedException(entityCode);
+            }
+        }
+
+        /// <summary>
+        /// Updates the entity in the domain; a list gives one message, or a bulk message for more
+        /// than one item. details carries the calling page's PAGE_ID.
+        /// </summary>
+        public TortatiaMessage Update<T>(string entityCode, T entity, int domainId, IUser iUser, Dictionary<string, object> details)
+        {
+            switch (entityCode)
+            {
+                case "USER_EXCH_MODIFY":
+                    List<TortatiaMessage> messages = ((List<ADUser>)(object)entity).Select(user => UpdateMailboxFeatures(user, domainId, iUser)).ToList();
+                    return messages.Count == 1 ? messages[0]
+                        : ADOperationValidator.ParseTortatiaMessageForBulkOperation("Users", messages, ActiveDirectoryConstants.ADOperation.Update);
+                default:
+                    throw new NotSupportedException(entityCode);
+            }
+        }
+
+        /// <summary>
+        /// Writes the user's mailbox features (msExchOmaAdminWirelessEnable, protocolSettings) to
+        /// the user's object, found by its objectGUID.
+        /// </summary>
+        private static TortatiaMessage UpdateMailboxFeatures(ADUser user, int domainId, IUser iUser)
+        {
+            try
+            {
+                using (ActiveDirectoryAccess access = new ActiveDirectoryAccess(domainId, user.Guid.ToString(), iUser))
+                {
+                    access.UpdateObject(user.MailboxFeatures, true);
+                }
+                return ADOperationValidator.ParseTortatiaMessage(user.UserName, ActiveDirectoryConstants.ADOperation.Update);
+            }
+            catch (Exception ex)
+            {
+                return ADOperationValidator.ProcessException(ex, user.UserName);
             }
         }
     }

@@ -8,6 +8,7 @@ using System.Data;
 using System.DirectoryServices;
 using System.Linq;
 using ActiveDirectoryUtils = DalsaTra.ActiveDirectory.Utils;
+using User = DalsaTra.Entities.User;
 using System.DirectoryServices.ActiveDirectory;
 using System.Reflection;
 

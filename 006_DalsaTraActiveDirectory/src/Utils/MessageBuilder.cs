@@ -19,7 +19,9 @@ namespace DalsaTra.ActiveDirectory.Utils
             INFO_MESSAGE,
             ALERT_MESSAGE,
             INFO_MESSAGE_WITH_DETAILS,
-            ALERT_MESSAGE_WITH_DETAILS
+            ALERT_MESSAGE_WITH_DETAILS,
+            Error,
+            Info
         }
 
         /// <summary>

@@ -7,7 +7,8 @@ namespace DalsaTra.Persistance
 {
     /// <summary>
     /// Runs statements against the application database, whose connection string is the
-    /// ConnectionString property of the program's settings. Errors reach the caller.
+    /// ConnectionString property of the program's settings. Errors reach the caller. Null entries of
+    /// a parameter array are skipped.
     /// </summary>
     public class DBAccess
     {
@@ -16,6 +17,10 @@ namespace DalsaTra.Persistance
             SqlCommand command = new SqlCommand(sql, connection);
             foreach (DBParameter parameter in parameters)
             {
+                if (parameter == null)
+                {
+                    continue;
+                }
                 string name = parameter.Name.StartsWith("@") ? parameter.Name : "@" + parameter.Name;
                 command.Parameters.AddWithValue(name, parameter.Value ?? DBNull.Value);
             }
