@@ -1,8 +1,9 @@
 #!/bin/bash
 # The popup pages' web site (001_ActiveDirectoryManagerPopups, built with `dotnet build`) served by
 # Debian's nginx-light in front of mono-fastcgi-server4 on 127.0.0.1 (Debian 12's xsp4 does not
-# start). Every request goes to ASP.NET, which keeps bin/, App_Data and web.config private. State
-# (nginx.conf, pids, logs) lives in .run/web.
+# start). nginx refuses the site's bin/, obj/, src/ and App_Data (the log) and hands every other
+# request to ASP.NET, which refuses web.config and the project files. State (nginx.conf, pids, logs)
+# lives in .run/web.
 # usage: scripts/web.sh start|stop
 # settings: WEB_PORT (8080), WEB_FCGI_PORT (9000), WEB_SITE (the site folder), WEB_RUN (.run/web)
 set -euo pipefail
@@ -45,6 +46,7 @@ http {
   server {
     listen 127.0.0.1:$PORT;
     root $SITE;
+    location ~ ^/(bin|obj|src|App_Data)/ { deny all; }
     location / {
       fastcgi_pass 127.0.0.1:$FCGI_PORT;
       include /etc/nginx/fastcgi_params;
