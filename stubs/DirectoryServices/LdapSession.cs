@@ -2,8 +2,11 @@
 // here): one simple-bound LDAP connection to a domain controller through Mono's Novell.Directory.Ldap,
 // with the AD controls the callers need and LDAP errors turned into ADSI's COMExceptions.
 using System.Collections.Generic;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Threading;
 using N = Novell.Directory.Ldap;
 
 namespace System.DirectoryServices
@@ -99,13 +102,29 @@ namespace System.DirectoryServices
         }
 
         /// <summary>
-        /// Closes the connection (Novell's disconnect can fail with a NullReferenceException when its
-        /// reader thread ends at the same time; the connection is gone either way).
+        /// Closes the connection. Novell's reader thread ends the process with an unhandled
+        /// ObjectDisposedException when the stream is closed under its read, so its read is ended
+        /// first (the receiving side shut down: it stops on end of stream) and waited for; a
+        /// NullReferenceException of the disconnect itself is ignored, the connection is gone.
         /// </summary>
         internal void Close()
         {
             try
             {
+                object connection = typeof(N.LdapConnection).GetField("conn", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(conn);
+                if (connection != null)
+                {
+                    TcpClient socket = connection.GetType().GetField("socket", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(connection) as TcpClient;
+                    Thread reader = connection.GetType().GetField("reader", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(connection) as Thread;
+                    if (socket != null && socket.Client != null && socket.Connected)
+                    {
+                        socket.Client.Shutdown(SocketShutdown.Receive);
+                    }
+                    if (reader != null)
+                    {
+                        reader.Join(2000);
+                    }
+                }
                 conn.Disconnect();
             }
             catch (Exception)

@@ -1,10 +1,35 @@
 namespace MireVo.ADM.Common.Utils
 {
     /// <summary>
-    /// The values of workflow requests: what they ask for, about which object, and their state.
+    /// The values of workflow requests (what they ask for, about which object, and their state),
+    /// the client call that shows a message with its kinds, and the sort orders of the search grids.
     /// </summary>
     public class AppConstants
     {
+        /// <summary>
+        /// The client call that shows a message: DisplayMessage(type, text).
+        /// </summary>
+        public static string DisplayMessageFunction = "DisplayMessage('{0}','{1}');";
+
+        /// <summary>
+        /// The kind of a message shown by DisplayMessageFunction.
+        /// </summary>
+        public enum DisplayMessageType
+        {
+            SUCCESS,
+            INFORMATION,
+            Error
+        }
+
+        /// <summary>
+        /// The order of a sorted grid column.
+        /// </summary>
+        public enum SortOrder
+        {
+            ASC,
+            DESC
+        }
+
         public const string createOperation = "Create";
         public const string updateOperation = "Update";
         public const string groupObject = "Group";

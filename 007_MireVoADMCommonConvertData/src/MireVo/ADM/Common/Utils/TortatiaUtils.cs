@@ -1,5 +1,6 @@
 using System.Net.Mail;
 using System.Security.Principal;
+using System.Web.UI.WebControls;
 using DalsaTra.ActiveDirectory.Utils;
 using DalsaTra.Entities;
 using DalsaTra.Utils;
@@ -7,11 +8,29 @@ using DalsaTra.Utils;
 namespace MireVo.ADM.Common.Utils
 {
     /// <summary>
-    /// Helpers of the business layer: the principal that stored rows are written for, and the mail
-    /// that announces a workflow request (appSettings SmtpServer, SmtpPort, MailFrom, MailTo).
+    /// Helpers of the business layer and the web pages: the principal that stored rows are written
+    /// for, the mail that announces a workflow request (appSettings SmtpServer, SmtpPort, MailFrom,
+    /// MailTo), and list boxes rebuilt from the pages' hidden fields.
     /// </summary>
     public class TortatiaUtils
     {
+        /// <summary>
+        /// Rebuilds the list box from the hidden field that the client fills as
+        /// "name♠…♠value♥name♠…♠value♥": one item per non-empty entry, in order, its text the part
+        /// before the first ♠ and its value the part after the last ♠.
+        /// </summary>
+        public void ListBoxViewStateNew(ref ListBox listBox, string hiddenValue)
+        {
+            listBox.Items.Clear();
+            foreach (string entry in hiddenValue.Split('♥'))
+            {
+                if (entry != "")
+                {
+                    listBox.Items.Add(new ListItem(entry.Split('♠')[0], entry.Substring(entry.LastIndexOf('♠') + 1)));
+                }
+            }
+        }
+
         /// <summary>
         /// The user as principal, named by the user name.
         /// </summary>
