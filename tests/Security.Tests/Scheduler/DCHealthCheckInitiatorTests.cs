@@ -13,7 +13,8 @@ namespace Security.Tests
         {
             object service = Scheduler.Service();
             int domain = TestDomain.Id;
-            Scheduler.Sql("UPDATE DOMAIN_CTRL SET STATUS=NULL");
+            // The opposite of what the check must find.
+            Scheduler.Sql("UPDATE DOMAIN_CTRL SET STATUS=CASE WHEN DOMAIN_CTRL_NAME='127.0.0.1:1' THEN 'Y' ELSE 'N' END");
 
             Scheduler.Tick(service, "_DCHealthChecker_Elapsed");
 
