@@ -16,8 +16,9 @@ namespace BEL
     /// Carries out an operation on an entity by its entity code: "ACLDELEGATION" (a
     /// List&lt;Delegation&gt;) writes or removes permissions through ACLManager; "BULK_GROUP" (a
     /// List&lt;Group&gt;), "RESTORE_USER" (a List&lt;User&gt;) and "SITE_LINK_BRIDGE" (a
-    /// SiteLinkBridge) go to their business facades; "USER_EXCH_MODIFY" (a List&lt;User&gt;)
-    /// writes the users' Exchange mailbox features.
+    /// SiteLinkBridge), "CONNECT_MAILBOX" (a List&lt;ConnectMailbox&gt;, Update) go to their
+    /// business facades; "USER_EXCH_MODIFY" (a List&lt;User&gt;) writes the users' Exchange mailbox
+    /// features.
     /// </summary>
     public class EntityFacade
     {
@@ -63,6 +64,8 @@ namespace BEL
                     return (IBusinessEntityFacade<T>)new User.RestoreUserBL();
                 case "SITE_LINK_BRIDGE":
                     return (IBusinessEntityFacade<T>)new Site.SiteLinkBridgeBL();
+                case "CONNECT_MAILBOX":
+                    return (IBusinessEntityFacade<T>)new Exchange.ConnectMailboxBL();
                 default:
                     throw new NotSupportedException(entityCode);
             }
@@ -81,7 +84,7 @@ namespace BEL
                     return messages.Count == 1 ? messages[0]
                         : ADOperationValidator.ParseTortatiaMessageForBulkOperation("Users", messages, ActiveDirectoryConstants.ADOperation.Update);
                 default:
-                    throw new NotSupportedException(entityCode);
+                    return Facade<T>(entityCode).Update(entity, domainId, iUser, details);
             }
         }
 

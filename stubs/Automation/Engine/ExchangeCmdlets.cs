@@ -1,7 +1,8 @@
 // Part of the System.Management.Automation stand-in: the Exchange management snap-in's cmdlets that
 // the code runs, acting where Exchange keeps that data in the directory: a user's mailbox attributes
 // (homeMDB, msExchHomeServerName, mailNickname, msExchMailboxSecurityDescriptor), dynamic distribution
-// groups. Moves complete at once.
+// groups. Moves complete at once; a disabled mailbox stays in its database, disconnected, for
+// Connect-Mailbox (in memory).
 using System.Collections;
 using System.Collections.Generic;
 using System.DirectoryServices;
@@ -10,11 +11,16 @@ using System.Linq;
 namespace System.Management.Automation.Engine
 {
     /// <summary>
-    /// Enable-Mailbox, Disable-Mailbox, Get-Mailbox, New-MoveRequest, Move-Mailbox (Exchange 2007),
-    /// Add-MailboxPermission, New-DynamicDistributionGroup, Set-AdServerSettings.
+    /// Enable-Mailbox, Disable-Mailbox, Connect-Mailbox, Get-Mailbox, New-MoveRequest, Move-Mailbox
+    /// (Exchange 2007), Add-MailboxPermission, New-DynamicDistributionGroup, Set-AdServerSettings.
     /// </summary>
     internal static class ExchangeCmdlets
     {
+        /// <summary>
+        /// The disconnected mailboxes: display name (the user's cn) and database DN.
+        /// </summary>
+        private static readonly List<KeyValuePair<string, string>> Disconnected = new List<KeyValuePair<string, string>>();
+
         /// <summary>
         /// Exchange's mailbox rights (AccessRights) as access mask bits.
         /// </summary>
@@ -29,6 +35,7 @@ namespace System.Management.Automation.Engine
             string snapIn = Cmdlets.ExchangeSnapIn;
             Cmdlets.Add(snapIn, "Enable-Mailbox", "Identity Database Alias DomainController", EnableMailbox);
             Cmdlets.Add(snapIn, "Disable-Mailbox", "Identity DomainController", DisableMailbox);
+            Cmdlets.Add(snapIn, "Connect-Mailbox", "Identity Database User Alias DomainController", ConnectMailbox);
             Cmdlets.Add(snapIn, "Get-Mailbox", "Identity Database DomainController", GetMailbox);
             Cmdlets.Add(snapIn, "New-MoveRequest", "Identity TargetDatabase DomainController", MoveMailbox);
             Cmdlets.Add(snapIn, "Move-Mailbox", "Identity TargetDatabase DomainController", MoveMailbox);
@@ -59,9 +66,44 @@ namespace System.Management.Automation.Engine
         {
             using (DirectoryEntry user = Mailbox(call))
             {
+                lock (Disconnected)
+                {
+                    Disconnected.Add(new KeyValuePair<string, string>((string)user.Properties["cn"].Value, (string)user.Properties["homeMDB"].Value));
+                }
                 ExchangeDirectory.Remove(user);
                 user.CommitChanges();
                 return new object[0];
+            }
+        }
+
+        /// <summary>
+        /// Connects the disconnected mailbox (-Identity, its display name) of the database to the
+        /// user, who must have none.
+        /// </summary>
+        private static IEnumerable<object> ConnectMailbox(CmdletCall call)
+        {
+            string server = Server(call);
+            using (DirectoryEntry database = ExchangeDirectory.Database(server, call.Text("Database")))
+            using (DirectoryEntry user = ExchangeDirectory.Recipient(server, call.Text("User")))
+            {
+                KeyValuePair<string, string> mailbox = new KeyValuePair<string, string>(call.Text("Identity"), (string)database.Properties["distinguishedName"].Value);
+                lock (Disconnected)
+                {
+                    if (!Disconnected.Contains(mailbox))
+                    {
+                        throw new RuntimeException("The disconnected mailbox '" + mailbox.Key + "' doesn't exist in the database '" + database.Properties["cn"].Value + "'.");
+                    }
+                    if (user.Properties["homeMDB"].Value != null)
+                    {
+                        throw new RuntimeException("The user '" + user.Properties["cn"].Value + "' already has a mailbox.");
+                    }
+                    ExchangeDirectory.Home(user, database);
+                    user.Properties["mailNickname"].Value = call.Text("Alias") ?? user.Properties["sAMAccountName"].Value;
+                    user.Properties[ExchangeDirectory.Rights].Value = ExchangeDirectory.DefaultRights();
+                    user.CommitChanges();
+                    Disconnected.Remove(mailbox);
+                }
+                return new object[] { MailboxRecord(user) };
             }
         }
 

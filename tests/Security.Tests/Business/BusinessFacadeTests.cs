@@ -4,6 +4,8 @@ using System.DirectoryServices;
 using System.IO;
 using BEL;
 using DalsaTra.ActiveDirectory.Objects;
+using DalsaTra.ActiveDirectory.Objects.Exchange;
+using DalsaTra.ActiveDirectory.Persistance.PSIntegration.Exchange;
 using DalsaTra.Persistance;
 using DataClasses.Entities;
 using Xunit;
@@ -112,6 +114,33 @@ namespace Security.Tests
             using (DirectoryEntry restored = TestDomain.Entry("CN=restore.two," + OuDn))
             {
                 Assert.Equal(user, restored.Guid);
+            }
+        }
+
+        [Fact]
+        public void DisconnectedMailboxIsConnectedToAnotherUser()
+        {
+            string org = ExchangeOrganization.Create("BusinessTests", "Version 14.3 (Build 123.4)");
+            try
+            {
+                TestDomain.AddUser(Ou, "mbx.left", "Mbx!Pass1");
+                TestDomain.AddUser(Ou, "mbx.heir", "Mbx!Pass1");
+                new ExchangePSManager().ExecutePSCmdlets("Enable-Mailbox -Identity mbx.left -Database DB1; Disable-Mailbox -Identity mbx.left", "2010", false, null, null);
+                List<ConnectMailbox> mailboxes = new List<ConnectMailbox> { new ConnectMailbox { Identity = "mbx.left", Database = "DB1", User = "mbx.heir" } };
+
+                TortatiaMessage connected = new EntityFacade().Update("CONNECT_MAILBOX", mailboxes, TestDomain.Id, TestDomain.Admin(), null);
+                TortatiaMessage again = new EntityFacade().Update("CONNECT_MAILBOX", mailboxes, TestDomain.Id, TestDomain.Admin(), null);
+
+                Assert.False(connected.IsError);
+                Assert.True(again.IsError);
+                using (DirectoryEntry heir = TestDomain.Entry("CN=mbx.heir," + OuDn))
+                {
+                    Assert.Equal("CN=DB1,CN=Databases," + org + "," + TestDomain.Dn, heir.Properties["homeMDB"].Value);
+                }
+            }
+            finally
+            {
+                ExchangeOrganization.Delete();
             }
         }
 

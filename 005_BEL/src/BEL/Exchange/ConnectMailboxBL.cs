@@ -1,21 +1,14 @@
 using System.Collections.Generic;
-using DalsaTra.Persistance.BusinessEntity;
 using DalsaTra.ActiveDirectory.Objects.Exchange;
 using DalsaTra.Entities;
 using DataClasses.Entities;
 using DAL.Exchange;
-using ActiveDirectoryManager.BFL.ExchangeManager;
-using DalsaTra.Exceptions;
-using SoldeVik.ReportsConstants;
-using ActiveDirectoryManager.BFL.Common;
-using ActiveDirectoryManager.BFL.UserManagementManager;
 using DalsaTra.Persistance;
 using SoldeVik.BFL;
 using MireVo.ADM.Common.Utils;
 using MireVo.ADM.Common.ConvertData;
 using DalsaTra.ActiveDirectory.Utils;
 using ActiveDirectoryManager.Common;
-using ActiveDirectoryManager.BFL.CommonManager;
 
 namespace BEL.Exchange
 {
