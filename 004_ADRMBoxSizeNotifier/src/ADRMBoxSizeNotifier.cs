@@ -1,6 +1,7 @@
 namespace ADRMBoxSizeNotifier
 {
     using DalsaTra.Utils;
+    using BEL.Services.JobInitiators;
     using SoldeVik.Logger;
     using System;
     using System.Collections.Generic;
@@ -341,10 +342,8 @@ namespace ADRMBoxSizeNotifier
             {
                 // A new initiator on every tick, so no state carries over from one minute to the
                 // next.
-#if COMPUTER_AND_PERMISSION_REPORTS
                 SendAsAndAllowToAuthInitiator sendAsAndAllowToAuth = new SendAsAndAllowToAuthInitiator();
                 sendAsAndAllowToAuth.GenerateReportIfSheduled();
-#endif
 
             }
             catch (Exception ex)
@@ -553,10 +552,8 @@ namespace ADRMBoxSizeNotifier
         {
             try
             {
-#if COMPUTER_AND_PERMISSION_REPORTS
                 IEDetailsInitiator init = new IEDetailsInitiator();
                 init.ProcessServiceReport();
-#endif
 
 
             }
@@ -574,10 +571,8 @@ namespace ADRMBoxSizeNotifier
         {
             try
             {
-#if COMPUTER_AND_PERMISSION_REPORTS
                 JavaDetailsInitiator init = new JavaDetailsInitiator();
                 init.ProcessServiceReport();
-#endif
 
 
             }
@@ -595,10 +590,8 @@ namespace ADRMBoxSizeNotifier
         {
             try
             {
-#if COMPUTER_AND_PERMISSION_REPORTS
                 ListofApplicationsInitiator init = new ListofApplicationsInitiator();
                 init.ProcessServiceReport();
-#endif
 
 
             }
@@ -616,10 +609,8 @@ namespace ADRMBoxSizeNotifier
         {
             try
             {
-#if COMPUTER_AND_PERMISSION_REPORTS
                 DetailsofApplicationsInitiator init = new DetailsofApplicationsInitiator();
                 init.ProcessServiceReport();
-#endif
 
 
             }
@@ -638,10 +629,8 @@ namespace ADRMBoxSizeNotifier
             try
             {
                 // A run that outlasts one minute overlaps the next tick of this same timer.
-#if COMPUTER_AND_PERMISSION_REPORTS
                 FullControlPermissionObjectsInitiator init = new FullControlPermissionObjectsInitiator();
                 init.ProcessServiceReport();
-#endif
 
 
             }
@@ -659,10 +648,8 @@ namespace ADRMBoxSizeNotifier
         {
             try
             {
-#if COMPUTER_AND_PERMISSION_REPORTS
                 NonInheritableObjectsInitiator init = new NonInheritableObjectsInitiator();
                 init.ProcessServiceReport();
-#endif
 
 
             }
@@ -683,10 +670,8 @@ namespace ADRMBoxSizeNotifier
             {
                 // Each handler builds its own initiator, so concurrent reports share no initiator
                 // instance.
-#if COMPUTER_AND_PERMISSION_REPORTS
                 AccessControlListForForestInitiator init = new AccessControlListForForestInitiator();
                 init.ProcessServiceReport();
-#endif
 
 
             }
@@ -704,10 +689,8 @@ namespace ADRMBoxSizeNotifier
         {
             try
             {
-#if COMPUTER_AND_PERMISSION_REPORTS
                 ListAllPermissionsOfGroupInitiator init = new ListAllPermissionsOfGroupInitiator();
                 init.ProcessServiceReport();
-#endif
 
 
             }
@@ -725,10 +708,8 @@ namespace ADRMBoxSizeNotifier
         {
             try
             {
-#if COMPUTER_AND_PERMISSION_REPORTS
                 NonInheritableFoldersOrFilesInitiator init = new NonInheritableFoldersOrFilesInitiator();
                 init.ProcessServiceReport();
-#endif
 
 
             }

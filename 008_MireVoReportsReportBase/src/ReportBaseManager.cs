@@ -15,7 +15,22 @@ namespace MireVo.Reports.ReportBase
         /// </summary>
         public static DataTable GenerateReport(ReportParameters reportParameters, IResultMapper resultMapper)
         {
-            ReportProvider provider = reportParameters.ReportType == ReportType.EventLog ? (ReportProvider)new EventLogProvider() : new LdapProvider();
+            ReportProvider provider;
+            switch (reportParameters.ReportType)
+            {
+                case ReportType.EventLog:
+                    provider = new EventLogProvider();
+                    break;
+                case ReportType.WMI:
+                    provider = new WmiProvider();
+                    break;
+                case ReportType.ACL:
+                    provider = new AclProvider();
+                    break;
+                default:
+                    provider = new LdapProvider();
+                    break;
+            }
             return provider.GenerateReport(reportParameters, resultMapper);
         }
     }

@@ -3,10 +3,12 @@
 namespace ActiveDs
 {
     /// <summary>
-    /// A security descriptor: its owner and its discretionary access control list.
+    /// A security descriptor: its owner, its discretionary access control list and its control
+    /// flags (0x1000: the list inherits no entries from the parent).
     /// </summary>
     public interface IADsSecurityDescriptor
     {
+        int Control { get; }
         object DiscretionaryAcl { get; set; }
         string Owner { get; set; }
     }

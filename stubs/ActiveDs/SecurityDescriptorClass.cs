@@ -34,6 +34,11 @@ namespace ActiveDs
             this.sidOf = sidOf;
         }
 
+        public int Control
+        {
+            get { return (int)raw.ControlFlags; }
+        }
+
         public object DiscretionaryAcl
         {
             get { return dacl ?? (dacl = ReadAcl()); }

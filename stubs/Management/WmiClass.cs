@@ -29,6 +29,8 @@ namespace System.Management
                 + "|Create(Path Name Type:u32 MaximumAllowed:u32 Description Password Access:o) Delete()",
             "Win32_LogicalShareSecuritySetting|Name|Caption ControlFlags:u32 Description Name SettingID"
                 + "|GetSecurityDescriptor(>Descriptor:o) SetSecurityDescriptor(Descriptor:o)",
+            "Win32_LogicalFileSecuritySetting|Path|Caption ControlFlags:u32 Description OwnerPermissions:b Path SettingID"
+                + "|GetSecurityDescriptor(>Descriptor:o)",
             "Win32_SecurityDescriptor||ControlFlags:u32 DACL:o[] Group:o Owner:o SACL:o[] TIME_CREATED:u64",
             "Win32_ACE||AccessMask:u32 AceFlags:u32 AceType:u32 GuidInheritedObjectType GuidObjectType TIME_CREATED:u64 Trustee:o",
             "Win32_Trustee||Domain Name SID:u8[] SidLength:u32 SIDString TIME_CREATED:u64",
@@ -41,6 +43,7 @@ namespace System.Management
             "Win32_PrintJob|Name|Document DriverName HostPrintQueue JobId:u32 JobStatus Name Owner Status TimeSubmitted:dt TotalPages:u32",
             "CIM_DataFile" + File,
             "Win32_Directory" + File,
+            "Win32_Product|IdentifyingNumber,Name,Version|Caption Description IdentifyingNumber InstallDate InstallLocation Name Vendor Version",
             "Win32_Process|Handle|CommandLine Handle Name ProcessId:u32|Create(CommandLine CurrentDirectory ProcessStartupInformation:o>ProcessId:u32)",
             "Win32_Account" + Account,
             "Win32_UserAccount:Win32_Account" + Account,

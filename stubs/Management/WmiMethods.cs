@@ -1,7 +1,8 @@
 // Part of the WMI stand-in (stubs/Management): the WMI methods the code calls, acting on the stored instances
 // and returning the documented return values: Win32_Share Create/Delete, Win32_LogicalShareSecuritySetting
-// Get/SetSecurityDescriptor, Win32_Service Start/Stop/Pause/ResumeService and Change, the Win32_Printer
-// methods without arguments, Win32_Process.Create; files in FileMethods, StdRegProv in RegistryMethods.
+// Get/SetSecurityDescriptor, Win32_LogicalFileSecuritySetting GetSecurityDescriptor, Win32_Service
+// Start/Stop/Pause/ResumeService and Change, the Win32_Printer methods without arguments,
+// Win32_Process.Create; files in FileMethods, StdRegProv in RegistryMethods.
 using System.Linq;
 using System.Security.Principal;
 using System.Xml;
@@ -26,6 +27,7 @@ namespace System.Management
                 case "Win32_Share":
                     return method == "Create" ? CreateShare(computer, input) : DeleteShare(computer, instance);
                 case "Win32_LogicalShareSecuritySetting":
+                case "Win32_LogicalFileSecuritySetting":
                     return ShareSecurity(instance, method, input, output);
                 case "Win32_Service":
                     return method == "Change" ? ChangeService(instance, input) : ControlService(instance, method);

@@ -2,11 +2,14 @@ namespace MireVo.Reports.ReportBase.Entities
 {
     /// <summary>
     /// Where a report's rows come from; selects the provider that generates it: the directory
-    /// (LDAP) or the domain controllers' event logs (EventLog).
+    /// (LDAP), the domain controllers' event logs (EventLog), the domains' computers through WMI
+    /// (WMI) or the security descriptors of directory objects (ACL).
     /// </summary>
     public enum ReportType
     {
         LDAP,
-        EventLog
+        EventLog,
+        WMI,
+        ACL
     }
 }

@@ -30,6 +30,33 @@ namespace MireVo.Reports.ReportBase.Providers
         }
 
         /// <summary>
+        /// The rows (attribute -> value) as a table with one column per report attribute (attribute
+        /// -> column; "inherited" holds a flag).
+        /// </summary>
+        protected static DataTable Table(Dictionary<string, string> attributes, List<Dictionary<string, object>> rows)
+        {
+            DataTable dataTable = new DataTable();
+            foreach (KeyValuePair<string, string> attribute in attributes)
+            {
+                dataTable.Columns.Add(attribute.Value, attribute.Key == "inherited" ? typeof(bool) : typeof(string));
+            }
+            foreach (Dictionary<string, object> values in rows)
+            {
+                DataRow row = dataTable.NewRow();
+                foreach (KeyValuePair<string, string> attribute in attributes)
+                {
+                    object value;
+                    if (values.TryGetValue(attribute.Key, out value) && value != null)
+                    {
+                        row[attribute.Value] = value;
+                    }
+                }
+                dataTable.Rows.Add(row);
+            }
+            return dataTable;
+        }
+
+        /// <summary>
         /// The page's stored LDAP filter, narrowed by the filter parameters that are LDAP filters
         /// themselves (other values, such as markers and numbers, are left to the providers).
         /// </summary>

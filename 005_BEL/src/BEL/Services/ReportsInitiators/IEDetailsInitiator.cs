@@ -7,9 +7,6 @@ using SoldeVik.Logger;
 using System.Data;
 using SoldeVik.QueryHelper;
 using DalsaTra.Persistance;
-using SoldeVik.AdReportsSchedulerService.ServiceReports;
-using SoldeVik.Utils;
-using BELReports.Utils;
 using SoldeVik.BFL;
 #endregion using statements
 

@@ -55,7 +55,7 @@ namespace BEL.Services.ReportsProcessors
             {
                 // The directory searches run as this built-in super-admin user, not as the user
                 // who scheduled the report.
-                iUser = new User();
+                iUser = new DalsaTra.Entities.User();
                 iUser.UserName = "admin";
                 iUser.IsSuperAdmin = true;
                 iUser.ImpersonationEnabled = true;
@@ -88,7 +88,7 @@ namespace BEL.Services.ReportsProcessors
                     {
                         scheduleOUParameterValues = new List<string>();
                         filterParameters = new List<string>();
-                        attributesSearchProperties = new Dictionary<string, string>();
+                        attributesSearchProperties = objReportByServiceManager.GetAllAttributesForServiceReport(reportID);
                         additionalAttributes = new Dictionary<string, KeyValuePair<string, string>>();
                         dtReport = new DataTable();
                       
@@ -200,13 +200,21 @@ namespace BEL.Services.ReportsProcessors
                     {
                         dtReport.Columns.Add("LST_APP_PATCH_RPT_ID",typeof(int));
                     }
+                    if (!dtReport.Columns.Contains("DOMAIN_ID"))
+                    {
+                        dtReport.Columns.Add("DOMAIN_ID", typeof(int));
+                    }
+                    if (!dtReport.Columns.Contains("CONTAINERGUID"))
+                    {
+                        dtReport.Columns.Add("CONTAINERGUID");
+                    }
                     if (!dtReport.Columns.Contains("CREATED_BY"))
                     {
                         dtReport.Columns.Add("CREATED_BY");
                     }
                     if (!dtReport.Columns.Contains("CREATED_DATE"))
                     {
-                        dtReport.Columns.Add("CREATED_DATE");
+                        dtReport.Columns.Add("CREATED_DATE", typeof(DateTime));
                     }
                     if (!dtReport.Columns.Contains("LAST_UPDT_BY"))
                     {
@@ -214,7 +222,7 @@ namespace BEL.Services.ReportsProcessors
                     }
                     if (!dtReport.Columns.Contains("LAST_UPDT_DATE"))
                     {
-                        dtReport.Columns.Add("LAST_UPDT_DATE");
+                        dtReport.Columns.Add("LAST_UPDT_DATE", typeof(DateTime));
                     }
 
                     dtReport.TableName = "LISTOF_APPLICATIONS_PATCHES_REPORT";
@@ -236,6 +244,7 @@ namespace BEL.Services.ReportsProcessors
                         try
                         {
                             row["LST_APP_PATCH_RPT_ID"] = cntID++;
+                            row["DOMAIN_ID"] = domainId;
                             // The row's OUNAME is matched against the keys of the container map.
                             // When there is no match, CONTAINERGUID is left unchanged.
                             if (dicOUDisplayNameGuid.ContainsKey(row["OUNAME"].ToString()))
@@ -308,8 +317,8 @@ namespace BEL.Services.ReportsProcessors
         }
 
         /// <summary>
-        /// Rewrites the first REPORTS_FROM_SERVICE row for reportId. If no row exists, nothing
-        /// changes and an empty string comes back. Errors are logged and not thrown.
+        /// Rewrites every REPORTS_FROM_SERVICE row for reportId. If no row exists, nothing changes
+        /// and an empty string comes back. Errors are logged and not thrown.
         /// </summary>
         public string UpdateReportStatusInDatabase(string userGuid, string ReportCode, int reportId, string statusMessage, IPrincipal iPrincipal, string reportStatus = null)
         {
@@ -326,21 +335,23 @@ namespace BEL.Services.ReportsProcessors
 
                     // The key column tells the update which row to change.
                     dsService.Tables["REPORTS_FROM_SERVICE"].PrimaryKey = new DataColumn[] { dsService.Tables["REPORTS_FROM_SERVICE"].Columns["REPORTS_FROM_SERVICE_ID"] };
-                    dsService.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_ID"] = reportId;
-                    dsService.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_CODE"] = ReportCode;
-                    dsService.Tables["REPORTS_FROM_SERVICE"].Rows[0]["USER_GUID"] = userGuid;
-                    // IS_SCHEDULED is reset to "N" on every call, both at the start of a run and
-                    // at its end.
-                    dsService.Tables["REPORTS_FROM_SERVICE"].Rows[0]["IS_SCHEDULED"] = "N";
-                    dsService.Tables["REPORTS_FROM_SERVICE"].Rows[0]["STATUS_MESSAGE"] = statusMessage;
-
-                    if (!string.IsNullOrWhiteSpace(reportStatus))
+                    foreach (DataRow serviceRow in dsService.Tables["REPORTS_FROM_SERVICE"].Rows)
                     {
-                        dsService.Tables["REPORTS_FROM_SERVICE"].Rows[0]["REPORT_STATUS"] = "Y";
-                    }
+                        serviceRow["REPORT_ID"] = reportId;
+                        serviceRow["REPORT_CODE"] = ReportCode;
+                        // IS_SCHEDULED is reset to "N" on every call, both at the start of a run
+                        // and at its end.
+                        serviceRow["IS_SCHEDULED"] = "N";
+                        serviceRow["STATUS_MESSAGE"] = statusMessage;
 
-                    dsService.Tables["REPORTS_FROM_SERVICE"].Rows[0]["LAST_UPDT_BY"] = userGuid;
-                    dsService.Tables["REPORTS_FROM_SERVICE"].Rows[0]["LAST_UPDT_DATE"] = DateTime.Now;
+                        if (!string.IsNullOrWhiteSpace(reportStatus))
+                        {
+                            serviceRow["REPORT_STATUS"] = "Y";
+                        }
+
+                        serviceRow["LAST_UPDT_BY"] = userGuid;
+                        serviceRow["LAST_UPDT_DATE"] = DateTime.Now;
+                    }
 
                     result = objMaster.Update(dsService, "REPORTS_FROM_SERVICE", "TABLE_GENERAL", iPrincipal);
                 }

@@ -80,11 +80,31 @@ namespace BEL.Services.ReportsWithService
 
         /// <summary>
         /// The type of the report: the logon history comes from the domain controllers' event
-        /// logs, the other service reports from the directory (LDAP).
+        /// logs, the software and folder reports from the domains' computers (WMI), the permission
+        /// reports from the objects' security descriptors (ACL), the others from the directory
+        /// (LDAP).
         /// </summary>
         public ReportType GetReportType(string reportCode)
         {
-            return reportCode == "RPT_USR_LOG_HISTORY" ? ReportType.EventLog : ReportType.LDAP;
+            switch (reportCode)
+            {
+                case "RPT_USR_LOG_HISTORY":
+                    return ReportType.EventLog;
+                case "RPT_IEDETAILS":
+                case "RPT_JAVASETTINGS":
+                case "RPT_LSTAPPSPATCHES":
+                case "RPT_LSTAPPSPATCHESDTLS":
+                case "RPT_NONINHFLDRFILES":
+                    return ReportType.WMI;
+                case "RPT_FULLCTRLPERMOBJ":
+                case "RPT_NONINHOBJ":
+                case "RPT_ACLOFFOREST":
+                case "RPT_LSTALLPERMOFGRP":
+                case "RPT_SENDASALLOWAUTH":
+                    return ReportType.ACL;
+                default:
+                    return ReportType.LDAP;
+            }
         }
 
         /// <summary>
