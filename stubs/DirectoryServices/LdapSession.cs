@@ -35,6 +35,11 @@ namespace System.DirectoryServices
         internal string Server { get; private set; }
 
         /// <summary>
+        /// Trustee names by SID string, as looked up on this connection.
+        /// </summary>
+        internal Dictionary<string, string> Names { get; } = new Dictionary<string, string>();
+
+        /// <summary>
         /// The shared session for server and credentials, opened and bound when there is none.
         /// </summary>
         internal static LdapSession Acquire(string server, string user, string password)

@@ -10,23 +10,21 @@ namespace System.DirectoryServices
 {
     /// <summary>
     /// Trustee names as ADSI gives them: "DOMAIN\sAMAccountName" for the domain's accounts,
-    /// "BUILTIN\name" for its built-in groups, the SID string otherwise; names found once per server
-    /// are kept.
+    /// "BUILTIN\name" for its built-in groups, the SID string otherwise; names found are kept for the
+    /// connection's life.
     /// </summary>
     internal static class SecurityPrincipals
     {
-        private static readonly Dictionary<string, string> names = new Dictionary<string, string>();
-
         /// <summary>
         /// The trustee name of a SID.
         /// </summary>
         internal static string NameOf(LdapSession session, SecurityIdentifier sid)
         {
-            string key = session.Server + "|" + sid.Value;
+            string key = sid.Value;
             string name;
-            lock (names)
+            lock (session.Names)
             {
-                if (names.TryGetValue(key, out name))
+                if (session.Names.TryGetValue(key, out name))
                 {
                     return name;
                 }
@@ -41,9 +39,9 @@ namespace System.DirectoryServices
             List<N.LdapEntry> found = session.Search(session.RootDse("defaultNamingContext"), 2, "(&" + filter.Append(")(sAMAccountName=*))"), new[] { "sAMAccountName" }, 0, null, out _);
             name = found.Count == 0 ? sid.Value : (sid.Value.StartsWith("S-1-5-32-", StringComparison.Ordinal) ? "BUILTIN" : NetBiosName(session))
                 + "\\" + found[0].getAttribute("sAMAccountName").StringValue;
-            lock (names)
+            lock (session.Names)
             {
-                names[key] = name;
+                session.Names[key] = name;
             }
             return name;
         }
