@@ -50,16 +50,25 @@ namespace System.Management.Automation.Engine
             using (DirectoryEntry user = ExchangeDirectory.Recipient(server, call.Text("Identity")))
             using (DirectoryEntry database = ExchangeDirectory.Database(server, call.Text("Database")))
             {
-                if (user.Properties["homeMDB"].Value != null)
-                {
-                    throw new RuntimeException("The user '" + user.Properties["cn"].Value + "' already has a mailbox.");
-                }
-                ExchangeDirectory.Home(user, database);
-                user.Properties["mailNickname"].Value = call.Text("Alias") ?? user.Properties["sAMAccountName"].Value;
-                user.Properties[ExchangeDirectory.Rights].Value = ExchangeDirectory.DefaultRights();
-                user.CommitChanges();
+                Attach(call, user, database);
                 return new object[] { MailboxRecord(user) };
             }
+        }
+
+        /// <summary>
+        /// Gives the user, who must have none, a mailbox in the database under -Alias (else its
+        /// sAMAccountName) with Exchange's default permissions.
+        /// </summary>
+        private static void Attach(CmdletCall call, DirectoryEntry user, DirectoryEntry database)
+        {
+            if (user.Properties["homeMDB"].Value != null)
+            {
+                throw new RuntimeException("The user '" + user.Properties["cn"].Value + "' already has a mailbox.");
+            }
+            ExchangeDirectory.Home(user, database);
+            user.Properties["mailNickname"].Value = call.Text("Alias") ?? user.Properties["sAMAccountName"].Value;
+            user.Properties[ExchangeDirectory.Rights].Value = ExchangeDirectory.DefaultRights();
+            user.CommitChanges();
         }
 
         private static IEnumerable<object> DisableMailbox(CmdletCall call)
@@ -93,14 +102,7 @@ namespace System.Management.Automation.Engine
                     {
                         throw new RuntimeException("The disconnected mailbox '" + mailbox.Key + "' doesn't exist in the database '" + database.Properties["cn"].Value + "'.");
                     }
-                    if (user.Properties["homeMDB"].Value != null)
-                    {
-                        throw new RuntimeException("The user '" + user.Properties["cn"].Value + "' already has a mailbox.");
-                    }
-                    ExchangeDirectory.Home(user, database);
-                    user.Properties["mailNickname"].Value = call.Text("Alias") ?? user.Properties["sAMAccountName"].Value;
-                    user.Properties[ExchangeDirectory.Rights].Value = ExchangeDirectory.DefaultRights();
-                    user.CommitChanges();
+                    Attach(call, user, database);
                     Disconnected.Remove(mailbox);
                 }
                 return new object[] { MailboxRecord(user) };
