@@ -45,7 +45,10 @@ var i = new TortatiaMSIConfigurator.DatabaseInstaller(p);
 var s = i.PrepareConnectionString("127.0.0.1", 1, "sa", "Passw0rd!Test", "$PORT");
 if (i.CheckDatabaseExistence(s, p.DatabaseName)) { System.Console.WriteLine("sql: database $DB exists"); } else { i.CreateDatabase(s); System.Console.WriteLine("sql: database $DB created"); }
 CSX
-    csharp -r:"$ROOT/003_ADReporterScheduler/bin/Debug/net48/ADReporterScheduler.dll" "$RUN/create.csx"
+    # csharp exits 0 even when the script fails: only its own last line tells.
+    OUT=$(csharp -r:"$ROOT/003_ADReporterScheduler/bin/Debug/net48/ADReporterScheduler.exe" "$RUN/create.csx" 2>&1)
+    echo "$OUT"
+    [[ "$OUT" == "sql: database $DB "* ]]
     ;;
   *)
     echo "usage: $0 start|stop|create [NAME]" >&2; exit 2

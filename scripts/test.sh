@@ -9,6 +9,8 @@ dotnet build Security.sln -nologo -v q || { echo "0 passed, 1 failed"; exit 1; }
 scripts/dc.sh start >/dev/null
 scripts/smtp.sh start >/dev/null
 scripts/sql.sh stop >/dev/null; rm -rf .run/sql/data; scripts/sql.sh start >/dev/null
+# The README's command that makes the product's database; a failure counts as a failed test.
+created=0; scripts/sql.sh create >/dev/null || { echo "scripts/sql.sh create failed" >&2; created=1; }
 OUT=$ROOT/.run/tests; mkdir -p "$OUT"; rm -f "$OUT/results.xml"
 BIN=tests/Security.Tests/bin/Debug/net48
 mono --debug $BIN/xunit.console.exe $BIN/Security.Tests.dll -nologo -noappdomain -parallel none -xml "$OUT/results.xml"
@@ -22,5 +24,6 @@ if [ -f "$OUT/results.xml" ]; then
 else
   passed=0; failed=1
 fi
+failed=$((failed + created))
 echo "$passed passed, $failed failed"
 [ "$rc" = 0 ] && [ "$failed" = 0 ]

@@ -39,15 +39,6 @@ namespace Security.Tests
             }
         }
 
-        private static bool SchemaHasExchangeAttributes()
-        {
-            using (DirectoryEntry schema = TestDomain.Entry("CN=Schema,CN=Configuration," + TestDomain.Dn))
-            using (DirectorySearcher searcher = new DirectorySearcher(schema, "(|(lDAPDisplayName=msExchOmaAdminWirelessEnable)(lDAPDisplayName=protocolSettings))"))
-            {
-                return searcher.FindAll().Count == 2;
-            }
-        }
-
         [Fact]
         public void SettingFeaturesOnTwoUsersWritesTheirAttributes()
         {
@@ -64,12 +55,6 @@ namespace Security.Tests
             string message = browser.Get("Opener.aspx").Trim();
 
             Assert.Contains("jPopUpParentCallBack('');jPopUpParentClose()", html);
-            if (!SchemaHasExchangeAttributes())
-            {
-                // Without Exchange's schema the directory refuses both users' attributes.
-                Assert.Equal("BULK_OPERATION_ERR_MSG|True", message);
-                return;
-            }
             Assert.Equal("MODIFY_SUCCESS_MSG|False", message);
             foreach (string user in new[] { "exfann", "exfbob" })
             {

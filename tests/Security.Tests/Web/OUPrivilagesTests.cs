@@ -44,9 +44,9 @@ namespace Security.Tests
             DBAccess.ExecuteNonQuery("DELETE FROM RPT_SAVED_FILTERS WHERE USER_GUID=@GUID", new DBParameter("GUID", user));
         }
 
-        private Browser Open()
+        private Browser Open(Browser browser = null)
         {
-            Browser browser = site.SignIn();
+            browser = browser ?? site.SignIn();
             browser.Get("frmOUPrivilages.aspx?RoleId=3&DMNID=" + TestDomain.Id + "&USERGUID=" + user);
             return browser;
         }
@@ -90,6 +90,36 @@ namespace Security.Tests
 
             Assert.Equal(a + ":oupA:" + TestDomain.Id, Saved());
             Assert.Equal(0, Convert.ToInt32(DBAccess.ExecuteScalar("SELECT COUNT(*) FROM RPT_SAVED_FILTERS WHERE USER_GUID=@GUID", new DBParameter("GUID", user))));
+        }
+
+        [Fact]
+        public void AConsoleUserWithSavedOusSeesOnlyThoseAfterSigningIn()
+        {
+            foreach (KeyValuePair<string, Guid> ou in new Dictionary<string, Guid> { { "oupA", a }, { "oupB", b } })
+            {
+                DBAccess.ExecuteNonQuery("INSERT INTO SECURITY_USER_OU_PERMISSIONS (OU_GUID, OU_NAME, USER_GUID, DOMAIN_ID) VALUES (@OU, @NAME, @GUID, @ID)",
+                    new DBParameter("OU", ou.Value.ToString()), new DBParameter("NAME", ou.Key), new DBParameter("GUID", site.AdminGuid), new DBParameter("ID", TestDomain.Id));
+            }
+            Browser browser;
+            try
+            {
+                browser = site.SignIn();
+                Assert.Contains("Signed in as test.local\\Administrator", browser.Html);
+                Open(browser);
+            }
+            finally
+            {
+                DBAccess.ExecuteNonQuery("DELETE FROM SECURITY_USER_OU_PERMISSIONS WHERE USER_GUID=@GUID", new DBParameter("GUID", site.AdminGuid));
+            }
+            Assert.NotEqual("", browser.TreeCheckBox("tvLeft", "oupA"));
+            Assert.NotEqual("", browser.TreeCheckBox("tvLeft", "oupB"));
+            Assert.Equal("", browser.TreeCheckBox("tvLeft", "oupC"));
+            Assert.Equal("", browser.TreeCheckBox("tvLeft", "Domain Controllers"));
+
+            // Without saved OUs every OU is there.
+            browser = Open(site.SignIn());
+            Assert.NotEqual("", browser.TreeCheckBox("tvLeft", "oupC"));
+            Assert.NotEqual("", browser.TreeCheckBox("tvLeft", "Domain Controllers"));
         }
     }
 }
