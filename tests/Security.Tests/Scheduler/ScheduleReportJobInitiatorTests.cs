@@ -51,7 +51,8 @@ namespace Security.Tests
             Scheduler.Sql("INSERT INTO RPT_USERS (SCHEDULE_ID, MAIL_ID) VALUES (@S, @M)", "S", schedule, "M", "reports." + id + "@test.local");
             long mailLength = TestPaths.Length(Notifier.MailLog);
 
-            using (Scheduler.At(DateTime.Today.AddHours(10).AddMinutes(21).AddSeconds(20)))
+            // The zone's offset is whole minutes, so the clock reads 10:21:30 give or take 30 s.
+            using (Scheduler.At(DateTime.Today.AddHours(10).AddMinutes(21).AddSeconds(30)))
             {
                 DateTime now = DateTime.Now;
                 // Last due eight days ago: the tick sends it once and moves it past now.
