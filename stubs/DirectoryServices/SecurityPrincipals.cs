@@ -10,8 +10,8 @@ namespace System.DirectoryServices
 {
     /// <summary>
     /// Trustee names as ADSI gives them: "DOMAIN\sAMAccountName" for the domain's accounts,
-    /// "BUILTIN\name" for its built-in groups, the SID string otherwise; names found are kept for the
-    /// connection's life.
+    /// "BUILTIN\name" for its built-in groups, "NT AUTHORITY\name" or "Everyone" for the well-known
+    /// principals, the SID string otherwise; names found are kept for the connection's life.
     /// </summary>
     internal static class SecurityPrincipals
     {
@@ -36,9 +36,17 @@ namespace System.DirectoryServices
             {
                 filter.Append('\\').Append(b.ToString("x2"));
             }
-            List<N.LdapEntry> found = session.Search(session.RootDse("defaultNamingContext"), 2, "(&" + filter.Append(")(sAMAccountName=*))"), new[] { "sAMAccountName" }, 0, null, out _);
-            name = found.Count == 0 ? sid.Value : (sid.Value.StartsWith("S-1-5-32-", StringComparison.Ordinal) ? "BUILTIN" : NetBiosName(session))
-                + "\\" + found[0].getAttribute("sAMAccountName").StringValue;
+            string sidFilter = filter.Append(')').ToString();
+            List<N.LdapEntry> found = session.Search(session.RootDse("defaultNamingContext"), 2, "(&" + sidFilter + "(sAMAccountName=*))", new[] { "sAMAccountName" }, 0, null, out _);
+            if (found.Count > 0)
+            {
+                name = (sid.Value.StartsWith("S-1-5-32-", StringComparison.Ordinal) ? "BUILTIN" : NetBiosName(session)) + "\\" + found[0].getAttribute("sAMAccountName").StringValue;
+            }
+            else
+            {
+                found = session.Search(WellKnownDn(session), 1, sidFilter, new[] { "cn" }, 0, null, out _);
+                name = found.Count == 0 ? sid.Value : (sid.Value.StartsWith("S-1-5-", StringComparison.Ordinal) ? "NT AUTHORITY\\" : "") + found[0].getAttribute("cn").StringValue;
+            }
             lock (session.Names)
             {
                 session.Names[key] = name;
@@ -74,11 +82,23 @@ namespace System.DirectoryServices
                 filter = "(sAMAccountName=" + trustee.Substring(trustee.IndexOf('\\') + 1) + ")";
             }
             List<N.LdapEntry> found = session.Search(baseDn, scope, filter, new[] { "objectSid" }, 0, null, out _);
+            if (found.Count == 0 && scope == 2 && !trustee.Contains("@"))
+            {
+                found = session.Search(WellKnownDn(session), 1, "(cn=" + trustee.Substring(trustee.IndexOf('\\') + 1) + ")", new[] { "objectSid" }, 0, null, out _);
+            }
             if (found.Count == 0 || found[0].getAttribute("objectSid") == null)
             {
                 throw new IdentityNotMappedException("No mapping between account names and security IDs was done: " + trustee);
             }
             return new SecurityIdentifier(LdapSession.Bytes(found[0].getAttribute("objectSid").ByteValue), 0);
+        }
+
+        /// <summary>
+        /// The container of the well-known principals (Everyone, NT AUTHORITY\...) in the configuration partition.
+        /// </summary>
+        private static string WellKnownDn(LdapSession session)
+        {
+            return "CN=WellKnown Security Principals," + session.RootDse("configurationNamingContext");
         }
 
         private static string NetBiosName(LdapSession session)

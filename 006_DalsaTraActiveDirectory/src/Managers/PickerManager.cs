@@ -87,13 +87,10 @@ namespace DalsaTra.ActiveDirectory.Managers
             {
                 filter = string.Format(filter, filterStr);
                 var search = new ActiveDirectorySearcher(searcherDirectoryAccess, filter);
-                // Only the first match is checked. A name match whose guid is not in the permitted
-                // list returns false, even if another OU with the same name is permitted.
-                var result = search.DirectorySearcher.FindOne();
-                if (result != null && result.Path != null)
+                // Names can repeat across the directory, so every hit is confirmed again by guid
+                // against the permitted list.
+                foreach (SearchResult result in search.DirectorySearcher.FindAll())
                 {
-                    // Names can repeat across the directory, so the hit is confirmed again by guid
-                    // against the permitted list.
                     var resultGuid = new Guid((byte[])result.Properties["objectguid"][0]).ToString();
                     if (IUser.UserPermissionOUs.Where(item => item.Guid == resultGuid).Count() != 0)
                     {
@@ -632,9 +629,9 @@ namespace DalsaTra.ActiveDirectory.Managers
                             else
                             {
 
-                                // Leaf objects sitting directly at the domain root are never shown
-                                // to restricted users.
-                                if (tnParent.Value == "")
+                                // Leaf objects sitting directly at the domain root, or in an OU that
+                                // is not permitted, are never shown to restricted users.
+                                if (tnParent.Value == "" || !IsOUPermitted(tnParent.Value))
                                     continue;
 
                                 tnChild.SelectAction = TreeNodeSelectAction.None;

@@ -81,6 +81,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                         {
                             cMessage.IsError = true;
                             cMessage.Description = "Specified path could not be found, please enter valid path";
+                            lstCMessages.Add(cMessage);
                         }
 
                     }

@@ -662,7 +662,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 ObjectQuery query = null;
                 if (!string.IsNullOrWhiteSpace(shareName))
                 {
-                    query = new ObjectQuery("SELECT * FROM Win32_LogicalShareSecuritySetting where Name LIKE '" + EscapeWqlValue(shareName) + "%'");
+                    query = new ObjectQuery("SELECT * FROM Win32_LogicalShareSecuritySetting where Name = '" + EscapeWqlValue(shareName) + "'");
                 }
                 else
                 {
@@ -674,8 +674,6 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 if (managementObjCollection.Count > 0)
                 {
-                    // With more than one prefix match each share overwrites the fields, so the
-                    // last share wins.
                     foreach (ManagementObject managementObj in managementObjCollection)
                     {
                         _share.Description = managementObj["Description"].ToString();
@@ -791,7 +789,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 ObjectQuery query = null;
                 if (!string.IsNullOrWhiteSpace(shareName))
                 {
-                    query = new ObjectQuery("SELECT * FROM Win32_LogicalShareSecuritySetting where Name LIKE '" + EscapeWqlValue(shareName) + "%'");
+                    query = new ObjectQuery("SELECT * FROM Win32_LogicalShareSecuritySetting where Name = '" + EscapeWqlValue(shareName) + "'");
                 }
                 else
                 {
@@ -822,8 +820,6 @@ namespace DalsaTra.ActiveDirectory.Managers
                             {
                                 _share.AccessMask = GetAccessMaskFromCode(ace["AccessMask"].ToString());
                                 _share.Allow = Convert.ToInt32(ace["AceType"]) == 0;
-                                // Leaves only the inner loop, so a later matching share can still
-                                // overwrite the values.
                                 break;
                             }
 

@@ -84,9 +84,6 @@ namespace DalsaTra.ActiveDirectory.Managers
                         ObjectQuery Query = new ObjectQuery("SELECT * FROM Win32_Service where  Name = '" + EscapeWqlValue(serviceObj.ServiceName) + "'");
                         Search = new ManagementObjectSearcher(Scope, Query);
                         Collection = Search.Get();
-                        // When no service matches, the shared message is marked as an error but is
-                        // not added to the list. With several services, that failure therefore
-                        // does not appear in the bulk result.
                         if (Collection.Count > 0)
                         {
                             foreach (ManagementObject mo in Collection)
@@ -173,6 +170,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                         {
                             message.IsError = true;
                             message.Description = "Specified path could not be found, please enter valid path";
+                            messages.Add(message);
                         }
                     }
                     catch (Exception ex)
@@ -295,6 +293,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                         {
                             message.IsError = true;
                             message.Description = "Specified path could not be found, please enter valid path";
+                            messages.Add(message);
                         }
                     }
                     catch (Exception ex)

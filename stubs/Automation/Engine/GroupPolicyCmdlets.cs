@@ -1,7 +1,10 @@
 // Part of the System.Management.Automation stand-in: the GroupPolicy module's cmdlets that edit a
-// GPO's registry-based settings, on GPOs kept in memory (New-GPO makes one).
+// GPO's registry-based settings. GPOs are the domain's groupPolicyContainer objects under
+// CN=Policies,CN=System (New-GPO makes one), reached as the program's Windows account, appSettings
+// WindowsUser / WindowsPassword; their registry values (SYSVOL files, not kept here) stay in memory.
 using System.Collections.Generic;
-using System.Linq;
+using System.Configuration;
+using System.DirectoryServices;
 
 namespace System.Management.Automation.Engine
 {
@@ -11,9 +14,9 @@ namespace System.Management.Automation.Engine
     internal static class GroupPolicyCmdlets
     {
         /// <summary>
-        /// The GPOs by display name: id and registry values ("key\valueName" → type and value).
+        /// The registry values by GPO id ("key\valueName" → type and value).
         /// </summary>
-        private static readonly Dictionary<string, KeyValuePair<Guid, Dictionary<string, object[]>>> gpos = new Dictionary<string, KeyValuePair<Guid, Dictionary<string, object[]>>>(StringComparer.OrdinalIgnoreCase);
+        private static readonly Dictionary<Guid, Dictionary<string, object[]>> values = new Dictionary<Guid, Dictionary<string, object[]>>();
 
         internal static void Register()
         {
@@ -24,32 +27,43 @@ namespace System.Management.Automation.Engine
 
         private static IEnumerable<object> NewGpo(CmdletCall call)
         {
-            lock (gpos)
+            if (Find(call.Text("Name")) != null)
             {
-                if (gpos.ContainsKey(call.Text("Name")))
-                {
-                    throw new RuntimeException("The GPO \"" + call.Text("Name") + "\" already exists in the domain.");
-                }
-                gpos[call.Text("Name")] = new KeyValuePair<Guid, Dictionary<string, object[]>>(Guid.NewGuid(), new Dictionary<string, object[]>(StringComparer.OrdinalIgnoreCase));
-                return new object[] { Gpo(call.Text("Name")) };
+                throw new RuntimeException("The GPO \"" + call.Text("Name") + "\" already exists in the domain.");
             }
+            Guid id = Guid.NewGuid();
+            string cn = "{" + id.ToString().ToUpperInvariant() + "}";
+            string domain = Domain();
+            using (DirectoryEntry policies = Entry(Policies()))
+            using (DirectoryEntry gpc = policies.Children.Add("CN=" + cn, "groupPolicyContainer"))
+            {
+                gpc.Properties["displayName"].Value = call.Text("Name");
+                gpc.Properties["gPCFileSysPath"].Value = @"\\" + domain + @"\SysVol\" + domain + @"\Policies\" + cn;
+                gpc.Properties["gPCFunctionalityVersion"].Value = 2;
+                gpc.Properties["flags"].Value = 0;
+                gpc.Properties["versionNumber"].Value = 0;
+                gpc.CommitChanges();
+            }
+            return new object[] { Gpo(call.Text("Name"), id) };
         }
 
         private static IEnumerable<object> SetValue(CmdletCall call)
         {
-            lock (gpos)
+            Guid id = Id(call);
+            lock (values)
             {
-                Values(call)[call.Text("Key") + "\\" + call.Text("ValueName")] = new object[] { call.Text("Type") ?? "String", call["Value"] };
-                return new object[] { Gpo(call.Text("Name")) };
+                Values(id)[call.Text("Key") + "\\" + call.Text("ValueName")] = new object[] { call.Text("Type") ?? "String", call["Value"] };
             }
+            return new object[] { Gpo(call.Text("Name"), id) };
         }
 
         private static IEnumerable<object> GetValue(CmdletCall call)
         {
-            lock (gpos)
+            Guid id = Id(call);
+            lock (values)
             {
                 object[] value;
-                if (!Values(call).TryGetValue(call.Text("Key") + "\\" + call.Text("ValueName"), out value))
+                if (!Values(id).TryGetValue(call.Text("Key") + "\\" + call.Text("ValueName"), out value))
                 {
                     throw new RuntimeException("The following Group Policy registry setting was not found: \"" + call.Text("Key") + "\\" + call.Text("ValueName") + "\".");
                 }
@@ -57,19 +71,66 @@ namespace System.Management.Automation.Engine
             }
         }
 
-        private static Dictionary<string, object[]> Values(CmdletCall call)
+        private static Dictionary<string, object[]> Values(Guid id)
         {
-            KeyValuePair<Guid, Dictionary<string, object[]>> gpo;
-            if (!gpos.TryGetValue(call.Text("Name"), out gpo))
+            if (!values.ContainsKey(id))
+            {
+                values[id] = new Dictionary<string, object[]>(StringComparer.OrdinalIgnoreCase);
+            }
+            return values[id];
+        }
+
+        /// <summary>
+        /// The id of the GPO that -Name names.
+        /// </summary>
+        private static Guid Id(CmdletCall call)
+        {
+            string cn = Find(call.Text("Name"));
+            if (cn == null)
             {
                 throw new RuntimeException("The GPO \"" + call.Text("Name") + "\" was not found in the domain.");
             }
-            return gpo.Value;
+            return new Guid(cn);
         }
 
-        private static PSObject Gpo(string name)
+        /// <summary>
+        /// The cn ("{GUID}") of the domain's GPO with the display name, or null.
+        /// </summary>
+        private static string Find(string displayName)
         {
-            return Cmdlets.Record("DisplayName", name, "Id", gpos[name].Key, "GpoStatus", "AllSettingsEnabled");
+            using (DirectoryEntry policies = Entry(Policies()))
+            using (DirectorySearcher searcher = new DirectorySearcher(policies, "(&(objectClass=groupPolicyContainer)(displayName=" + ExchangeDirectory.Escape(displayName) + "))", new[] { "cn" }))
+            {
+                SearchResult found = searcher.FindOne();
+                return found == null ? null : (string)found.Properties["cn"][0];
+            }
+        }
+
+        private static string Policies()
+        {
+            using (DirectoryEntry root = Entry("RootDSE"))
+            {
+                return "CN=Policies,CN=System," + root.Properties["defaultNamingContext"].Value;
+            }
+        }
+
+        /// <summary>
+        /// The domain's DNS name (DC=test,DC=local: test.local).
+        /// </summary>
+        private static string Domain()
+        {
+            string policies = Policies();
+            return policies.Substring(policies.IndexOf("DC=", StringComparison.OrdinalIgnoreCase)).Replace("DC=", "").Replace(",", ".");
+        }
+
+        private static DirectoryEntry Entry(string dn)
+        {
+            return new DirectoryEntry("LDAP://" + dn, ConfigurationManager.AppSettings["WindowsUser"], ConfigurationManager.AppSettings["WindowsPassword"]);
+        }
+
+        private static PSObject Gpo(string name, Guid id)
+        {
+            return Cmdlets.Record("DisplayName", name, "Id", id, "GpoStatus", "AllSettingsEnabled");
         }
     }
 }

@@ -47,6 +47,16 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void AnUnknownPrinterInABulkCallIsReportedFailed()
+        {
+            TortatiaMessage paused = manager.Update(new List<PrinterObject> { new PrinterObject { ComputerName = "", PrinterName = LaserJet, Operation = "Pause" },
+                new PrinterObject { ComputerName = "", PrinterName = "No Such Printer", Operation = "Pause" } }, Wmi.Namespace);
+
+            Assert.Equal("BULK_OPERATION_ERR_MSG", paused.Code);
+            Assert.Equal(new[] { "Computers", "1", "1" }, paused.Parameters);
+        }
+
+        [Fact]
         public void OnlyThePrintersJobsAreListed()
         {
             Run("Microsoft XPS Document Writer", "PrintTestPage");

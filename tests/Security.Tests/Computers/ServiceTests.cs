@@ -47,6 +47,20 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void AnUnknownServiceInABulkCallIsReportedFailed()
+        {
+            List<ServicesObject> services = new List<ServicesObject> { new ServicesObject { ComputerName = "WS01", ServiceName = "Spooler" }, new ServicesObject { ComputerName = "WS01", ServiceName = "NoSuchService" } };
+
+            TortatiaMessage stopped = manager.Update(services, Wmi.Namespace, "StopService");
+            Assert.Equal("BULK_OPERATION_ERR_MSG", stopped.Code);
+            Assert.Equal(new[] { "Computers", "1", "1" }, stopped.Parameters);
+
+            services[0] = Details("WS01", "Spooler");
+            services[0].ComputerName = "WS01";
+            Assert.Equal("BULK_OPERATION_ERR_MSG", manager.ConfigureService(services, Wmi.Namespace).Code);
+        }
+
+        [Fact]
         public void AFailedControlOrAnUnknownComputerGivesAnError()
         {
             TortatiaMessage started = manager.Update(new List<ServicesObject> { new ServicesObject { ServiceName = "Fax" } }, Wmi.Namespace, "StartService");

@@ -68,6 +68,19 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void OneShareIsReadByItsExactName()
+        {
+            manager.Create(Share("FullControl"), Wmi.Namespace);
+            ShareObject other = Share("Read");
+            other.ShareName = "I11Docs2";
+            other.Description = "Other documents";
+            manager.Create(other, Wmi.Namespace);
+
+            Assert.Equal("Security settings of I11Docs", manager.GetSingleSharesDeatails("I11Docs", "WS01").Description);
+            Assert.Equal("FullControl", manager.GetUserAccessMaskAndACEType("I11Docs", "WS01", "Administrator").AccessMask);
+        }
+
+        [Fact]
         public void AnUnknownShareOrComputerGivesAnError()
         {
             TortatiaMessage deleted = manager.Delete(new List<ShareObject> { new ShareObject { ComputerName = "WS01", ShareName = "NoSuchShare" } }, Wmi.Namespace);

@@ -18,5 +18,15 @@ namespace Security.Tests
             Assert.Equal("i11\n", output);
             Assert.Contains("/no-such-i11", error);
         }
+
+        [Fact]
+        public void QuotesAndBackslashesReachTheShell()
+        {
+            string error = null;
+
+            string output = new ShellCommandManager().ExecuteCommandSync("printf '%s\\n' \"bar  two\" 'c:\\temp'", ref error);
+
+            Assert.Equal("bar  two\nc:\\temp\n", output);
+        }
     }
 }

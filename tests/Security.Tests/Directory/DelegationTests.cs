@@ -120,6 +120,17 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void WellKnownTrusteesAreReadAndDelegatedByName()
+        {
+            Assert.NotEmpty(Aces("NT AUTHORITY\\Authenticated Users"));
+
+            TortatiaMessage delegated = new bDelegationOU(TestDomain.Id, TestDomain.Admin()).DelegateOU(new List<string> { "Everyone" }, ou.ToString(), "Delegation", Table("RIGHTS", "Read"));
+
+            Assert.False(delegated.IsError);
+            Assert.NotEmpty(Aces("Everyone"));
+        }
+
+        [Fact]
         public void FullControlIsGrantedToTheTrusteesOfEachObject()
         {
             DataTable applyTo = new DataTable();

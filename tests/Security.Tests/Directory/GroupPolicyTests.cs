@@ -6,6 +6,7 @@ using System.Linq;
 using ActiveDs;
 using DalsaTra.ActiveDirectory.Managers;
 using DalsaTra.ActiveDirectory.Objects;
+using DalsaTra.ActiveDirectory.Persistance.PowerShell.DataAccess;
 using DataClasses.Entities;
 using Xunit;
 
@@ -13,9 +14,9 @@ namespace Security.Tests
 {
     /// <summary>
     /// Group policy (GPMGMTManager over the GPMC stand-in): GPOs renamed, copied, backed up,
-    /// restored and imported, their reports, security filtering and Resultant Set of Policy, each
-    /// checked in the directory or the files written. The GPOs are named after this class and
-    /// linked to an OU of its own.
+    /// restored and imported, their reports, security filtering, Resultant Set of Policy and the
+    /// registry values of PowerShell (GPOEDITING_POWERSHELL), each checked in the directory or the
+    /// files written. The GPOs are named after this class and linked to an OU of its own.
     /// </summary>
     public class GroupPolicyTests : IDisposable
     {
@@ -177,6 +178,23 @@ namespace Security.Tests
             Assert.Contains(Extensions, manager.GetGpoSettings(gpo));
             Assert.Contains(id, manager.GetGPOReportHTML(gpo));
             Assert.Contains("for the report", manager.GetBackupReport(gpo));
+        }
+
+        [Fact]
+        public void PowerShellScriptLinesEditTheDomainsGpos()
+        {
+            string key = " -Key 'HKLM\\Software\\Policies\\GroupPolicyTests' -ValueName Enabled";
+
+            string set = new GPOEDITING_POWERSHELL().ExecuteShells(new[] { "Set-GPRegistryValue -Name '" + Name + "'" + key + " -Type DWord -Value 1" });
+            string read = new GPOEDITING_POWERSHELL().ExecuteShells(new[] { "Get-GPRegistryValue -Name '" + Name + "'" + key });
+            string missing = new GPOEDITING_POWERSHELL().ExecuteShells(new[] { "Get-GPRegistryValue -Name '" + Name + "'" + key + "2" });
+            string created = new GPOEDITING_POWERSHELL().ExecuteShells(new[] { "New-GPO -Name 'GroupPolicyTests New'" });
+
+            Assert.Equal("Success", set);
+            Assert.Equal("Success", read);
+            Assert.Equal("", missing);
+            Assert.Equal("Success", created);
+            Assert.Contains("GroupPolicyTests New", manager.GetGPOReportHTML(new GPMGMT { GPOId = Find("GroupPolicyTests New").Single() }));
         }
 
         [Fact]

@@ -139,6 +139,31 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ARestrictedUserSeesItsOuBehindASameNamedOneAndNoLeavesOfOtherOus()
+        {
+            TestDomain.AddUser(Root, "pkroot", UserPassword);
+            // Another OU Sales, not permitted, that the directory finds first.
+            while (true)
+            {
+                Guid other = TestDomain.Add("OU=Hidden," + Root, "OU=Sales", "organizationalUnit");
+                using (DirectoryEntry entry = TestDomain.Entry(Root + "," + TestDomain.Dn))
+                using (DirectorySearcher searcher = new DirectorySearcher(entry, "(&(objectclass=organizationalunit)(|(name=Sales)))"))
+                {
+                    if (searcher.FindOne().GetDirectoryEntry().Guid == other)
+                    {
+                        break;
+                    }
+                }
+                TestDomain.Delete("OU=Sales,OU=Hidden," + Root);
+            }
+            PickerManager picker = new PickerManager(TestDomain.Id, restricted);
+
+            Assert.Equal(root.ToString(), Parent(OuTable(restricted), sales));
+            Assert.Equal(new[] { "PickerTests" }, Level(picker, Guid.Empty));
+            Assert.Equal(new[] { "Sales" }, Level(picker, root));
+        }
+
+        [Fact]
         public void TreeLevelsThroughAControllerNameObjectsByDn()
         {
             DomainController controller = new DomainController { DomainControllerName = "127.0.0.1", UserName = "Administrator", Password = TestDomain.Password, DistinguishedName = TestDomain.Dn };

@@ -17,7 +17,8 @@ namespace DalsaTra.ActiveDirectory.Persistance.ShellCommand
                 string filepath = windows ? string.Format(CultureInfo.InvariantCulture, @"{0}\cmd.exe", Environment.SystemDirectory) : "/bin/sh";
 
                 string commandExtender = string.Format(CultureInfo.InvariantCulture, @"{0}", command);
-                commandExtender = string.Format(windows ? " /C \"{0}\"" : "-c \"{0}\"", commandExtender);
+                // The POSIX shell gets the command as one quoted argument, its backslashes and quotes escaped.
+                commandExtender = windows ? string.Format(" /C \"{0}\"", commandExtender) : string.Format("-c \"{0}\"", commandExtender.Replace("\\", "\\\\").Replace("\"", "\\\""));
                 ProcessStartInfo procStartInfo = new ProcessStartInfo(filepath, commandExtender);
                 procStartInfo.RedirectStandardOutput = true;
                 procStartInfo.RedirectStandardError = true;
