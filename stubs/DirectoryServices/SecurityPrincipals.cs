@@ -65,6 +65,7 @@ namespace System.DirectoryServices
                 return new SecurityIdentifier(trustee);
             }
             string baseDn = session.RootDse("defaultNamingContext");
+            string account = trustee.Substring(trustee.IndexOf('\\') + 1);
             int scope = 2;
             string filter;
             if (trustee.Contains("="))
@@ -79,12 +80,12 @@ namespace System.DirectoryServices
             }
             else
             {
-                filter = "(sAMAccountName=" + trustee.Substring(trustee.IndexOf('\\') + 1) + ")";
+                filter = "(sAMAccountName=" + account + ")";
             }
             List<N.LdapEntry> found = session.Search(baseDn, scope, filter, new[] { "objectSid" }, 0, null, out _);
             if (found.Count == 0 && scope == 2 && !trustee.Contains("@"))
             {
-                found = session.Search(WellKnownDn(session), 1, "(cn=" + trustee.Substring(trustee.IndexOf('\\') + 1) + ")", new[] { "objectSid" }, 0, null, out _);
+                found = session.Search(WellKnownDn(session), 1, "(cn=" + account + ")", new[] { "objectSid" }, 0, null, out _);
             }
             if (found.Count == 0 || found[0].getAttribute("objectSid") == null)
             {

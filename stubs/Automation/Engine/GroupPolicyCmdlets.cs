@@ -27,15 +27,17 @@ namespace System.Management.Automation.Engine
 
         private static IEnumerable<object> NewGpo(CmdletCall call)
         {
-            if (Find(call.Text("Name")) != null)
+            string policies = Policies();
+            if (Find(policies, call.Text("Name")) != null)
             {
                 throw new RuntimeException("The GPO \"" + call.Text("Name") + "\" already exists in the domain.");
             }
             Guid id = Guid.NewGuid();
             string cn = "{" + id.ToString().ToUpperInvariant() + "}";
-            string domain = Domain();
-            using (DirectoryEntry policies = Entry(Policies()))
-            using (DirectoryEntry gpc = policies.Children.Add("CN=" + cn, "groupPolicyContainer"))
+            // The domain's DNS name from the DN: DC=test,DC=local gives test.local.
+            string domain = policies.Substring(policies.IndexOf("DC=", StringComparison.OrdinalIgnoreCase)).Replace("DC=", "").Replace(",", ".");
+            using (DirectoryEntry container = Entry(policies))
+            using (DirectoryEntry gpc = container.Children.Add("CN=" + cn, "groupPolicyContainer"))
             {
                 gpc.Properties["displayName"].Value = call.Text("Name");
                 gpc.Properties["gPCFileSysPath"].Value = @"\\" + domain + @"\SysVol\" + domain + @"\Policies\" + cn;
@@ -85,7 +87,7 @@ namespace System.Management.Automation.Engine
         /// </summary>
         private static Guid Id(CmdletCall call)
         {
-            string cn = Find(call.Text("Name"));
+            string cn = Find(Policies(), call.Text("Name"));
             if (cn == null)
             {
                 throw new RuntimeException("The GPO \"" + call.Text("Name") + "\" was not found in the domain.");
@@ -94,12 +96,12 @@ namespace System.Management.Automation.Engine
         }
 
         /// <summary>
-        /// The cn ("{GUID}") of the domain's GPO with the display name, or null.
+        /// The cn ("{GUID}") of the GPO with the display name in the policies container, or null.
         /// </summary>
-        private static string Find(string displayName)
+        private static string Find(string policies, string displayName)
         {
-            using (DirectoryEntry policies = Entry(Policies()))
-            using (DirectorySearcher searcher = new DirectorySearcher(policies, "(&(objectClass=groupPolicyContainer)(displayName=" + ExchangeDirectory.Escape(displayName) + "))", new[] { "cn" }))
+            using (DirectoryEntry container = Entry(policies))
+            using (DirectorySearcher searcher = new DirectorySearcher(container, "(&(objectClass=groupPolicyContainer)(displayName=" + ExchangeDirectory.Escape(displayName) + "))", new[] { "cn" }))
             {
                 SearchResult found = searcher.FindOne();
                 return found == null ? null : (string)found.Properties["cn"][0];
@@ -112,15 +114,6 @@ namespace System.Management.Automation.Engine
             {
                 return "CN=Policies,CN=System," + root.Properties["defaultNamingContext"].Value;
             }
-        }
-
-        /// <summary>
-        /// The domain's DNS name (DC=test,DC=local: test.local).
-        /// </summary>
-        private static string Domain()
-        {
-            string policies = Policies();
-            return policies.Substring(policies.IndexOf("DC=", StringComparison.OrdinalIgnoreCase)).Replace("DC=", "").Replace(",", ".");
         }
 
         private static DirectoryEntry Entry(string dn)
