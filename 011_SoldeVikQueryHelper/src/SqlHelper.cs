@@ -114,7 +114,7 @@ namespace SoldeVik.QueryHelper
                     break;
 
                 case "GET_PERMITTED_PAGES":
-                    strSqlquery = "SELECT * FROM SECURITY_PAGES WHERE PAGE_ID  IN(SELECT PAGE_ID FROM SECURITY_ROLE_PAGES WHERE  ROLE_ID =@ROLE_ID )" + whereCondition;
+                    strSqlquery = "SELECT * FROM SECURITY_PAGES " + (whereCondition.Length > 0 ? whereCondition + " AND" : "WHERE") + " PAGE_ID  IN(SELECT PAGE_ID FROM SECURITY_ROLE_PAGES WHERE  ROLE_ID =@ROLE_ID )";
                     break;
 
                 case "GET_PERMITTED_PAGES_ROLES":
@@ -122,7 +122,7 @@ namespace SoldeVik.QueryHelper
                     break;
 
                 case "GET_NOT_PERMITTED_PAGES":
-                    strSqlquery = "SELECT * FROM SECURITY_PAGES WHERE PAGE_ID NOT IN(SELECT PAGE_ID FROM SECURITY_ROLE_PAGES WHERE  ROLE_ID =@ROLE_ID )" + whereCondition;
+                    strSqlquery = "SELECT * FROM SECURITY_PAGES " + (whereCondition.Length > 0 ? whereCondition + " AND" : "WHERE") + " PAGE_ID NOT IN(SELECT PAGE_ID FROM SECURITY_ROLE_PAGES WHERE  ROLE_ID =@ROLE_ID )";
                     break;
 
                 case "GET_ROLE_PAGES":
@@ -282,7 +282,7 @@ namespace SoldeVik.QueryHelper
                     strSqlquery = "SELECT * FROM PWD_EXPIRY_NOTIFIER " + whereCondition;
                     break;
                 case "DISP_PWD_EXPIRY":
-                    strSqlquery = "SELECT * FROM PWD_EXPIRY_NOTIFIER,DOMAIN WHERE PWD_EXPIRY_NOTIFIER.DOMAIN_ID=DOMAIN.DOMAIN_ID " + whereCondition;
+                    strSqlquery = "SELECT * FROM PWD_EXPIRY_NOTIFIER,DOMAIN " + (whereCondition.Length > 0 ? whereCondition + " AND" : "WHERE") + " PWD_EXPIRY_NOTIFIER.DOMAIN_ID=DOMAIN.DOMAIN_ID";
                     break;
                 #endregion
                 #region Mailbox notifier
@@ -291,7 +291,7 @@ namespace SoldeVik.QueryHelper
                     strSqlquery = "SELECT * FROM MAIL_BOX_NOTIFIER " + whereCondition;
                     break;
                 case "DISP_MAILBOX_NOTIFIER":
-                    strSqlquery = "SELECT * FROM MAIL_BOX_NOTIFIER,DOMAIN WHERE MAIL_BOX_NOTIFIER.DOMAIN_ID=DOMAIN.DOMAIN_ID " + whereCondition;
+                    strSqlquery = "SELECT * FROM MAIL_BOX_NOTIFIER,DOMAIN " + (whereCondition.Length > 0 ? whereCondition + " AND" : "WHERE") + " MAIL_BOX_NOTIFIER.DOMAIN_ID=DOMAIN.DOMAIN_ID";
                     break;
                 case "EDIT_MAILBOX_NOTIFIER":
                     strSqlquery = "SELECT * FROM MAIL_BOX_NOTIFIER,DOMAIN " + whereCondition + " AND MAIL_BOX_NOTIFIER.DOMAIN_ID=DOMAIN.DOMAIN_ID";

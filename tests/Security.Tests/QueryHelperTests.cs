@@ -1,4 +1,5 @@
 using System.Configuration;
+using System.Text.RegularExpressions;
 using SoldeVik.QueryHelper;
 using Xunit;
 
@@ -21,6 +22,19 @@ namespace Security.Tests
         {
             Assert.Equal("SELECT * FROM OPERATING_SYSTEMS WHERE OS_NAME=@OS_NAME", QueryHelper.GetQuery("GET_OS_LIST", "OS_NAME=@OS_NAME"));
             Assert.Equal("SELECT * FROM OPERATING_SYSTEMS where OS_NAME=@OS_NAME", QueryHelper.GetQuery("GET_OS_LIST", "where OS_NAME=@OS_NAME"));
+        }
+
+        [Theory]
+        [InlineData("GET_PERMITTED_PAGES")]
+        [InlineData("GET_NOT_PERMITTED_PAGES")]
+        [InlineData("DISP_PWD_EXPIRY")]
+        [InlineData("DISP_MAILBOX_NOTIFIER")]
+        public void ConditionJoinsTheQuerysOwnWhere(string name)
+        {
+            string sql = QueryHelper.GetQuery(name, "STATUS='0'");
+
+            Assert.Contains("STATUS='0'", sql);
+            Assert.Equal(Regex.Matches(QueryHelper.GetQuery(name), "WHERE", RegexOptions.IgnoreCase).Count, Regex.Matches(sql, "WHERE", RegexOptions.IgnoreCase).Count);
         }
 
         [Fact]
