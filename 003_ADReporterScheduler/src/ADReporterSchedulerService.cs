@@ -123,7 +123,7 @@ namespace ADReporterScheduler
             try
             {
                 // Loaded before any timer starts, so the handlers see the application properties.
-                // If anything in this block throws, the exception is swallowed and the timers
+                // If anything in this block throws, the exception is logged and the timers
                 // after the failing step never start.
                 ConfigurationManager.LoadAppProps();
 
@@ -176,7 +176,10 @@ namespace ADReporterScheduler
                 _SendApplicationConfigDetails.Start();
                 
             }
-            catch { }
+            catch (Exception ex)
+            {
+                SoldeVik.Logger.LogError.Publish(ex);
+            }
         }
 
         /// <summary>

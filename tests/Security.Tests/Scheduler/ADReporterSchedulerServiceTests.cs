@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Xunit;
 
 namespace Security.Tests
@@ -47,6 +48,26 @@ namespace Security.Tests
             {
                 TestPaths.Run("scripts/service.sh adcn stop");
             }
+        }
+
+        [Fact]
+        public void AStartThatFailsIsLogged()
+        {
+            object service = Scheduler.Service();
+            string configFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            string config = File.ReadAllText(configFile);
+            string log = Path.Combine(TestPaths.BaseDir, "Logs", "Log_ApplicationLog.log");
+            long length = TestPaths.Length(log);
+            File.WriteAllText(configFile, config.Substring(0, config.Length / 2));
+            try
+            {
+                service.GetType().GetMethod("OnStart", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, new object[] { new string[0] });
+            }
+            finally
+            {
+                File.WriteAllText(configFile, config);
+            }
+            Assert.Contains("ADReporterSchedulerService.OnStart", TestPaths.WaitForWrite(log, length, 10).Substring((int)length));
         }
     }
 }
