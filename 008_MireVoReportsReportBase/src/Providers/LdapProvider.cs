@@ -108,8 +108,8 @@ namespace MireVo.Reports.ReportBase.Providers
         public override List<ReportObject> GetReportData(ReportParameters reportParameters, string reportFilter)
         {
             List<ReportObject> objectRecords = new List<ReportObject>();
-            // Every exception is swallowed, so a failed query gives an empty or partial list
-            // rather than an error.
+            // A failed query reaches the caller, as it does from GenerateReport with a result
+            // mapper; it does not come back as an empty list.
             try
             {
                 try
@@ -119,10 +119,12 @@ namespace MireVo.Reports.ReportBase.Providers
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
             catch (Exception)
             {
+                throw;
             }
             return objectRecords;
         }

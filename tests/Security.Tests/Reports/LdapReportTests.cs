@@ -97,6 +97,14 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void AFailedQueryIsNotAnEmptyReport()
+        {
+            string page = Page("(&(objectCategory=person)(objectClass=user)", "sAMAccountName");
+
+            Assert.ThrowsAny<Exception>(() => new LdapProvider().GenerateReport(Parameters(page, TestDomain.Admin())));
+        }
+
+        [Fact]
         public void PasswordReportsSplitExpiredAndSoonToExpireUsers()
         {
             string page = Page("(objectClass=user)", "sAMAccountName");
