@@ -314,9 +314,9 @@ namespace DalsaTra.ActiveDirectory.Managers
                 IExchangeServer _exchServer = ExchangeSereverManager.ExchangeServer(ExchServerVersion);
                 using (var directoryAccess = new ActiveDirectoryAccess(DomainId, UserObject.Guid.ToString(), IUser))
                 {
-                    // Every delegate is tried, but each result overwrites the same message. Only
-                    // the outcome for the last user in DelegateTo is returned, and an empty list
-                    // returns a message whose Code is unset.
+                    // Every delegate is tried; a failure stays in the message, later successes do
+                    // not replace it (a later failure does). An empty list returns a message whose
+                    // Code is unset.
                     foreach (User obj in DelegateTo)
                     {
                         try
@@ -324,7 +324,10 @@ namespace DalsaTra.ActiveDirectory.Managers
                             result = _exchServer.DelegateMailBox(directoryAccess.DirectoryEntry, obj.UserName, Permission, ValidValuesFinder.GetFriendlyDomainName(DomainId), UserObject.MailBoxRights);
                             if (result == "Success")
                             {
-                                tortatiaMessage.Code = "MAIL_PERM_SUCCESS_DELEGATE_MSG";
+                                if (tortatiaMessage.Code != "ERROR_MSG")
+                                {
+                                    tortatiaMessage.Code = "MAIL_PERM_SUCCESS_DELEGATE_MSG";
+                                }
                             }
                             else
                             {
@@ -569,14 +572,16 @@ namespace DalsaTra.ActiveDirectory.Managers
                 {
                     result = _exchServer.SetExchDCForcefully(DomainId, ExchObject.PreferredServer);
 
-                    // Any result other than "Success" leaves cMessage as the field's previous
-                    // value, which is either the initial success-type message or the result of an
-                    // earlier call on this instance.
                     if (result == "Success")
                     {
                         AuditManager.AuditObject(ExchObject, DomainId, ActiveDirectoryConstants.ActionType.Update, IUser);
                         cMessage = ADOperationValidator.ParseTortatiaMessage(ExchObject, ExchObject.PreferredServer, ActiveDirectoryConstants.ADOperation.Update);
                         cMessage.Code = "MODIFY_SUCCESS_MSG";
+                    }
+                    else
+                    {
+                        cMessage = MessageBuilder.CreateMessage("OBJECT_OPERATION_REQ_ERR_MSG", new List<string>() { result }, AppConstants.TortatiaMessageType.Error);
+                        cMessage.IsError = true;
                     }
                 }
                 catch (Exception ex)

@@ -152,6 +152,27 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void PreferredDomainControllerFailureIsReported()
+        {
+            ExchangeOrganization.SetVersion(org, "Version 6.5 (Build 7638.2: Service Pack 2)");
+
+            TortatiaMessage forced = manager.ForceExchangeToDC(new ForceExch { PreferredServer = "127.0.0.1" });
+
+            Assert.True(forced.IsError);
+        }
+
+        [Fact]
+        public void DelegationFailureIsNotHiddenByALaterDelegate()
+        {
+            new ExchangePSManager().ExecutePSCmdlets("Enable-Mailbox -Identity exch.user -Database DB1", "2010", false, null, null);
+            List<User> delegates = new List<User> { new User { UserName = "no.such.user" }, new User { UserName = "exch.delegate" } };
+
+            TortatiaMessage delegated = manager.DelegateMailbox(new User { Guid = user, MailBoxRights = "FullAccess" }, delegates, 1);
+
+            Assert.Equal("ERROR_MSG", delegated.Code);
+        }
+
+        [Fact]
         public void CustomAttributesAreWrittenAndRead()
         {
             User customized = new User { Guid = user, UserExchCustAttributes = new UserExchCustAttributes { UserName = "exch.user", ExtensionAttribute1 = "Cost center 7" } };
