@@ -1,5 +1,6 @@
 using System;
 using DalsaTra.ActiveDirectory.Persistance.PSIntegration.Office365;
+using DalsaTra.ActiveDirectory.Persistance.PowerShell.Entities;
 using Xunit;
 
 namespace Security.Tests
@@ -36,6 +37,23 @@ namespace Security.Tests
             string result = new Office365Provisioning().ExecutePSCmdlets(Admin, "wrong", "Get-MsolUser", false, null, null, "VIEW");
 
             Assert.Equal("Authentication Error: Bad username or password.", result);
+        }
+
+        [Fact]
+        public void ExchangeOnlineCmdletErrorIsThrown()
+        {
+            Exception error = Assert.Throws<Exception>(() => new Office365CloudInteractionManager().ExecuteExchangeOnlineCmdlets(Admin, Password, "Get-Mailbox -Identity", "VIEW"));
+
+            Assert.Contains("Missing an argument for parameter 'Identity'", error.Message);
+        }
+
+        [Fact]
+        public void ProvisioningResultsWithoutValueCompareAndPrint()
+        {
+            Assert.True(new ProvisioningUserResult().Equals(new ProvisioningUserResult()));
+            Assert.False(new ProvisioningStringResult().Equals(new ProvisioningStringResult("x")));
+            Assert.Equal(" : Operation failed with error code 0", new ProvisioningUserResult().ToString());
+            Assert.Equal(" : Operation failed with error code 0", new ProvisioningStringResult().ToString());
         }
     }
 }

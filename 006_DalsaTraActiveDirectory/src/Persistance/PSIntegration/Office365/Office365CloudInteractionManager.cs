@@ -27,94 +27,111 @@ namespace DalsaTra.ActiveDirectory.Persistance.PSIntegration.Office365
             Runspace runspace_obj = RunspaceFactory.CreateRunspace();
             System.Management.Automation.PowerShell powerShell_obj = System.Management.Automation.PowerShell.Create();
 
-            PSCommand command =  new PSCommand();
-            command.AddCommand("New-PSSession");
-            command.AddParameter("ConfigurationName", "Microsoft.Exchange");
-            command.AddParameter("ConnectionUri", new Uri("https://ps.outlook.com/powershell/"));
-            command.AddParameter("Credential", credential);
-            command.AddParameter("Authentication", "Basic");
-            command.AddParameter("AllowRedirection");
-
-            powerShell_obj.Commands = command;
-            runspace_obj.Open();
-            powerShell_obj.Runspace = runspace_obj;
-            Collection<PSSession> psSessionOption = powerShell_obj.Invoke<PSSession>();
-
-            foreach (ErrorRecord error in powerShell_obj.Streams.Error)
+            try
             {
-                cmdlet_error = String.Format("The following Error happen when opening the remote Runspace: {0} | InnerException: {1}", error.Exception, error.Exception.InnerException);
-            }
+                PSCommand command =  new PSCommand();
+                command.AddCommand("New-PSSession");
+                command.AddParameter("ConfigurationName", "Microsoft.Exchange");
+                command.AddParameter("ConnectionUri", new Uri("https://ps.outlook.com/powershell/"));
+                command.AddParameter("Credential", credential);
+                command.AddParameter("Authentication", "Basic");
+                command.AddParameter("AllowRedirection");
 
-            if (!string.IsNullOrEmpty(cmdlet_error))
+                powerShell_obj.Commands = command;
+                runspace_obj.Open();
+                powerShell_obj.Runspace = runspace_obj;
+                Collection<PSSession> psSessionOption = powerShell_obj.Invoke<PSSession>();
+
+                foreach (ErrorRecord error in powerShell_obj.Streams.Error)
+                {
+                    cmdlet_error = String.Format("The following Error happen when opening the remote Runspace: {0} | InnerException: {1}", error.Exception, error.Exception.InnerException);
+                }
+
+                if (!string.IsNullOrEmpty(cmdlet_error))
+                {
+                    throw new Exception(cmdlet_error);
+                }
+
+                powerShell_obj = System.Management.Automation.PowerShell.Create();
+
+                command = new PSCommand();
+                command.AddCommand("Set-Variable");
+                command.AddParameter("Name", "ra");
+                command.AddParameter("Value", psSessionOption[0]);
+                powerShell_obj.Commands = command;
+                powerShell_obj.Runspace = runspace_obj;
+                powerShell_obj.Invoke();
+
+                foreach (ErrorRecord error in powerShell_obj.Streams.Error)
+                {
+                    cmdlet_error = String.Format("The following Error happen when opening the remote Runspace: {0} | InnerException: {1}", error.Exception, error.Exception.InnerException);
+                }
+
+                if (!string.IsNullOrEmpty(cmdlet_error))
+                {
+                    throw new Exception(cmdlet_error);
+                }
+
+                PSCommand command01 = new PSCommand();
+                command01.AddScript("Set-ExecutionPolicy RemoteSigned");
+                powerShell_obj.Commands = command01;
+                powerShell_obj.Runspace = runspace_obj;
+                powerShell_obj.Invoke();
+
+                PSCommand command02 = new PSCommand();
+                command02.AddScript("Import-PSSession -AllowClobber -Session $ra");
+                powerShell_obj.Commands = command02;
+                powerShell_obj.Runspace = runspace_obj;
+                powerShell_obj.Invoke();
+
+                foreach (ErrorRecord error in powerShell_obj.Streams.Error)
+                {
+                    cmdlet_error = String.Format("The following Error happen when opening the remote Runspace: {0} | InnerException: {1}", error.Exception, error.Exception.InnerException);
+                }
+
+                if (!string.IsNullOrEmpty(cmdlet_error))
+                {
+                    throw new Exception(cmdlet_error);
+                }
+
+                PSCommand shellCommands = new PSCommand();
+                if (operation.ToUpper() == "MANAGE" && !cmdlet.ToUpper().Contains("CONFIRM"))
+                {
+                    cmdlet += " -Confirm:$false ";
+                }
+
+                shellCommands.AddScript(cmdlet);
+                powerShell_obj.Commands = shellCommands;
+                powerShell_obj.Runspace = runspace_obj;
+                Collection<PSObject> psObjectListOption = powerShell_obj.Invoke();
+
+                foreach (ErrorRecord error in powerShell_obj.Streams.Error)
+                {
+                    cmdlet_error = String.Format("The following Error happen when running the cmdlet: {0} | InnerException: {1}", error.Exception, error.Exception.InnerException);
+                }
+
+                if (!string.IsNullOrEmpty(cmdlet_error))
+                {
+                    throw new Exception(cmdlet_error);
+                }
+
+                StringBuilder stringBuilder = new StringBuilder();
+
+                foreach (PSObject psObjectOption in psObjectListOption)
+                {
+                    stringBuilder.AppendLine(psObjectOption.ToString());
+                }
+
+                return stringBuilder.ToString();
+            }
+            finally
             {
-                throw new Exception(cmdlet_error);
+                //close the runspace.
+                runspace_obj.Dispose();
+                runspace_obj = null;
+                powerShell_obj.Dispose();
+                powerShell_obj = null;
             }
-
-            powerShell_obj = System.Management.Automation.PowerShell.Create();
-
-            command = new PSCommand();
-            command.AddCommand("Set-Variable");
-            command.AddParameter("Name", "ra");
-            command.AddParameter("Value", psSessionOption[0]);
-            powerShell_obj.Commands = command;
-            powerShell_obj.Runspace = runspace_obj;
-            powerShell_obj.Invoke();
-
-            foreach (ErrorRecord error in powerShell_obj.Streams.Error)
-            {
-                cmdlet_error = String.Format("The following Error happen when opening the remote Runspace: {0} | InnerException: {1}", error.Exception, error.Exception.InnerException);
-            }
-
-            if (!string.IsNullOrEmpty(cmdlet_error))
-            {
-                throw new Exception(cmdlet_error);
-            }
-
-            PSCommand command01 = new PSCommand();
-            command01.AddScript("Set-ExecutionPolicy RemoteSigned");
-            powerShell_obj.Commands = command01;
-            powerShell_obj.Runspace = runspace_obj;
-            powerShell_obj.Invoke();
-
-            PSCommand command02 = new PSCommand();
-            command02.AddScript("Import-PSSession -AllowClobber -Session $ra");
-            powerShell_obj.Commands = command02;
-            powerShell_obj.Runspace = runspace_obj;
-            powerShell_obj.Invoke();
-
-            foreach (ErrorRecord error in powerShell_obj.Streams.Error)
-            {
-                cmdlet_error = String.Format("The following Error happen when opening the remote Runspace: {0} | InnerException: {1}", error.Exception, error.Exception.InnerException);
-            }
-
-            if (!string.IsNullOrEmpty(cmdlet_error))
-            {
-                throw new Exception(cmdlet_error);
-            }
-
-            PSCommand shellCommands = new PSCommand();
-            if (operation.ToUpper() == "MANAGE" && !cmdlet.ToUpper().Contains("CONFIRM"))
-            {
-                cmdlet += " -Confirm:$false ";
-            }
-
-            shellCommands.AddScript(cmdlet);
-            powerShell_obj.Commands = shellCommands;
-            powerShell_obj.Runspace = runspace_obj;
-            Collection<PSObject> psObjectListOption = powerShell_obj.Invoke();
-            StringBuilder stringBuilder = new StringBuilder();
-
-            foreach (PSObject psObjectOption in psObjectListOption)
-            {
-                stringBuilder.AppendLine(psObjectOption.ToString());
-            }
-
-            //close the runspace.
-            runspace_obj.Dispose();
-            runspace_obj = null;
-            powerShell_obj.Dispose();
-            powerShell_obj = null;
-            return stringBuilder.ToString();
 
         }
 

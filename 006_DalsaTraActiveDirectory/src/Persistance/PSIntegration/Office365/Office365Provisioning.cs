@@ -25,43 +25,50 @@ namespace DalsaTra.ActiveDirectory.Persistance.PSIntegration.Office365
         public string ExecutePSCmdlets(string adminUserName, string adminPassword,string psCmdlet, bool useCredentials, string userName, string password,string operation)
         {
             psIneractionManager = new Office365InteractionManager();
-            LoginCredentials adminLoginCreds = new LoginCredentials(adminUserName, adminPassword);
-            PSCredential psAdminCreds=psIneractionManager.GetCredentials(adminLoginCreds);
-
-            PSCmdlets[] cmdlets = new PSCmdlets[5];
-            cmdlets[0] = new PSCmdlets("Import-module");
-            cmdlets[0].AddParameter("name", "MSOnline");
-            cmdlets[1] = new PSCmdlets("Get-module");
-            cmdlets[1].AddParameter("name", "MSOnline");
-            cmdlets[2] = new PSCmdlets("Import-module");
-            cmdlets[2].AddParameter("name", "MSOnlineExtended");
-            cmdlets[3] = new PSCmdlets("Get-module");
-            cmdlets[3].AddParameter("name", "MSOnlineExtended");
-
-            cmdlets[4] = new PSCmdlets("Connect-MsolService");
-            cmdlets[4].AddParameter("Credential", psAdminCreds);
-            cmdlets[4].AddParameter("ErrorVariable", "cmdlet_error");
-            cmdlets[4].AddParameter("WarningVariable", "cmdlet_warning");
-
-            psIneractionManager.ExecuteCmdlets(cmdlets);
-
-            string cmdlet_error = string.Empty;
-
-            cmdlet_error = getCmdletError();
-
-            if (cmdlet_error == null)
+            try
             {
-                 Collection<PSObject> results = psIneractionManager.ExecuteCmdlets(psCmdlet, useCredentials, userName, password);
-                StringBuilder sb = new StringBuilder();
-                if (operation.ToUpper() != "MANAGE")
+                LoginCredentials adminLoginCreds = new LoginCredentials(adminUserName, adminPassword);
+                PSCredential psAdminCreds=psIneractionManager.GetCredentials(adminLoginCreds);
+
+                PSCmdlets[] cmdlets = new PSCmdlets[5];
+                cmdlets[0] = new PSCmdlets("Import-module");
+                cmdlets[0].AddParameter("name", "MSOnline");
+                cmdlets[1] = new PSCmdlets("Get-module");
+                cmdlets[1].AddParameter("name", "MSOnline");
+                cmdlets[2] = new PSCmdlets("Import-module");
+                cmdlets[2].AddParameter("name", "MSOnlineExtended");
+                cmdlets[3] = new PSCmdlets("Get-module");
+                cmdlets[3].AddParameter("name", "MSOnlineExtended");
+
+                cmdlets[4] = new PSCmdlets("Connect-MsolService");
+                cmdlets[4].AddParameter("Credential", psAdminCreds);
+                cmdlets[4].AddParameter("ErrorVariable", "cmdlet_error");
+                cmdlets[4].AddParameter("WarningVariable", "cmdlet_warning");
+
+                psIneractionManager.ExecuteCmdlets(cmdlets);
+
+                string cmdlet_error = string.Empty;
+
+                cmdlet_error = getCmdletError();
+
+                if (cmdlet_error == null)
                 {
-                    foreach (PSObject psobject in results)
-                        sb.AppendLine(psobject.ToString());
+                     Collection<PSObject> results = psIneractionManager.ExecuteCmdlets(psCmdlet, useCredentials, userName, password);
+                    StringBuilder sb = new StringBuilder();
+                    if (operation.ToUpper() != "MANAGE")
+                    {
+                        foreach (PSObject psobject in results)
+                            sb.AppendLine(psobject.ToString());
+                    }
+                    return sb.ToString();
                 }
-                return sb.ToString();
+                else{
+                    return cmdlet_error.ToString();
+                }
             }
-            else{
-                return cmdlet_error.ToString();
+            finally
+            {
+                psIneractionManager.closePSIneractionManager();
             }
         }
 

@@ -94,7 +94,7 @@ namespace DalsaTra.ActiveDirectory.Persistance.PowerShell.Entities
             }
             ProvisioningUserResult entry = (ProvisioningUserResult)obj;
             return ((Successful == entry.Successful) && (ErrorCode == entry.ErrorCode) &&
-                    (ErrorMessage == entry.ErrorMessage) && (Value.Equals(entry.Value)));
+                    (ErrorMessage == entry.ErrorMessage) && (Equals(Value, entry.Value)));
         }
 
         /**
@@ -103,7 +103,7 @@ namespace DalsaTra.ActiveDirectory.Persistance.PowerShell.Entities
         public override string ToString()
         {
             StringBuilder ret = new StringBuilder();
-            ret.Append(Value.ToString());
+            ret.Append(Value);
             ret.Append(" : ");
             if (Successful)
             {
@@ -191,7 +191,7 @@ namespace DalsaTra.ActiveDirectory.Persistance.PowerShell.Entities
             }
             ProvisioningStringResult entry = (ProvisioningStringResult)obj;
             return ((Successful == entry.Successful) && (ErrorCode == entry.ErrorCode) &&
-                    (ErrorMessage == entry.ErrorMessage) && (Value.Equals(entry.Value)));
+                    (ErrorMessage == entry.ErrorMessage) && (Equals(Value, entry.Value)));
         }
 
         /**
@@ -200,7 +200,7 @@ namespace DalsaTra.ActiveDirectory.Persistance.PowerShell.Entities
         public override string ToString()
         {
             StringBuilder ret = new StringBuilder();
-            ret.Append(Value.ToString());
+            ret.Append(Value);
             ret.Append(" : ");
             if (Successful)
             {
