@@ -263,8 +263,11 @@ namespace ActiveDirectoryManager.Popups
                     var objMaster = new MasterFacade();
                     string strupdResult = objMaster.Update(dsDashboard, dsDashboard.Tables["DASHBOARD_GROUPS"].TableName, "DASHBOARD_SETTINGS", User);
                     if (strupdResult.ToLower() == "success")
-                        objMaster.Update(dsDashboard, dsDashboard.Tables["DASHBOARD_PAGES"].TableName, "DASHBOARD_SETTINGS", User);
-                    ScriptManager.RegisterClientScriptBlock(this, GetType(), "SaveSuccess", "jPopUpParentCallBack();jPopUpParentClose()", true);
+                        strupdResult = objMaster.Update(dsDashboard, dsDashboard.Tables["DASHBOARD_PAGES"].TableName, "DASHBOARD_SETTINGS", User);
+                    if (strupdResult.ToLower() == "success")
+                        ScriptManager.RegisterClientScriptBlock(this, GetType(), "SaveSuccess", "jPopUpParentCallBack();jPopUpParentClose()", true);
+                    else
+                        Page.RegisterStartupScript("expire", "<script>javascript:showMessage('alertbox','" + HttpUtility.JavaScriptStringEncode(strupdResult) + "');</script>");
                 }
                 else
                 {
@@ -274,7 +277,7 @@ namespace ActiveDirectoryManager.Popups
             catch (Exception ex)
             {
                 LogError.Publish(ex);
-                ScriptManager.RegisterClientScriptBlock(this, GetType(), "SaveSuccess", "jPopUpParentCallBack();jPopUpParentClose()", true);
+                Page.RegisterStartupScript("expire", "<script>javascript:showMessage('alertbox','" + HttpUtility.JavaScriptStringEncode(ex.Message) + "');</script>");
             }
         }
 

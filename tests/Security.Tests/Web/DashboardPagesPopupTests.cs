@@ -105,5 +105,25 @@ namespace Security.Tests
             Assert.Contains("showMessage('alertbox'", html);
             Assert.DoesNotContain("jPopUpParentCallBack();jPopUpParentClose()", html);
         }
+
+        [Fact]
+        public void ASaveThatFailsIsShownAndThePopupStaysOpen()
+        {
+            // Another window stored the same page in the group first.
+            Browser browser = site.SignIn(), other = site.SignIn();
+            string html = browser.Get("DashboardPagesPopup.aspx?GrpId=9101");
+            string otherHtml = other.Get("DashboardPagesPopup.aspx?GrpId=9101");
+            other.Post("btnSave", Form(Row(otherHtml, users, true, "Theirs")));
+            html = browser.Post("btnSave", Form(Row(html, users, true, "Mine")));
+            Assert.Equal(users + ":Theirs", Pages("9101"));
+            Assert.Contains("showMessage('alertbox'", html);
+            Assert.DoesNotContain("jPopUpParentCallBack();jPopUpParentClose()", html);
+
+            // A group that is not the user's.
+            html = browser.Get("DashboardPagesPopup.aspx?GrpId=9199");
+            html = browser.Post("btnSave", new Dictionary<string, string> { { "txtGrpName", "Other" } });
+            Assert.Contains("showMessage('alertbox'", html);
+            Assert.DoesNotContain("jPopUpParentCallBack();jPopUpParentClose()", html);
+        }
     }
 }
