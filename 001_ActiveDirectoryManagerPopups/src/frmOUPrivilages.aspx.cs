@@ -422,6 +422,7 @@ namespace ActiveDirectoryManager.Popups
             catch (Exception)
             {
             }
+            int iRows = dsLeft.Tables[0].Rows.Count;
             foreach (DataRow dtr in dtrTRansposed)
             {
                 try
@@ -435,6 +436,10 @@ namespace ActiveDirectoryManager.Popups
                 catch (Exception)
                 {
                 }
+            }
+            if (dsLeft.Tables[0].Rows.Count > iRows)
+            {
+                AttachMissingParents(ref dsLeft);
             }
         }
 
@@ -698,6 +703,10 @@ namespace ActiveDirectoryManager.Popups
                             }
                             catch { }
 
+                            if (result != "Success")
+                            {
+                                throw new Exception(result);
+                            }
                             string Str = Resources.TortatiaResources.SUCCESSFULLY_SAVED_MSG;
                             string msgfun = string.Format(MessageBuilder.DisplayMessageFunction, MessageBuilder.DisplayMessageType.Info.ToString(), Str);
                             ScriptManager.RegisterStartupScript(this, GetType(), "DispMsg", msgfun, true);
@@ -731,7 +740,7 @@ namespace ActiveDirectoryManager.Popups
                     {
                         drtemp = dtPostSelectedOUs.Select("OU_GUID='" + dr["OU_GUID"].ToString() + "'");
                     }
-                    if (dtPostSelectedOUs.Rows.Count == 0 || (drtemp != null && drtemp.Length == 0))
+                    if (Convert.ToString(dr["DOMAIN_ID"]) == DomainID && (dtPostSelectedOUs.Rows.Count == 0 || (drtemp != null && drtemp.Length == 0)))
                     {
                         DataRow drNew = SecOURolesDS.Tables["SECURITY_USER_OU_PERMISSIONS"].NewRow();
                         drNew["OU_GUID"] = dr["OU_GUID"];

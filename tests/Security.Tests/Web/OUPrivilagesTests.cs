@@ -93,6 +93,31 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void AnOuSavedDeepBelowTheRootShowsUnderIt()
+        {
+            Guid deep = TestDomain.Add("OU=oupA," + Root, "OU=oupDeep", "organizationalUnit");
+            DBAccess.ExecuteNonQuery("INSERT INTO SECURITY_USER_OU_PERMISSIONS (OU_GUID, OU_NAME, USER_GUID, DOMAIN_ID) VALUES (@OU, 'oupDeep', @GUID, @ID)",
+                new DBParameter("OU", deep.ToString()), new DBParameter("GUID", user), new DBParameter("ID", TestDomain.Id));
+
+            Browser browser = Open();
+
+            Assert.NotEqual("", browser.TreeCheckBox("tvRight", "oupDeep"));
+        }
+
+        [Fact]
+        public void SavingTheOusOfOneDomainKeepsThoseOfAnother()
+        {
+            Guid elsewhere = Guid.NewGuid();
+            DBAccess.ExecuteNonQuery("INSERT INTO SECURITY_USER_OU_PERMISSIONS (OU_GUID, OU_NAME, USER_GUID, DOMAIN_ID) VALUES (@OU, 'elsewhere', @GUID, @ID)",
+                new DBParameter("OU", elsewhere.ToString()), new DBParameter("GUID", user), new DBParameter("ID", TestDomain.Id + 1000));
+            Browser browser = Open();
+            Tick(browser, "btnSelect", "tvLeft", "oupA");
+            browser.Post("btnOk", new Dictionary<string, string>());
+
+            Assert.Equal(elsewhere + ":elsewhere:" + (TestDomain.Id + 1000) + "," + a + ":oupA:" + TestDomain.Id, Saved());
+        }
+
+        [Fact]
         public void AConsoleUserWithSavedOusSeesOnlyThoseAfterSigningIn()
         {
             foreach (KeyValuePair<string, Guid> ou in new Dictionary<string, Guid> { { "oupA", a }, { "oupB", b } })
