@@ -107,11 +107,11 @@ namespace DalsaTra.ActiveDirectory.Managers
 
         public DataTable DeletedObjects(List<int> domainIds, string filter, Dictionary<string, string> mappedProperties, IResultMapper resultMapper, List<string> lstSelectedDomainOUs = null)
         {
+            var impersonateUser = IUser.ImpersonationEnabled;
             try
             {
                 DalsaTra.Utils.ResultTableMapper dTableMapper = (DalsaTra.Utils.ResultTableMapper)resultMapper;
                 dTableMapper.MappedProperties = mappedProperties;
-                var impersonateUser = IUser.ImpersonationEnabled;
                 foreach (var domainId in domainIds)
                 {
                     var domainName = ValidValuesFinder.GetFriendlyDomainName(domainId);
@@ -147,12 +147,14 @@ namespace DalsaTra.ActiveDirectory.Managers
                             var domainOUs = lstSelectedDomainOUs;
                             if (domainOUs == null)
                                 domainOUs = (from ou in IUser.UserPermissionOUs where ou.DomainId == domainId select ou.Guid).ToList();
+                            if (domainOUs.Contains("1"))
+                                domainOUs = new List<string> { "1" };
                             foreach (var ou in domainOUs)
                             {
                                 try
                                 {
                                     CommonManager commManager = new CommonManager(domainId, IUser);
-                                    var totalFilter = filter.Substring(0, filter.Length - 1) + "(lastknownparent=" + commManager.GetDistinguishedName(new Guid(ou)) + "))";
+                                    var totalFilter = ou == "1" ? filter : filter.Substring(0, filter.Length - 1) + "(lastknownparent=" + commManager.GetDistinguishedName(new Guid(ou)) + "))";
                                     var psQuery = new ActiveDirectorySearcher(psaccess, totalFilter, mappedProperties.Keys.ToList());
                                     DirectorySearcher dSearch = new DirectorySearcher(psaccess.DirectoryEntry, totalFilter, mappedProperties.Keys.ToArray());
                                     dSearch.PageSize = 200000;
@@ -180,6 +182,10 @@ namespace DalsaTra.ActiveDirectory.Managers
             catch (Exception)
             {
                 throw;
+            }
+            finally
+            {
+                IUser.ImpersonationEnabled = impersonateUser;
             }
         }
 
@@ -212,9 +218,9 @@ namespace DalsaTra.ActiveDirectory.Managers
         public string DeletedObjectsCount(List<int> domainIds, string filter, List<string> lstSelectedDomainOUs = null)
         {
             int cnt = 0;
+            var impersonateUser = IUser.ImpersonationEnabled;
             try
             {
-                var impersonateUser = IUser.ImpersonationEnabled;
                 foreach (var domainId in domainIds)
                 {
                     bool iResult = false;
@@ -284,8 +290,14 @@ namespace DalsaTra.ActiveDirectory.Managers
                     }
                 }
             }
-            catch
-            { }
+            catch (Exception)
+            {
+                throw;
+            }
+            finally
+            {
+                IUser.ImpersonationEnabled = impersonateUser;
+            }
             return cnt.ToString();
         }
     }

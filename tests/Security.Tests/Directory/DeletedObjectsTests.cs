@@ -5,6 +5,7 @@ using System.Linq;
 using DalsaTra.ActiveDirectory.Managers;
 using DalsaTra.ActiveDirectory.Utils;
 using DalsaTra.Entities;
+using DalsaTra.Persistance;
 using Xunit;
 
 namespace Security.Tests
@@ -68,6 +69,27 @@ namespace Security.Tests
             Assert.Equal(1, table.Rows.Count);
             Assert.Equal(alice.ToString(), table.Rows[0]["Guid"]);
             Assert.Equal("test.local", table.Rows[0]["Domain Name"]);
+            Assert.False(restricted.ImpersonationEnabled);
+        }
+
+        [Fact]
+        public void PermissionOnTheWholeDomainReportsEveryTombstone()
+        {
+            IUser user = new User { UserName = "jdoe", UserGuid = Guid.NewGuid().ToString(), UserPermissionOUs = new List<UserPermissionOU> { new UserPermissionOU { DomainId = TestDomain.Id, Guid = "1" } } };
+            DeleteObjectManager manager = new DeleteObjectManager(TestDomain.Id, user);
+            DataTable table = manager.DeletedObjects(new List<int> { TestDomain.Id }, Filter, new Dictionary<string, string> { { "objectguid", "Guid" } }, new ResultTableMapper());
+
+            Assert.Contains(table.Rows.Cast<DataRow>(), r => (string)r["Guid"] == bob.ToString());
+            Assert.Equal(manager.DeletedObjectsCount(new List<int> { TestDomain.Id }, Filter), table.Rows.Count.ToString());
+        }
+
+        [Fact]
+        public void CountOverAnUnreachableDomainFailsAndEndsImpersonation()
+        {
+            IUser restricted = new User { UserName = "jdoe", UserGuid = Guid.NewGuid().ToString(), UserPermissionOUs = new List<UserPermissionOU> { new UserPermissionOU { DomainId = TestDomain.Id, Guid = sales.ToString() } } };
+            List<int> domains = new List<int> { TestDomain.Id, Convert.ToInt32(DBAccess.ExecuteScalar("SELECT DOMAIN_ID FROM DOMAIN WHERE DOMAIN_NAME='OTHER'")) };
+
+            Assert.ThrowsAny<Exception>(() => new DeleteObjectManager(TestDomain.Id, restricted).DeletedObjectsCount(domains, Filter));
             Assert.False(restricted.ImpersonationEnabled);
         }
     }
