@@ -55,14 +55,17 @@ namespace DalsaTra.ActiveDirectory.Managers
             {
                 ActiveDirectorySearcher ads = new ActiveDirectorySearcher(ada, strSearchingFilter, lstPropertiesToSearch);
                 SearchResult adsResult = ads.DirectorySearcher.FindOne();
-                // The checks run in a fixed order: existence, delegation in the database,
-                // disabled, locked, must-change-password, and only then the password. Each failure
-                // raises its own message key.
-                if (adsResult == null) throw new Exception("USER_NOT_EXIST_IN_AD");
+                // The checks run in a fixed order: existence and the password, which both fail
+                // with the same message key, and only then delegation in the database, disabled,
+                // locked and must-change-password, each with its own message key.
+                if (adsResult == null) throw new Exception("LOGIN_FAILED_HDR");
                 using (DirectoryEntry userEntry = adsResult.GetDirectoryEntry())
                 {
                     strUserGuid = userEntry.Guid.ToString();
                     strSamAccountName = userEntry.Properties.Contains("sAMAccountName") ? userEntry.Properties["sAMAccountName"][0] == null ? "" : userEntry.Properties["sAMAccountName"][0].ToString() : "";
+                    // The password is tested by binding with the user's own credentials before
+                    // the account's state is told.
+                    if (!IsUserNameAndPasswordValid(strSamAccountName, password, domainId)) throw new Exception("LOGIN_FAILED_HDR");
                     if (!UserExistsinDB(strUserGuid, domainId)) throw new Exception("USER_NOT_DELEGATED_TO_ADM");
                     IADsUser adsUser = (IADsUser)userEntry.NativeObject;
                     if (adsUser.AccountDisabled) throw new Exception("USER_ACC_DISABLED_INAD_MSG");
@@ -73,9 +76,6 @@ namespace DalsaTra.ActiveDirectory.Managers
                     // A pwdLastSet of zero means the user must change their password at next
                     // logon.
                     if (accountInformationChangedDate == 0) throw new Exception("USER_MUST_CHNG_PWD");
-                    // The password is tested by binding with the user's own credentials, which
-                    // succeeds only after all the account checks above have passed.
-                    if (!IsUserNameAndPasswordValid(strSamAccountName, password, domainId)) throw new Exception("LOGIN_FAILED_HDR");
                 }
             }
             returnObject = new User();

@@ -8,7 +8,7 @@ namespace Security.Tests
 {
     /// <summary>
     /// Web login: UserAuthenticationManager.IsAuthenticated finds the account with the stored DC
-    /// account, checks its delegation in SECURITY_USERS and its state, and binds with the password.
+    /// account, binds with the password, and checks its delegation in SECURITY_USERS and its state.
     /// </summary>
     public class LoginTests
     {
@@ -48,9 +48,12 @@ namespace Security.Tests
         public void EachRefusalGivesItsMessageKey()
         {
             Assert.Equal("LOGIN_FAILED_HDR", Refusal("jdoe", "wrong"));
-            Assert.Equal("USER_NOT_EXIST_IN_AD", Refusal("nobody", "x"));
             TestDomain.AddUser("CN=Users", "guest1", "Guest!Pass1");
             Assert.Equal("USER_NOT_DELEGATED_TO_ADM", Refusal("guest1", "Guest!Pass1"));
+            // Without the right password a refusal tells nothing of the account; the directory
+            // refuses the password of a disabled or locked account as well.
+            Assert.Equal("LOGIN_FAILED_HDR", Refusal("nobody", "x"));
+            Assert.Equal("LOGIN_FAILED_HDR", Refusal("guest1", "wrong"));
 
             Delegate(TestDomain.AddUser("CN=Users", "gone", "Gone!Pass1"));
             using (var entry = TestDomain.Entry("CN=gone,CN=Users," + TestDomain.Dn))
@@ -58,7 +61,8 @@ namespace Security.Tests
                 entry.Properties["userAccountControl"].Value = 514;
                 entry.CommitChanges();
             }
-            Assert.Equal("USER_ACC_DISABLED_INAD_MSG", Refusal("gone", "Gone!Pass1"));
+            Assert.Equal("LOGIN_FAILED_HDR", Refusal("gone", "wrong"));
+            Assert.Equal("LOGIN_FAILED_HDR", Refusal("gone", "Gone!Pass1"));
 
             using (var domain = TestDomain.Entry(TestDomain.Dn))
             {
@@ -67,7 +71,7 @@ namespace Security.Tests
             }
             Refusal("jdoe", "bad1");
             Refusal("jdoe", "bad2");
-            Assert.Equal("USER_ACC_LOCKED_INAD_MSG", Refusal("jdoe", "Jdoe!Pass1"));
+            Assert.Equal("LOGIN_FAILED_HDR", Refusal("jdoe", "Jdoe!Pass1"));
         }
     }
 }
