@@ -53,7 +53,7 @@ namespace DalsaTra.ActiveDirectory.Managers
        
         /// <summary>
         /// Fills T by reflection, so T needs a public parameterless constructor and writable
-        /// properties named Column1, Column2, Column3 and "Domain Name"; GetProperty returns null
+        /// properties named Column1, Column2, Column3 and DomainName; GetProperty returns null
         /// for a missing name, so the SetValue call throws.
         /// </summary>
         public static List<T> LoadClassSchemaAttributes<T>(string ClassName, string DomainId)
@@ -71,7 +71,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 pAtt.GetType().GetProperty("Column1").SetValue(pAtt, prop.Name.Trim(), null);
                 pAtt.GetType().GetProperty("Column2").SetValue(pAtt, "Mandatory", null);
                 pAtt.GetType().GetProperty("Column3").SetValue(pAtt, prop.Description, null);
-                pAtt.GetType().GetProperty("Domain Name").SetValue(pAtt, _domain, null);
+                pAtt.GetType().GetProperty("DomainName").SetValue(pAtt, _domain, null);
                 lst.Add(pAtt);
             }
 
@@ -81,7 +81,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 pAtt.GetType().GetProperty("Column1").SetValue(pAtt, prop.Name.Trim(), null);
                 pAtt.GetType().GetProperty("Column2").SetValue(pAtt, "Optional", null);
                 pAtt.GetType().GetProperty("Column3").SetValue(pAtt, prop.Description, null);
-                pAtt.GetType().GetProperty("Domain Name").SetValue(pAtt, _domain, null);
+                pAtt.GetType().GetProperty("DomainName").SetValue(pAtt, _domain, null);
                 lst.Add(pAtt);
             }
 

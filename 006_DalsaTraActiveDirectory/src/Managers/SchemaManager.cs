@@ -134,11 +134,11 @@ namespace DalsaTra.ActiveDirectory.Managers
             {
                 if (!ex.Message.Contains("local connections"))
                 {
-                    // Keeps only the first sentence of the error; a message with no '.' makes
-                    // Substring throw.
+                    // Keeps only the first sentence of the error; a message with no '.' is
+                    // returned whole.
                     int index = ex.Message.IndexOf('.');
 
-                    return ex.Message.Substring(0, index);
+                    return index < 0 ? ex.Message : ex.Message.Substring(0, index);
                 }
                 else
                 {

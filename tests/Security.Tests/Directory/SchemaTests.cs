@@ -1,6 +1,8 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using DalsaTra.ActiveDirectory.Managers;
 using DalsaTra.ActiveDirectory.Objects.WmiObjects;
@@ -16,6 +18,14 @@ namespace Security.Tests
     {
         private static readonly string WmiFile = Path.Combine(TestPaths.BaseDir, "wmi.test.xml");
 
+        public class AttributeRow
+        {
+            public string Column1 { get; set; }
+            public string Column2 { get; set; }
+            public string Column3 { get; set; }
+            public string DomainName { get; set; }
+        }
+
         private static string Type(DataTable table, string name)
         {
             return (string)table.Select("Name='" + name + "'")[0]["Type"];
@@ -28,6 +38,7 @@ namespace Security.Tests
 
             DataTable all = CustomAttributeManager.LoadClassSchemaAttributes("user", domainId);
             DataTable plain = CustomAttributeManager.LoadClassSchemaAttributesWithOutCustomAttributes("user", domainId);
+            List<AttributeRow> rows = CustomAttributeManager.LoadClassSchemaAttributes<AttributeRow>("user", domainId);
 
             // Custom: an attribute without systemOnly, found by its lDAPDisplayName although its
             // cn (MS-DRM-Identity-Certificate) differs.
@@ -37,6 +48,8 @@ namespace Security.Tests
             Assert.Equal("Optional", Type(plain, "msDRM-IdentityCertificate"));
             Assert.Equal(all.Rows.Count, plain.Rows.Count);
             Assert.Equal("test.local", all.Rows[0]["Domain Name"]);
+            Assert.Equal(plain.Rows.Cast<DataRow>().Select(r => r["Name"] + " " + r["Type"]), rows.Select(r => r.Column1 + " " + r.Column2));
+            Assert.Equal("test.local", rows[0].DomainName);
         }
 
         [Fact]
