@@ -3,6 +3,7 @@ using System.Data;
 using System.ComponentModel;
 using System.DirectoryServices;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using DalsaTra.Utils;
 using DalsaTra.Entities;
 
@@ -90,10 +91,10 @@ namespace DalsaTra.ActiveDirectory.Objects
             {
                 if (DistinguishedName != null)
                 {
-                    // The split is a plain comma split. An escaped comma inside the first value
-                    // cuts that value short, and a first component shorter than three characters
+                    // The split skips commas escaped with a backslash, so a name holding a comma
+                    // stays whole (escaped); a first component shorter than three characters
                     // makes Substring throw.
-                    string[] dn = DistinguishedName.ToString().Split(',');
+                    string[] dn = Regex.Split(DistinguishedName.ToString(), @"(?<=(?<!\\)(?:\\\\)*),");
                     return dn[0].Substring(3);
                 }
                 else
@@ -231,7 +232,7 @@ namespace DalsaTra.ActiveDirectory.Objects
             set
             {
                 _commonName = value;
-                NotifyPropertyChanged("whenChanged", value == null);
+                NotifyPropertyChanged("cn", value == null);
             }
         }
 

@@ -2,6 +2,7 @@ using DalsaTra.Entities;
 using DalsaTra.Utils;
 using DataClasses.Entities;
 using System.Collections.Generic;
+using System.Web;
 
 namespace DalsaTra.ActiveDirectory.Utils
 {
@@ -179,12 +180,12 @@ namespace DalsaTra.ActiveDirectory.Utils
             string DisplayMessage = string.Empty;
             if (cmessage.Code == "ERROR_MSG")
             {
-                DisplayMessage = string.Format(DisplayMessageFunction, DisplayMessageType.ALERT_MESSAGE_WITH_DETAILS.ToString(), ErrorMsg);
+                DisplayMessage = string.Format(DisplayMessageFunction, DisplayMessageType.ALERT_MESSAGE_WITH_DETAILS.ToString(), HttpUtility.JavaScriptStringEncode(ErrorMsg));
             }
             else
             {
                 cmessage.Description = DescMessage;
-                DisplayMessage = string.Format(DisplayMessageFunction, DisplayMessageType.INFO_MESSAGE_WITH_DETAILS.ToString(), cmessage.Description);
+                DisplayMessage = string.Format(DisplayMessageFunction, DisplayMessageType.INFO_MESSAGE_WITH_DETAILS.ToString(), HttpUtility.JavaScriptStringEncode(cmessage.Description));
             }
             return DisplayMessage; ;
         }
@@ -197,7 +198,7 @@ namespace DalsaTra.ActiveDirectory.Utils
         public static string GetDisplayMessage(TortatiaMessage cmessage)
         {
             string DisplayMessage = string.Empty;
-            string newDescription = cmessage.Description.Replace("\n", "").Replace("\r", "").Replace("'", "\\'");
+            string newDescription = HttpUtility.JavaScriptStringEncode(cmessage.Description.Replace("\n", "").Replace("\r", ""));
             if ((cmessage.Code != null && cmessage.Code.IndexOf("ERR_MSG") > 0) || cmessage.IsError)
             {
                 //ErrorMode

@@ -7,6 +7,7 @@ using DalsaTra.ActiveDirectory.Objects;
 using DalsaTra.ActiveDirectory.Persistance;
 using DalsaTra.ActiveDirectory.Utils;
 using DalsaTra.Filters;
+using DataClasses.Entities;
 using Xunit;
 
 namespace Security.Tests
@@ -14,7 +15,8 @@ namespace Security.Tests
     /// <summary>
     /// The mapping layer on the site link DEFAULTIPSITELINK: a search result becomes an entity
     /// (ActiveDirectorySearcher.ParseSearchResults) and a table row (ResultTableMapper); an entity
-    /// writes back only the attributes set on it (ActiveDirectoryAccess.UpdateObject).
+    /// writes back only the attributes set on it (ActiveDirectoryAccess.UpdateObject). Also an
+    /// entity's name from its distinguished name, and a message made into the page's script.
     /// </summary>
     public class MappingTests
     {
@@ -67,6 +69,22 @@ namespace Security.Tests
             Assert.Equal("100", row["Cost"]);
             Assert.Equal("test.local", row["Domain Name"]);
             Assert.Equal(Dn, row["Path"]);
+        }
+
+        [Fact]
+        public void ContactNameWithACommaIsWhole()
+        {
+            Contact contact = new Contact { DistinguishedName = @"CN=Doe\, Jane,OU=Sales," + TestDomain.Dn };
+
+            Assert.Equal(@"Doe\, Jane", contact.ContainerID);
+        }
+
+        [Fact]
+        public void MessageTextStaysInsideTheScriptString()
+        {
+            TortatiaMessage message = new TortatiaMessage { Code = "ERROR_MSG" };
+
+            Assert.Equal(@"DisplayMessage('ALERT_MESSAGE_WITH_DETAILS','it\u0027s\nC:\\x');", MessageBuilder.DisplayDetails("", "it's\nC:\\x", message, ""));
         }
 
         [Fact]
