@@ -16,17 +16,17 @@ namespace DalsaTra.ActiveDirectory.Attributes
             base(name, readOnly, DalsaTra.Attributes.PropertySetType.System) { }
 
         public DirectoryPropertyAttribute(string name, bool readOnly, DalsaTra.Attributes.PropertySetType propertySetType) :
-            base(name, readOnly, false, DalsaTra.Attributes.PropertySetType.System) { }
+            base(name, readOnly, false, propertySetType) { }
 
         public DirectoryPropertyAttribute(string name, bool readOnly, bool isSpecial, DalsaTra.Attributes.PropertySetType propertySetType) :
-            base(name, readOnly, isSpecial, false,  DalsaTra.Attributes.PropertySetType.System) { }
+            base(name, readOnly, isSpecial, false,  propertySetType) { }
 
         public DirectoryPropertyAttribute(string name, bool readOnly, bool isSpecial, bool isPrimaryKey, DalsaTra.Attributes.PropertySetType propertySetType) :
-            base(name, readOnly, isSpecial,isPrimaryKey,false, DalsaTra.Attributes.PropertySetType.System) { }
+            base(name, readOnly, isSpecial,isPrimaryKey,false, propertySetType) { }
 
         public DirectoryPropertyAttribute(string name, bool readOnly, bool isSpecial, 
             bool isPrimaryKey, bool writeOnly, DalsaTra.Attributes.PropertySetType propertySetType) :
-            base(name, readOnly, isSpecial, isPrimaryKey, writeOnly, DalsaTra.Attributes.PropertySetType.System) { }   
+            base(name, readOnly, isSpecial, isPrimaryKey, writeOnly, propertySetType) { }   
     }
     [AttributeUsage(AttributeTargets.Property)]
     public class DirectoryCustomPropertyAttribute : DirectoryPropertyAttribute
@@ -43,7 +43,7 @@ namespace DalsaTra.ActiveDirectory.Attributes
         /// <summary>
         /// Takes only the name, so all flags are false.
         /// </summary>
-        public DirectoryCustomPropertyAttribute(string name) : base(name) { }
+        public DirectoryCustomPropertyAttribute(string name) : base(name) { Name = name; }
         #endregion
     }
 }

@@ -41,18 +41,22 @@ namespace DalsaTra.ActiveDirectory.Managers
                     entrypathBuilder.AddAttribute("", FilterOperator.None, configPath);
                     using (ActiveDirectoryAccess accessor = new ActiveDirectoryAccess(this.DomainId, entrypathBuilder, false, IUser))
                     {
-                        DirectorySearcher searcher = new DirectorySearcher(accessor.DirectoryEntry);
-                        // Only cross-reference objects carry NETBIOSName, so this keeps the search
-                        // to domain entries.
-                        searcher.Filter = "(NETBIOSName=*)";              //  search filter for all Domains.
-                        searcher.PropertiesToLoad.Add("dnsroot");   // FriendlyName  to DNSNAme.
-                        searcher.PropertiesToLoad.Add("ncname");    //DN
-                        SearchResultCollection sCollection = searcher.FindAll();
-                        foreach (SearchResult result in sCollection)
+                        using (DirectorySearcher searcher = new DirectorySearcher(accessor.DirectoryEntry))
                         {
-                            // A result without ncname or dnsroot throws here; a repeated ncname
-                            // throws on Add.
-                            lDomains.Add(result.Properties["ncname"][0].ToString(), result.Properties["dnsroot"][0].ToString());
+                            // Only cross-reference objects carry NETBIOSName, so this keeps the search
+                            // to domain entries.
+                            searcher.Filter = "(NETBIOSName=*)";              //  search filter for all Domains.
+                            searcher.PropertiesToLoad.Add("dnsroot");   // FriendlyName  to DNSNAme.
+                            searcher.PropertiesToLoad.Add("ncname");    //DN
+                            using (SearchResultCollection sCollection = searcher.FindAll())
+                            {
+                                foreach (SearchResult result in sCollection)
+                                {
+                                    // A result without ncname or dnsroot throws here; a repeated ncname
+                                    // throws on Add.
+                                    lDomains.Add(result.Properties["ncname"][0].ToString(), result.Properties["dnsroot"][0].ToString());
+                                }
+                            }
                         }
                     }
                 }
