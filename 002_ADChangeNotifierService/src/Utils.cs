@@ -373,10 +373,10 @@ namespace ADChangeNotifierService
                             // 0 and long.MaxValue both mean the event never happened. Any other
                             // value is a FILETIME count of 100-ns ticks since 1601, which
                             // FromFileTime converts to local time.
-                            if (dentry.Properties["lastlogon"].Value.ToString() != "0")
+                            if (entry.Attributes["lastlogon"][0].ToString() != "0")
                             {
-                                if (dentry.Properties["lastlogon"].Value.ToString() != long.MaxValue.ToString())
-                                    value = (DateTime.FromFileTime((long)(dentry.Properties["lastlogon"].Value))).ToString();
+                                if (entry.Attributes["lastlogon"][0].ToString() != long.MaxValue.ToString())
+                                    value = (DateTime.FromFileTime(Convert.ToInt64(entry.Attributes["lastlogon"][0]))).ToString();
                                 else
                                     value = "Never";
                             }
@@ -386,10 +386,10 @@ namespace ADChangeNotifierService
                             }
                             break;
                         case "lastlogoff":
-                            if (dentry.Properties["lastlogoff"].Value.ToString() != "0")
+                            if (entry.Attributes["lastlogoff"][0].ToString() != "0")
                             {
-                                if (dentry.Properties["lastlogoff"].Value.ToString() != long.MaxValue.ToString())
-                                    value = (DateTime.FromFileTime((long)(dentry.Properties["lastlogoff"].Value))).ToString();
+                                if (entry.Attributes["lastlogoff"][0].ToString() != long.MaxValue.ToString())
+                                    value = (DateTime.FromFileTime(Convert.ToInt64(entry.Attributes["lastlogoff"][0]))).ToString();
                                 else
                                     value = "Never";
                             }
@@ -410,16 +410,16 @@ namespace ADChangeNotifierService
                             }
                             else
                             {
-                                long lngAccountExpires = ((long)(objLargeInteger.HighPart) << 32) + objLargeInteger.LowPart;
+                                long lngAccountExpires = ((long)(objLargeInteger.HighPart) << 32) + (uint)objLargeInteger.LowPart;
                                 value = DateTime.FromFileTime(lngAccountExpires).ToString("MM/dd/yyyy HH:mm:ss");
                             }
                             break;
                         case "badpasswordtime":
                             // As with lastlogon, except that the "never" cases show "0".
-                            if (dentry.Properties["badpasswordtime"].Value.ToString() != "0")
+                            if (entry.Attributes["badpasswordtime"][0].ToString() != "0")
                             {
-                                if (dentry.Properties["badpasswordtime"].Value.ToString() != long.MaxValue.ToString())
-                                    value = (DateTime.FromFileTime((long)(dentry.Properties["badpasswordtime"].Value))).ToString();
+                                if (entry.Attributes["badpasswordtime"][0].ToString() != long.MaxValue.ToString())
+                                    value = (DateTime.FromFileTime(Convert.ToInt64(entry.Attributes["badpasswordtime"][0]))).ToString();
                                 else
                                     value = "0";
                             }
@@ -736,10 +736,10 @@ namespace ADChangeNotifierService
                         case "lastlogon":
                             // 0 and long.MaxValue mean never. Any other value is a FILETIME
                             // converted to local time.
-                            if (dentry.Properties["lastlogon"].Value.ToString() != "0")
+                            if (entry.Attributes["lastlogon"][0].ToString() != "0")
                             {
-                                if (dentry.Properties["lastlogon"].Value.ToString() != long.MaxValue.ToString())
-                                    value = (DateTime.FromFileTime((long)(dentry.Properties["lastlogon"].Value))).ToString();
+                                if (entry.Attributes["lastlogon"][0].ToString() != long.MaxValue.ToString())
+                                    value = (DateTime.FromFileTime(Convert.ToInt64(entry.Attributes["lastlogon"][0]))).ToString();
                                 else
                                     value = "Never";
                             }
@@ -749,10 +749,10 @@ namespace ADChangeNotifierService
                             }
                             break;
                         case "lastlogoff":
-                            if (dentry.Properties["lastlogoff"].Value.ToString() != "0")
+                            if (entry.Attributes["lastlogoff"][0].ToString() != "0")
                             {
-                                if (dentry.Properties["lastlogoff"].Value.ToString() != long.MaxValue.ToString())
-                                    value = (DateTime.FromFileTime((long)(dentry.Properties["lastlogoff"].Value))).ToString();
+                                if (entry.Attributes["lastlogoff"][0].ToString() != long.MaxValue.ToString())
+                                    value = (DateTime.FromFileTime(Convert.ToInt64(entry.Attributes["lastlogoff"][0]))).ToString();
                                 else
                                     value = "Never";
                             }
@@ -773,15 +773,15 @@ namespace ADChangeNotifierService
                             }
                             else
                             {
-                                long lngAccountExpires = ((long)(objLargeInteger.HighPart) << 32) + objLargeInteger.LowPart;
+                                long lngAccountExpires = ((long)(objLargeInteger.HighPart) << 32) + (uint)objLargeInteger.LowPart;
                                 value = DateTime.FromFileTime(lngAccountExpires).ToString("MM/dd/yyyy HH:mm:ss");
                             }
                             break;
                         case "badpasswordtime":
-                            if (dentry.Properties["badpasswordtime"].Value.ToString() != "0")
+                            if (entry.Attributes["badpasswordtime"][0].ToString() != "0")
                             {
-                                if (dentry.Properties["badpasswordtime"].Value.ToString() != long.MaxValue.ToString())
-                                    value = (DateTime.FromFileTime((long)(dentry.Properties["badpasswordtime"].Value))).ToString();
+                                if (entry.Attributes["badpasswordtime"][0].ToString() != long.MaxValue.ToString())
+                                    value = (DateTime.FromFileTime(Convert.ToInt64(entry.Attributes["badpasswordtime"][0]))).ToString();
                                 else
                                     value = "0";
                             }

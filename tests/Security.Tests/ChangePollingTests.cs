@@ -1,6 +1,8 @@
 using System;
 using System.DirectoryServices;
+using System.DirectoryServices.Protocols;
 using System.IO;
+using System.Net;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using ADChangeNotifierService;
@@ -55,6 +57,41 @@ namespace Security.Tests
             Assert.Contains("text/html", mail);
             Assert.Contains("Active Directory Change Report", mail);
             Assert.Contains("CN=polluser,CN=Users,DC=test,DC=local", mail);
+        }
+
+        [Fact]
+        public void LogonTimesAndTheAccountExpiryOfAChangeAreShown()
+        {
+            Notifier.Reset();
+            Notifier.CreateUser("expiring");
+            string dn = "CN=expiring,CN=Users," + Domain;
+            // The low 32 bits of this expiry have their high bit set.
+            long expires = 0x01DCC00080000000;
+            using (DirectoryEntry user = Notifier.Entry(dn))
+            {
+                user.Properties["accountExpires"].Value = expires;
+                user.CommitChanges();
+            }
+            SearchResultEntry entry;
+            using (LdapConnection connection = new LdapConnection("127.0.0.1"))
+            {
+                connection.Credential = new NetworkCredential("Administrator", TestDomain.Password, "TEST");
+                SearchRequest request = new SearchRequest(dn, "(objectClass=*)", System.DirectoryServices.Protocols.SearchScope.Base, "lastLogoff", "badPasswordTime", "accountExpires");
+                entry = connection.EndSendRequest(connection.BeginSendRequest(request, TimeSpan.FromMinutes(1), PartialResultProcessing.NoPartialResultSupport, null, null)).Entries[0];
+            }
+            object utils = Activator.CreateInstance(typeof(Service1).Assembly.GetType("ADChangeNotifierService.Utils"));
+            using (DirectoryEntry user = Notifier.Entry(dn))
+            {
+                string details = utils.GetType().GetMethod("ChangedDetails").Invoke(utils, new object[] { entry, user }).ToString();
+                string html = utils.GetType().GetMethod("SpecialCaseAttr").Invoke(utils, new object[] { entry, user }).ToString();
+                string shown = DateTime.FromFileTime(expires).ToString("MM/dd/yyyy HH:mm:ss");
+                Assert.Contains("Account Expires: " + shown + ", ", details);
+                Assert.Contains("lastlogoff: Never, ", details);
+                Assert.Contains("badpasswordtime: 0, ", details);
+                Assert.Contains("<b>Account Expires</b>: " + shown + "<", html);
+                Assert.Contains("<b>lastlogoff</b>: Never<", html);
+                Assert.DoesNotContain("Value Changed", html);
+            }
         }
 
         [Fact]
