@@ -40,8 +40,6 @@ namespace ADChangeNotifierService
         /// </summary>
         private byte[] cookie;
 
-        private LdapConnection connect;
-
         private String strDomainController = String.Empty;
 
         private String strUsername = String.Empty;
@@ -667,13 +665,10 @@ namespace ADChangeNotifierService
                 }
                 NetworkCredential ntCred = new NetworkCredential(sUsername, sPassword);
 
-                // A new connection is created on each run, and the previous poll's connection,
-                // done with once its response has arrived, is disposed.
-                if (connect != null)
-                {
-                    connect.Dispose();
-                }
-                connect = new LdapConnection(server);
+                // Each run sends its request on a connection of its own, handed to endPollDirectory
+                // as the request's state; that callback ends the request on it and disposes it, so a
+                // run that overlaps a pending request leaves that request alone.
+                LdapConnection connect = new LdapConnection(server);
                 connect.Credential = ntCred;
                 connect.AutoBind = true;
 
@@ -692,7 +687,7 @@ namespace ADChangeNotifierService
                 // Fire and forget: the IAsyncResult is not kept, and completion is handled only in
                 // the callback. The one-day timeout means a stalled request is not abandoned by
                 // this code.
-                IAsyncResult result = connect.BeginSendRequest(request, TimeSpan.FromDays(1), PartialResultProcessing.NoPartialResultSupport, new AsyncCallback(this.endPollDirectory), null);
+                IAsyncResult result = connect.BeginSendRequest(request, TimeSpan.FromDays(1), PartialResultProcessing.NoPartialResultSupport, new AsyncCallback(this.endPollDirectory), connect);
             }
             catch (Exception ex)
             {
@@ -1109,21 +1104,22 @@ namespace ADChangeNotifierService
         {
             XmlDocument xdoc = new XmlDocument();
             String path = String.Empty;
-
-            xdoc = new XmlDocument();
-            // Rules_Settings.xml is loaded without resolving external entities. Its root is
-            // SET_RULES/DOMAIN_RULES, with DISABLE_RULES and RULE1 to RULE4.
-            xdoc.XmlResolver = null;
-            path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Rules_Settings.xml");
-            xdoc.Load(path);
-            // Load errors here happen outside the try below, so they reach the async callback
-            // unhandled.
-            Boolean lockAllrules = Convert.ToBoolean(xdoc.SelectSingleNode("/SET_RULES/DOMAIN_RULES/DISABLE_RULES").InnerText);
-
+            // The connection that run sent this request on.
+            LdapConnection connect = (LdapConnection)asyncResult.AsyncState;
 
             SearchResponse result = null;
             try
             {
+                xdoc = new XmlDocument();
+                // Rules_Settings.xml is loaded without resolving external entities. Its root is
+                // SET_RULES/DOMAIN_RULES, with DISABLE_RULES and RULE1 to RULE4.
+                xdoc.XmlResolver = null;
+                path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Rules_Settings.xml");
+                xdoc.Load(path);
+                // A load error is logged by the catch below and the response is left unread, so
+                // the cookie stays and the next poll asks for the same changes.
+                Boolean lockAllrules = Convert.ToBoolean(xdoc.SelectSingleNode("/SET_RULES/DOMAIN_RULES/DISABLE_RULES").InnerText);
+
                 result = (SearchResponse)connect.EndSendRequest(asyncResult);
 
                 foreach (DirectoryControl control in result.Controls)
@@ -1671,13 +1667,6 @@ namespace ADChangeNotifierService
                             collection.Dispose();
                         }
 
-                        // The LDAP connection is disposed after every audited batch. run creates a
-                        // new one for the next poll.
-                        if (connect != null)
-                        {
-                            connect.Dispose();
-                        }
-
                         sbMail = null;
                         dtEvents = null;
                         dtSettings = null;
@@ -1695,6 +1684,9 @@ namespace ADChangeNotifierService
             }
             finally
             {
+                // The connection is disposed once its response has been handled, audited or
+                // not. run creates a new one for the next poll.
+                connect.Dispose();
                 result = null;
                 GC.Collect();
                 GC.WaitForPendingFinalizers();

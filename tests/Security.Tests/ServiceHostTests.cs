@@ -34,5 +34,33 @@ namespace Security.Tests
             }
             Assert.False(IsRunning(pid));
         }
+
+        [Fact]
+        public void APollWithoutTheRulesFileIsLoggedAndTheServiceKeepsRunning()
+        {
+            string bin = Path.Combine(TestPaths.Repo, "002_ADChangeNotifierService", "bin", "Debug", "net48");
+            string rules = Path.Combine(bin, "Rules_Settings.xml");
+            string log = Path.Combine(bin, "Logs", "Log_ApplicationLog.log");
+            long logLength = TestPaths.Length(log);
+            File.Move(rules, rules + ".away");
+            try
+            {
+                Assert.Contains("adcn started", TestPaths.Run("scripts/service.sh adcn start"));
+                int pid = int.Parse(File.ReadAllText(Path.Combine(TestPaths.Repo, ".run", "adcn", "service.lock")).Trim());
+                try
+                {
+                    Assert.True(TestPaths.WaitFor(() => TestPaths.Length(log) > logLength && File.ReadAllText(log).Substring((int)logLength).Contains("Rules_Settings.xml"), 90));
+                    Assert.True(IsRunning(pid));
+                }
+                finally
+                {
+                    TestPaths.Run("scripts/service.sh adcn stop");
+                }
+            }
+            finally
+            {
+                File.Move(rules + ".away", rules);
+            }
+        }
     }
 }
