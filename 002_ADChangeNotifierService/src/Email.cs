@@ -28,6 +28,7 @@ namespace ADChangeNotifierService
 		public static void SendMail(string msgString)
 		{
 			System.Net.Mail.MailMessage msg = null;
+			System.Net.Mail.SmtpClient client = null;
 			try
 			{
 			// Without a From address, which SetupEmail sets, nothing is sent and no error is
@@ -45,7 +46,7 @@ namespace ADChangeNotifierService
 				msg.SubjectEncoding = System.Text.Encoding.UTF8;
 				
 				//If Port is provided, assign it otherwise use the default value
-				System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient(smtpserver);	
+				client = new System.Net.Mail.SmtpClient(smtpserver);	
 				if (!string.IsNullOrEmpty(PortNumber))
 				{
 					client.Port = Convert.ToInt32(PortNumber);
@@ -72,6 +73,9 @@ namespace ADChangeNotifierService
 			{
 				if(msg != null)
 					msg.Dispose();
+				// Disposing the client ends its SMTP session and closes the connection.
+				if(client != null)
+					client.Dispose();
 				GC.Collect();
 				GC.WaitForPendingFinalizers();
 				GC.Collect();
