@@ -344,6 +344,7 @@ namespace DalsaTra.ActiveDirectory.Managers
         public TortatiaMessage Create(List<FileDirectory> lstDirectory, string mgmtPath)
         {
             TortatiaMessage tortatiaMsgDetails = MessageBuilder.CreateMessage(null, null, null, DalsaTra.Utils.AppConstants.TortatiaMessageType.Error);
+            List<TortatiaMessage> lstMessages = new List<TortatiaMessage>();
             ManagementScope scope = null;
             ConnectionOptions co = null;
             string strDriveName = string.Empty;
@@ -354,6 +355,8 @@ namespace DalsaTra.ActiveDirectory.Managers
             {
                 foreach (FileDirectory objDirFile in lstDirectory)
                 {
+                    // Each item gets its own message; a list's messages are summed up at the end.
+                    tortatiaMsgDetails = MessageBuilder.CreateMessage(null, null, null, DalsaTra.Utils.AppConstants.TortatiaMessageType.Error);
                     string[] strSplit = objDirFile.SourcePath.Split(':');
                     strDriveName = strSplit[0];
                     dirName = "\"" + strSplit[1].TrimStart('\\').Replace("\"", string.Empty) + "\"";
@@ -443,6 +446,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                         }
                     }
 
+                    lstMessages.Add(tortatiaMsgDetails);
                 }
             }
             catch (Exception ex)
@@ -450,6 +454,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 tortatiaMsgDetails = ADOperationValidator.ProcessException(ex, lstDirectory[0].SourcePath);
                 tortatiaMsgDetails.IsError = true;
                 tortatiaMsgDetails.Description = ex.Message;
+                lstMessages.Add(tortatiaMsgDetails);
             }
             finally
             {
@@ -459,7 +464,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 if (co != null)
                     co = null;
             }
-            return tortatiaMsgDetails;
+            return lstMessages.Count > 1 ? ADOperationValidator.ParseTortatiaMessageForBulkOperation("Folders", lstMessages, ActiveDirectoryConstants.ADOperation.BulkCreate) : tortatiaMsgDetails;
         }
 
         /// <summary>
@@ -471,6 +476,7 @@ namespace DalsaTra.ActiveDirectory.Managers
         public TortatiaMessage Delete(List<FileDirectory> lstDirectory, string mgmtPath)
         {
             TortatiaMessage tortatiaMsgDetails = MessageBuilder.CreateMessage(null, null, null, DalsaTra.Utils.AppConstants.TortatiaMessageType.Error);
+            List<TortatiaMessage> lstMessages = new List<TortatiaMessage>();
             ManagementScope scope = null;
             ConnectionOptions co = null;
             ManagementObjectSearcher searcher = null;
@@ -479,6 +485,8 @@ namespace DalsaTra.ActiveDirectory.Managers
             {
                 foreach (FileDirectory objDirFile in lstDirectory)
                 {
+                    // Each item gets its own message; a list's messages are summed up at the end.
+                    tortatiaMsgDetails = MessageBuilder.CreateMessage(null, null, null, DalsaTra.Utils.AppConstants.TortatiaMessageType.Error);
 
                     ActiveDirectoyWMIAccess wmiAccess = new ActiveDirectoyWMIAccess(DomainId);
                     co = wmiAccess.GetConnectionOptions();
@@ -539,6 +547,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                         tortatiaMsgDetails.Description = "Specified path could not be found, please enter valid path";
                     }
 
+                    lstMessages.Add(tortatiaMsgDetails);
                 }
             }
             catch (Exception ex)
@@ -546,6 +555,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 tortatiaMsgDetails = ADOperationValidator.ProcessException(ex, lstDirectory[0].SourcePath);
                 tortatiaMsgDetails.IsError = true;
                 tortatiaMsgDetails.Description = ex.Message;
+                lstMessages.Add(tortatiaMsgDetails);
             }
             finally
             {
@@ -561,7 +571,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 if (col != null)
                     col.Dispose();
             }
-            return tortatiaMsgDetails;
+            return lstMessages.Count > 1 ? ADOperationValidator.ParseTortatiaMessageForBulkOperation("Files and folders", lstMessages, ActiveDirectoryConstants.ADOperation.BulkDelete) : tortatiaMsgDetails;
         }
         /// <summary>
         /// To Update folders in specific servers and cluster
@@ -572,6 +582,7 @@ namespace DalsaTra.ActiveDirectory.Managers
         public TortatiaMessage Update(List<FileDirectory> lstDirectory, string mgmtPath)
         {
             TortatiaMessage tortatiaMsgDetails = MessageBuilder.CreateMessage(null, null, null, DalsaTra.Utils.AppConstants.TortatiaMessageType.Error);
+            List<TortatiaMessage> lstMessages = new List<TortatiaMessage>();
             ManagementScope scope = null;
             ConnectionOptions co = null;
             ManagementObjectSearcher searcher = null;
@@ -580,6 +591,8 @@ namespace DalsaTra.ActiveDirectory.Managers
             {
                 foreach (FileDirectory objDirFile in lstDirectory)
                 {
+                    // Each item gets its own message; a list's messages are summed up at the end.
+                    tortatiaMsgDetails = MessageBuilder.CreateMessage(null, null, null, DalsaTra.Utils.AppConstants.TortatiaMessageType.Error);
 
                     ActiveDirectoyWMIAccess wmiAccess = new ActiveDirectoyWMIAccess(DomainId);
                     co = wmiAccess.GetConnectionOptions();
@@ -663,6 +676,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                         tortatiaMsgDetails.Description = "Specified path could not be found, please enter valid path";
                     }
 
+                    lstMessages.Add(tortatiaMsgDetails);
                 }
             }
             catch (Exception ex)
@@ -670,6 +684,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 tortatiaMsgDetails = ADOperationValidator.ProcessException(ex, lstDirectory[0].SourcePath);
                 tortatiaMsgDetails.IsError = true;
                 tortatiaMsgDetails.Description = ex.Message;
+                lstMessages.Add(tortatiaMsgDetails);
             }
             finally
             {
@@ -685,17 +700,18 @@ namespace DalsaTra.ActiveDirectory.Managers
                 if (col != null)
                     col.Dispose();
             }
-            return tortatiaMsgDetails;
+            return lstMessages.Count > 1 ? ADOperationValidator.ParseTortatiaMessageForBulkOperation("Files and folders", lstMessages, ActiveDirectoryConstants.ADOperation.BulkUpdate) : tortatiaMsgDetails;
         }
         #endregion
 
         #region Private Members
         /// <summary>
-        /// Escapes single quotes of a value placed inside a quoted WQL string
+        /// Escapes backslashes and single quotes of a value placed inside a quoted WQL string; the
+        /// value's doubled backslashes (as a WQL string writes them) are taken as single ones first
         /// </summary>
         private static string EscapeWqlValue(string value)
         {
-            return value == null ? value : value.Replace("'", "\\'");
+            return value == null ? value : value.Replace("\\\\", "\\").Replace("\\", "\\\\").Replace("'", "\\'");
         }
         #endregion
     }

@@ -60,5 +60,19 @@ namespace Security.Tests
             Assert.Equal("The specified source path could not find, please enter valid path",
                 manager.GetDirectoryAndFileInfo(Public + @"\\missing.txt", Wmi.Namespace, "WS01", "FileInfo", ref info));
         }
+
+        [Fact]
+        public void AListWithAFailedItemIsReportedAsAFailure()
+        {
+            List<FileDirectory> folders = Item(Public + @"\\notes.txt\\sub", "CreateDirectory");
+            folders.AddRange(Item(Public + @"\\i11", "CreateDirectory"));
+            Assert.True(manager.Create(folders, Wmi.Namespace).IsError);
+
+            List<FileDirectory> items = Item(Public + @"\\missing.txt", "DeleteFile");
+            items.AddRange(Item(Public + @"\\i11", "DeleteDirectory"));
+            TortatiaMessage deleted = manager.Delete(items, Wmi.Namespace);
+            Assert.True(deleted.IsError);
+            Assert.Equal("BULK_OPERATION_ERR_MSG", deleted.Code);
+        }
     }
 }
