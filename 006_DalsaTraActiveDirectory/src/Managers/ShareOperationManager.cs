@@ -93,18 +93,21 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 if (result == 0)
                 {
+                    bool assigned = true;
                     for (int i = 0; i < shareObj.UsersOrGroups.Count(); i++)
                     {
                         // Only the part before the first dot of the domain name is passed, so
                         // "corp.example.com" gives "corp" as the trustee domain.
-                        this.AssignPermissions(domainName.Split('.')[0], shareObj.UsersOrGroups[i].ToString(), shareObj, _mgmtScope);
+                        assigned &= this.AssignPermissions(domainName.Split('.')[0], shareObj.UsersOrGroups[i].ToString(), shareObj, _mgmtScope);
                     }
 
                     // Audited once the share is created, even if some permission assignments
-                    // failed, since those failures are only logged.
+                    // failed; those failures make the message an error.
                     AuditManager.AuditObject<ShareObject>(shareObj, DomainId, ActiveDirectoryConstants.ActionType.Create, IUser);
 
-                    tortatiaMessage.IsError = false;
+                    tortatiaMessage.IsError = !assigned;
+                    if (!assigned)
+                        tortatiaMessage.Description = "Share permissions could not be set.";
                 }
                 else
                 {
@@ -279,27 +282,31 @@ namespace DalsaTra.ActiveDirectory.Managers
                 }
                 // Permissions are applied one entry at a time and each call reads and writes the
                 // whole descriptor, so the entries can't be batched.
+                bool applied = true;
                 for (int i = 0; i < shareObj.UsersOrGroups.Count(); i++)
                 {
                     // Any operation other than "RemovePermission" is treated as a replace: the old
                     // entry is removed and a new one added with the requested mask and type.
                     if (shareObj.Operation == "RemovePermission")
                     {
-                        this.RemovePermissions(domainName.Split('.')[0], shareObj.UsersOrGroups[i].ToString(), shareObj, _mgmtScope);
+                        applied &= this.RemovePermissions(domainName.Split('.')[0], shareObj.UsersOrGroups[i].ToString(), shareObj, _mgmtScope);
                     }
                     else
                     {
-                        this.RemovePermissions(domainName.Split('.')[0], shareObj.UsersOrGroups[i].ToString(), shareObj, _mgmtScope);
+                        applied &= this.RemovePermissions(domainName.Split('.')[0], shareObj.UsersOrGroups[i].ToString(), shareObj, _mgmtScope);
 
-                        this.AssignPermissions(domainName.Split('.')[0], shareObj.UsersOrGroups[i].ToString(), shareObj, _mgmtScope);
+                        applied &= this.AssignPermissions(domainName.Split('.')[0], shareObj.UsersOrGroups[i].ToString(), shareObj, _mgmtScope);
                     }
                 }
 
-                // Audited and reported as success whether or not each permission call worked,
-                // since those calls only log their errors.
-                AuditManager.AuditObject<ShareObject>(shareObj, DomainId, ActiveDirectoryConstants.ActionType.Update, IUser);
+                // Audited and reported as success only when every permission call worked; the
+                // calls log their own errors.
+                if (applied)
+                    AuditManager.AuditObject<ShareObject>(shareObj, DomainId, ActiveDirectoryConstants.ActionType.Update, IUser);
 
-                tortatiaMessage.IsError = false;
+                tortatiaMessage.IsError = !applied;
+                if (!applied)
+                    tortatiaMessage.Description = "Share permissions could not be set.";
             }
             catch (Exception ex)
             {
@@ -874,7 +881,8 @@ namespace DalsaTra.ActiveDirectory.Managers
         /// <param name="userName"></param>
         /// <param name="shareObj"></param>
         /// <param name="_mgmtScope"></param>
-        public void AssignPermissions(string domain, string userName, ShareObject shareObj, ManagementScope _mgmtScope)
+        /// <returns>false when the permission could not be written</returns>
+        public bool AssignPermissions(string domain, string userName, ShareObject shareObj, ManagementScope _mgmtScope)
         {
             ManagementObject shareSecuritySetting = null;
             ManagementBaseObject inParams = null;
@@ -889,16 +897,15 @@ namespace DalsaTra.ActiveDirectory.Managers
             {
                 shareSecuritySetting = GetSharedFolderObject(shareObj.ShareName, _mgmtScope);
                 if (shareSecuritySetting == null)
-                    return;
+                    return false;
 
                 inParams = shareSecuritySetting.InvokeMethod("GetSecurityDescriptor", null, null);
                 if (inParams == null)
-                    return;
-                // A non-zero ReturnValue from GetSecurityDescriptor ends the method with no
-                // message, and the caller still reports success.
+                    return false;
+                // A non-zero ReturnValue from GetSecurityDescriptor ends the method as a failure.
                 int returnValue = Convert.ToInt32(inParams.Properties["ReturnValue"].Value);
                 if (returnValue != 0)
-                    return;
+                    return false;
 
                 outParams = inParams.Properties["Descriptor"].Value as ManagementBaseObject;
 
@@ -946,16 +953,15 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 setDaclStepParameters = shareSecuritySetting.GetMethodParameters("SetSecurityDescriptor");
                 setDaclStepParameters["Descriptor"] = outParams;
-                // The return value of SetSecurityDescriptor is not read, so a refused write goes
-                // unnoticed by callers.
-                shareSecuritySetting.InvokeMethod("SetSecurityDescriptor", setDaclStepParameters, null);
+                // A non-zero ReturnValue of SetSecurityDescriptor is a refused write.
+                return Convert.ToInt32(shareSecuritySetting.InvokeMethod("SetSecurityDescriptor", setDaclStepParameters, null)["ReturnValue"]) == 0;
 
             }
             catch (Exception ex)
             {
-                // Errors are only logged and never rethrown, so Create and Update report success
-                // even when a permission change failed.
+                // Errors are logged and not rethrown; the caller reports the failure.
                 LogError.Publish(ex);
+                return false;
             }
             finally
             {
@@ -1180,7 +1186,8 @@ namespace DalsaTra.ActiveDirectory.Managers
         /// Method to remove permissions
         /// </summary>
         /// <param name="_mgmtScope"></param>
-        private void RemovePermissions(string domainName, string userName, ShareObject shareObj, ManagementScope _mgmtScope)
+        /// <returns>false when the permission could not be written</returns>
+        private bool RemovePermissions(string domainName, string userName, ShareObject shareObj, ManagementScope _mgmtScope)
         {
             ManagementObject shareSecuritySetting = null;
             ManagementBaseObject inParams = null;
@@ -1192,14 +1199,14 @@ namespace DalsaTra.ActiveDirectory.Managers
             {
                 shareSecuritySetting = GetSharedFolderObject(shareObj.ShareName, _mgmtScope);
                 if (shareSecuritySetting == null)
-                    return;
+                    return false;
 
                 inParams = shareSecuritySetting.InvokeMethod("GetSecurityDescriptor", null, null);
                 if (inParams == null)
-                    return;
+                    return false;
                 int returnValue = Convert.ToInt32(inParams.Properties["ReturnValue"].Value);
                 if (returnValue != 0)
-                    return;
+                    return false;
                 outParams = inParams.Properties["Descriptor"].Value as ManagementBaseObject;
                 ManagementBaseObject[] accessArr = outParams.Properties["DACL"].Value as ManagementBaseObject[];
                 int userExit = -1;
@@ -1227,7 +1234,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 // Returns with the share unchanged when no entry matches, so removing a user that
                 // has no entry is a silent no-op.
                 if (userExit < 0)
-                    return;
+                    return true;
 
                 // The user search above runs first, so a null DACL throws inside the loop and is
                 // logged by the catch before this check is reached.
@@ -1247,11 +1254,12 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 setDaclStepParameters["Descriptor"] = outParams;
 
-                shareSecuritySetting.InvokeMethod("SetSecurityDescriptor", setDaclStepParameters, null);
+                return Convert.ToInt32(shareSecuritySetting.InvokeMethod("SetSecurityDescriptor", setDaclStepParameters, null)["ReturnValue"]) == 0;
             }
             catch (Exception ex)
             {
                 LogError.Publish(ex);
+                return false;
             }
             finally
             {

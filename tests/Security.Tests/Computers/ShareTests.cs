@@ -92,5 +92,12 @@ namespace Security.Tests
             Assert.True(listed.IsError);
             Assert.Contains("RPC server is unavailable", listed.Description);
         }
+
+        [Fact]
+        public void PermissionsThatCannotBeSetGiveAnError()
+        {
+            Assert.True(manager.Update(Share("Read", "ChangePermission"), Wmi.Namespace).IsError);
+            Assert.True(manager.Create(Share(null), Wmi.Namespace).IsError);
+        }
     }
 }
