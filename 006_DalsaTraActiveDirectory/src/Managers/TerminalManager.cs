@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.DirectoryServices;
 using System.Linq;
+using System.Text.RegularExpressions;
 using ActiveDs;
 using DalsaTra.ActiveDirectory.Persistance;
 using DalsaTra.ActiveDirectory.Utils;
@@ -413,9 +414,9 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 if (strUserType != null)
                 {
-                    // Splitting on every comma does not honour escaped commas, so a name part
-                    // holding "\," shifts which part is read.
-                    string[] strOnlyUserType = strUserType.Split(',');
+                    // Only a comma after an even run of backslashes separates parts, so a name
+                    // part holding "\," stays whole.
+                    string[] strOnlyUserType = Regex.Split(strUserType, @"(?<=(?<!\\)(?:\\\\)*),");
                     strOUNAME = strOnlyUserType[1].Substring(3);
                 }
 
@@ -609,7 +610,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                                 if (strUserType != null)
                                 {
-                                    string[] strOnlyUserType = strUserType.Split(',');
+                                    string[] strOnlyUserType = Regex.Split(strUserType, @"(?<=(?<!\\)(?:\\\\)*),");
                                     strOUNAME = strOnlyUserType[1].Substring(3);
                                 }
                                 ((ResultTableMapper)resultMapper).ResultMappedTable.Select("Guid='" + item.GetDirectoryEntry().Guid.ToString() + "'")[0]["OU Name"] = strOUNAME;
@@ -640,7 +641,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                             if (strUserType != null)
                             {
-                                string[] strOnlyUserType = strUserType.Split(',');
+                                string[] strOnlyUserType = Regex.Split(strUserType, @"(?<=(?<!\\)(?:\\\\)*),");
                                 strOUNAME = strOnlyUserType[1].Substring(3);
                             }
                             ((ResultTableMapper)resultMapper).ResultMappedTable.Select("Guid='" + item.GetDirectoryEntry().Guid.ToString() + "'")[0]["OU Name"] = strOUNAME;

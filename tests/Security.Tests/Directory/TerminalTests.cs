@@ -216,5 +216,18 @@ namespace Security.Tests
             Assert.Equal(new[] { "trma", "trmb", "trmc" }, table.Rows.Cast<DataRow>().Select(r => (string)r["Name"]).OrderBy(n => n));
             Assert.Equal(@"\\srv\home\trmc", table.Select("Name='trmc'")[0]["Home Folder"]);
         }
+
+        [Fact]
+        public void OuOfAUserNamedSurnameCommaGivenNameIsItsUnit()
+        {
+            TestDomain.Add("OU=Branch," + Root, @"CN=Doe\, Jane", "user", "sAMAccountName", "doej");
+            Terminal(@"CN=Doe\, Jane,OU=Branch," + Root, ts => ts.MaxIdleTime = 30);
+
+            DataTable table = Manager().GetReportTable("RPT_USERSTERMINALSERV", 0, "(sAMAccountName=doej)", null, Columns(), new ResultTableMapper());
+            Assert.Equal("Branch", table.Rows[0]["OU Name"]);
+            List<TerminalUser> users = Manager().GetTreminalReport<TerminalUser>(new Dictionary<string, string> { { "samaccountname", "Name" }, { "ou", "OU" } },
+                TestDomain.Id, 30, "(sAMAccountName=doej)", new List<string> { root.ToString() }, "RPT_IDLSSTMBSRPT");
+            Assert.Equal("Branch", users.Single().OU);
+        }
     }
 }
