@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using DalsaTra.ActiveDirectory.Persistance.ShellCommand;
 using Xunit;
 
@@ -27,6 +28,18 @@ namespace Security.Tests
             string output = new ShellCommandManager().ExecuteCommandSync("printf '%s\\n' \"bar  two\" 'c:\\temp'", ref error);
 
             Assert.Equal("bar  two\nc:\\temp\n", output);
+        }
+
+        [Fact]
+        public async Task ALargeErrorOutputDoesNotStallTheCommand()
+        {
+            string error = null;
+
+            Task<string> run = Task.Run(() => new ShellCommandManager().ExecuteCommandSync("head -c 1000000 /dev/zero >&2; echo i11", ref error));
+
+            Assert.Same(run, await Task.WhenAny(run, Task.Delay(60000)));
+            Assert.Equal("i11\n", await run);
+            Assert.Equal(1000000, error.Length);
         }
     }
 }

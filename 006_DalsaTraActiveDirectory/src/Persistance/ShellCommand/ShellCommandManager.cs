@@ -30,8 +30,11 @@ namespace DalsaTra.ActiveDirectory.Persistance.ShellCommand
                 Process proc = new Process();
                 proc.StartInfo = procStartInfo;
                 proc.Start();
+                // The error stream is read alongside the output, so neither pipe can fill up and
+                // stall the command.
+                var errorReader = proc.StandardError.ReadToEndAsync();
                 result = proc.StandardOutput.ReadToEnd();
-                _errorMessage = proc.StandardError.ReadToEnd();
+                _errorMessage = errorReader.Result;
                 proc.Close();
                 proc.Dispose();
                 proc = null;
