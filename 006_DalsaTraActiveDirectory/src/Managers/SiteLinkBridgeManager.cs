@@ -137,18 +137,18 @@ namespace DalsaTra.ActiveDirectory.Managers
                 else
                 {
                     tortatiaMessage = ADOperationValidator.ParseTortatiaMessage("No DomainController Configured To Cover Sites", ActiveDirectoryConstants.ADOperation.Update);
-
+                    tortatiaMessage.IsError = true;
                 }
 
             }
             catch (Exception Ex)
             {
-                // On failure, the shared default message is returned with an empty description,
-                // and the exception text is not passed on.
+                // On failure the exception is logged and its text is the description.
                 if (tortatiaMessage == null)
                 {
-                    tortatiaMessage = cMessage;
+                    tortatiaMessage = ADOperationValidator.ProcessException(Ex, "DomainController");
                 }
+                Description = Ex.Message;
                 tortatiaMessage.Description = Description;
             }
 

@@ -100,5 +100,14 @@ namespace Security.Tests
             Assert.Equal(new[] { "Branch1", "Branch2" }, values.Cast<XmlNode>().Select(v => v.InnerText));
             Assert.Equal(audits + 1, TestDomain.AuditRows("SiteLinkBridge", "Update"));
         }
+
+        [Fact]
+        public void CoverageThatCannotBeSetIsAnError()
+        {
+            TortatiaMessage message = new SiteLinkBridgeManager(TestDomain.Id, TestDomain.Admin()).CreateControltoCoverSite(new SiteLinkBridge());
+
+            Assert.True(message.IsError);
+            Assert.NotEmpty(message.Description);
+        }
     }
 }
