@@ -31,11 +31,11 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task ALargeErrorOutputDoesNotStallTheCommand()
+        public async Task ACommandReadingInputOrWritingManyErrorsDoesNotStall()
         {
             string error = null;
 
-            Task<string> run = Task.Run(() => new ShellCommandManager().ExecuteCommandSync("head -c 1000000 /dev/zero >&2; echo i11", ref error));
+            Task<string> run = Task.Run(() => new ShellCommandManager().ExecuteCommandSync("cat; head -c 1000000 /dev/zero >&2; echo i11", ref error));
 
             Assert.Same(run, await Task.WhenAny(run, Task.Delay(60000)));
             Assert.Equal("i11\n", await run);

@@ -30,8 +30,10 @@ namespace DalsaTra.ActiveDirectory.Persistance.ShellCommand
                 Process proc = new Process();
                 proc.StartInfo = procStartInfo;
                 proc.Start();
-                // The error stream is read alongside the output, so neither pipe can fill up and
-                // stall the command.
+                // Nothing is written to the command's input, so it is closed: a command that
+                // reads it ends instead of waiting. The error stream is read alongside the
+                // output, so neither pipe can fill up and stall the command.
+                proc.StandardInput.Close();
                 var errorReader = proc.StandardError.ReadToEndAsync();
                 result = proc.StandardOutput.ReadToEnd();
                 _errorMessage = errorReader.Result;
