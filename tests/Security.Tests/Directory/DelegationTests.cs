@@ -108,6 +108,36 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ChildRightsOnABracedClassIdAreDelegated()
+        {
+            DataSet attributesAndRights = new DataSet();
+            DataTable attributes = Table("ATTRIBUTES_ID", UserClass);
+            attributes.TableName = "ATTRIBUTES";
+            DataTable rights = Table("RIGHTS", "Create Child", "Delete Child");
+            rights.TableName = "RIGHTS";
+            attributesAndRights.Tables.Add(attributes);
+            attributesAndRights.Tables.Add(rights);
+
+            TortatiaMessage message = new bDelegationOU(TestDomain.Id, TestDomain.Admin()).DelegateOU(new List<string> { Trustee }, ou.ToString(), attributesAndRights, "Delegation");
+
+            Assert.False(message.IsError);
+            Assert.Equal(new[] { 1, 2 }, Aces(Trustee).Where(e => e.ObjectType == UserClass).Select(e => e.AccessMask).OrderBy(m => m));
+        }
+
+        [Fact]
+        public void TaskWhoseRightsCannotBeLookedUpIsReportedAndNothingIsWritten()
+        {
+            // Empties the shared rights map; outside a web request it cannot be loaded again.
+            new ACLManager(TestDomain.Id, TestDomain.Admin()).getAllPopupClasses();
+
+            TortatiaMessage message = new bDelegationOU(TestDomain.Id, TestDomain.Admin()).DelegateOUCustomTask(new List<string> { Trustee }, OuDn,
+                Table("PERMISSION_NAME", "Read All User Information"), "Delegation");
+
+            Assert.True(message.IsError);
+            Assert.Empty(Aces(Trustee));
+        }
+
+        [Fact]
         public void UnknownTrusteeIsReportedAndNothingIsWritten()
         {
             int before = new ACLManager(TestDomain.Id, TestDomain.Admin()).GetAllDelegatePermissions(ou.ToString()).Cast<object>().Count();

@@ -260,9 +260,9 @@ namespace SoldeVik.BEL
             {
                 IADsAccessControlList acl = am.GetAllDelegatePermissions(objectGUID);
 
-                // Entries are removed while the ACL is being enumerated. Per-entry failures are
-                // swallowed, so unreadable entries are simply kept.
-                foreach (AccessControlEntry ace in (IEnumerable)acl)
+                // Entries are removed from the ACL while a copy of its entries is enumerated.
+                // Per-entry failures are swallowed, so unreadable entries are simply kept.
+                foreach (AccessControlEntry ace in ((IEnumerable)acl).Cast<AccessControlEntry>().ToList())
                 {
                     try
                     {

@@ -123,13 +123,13 @@ namespace SoldeVik.BEL
                                         ACE.AccessMask = 1;
                                         ACE.Flags = (int)ActiveDs.ADS_FLAGTYPE_ENUM.ADS_FLAG_OBJECT_TYPE_PRESENT;
                                         ACE.InheritedObjectType = null;
-                                        ACE.ObjectType = "{" + dsAttr_Rights.Tables["ATTRIBUTES"].Rows[attribute]["ATTRIBUTES_ID"].ToString() + "}";
+                                        ACE.ObjectType = "{" + dsAttr_Rights.Tables["ATTRIBUTES"].Rows[attribute]["ATTRIBUTES_ID"].ToString().Trim('{', '}') + "}";
                                         break;
                                     case "Delete Child":
                                         ACE.AceFlags = (int)ActiveDs.ADS_ACEFLAG_ENUM.ADS_ACEFLAG_INHERIT_ACE;
                                         ACE.AccessMask = 2;
                                         ACE.Flags = (int)ActiveDs.ADS_FLAGTYPE_ENUM.ADS_FLAG_OBJECT_TYPE_PRESENT;
-                                        ACE.ObjectType = "{" + dsAttr_Rights.Tables["ATTRIBUTES"].Rows[attribute]["ATTRIBUTES_ID"].ToString() + "}";
+                                        ACE.ObjectType = "{" + dsAttr_Rights.Tables["ATTRIBUTES"].Rows[attribute]["ATTRIBUTES_ID"].ToString().Trim('{', '}') + "}";
                                         ACE.InheritedObjectType = null;
                                         break;
                                 }
@@ -300,9 +300,8 @@ namespace SoldeVik.BEL
                 {
                     for (int rowNumber = 0; rowNumber < dtPermission.Rows.Count; rowNumber++)
                     {
-                        // If the second AddAce of a pair throws, the first entry of that pair
-                        // stays in the ACL. Only the error text is kept in cMessage.Code, and it
-                        // is not returned.
+                        // A failed entry fails the whole task: the returned message says so and
+                        // the ACL, with the entries already added, is not written.
                         try
                         {
                             DataRow dtPermissionRow = dtPermission.Rows[rowNumber];
@@ -396,9 +395,16 @@ namespace SoldeVik.BEL
                         catch (Exception ex)
                         {
                             cMessage.Code = ex.Message;
+                            retMsgIntegration.Description = "Delegation Failed";
+                            retMsgIntegration.Code = "APPLY_DELG_FAIL_MSG";
+                            retMsgIntegration.IsError = true;
                             continue;
                         }
                     }
+                }
+                if (retMsgIntegration.IsError)
+                {
+                    return retMsgIntegration;
                 }
                 lstDelegation.Add(new Delegation()
                 {
