@@ -32,6 +32,11 @@ public class ACLManager: BaseManager
     private static Hashtable hastable;
 
     /// <summary>
+    /// Held while hastable is filled, replaced or read, as requests share it.
+    /// </summary>
+    private static readonly object hastableLock = new object();
+
+    /// <summary>
     /// The directory service rights of an access mask.
     /// </summary>
     public static class ACLRIGHTS
@@ -305,92 +310,95 @@ public class ACLManager: BaseManager
     {
 
         ObjectGuid = ObjectGuid.ToUpper();
-        if ((HttpContext.Current.Cache["ACLOBJECTS"] == null))
+        lock (hastableLock)
         {
-            // If the cache entry is gone but the static map is still filled, the map is neither
-            // rebuilt nor put back into the cache. The lookup below then uses the static map.
-            if (hastable == null || hastable.Count == 0)
+            if ((HttpContext.Current.Cache["ACLOBJECTS"] == null))
             {
-                hastable = new Hashtable();
-
-                EntryPathBuilder pathBuilder = new EntryPathBuilder();
-                pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Extended-Rights");
-                pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Configuration");
-                using (ActiveDirectoryAccess struserADE =
-                        new ActiveDirectoryAccess(DomainId, pathBuilder, true, IUser))
+                // If the cache entry is gone but the static map is still filled, the map is neither
+                // rebuilt nor put back into the cache. The lookup below then uses the static map.
+                if (hastable == null || hastable.Count == 0)
                 {
-                    foreach (DirectoryEntry child in struserADE.DirectoryEntry.Children)
+                    hastable = new Hashtable();
+
+                    EntryPathBuilder pathBuilder = new EntryPathBuilder();
+                    pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Extended-Rights");
+                    pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Configuration");
+                    using (ActiveDirectoryAccess struserADE =
+                            new ActiveDirectoryAccess(DomainId, pathBuilder, true, IUser))
                     {
-                        try
+                        foreach (DirectoryEntry child in struserADE.DirectoryEntry.Children)
                         {
-                            PropertyValueCollection hasRightsGuid = child.Properties["rightsGuid"];
-                            // Children with no rightsGuid throw here and are skipped. Add throws
-                            // when the upper-cased key already exists, and the catch skips that
-                            // child, so the first cn stored for a GUID wins.
-                            if (!hastable.Contains(hasRightsGuid.Value))
+                            try
                             {
-
-                                hastable.Add(hasRightsGuid.Value.ToString().ToUpper(), child.Properties["cn"].Value);
-                            }
-
-
-                        }
-                        catch (Exception)
-                        {
-
-                        }
-                    }
-                }
-                pathBuilder = new EntryPathBuilder();
-                pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Schema");
-                pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Configuration");
-                using (ActiveDirectoryAccess struserADE =
-                       new ActiveDirectoryAccess(DomainId, pathBuilder, true, IUser))
-                {
-                    foreach (DirectoryEntry child in struserADE.DirectoryEntry.Children)
-                    {
-                        try
-                        {
-                            // schemaIDGUID is binary, unlike the string rightsGuid. It is turned
-                            // into a Guid and then into text, so both sources share one upper-case
-                            // key format.
-                            PropertyValueCollection hasRightsGuid = child.Properties["schemaIDGUID"];
-                            if (hasRightsGuid.Value != null)
-                            {
-                                System.Guid guid = new Guid((byte[])hasRightsGuid.Value);
-                                if (!hastable.Contains(guid.ToString()))
+                                PropertyValueCollection hasRightsGuid = child.Properties["rightsGuid"];
+                                // Children with no rightsGuid throw here and are skipped. Add throws
+                                // when the upper-cased key already exists, and the catch skips that
+                                // child, so the first cn stored for a GUID wins.
+                                if (!hastable.Contains(hasRightsGuid.Value))
                                 {
 
-                                    hastable.Add(guid.ToString().ToUpper(), child.Properties["cn"].Value);
+                                    hastable.Add(hasRightsGuid.Value.ToString().ToUpper(), child.Properties["cn"].Value);
                                 }
+
+
+                            }
+                            catch (Exception)
+                            {
+
                             }
                         }
-                        catch (Exception)
+                    }
+                    pathBuilder = new EntryPathBuilder();
+                    pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Schema");
+                    pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Configuration");
+                    using (ActiveDirectoryAccess struserADE =
+                           new ActiveDirectoryAccess(DomainId, pathBuilder, true, IUser))
+                    {
+                        foreach (DirectoryEntry child in struserADE.DirectoryEntry.Children)
                         {
+                            try
+                            {
+                                // schemaIDGUID is binary, unlike the string rightsGuid. It is turned
+                                // into a Guid and then into text, so both sources share one upper-case
+                                // key format.
+                                PropertyValueCollection hasRightsGuid = child.Properties["schemaIDGUID"];
+                                if (hasRightsGuid.Value != null)
+                                {
+                                    System.Guid guid = new Guid((byte[])hasRightsGuid.Value);
+                                    if (!hastable.Contains(guid.ToString()))
+                                    {
 
+                                        hastable.Add(guid.ToString().ToUpper(), child.Properties["cn"].Value);
+                                    }
+                                }
+                            }
+                            catch (Exception)
+                            {
+
+                            }
                         }
                     }
+                    // Stored with default cache settings, so ASP.NET may evict it. The next call then
+                    // falls back to the static map.
+                    HttpContext.Current.Cache["ACLOBJECTS"] = hastable;
                 }
-                // Stored with default cache settings, so ASP.NET may evict it. The next call then
-                // falls back to the static map.
-                HttpContext.Current.Cache["ACLOBJECTS"] = hastable;
             }
-        }
-        else
-            hastable = (Hashtable)HttpContext.Current.Cache["ACLOBJECTS"];
-        {
-
-
-            string key = "";
-            if (hastable.ContainsKey(ObjectGuid.ToString()))
+            else
+                hastable = (Hashtable)HttpContext.Current.Cache["ACLOBJECTS"];
             {
 
-                key = (string)hastable[ObjectGuid.ToString()];
+
+                string key = "";
+                if (hastable.ContainsKey(ObjectGuid.ToString()))
+                {
+
+                    key = (string)hastable[ObjectGuid.ToString()];
+                }
+
+
+
+                return key;
             }
-
-
-
-            return key;
         }
 
     }
@@ -463,7 +471,10 @@ public class ACLManager: BaseManager
     public DataTable getAllPopupClasses()
     {
         DataTable usbcontroldata=new DataTable();
-        hastable = new Hashtable();
+        lock (hastableLock)
+        {
+            hastable = new Hashtable();
+        }
        
         EntryPathBuilder pathBuilder = new EntryPathBuilder();
         pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Schema");
@@ -499,24 +510,27 @@ public class ACLManager: BaseManager
     /// </summary>
     public string FindKey(string Value)
     {
-        Value = Value.ToUpper();
-
-        if (hastable == null || hastable.Count == 0)
+        lock (hastableLock)
         {
-            GetObjectType("");
-        }
+            Value = Value.ToUpper();
 
-        string key = "";
-        IDictionaryEnumerator enumerator = hastable.GetEnumerator();
-        while (enumerator.MoveNext())
-        {
-            if (enumerator.Value.ToString().ToUpper().Equals(Value.ToUpper()))
+            if (hastable == null || hastable.Count == 0)
             {
-                key = enumerator.Key.ToString();
-
+                GetObjectType("");
             }
+
+            string key = "";
+            IDictionaryEnumerator enumerator = hastable.GetEnumerator();
+            while (enumerator.MoveNext())
+            {
+                if (enumerator.Value.ToString().ToUpper().Equals(Value.ToUpper()))
+                {
+                    key = enumerator.Key.ToString();
+
+                }
+            }
+            return key;
         }
-        return key;
     }
     /// <summary>
     /// Never loads the map, unlike FindKey. While the static map is null this throws, and while it
@@ -524,16 +538,19 @@ public class ACLManager: BaseManager
     /// </summary>
     public string FindValue(string key)
     {
-        string value = "";
-        IDictionaryEnumerator enumerator = hastable.GetEnumerator();
-        while (enumerator.MoveNext())
+        lock (hastableLock)
         {
-            if (enumerator.Key.ToString().ToUpper().Equals(key.ToUpper()))
+            string value = "";
+            IDictionaryEnumerator enumerator = hastable.GetEnumerator();
+            while (enumerator.MoveNext())
             {
-                value = enumerator.Value.ToString();
+                if (enumerator.Key.ToString().ToUpper().Equals(key.ToUpper()))
+                {
+                    value = enumerator.Value.ToString();
+                }
             }
+            return value;
         }
-        return value;
     }
 
     /// <summary>
