@@ -62,9 +62,11 @@ namespace BEL.Group
                     wfObject.WorkFlowStatus = AppConstants.WF_STATUS.UN_ATTENDED;
                     DataSet dsWorkFlow = WorkFlowConfigurator.CreateWFRequest(wfObject, iUser);
                     wfResult = masterFacade.Create(dsWorkFlow, "WORKFLOW", "WORK_FLOW_CONFIG", MireVo.ADM.Common.Utils.TortatiaUtils.GetPrincipalWithUserGuid(iUser));
-                    // Mail is sent before wfResult is checked, so it goes out even when storing
-                    // the request failed.
-                    MireVo.ADM.Common.Utils.TortatiaUtils.SendMailWhenWFRequested(dsGroupToBindObject.Tables["AD_GROUP"].Rows[0]["GROUP_NAME"].ToString(), iUser.UserName, iUser.UserGuid, domianId, iUser, AppConstants.createOperation, AppConstants.groupObject);
+                    // Mail goes out only for a request that was stored.
+                    if (wfResult == "Success")
+                    {
+                        MireVo.ADM.Common.Utils.TortatiaUtils.SendMailWhenWFRequested(dsGroupToBindObject.Tables["AD_GROUP"].Rows[0]["GROUP_NAME"].ToString(), iUser.UserName, iUser.UserGuid, domianId, iUser, AppConstants.createOperation, AppConstants.groupObject);
+                    }
 
                         string code = string.Empty;
                         List<string> listarg = new List<string>();
@@ -137,8 +139,11 @@ namespace BEL.Group
                      wfObject.WorkFlowRequestObject = group;
                      DataSet dsWorkFlow = WorkFlowConfigurator.CreateWFRequestWithAttributes(wfObject, iUser);
                      wfResult=masterFacade.Create(dsWorkFlow, "WORKFLOW", "WORKFLOW_ATRRIBUTES_CONFIG", MireVo.ADM.Common.Utils.TortatiaUtils.GetPrincipalWithUserGuid(iUser));
-                     // Mail goes out whatever the stored result turns out to be.
-                     MireVo.ADM.Common.Utils.TortatiaUtils.SendMailWhenWFRequested(group.CommonName, iUser.UserName, iUser.UserGuid, domianId,iUser,AppConstants.updateOperation, AppConstants.groupObject);
+                     // Mail goes out only for a request that was stored.
+                     if (wfResult == "Success")
+                     {
+                         MireVo.ADM.Common.Utils.TortatiaUtils.SendMailWhenWFRequested(group.CommonName, iUser.UserName, iUser.UserGuid, domianId,iUser,AppConstants.updateOperation, AppConstants.groupObject);
+                     }
                      string code = string.Empty;
                      List<string> listarg = new List<string>();
                      if (wfResult != "Success")

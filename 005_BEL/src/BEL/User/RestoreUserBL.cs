@@ -72,10 +72,12 @@ namespace BEL.User
                     retVal = (new MasterFacade()).Create(WorkFlowDs, "WORKFLOW",
                     "WORK_FLOW_CONFIG", MireVo.ADM.Common.Utils.TortatiaUtils.GetPrincipalWithUserGuid(iUser));
 
-                    // The notice mail is sent before retVal is checked, so it goes out even when
-                    // the request failed to save.
-                    MireVo.ADM.Common.Utils.TortatiaUtils.SendMailWhenWFRequested(user.UserName, iUser.UserName, iUser.UserGuid, domianId, iUser,
-                        MireVo.ADM.Common.Utils.AppConstants.createOperation, MireVo.ADM.Common.Utils.AppConstants.userObject);
+                    // The notice mail goes out only for a request that was saved.
+                    if (retVal == "Success")
+                    {
+                        MireVo.ADM.Common.Utils.TortatiaUtils.SendMailWhenWFRequested(user.UserName, iUser.UserName, iUser.UserGuid, domianId, iUser,
+                            MireVo.ADM.Common.Utils.AppConstants.createOperation, MireVo.ADM.Common.Utils.AppConstants.userObject);
+                    }
 
                     msgPlaceHolder = new List<string>();
                     // Any result other than the exact string "Success" counts as an error, and the
