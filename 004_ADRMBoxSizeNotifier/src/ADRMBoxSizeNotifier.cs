@@ -167,8 +167,8 @@ namespace ADRMBoxSizeNotifier
         /// <param name="args"></param>
         protected override void OnStart(string[] args)
         {
-            // Any exception stops setup where it happened. Timers already started keep running,
-            // later ones stay idle, the status update below is skipped and nothing is logged.
+            // Any exception stops setup where it happened and is logged. Timers already started
+            // keep running, later ones stay idle and the status update below is skipped.
             try
             {
                 // load configuration from xml
@@ -285,9 +285,9 @@ namespace ADRMBoxSizeNotifier
                 // normally finishes before any report runs, unless it takes longer than that.
                 UpdateReportStatusForServiceBasedReports();
             }
-            catch
+            catch (Exception ex)
             {
-                // client is not connected exception comes which should not appear in log
+                LogError.Publish(ex);
             }
         }
 
