@@ -108,6 +108,14 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void RemovingRolesFromAMissingObjectIsReported()
+        {
+            TortatiaMessage removed = new ACL_Delegation().DeleteADroles(TestDomain.Id, new List<string> { Trustee }, Guid.NewGuid().ToString(), "Gone", TestDomain.Admin());
+
+            Assert.True(removed.IsError);
+        }
+
+        [Fact]
         public void ChildRightsOnABracedClassIdAreDelegated()
         {
             DataSet attributesAndRights = new DataSet();

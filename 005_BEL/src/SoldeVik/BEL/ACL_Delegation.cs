@@ -248,8 +248,8 @@ namespace SoldeVik.BEL
 
         /// <summary>
         /// Loads the current delegated ACL of the object, removes every entry whose trustee is in
-        /// users, and submits the reduced ACL for deletion. Errors are logged and an empty message
-        /// is returned.
+        /// users, and submits the reduced ACL for deletion. Errors are logged and returned as an
+        /// error message.
         /// </summary>
         public TortatiaMessage DeleteADroles(int domain, List<string> users, string objectGUID, string objName, IUser IUser)
         {
@@ -290,7 +290,7 @@ namespace SoldeVik.BEL
             }
             catch (Exception Exe)
             {
-                LogError.Publish(Exe);
+                cmMessage = ADOperationValidator.ProcessException(Exe, objName);
             }
             return cmMessage;
         }
