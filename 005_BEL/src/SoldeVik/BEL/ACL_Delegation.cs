@@ -248,8 +248,8 @@ namespace SoldeVik.BEL
 
         /// <summary>
         /// Loads the current delegated ACL of the object, removes every entry whose trustee is in
-        /// users, and submits the reduced ACL for deletion. Errors are logged and an empty message
-        /// is returned.
+        /// users, and submits the reduced ACL for deletion. Errors are logged and returned as an
+        /// error message.
         /// </summary>
         public TortatiaMessage DeleteADroles(int domain, List<string> users, string objectGUID, string objName, IUser IUser)
         {
@@ -260,9 +260,9 @@ namespace SoldeVik.BEL
             {
                 IADsAccessControlList acl = am.GetAllDelegatePermissions(objectGUID);
 
-                // Entries are removed while the ACL is being enumerated. Per-entry failures are
-                // swallowed, so unreadable entries are simply kept.
-                foreach (AccessControlEntry ace in (IEnumerable)acl)
+                // Entries are removed from the ACL while a copy of its entries is enumerated.
+                // Per-entry failures are swallowed, so unreadable entries are simply kept.
+                foreach (AccessControlEntry ace in ((IEnumerable)acl).Cast<AccessControlEntry>().ToList())
                 {
                     try
                     {
@@ -290,7 +290,7 @@ namespace SoldeVik.BEL
             }
             catch (Exception Exe)
             {
-                LogError.Publish(Exe);
+                cmMessage = ADOperationValidator.ProcessException(Exe, objName);
             }
             return cmMessage;
         }
