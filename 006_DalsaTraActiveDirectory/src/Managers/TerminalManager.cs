@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.DirectoryServices;
 using System.Linq;
-using System.Text.RegularExpressions;
 using ActiveDs;
 using DalsaTra.ActiveDirectory.Persistance;
 using DalsaTra.ActiveDirectory.Utils;
@@ -416,7 +415,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 {
                     // Only a comma after an even run of backslashes separates parts, so a name
                     // part holding "\," stays whole.
-                    string[] strOnlyUserType = Regex.Split(strUserType, @"(?<=(?<!\\)(?:\\\\)*),");
+                    string[] strOnlyUserType = ValidValuesFinder.SplitDistinguishedName(strUserType);
                     strOUNAME = strOnlyUserType[1].Substring(3);
                 }
 
@@ -610,7 +609,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                                 if (strUserType != null)
                                 {
-                                    string[] strOnlyUserType = Regex.Split(strUserType, @"(?<=(?<!\\)(?:\\\\)*),");
+                                    string[] strOnlyUserType = ValidValuesFinder.SplitDistinguishedName(strUserType);
                                     strOUNAME = strOnlyUserType[1].Substring(3);
                                 }
                                 ((ResultTableMapper)resultMapper).ResultMappedTable.Select("Guid='" + item.GetDirectoryEntry().Guid.ToString() + "'")[0]["OU Name"] = strOUNAME;
@@ -641,7 +640,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                             if (strUserType != null)
                             {
-                                string[] strOnlyUserType = Regex.Split(strUserType, @"(?<=(?<!\\)(?:\\\\)*),");
+                                string[] strOnlyUserType = ValidValuesFinder.SplitDistinguishedName(strUserType);
                                 strOUNAME = strOnlyUserType[1].Substring(3);
                             }
                             ((ResultTableMapper)resultMapper).ResultMappedTable.Select("Guid='" + item.GetDirectoryEntry().Guid.ToString() + "'")[0]["OU Name"] = strOUNAME;

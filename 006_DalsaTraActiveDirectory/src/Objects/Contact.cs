@@ -3,7 +3,6 @@ using System.Data;
 using System.ComponentModel;
 using System.DirectoryServices;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using DalsaTra.Utils;
 using DalsaTra.Entities;
 
@@ -94,7 +93,7 @@ namespace DalsaTra.ActiveDirectory.Objects
                     // The split skips commas escaped with a backslash, so a name holding a comma
                     // stays whole (escaped); a first component shorter than three characters
                     // makes Substring throw.
-                    string[] dn = Regex.Split(DistinguishedName.ToString(), @"(?<=(?<!\\)(?:\\\\)*),");
+                    string[] dn = ValidValuesFinder.SplitDistinguishedName(DistinguishedName.ToString());
                     return dn[0].Substring(3);
                 }
                 else

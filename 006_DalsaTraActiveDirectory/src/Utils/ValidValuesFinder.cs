@@ -245,5 +245,14 @@ namespace DalsaTra.ActiveDirectory.Utils
             return objects[0].Substring(3);
 
         }
+
+        /// <summary>
+        /// The components of a distinguished name; a comma escaped with a backslash stays inside
+        /// its component.
+        /// </summary>
+        public static string[] SplitDistinguishedName(string distinguishedName)
+        {
+            return Regex.Split(distinguishedName, @"(?<=(?<!\\)(?:\\\\)*),");
+        }
     }
 }
