@@ -579,8 +579,8 @@ namespace DalsaTra.ActiveDirectory.Managers
             try
             {
                 EntryPathBuilder stb = new EntryPathBuilder();
-                // Substring(3) drops the first three characters ("CN="), so "CN=Sales,OU=X"
-                // searches for "Sales,OU=X". A DN shorter than three characters throws.
+                // Substring(3) drops the leading "CN=", which AddAttribute puts back, so the entry
+                // path is the selected DN itself. A DN shorter than three characters throws.
                 stb.AddAttribute("CN", FilterOperator.Equal, selectedDN.Substring(3));
                 string strSelectedObjectType = string.Empty;
                 using (ActiveDirectoryAccess directoryAccess = new ActiveDirectoryAccess(DomainId, stb, false, IUser))
