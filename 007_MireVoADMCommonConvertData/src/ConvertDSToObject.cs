@@ -943,19 +943,19 @@ namespace MireVo.ADM.Common.ConvertData
                 {
                     try
                     {
-                        DataRow[] DrGroup = ds.Tables["AD_GROUP_LIST"].Select("GROUP_TYPE_OPT=1");
+                        DataRow[] DrMembers = ds.Tables["AD_GROUP_LIST"].Select("GROUP_TYPE_OPT=1");
                         DataRow[] DrMemberOf = ds.Tables["AD_GROUP_LIST"].Select("GROUP_TYPE_OPT=2");
                         DataRow[] DrAcceptMessageOnlyFrom = ds.Tables["AD_GROUP_LIST"].Select("GROUP_TYPE_OPT=3");
                         DataRow[] DrAcceptMessageExceptFrom = ds.Tables["AD_GROUP_LIST"].Select("GROUP_TYPE_OPT=4");
-                        object[] GroupArray = new object[DrGroup.Length];
+                        object[] MembersArray = new object[DrMembers.Length];
                         object[] MemberOfArray = new object[DrMemberOf.Length];
                         object[] AcceptMessageOnlyFromArray = new object[DrAcceptMessageOnlyFrom.Length];
                         object[] AcceptMessageExceptFromArray = new object[DrAcceptMessageExceptFrom.Length];
-                        for (int i = 0; i < DrGroup.Length; i++)
+                        for (int i = 0; i < DrMembers.Length; i++)
                         {
-                            GroupArray[i] = DrGroup[i]["GROUP_PATH"].ToString();
+                            MembersArray[i] = DrMembers[i]["GROUP_PATH"].ToString();
                         }
-                        ApGroup.Members = GroupArray;
+                        ApGroup.Members = MembersArray;
                         for (int i = 0; i < DrMemberOf.Length; i++)
                         {
                             MemberOfArray[i] = DrMemberOf[i]["GROUP_PATH"].ToString();
