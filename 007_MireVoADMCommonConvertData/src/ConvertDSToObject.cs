@@ -90,36 +90,36 @@ namespace MireVo.ADM.Common.ConvertData
         {
             // This default is used when no flag pairing matches, including when every flag is
             // false.
-            string group = "-2147483644"; //isSecurity+isDomainLocal
+            string groupType = "-2147483644"; //isSecurity+isDomainLocal
             // Distribution groups have no security bit, so the value is only the scope: 2 for
             // global, 8 for universal, 4 for domain local.
             if (isDistribtion == true && isGlobal == true)
             {
-                group = "2";
+                groupType = "2";
             }
             if (isDistribtion == true && isUniversal == true)
             {
-                group = "8";
+                groupType = "8";
             }
             if (isDistribtion == true && isDomainLocal == true)
             {
-                group = "4";
+                groupType = "4";
             }
             // The security values are the scope plus 0x80000000, read as a negative int: 2 gives
             // -2147483646, 4 gives -2147483644, 8 gives -2147483640.
             if (isSecurity == true && isGlobal == true)
             {
-                group = "-2147483646";
+                groupType = "-2147483646";
             }
             if (isSecurity == true && isDomainLocal == true)
             {
-                group = "-2147483644";
+                groupType = "-2147483644";
             }
             if (isSecurity == true && isUniversal == true)
             {
-                group = "-2147483640";
+                groupType = "-2147483640";
             }
-            return group;
+            return groupType;
         }
         #endregion
 
