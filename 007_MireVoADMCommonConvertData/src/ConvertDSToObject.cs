@@ -742,7 +742,7 @@ namespace MireVo.ADM.Common.ConvertData
                             // This sets the Guid from USER_ID of row 0 on every pass, so the value
                             // is the same each time.
                             ApUser.Guid = new Guid(ds.Tables["AD_USER_CUSTATTR"].Rows[0]["USER_ID"].ToString());
-                            ((Dictionary<string, object>)((EntryObject)ApUser).CustomAttributes).Add(dr["ATTR_NAME"].ToString(), dr["ATTR_VALUE"]);
+                            ApUser.CustomAttributes.Add(dr["ATTR_NAME"].ToString(), dr["ATTR_VALUE"]);
                         }
                     }
                     catch (Exception)
