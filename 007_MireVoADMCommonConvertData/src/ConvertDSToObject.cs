@@ -789,18 +789,16 @@ namespace MireVo.ADM.Common.ConvertData
 
                 // The profile picture is read through a separate database query, after all the
                 // tables in ds.
-                DataTable dataTable = new DataTable();
                 // Single quotes are doubled so that the id stays inside the SQL string literal.
                 // This reads AD_USER row 0 again. With no user row it throws, and the outer catch
                 // returns the user without a picture.
                 string sql = QueryHelper.GetQuery("GET_PROFILE_PIC", "USER_GUID='" + ds.Tables["AD_USER"].Rows[0]["USER_ID"].ToString().Replace("'", "''") + "'");
-                dataTable = DBAccess.GetDataSet(sql).Tables[0];
+                DataTable dataTable = DBAccess.GetDataSet(sql).Tables[0];
                 if (dataTable.Rows.Count > 0)
                 {
                     // The cast needs PROFILE_PICTURE to be a byte array. A NULL column gives
                     // DBNull, which throws, and the outer catch logs it.
-                    byte[] image = (byte[])dataTable.Rows[0]["PROFILE_PICTURE"];
-                    ApUser.ProfileImage = image;
+                    ApUser.ProfileImage = (byte[])dataTable.Rows[0]["PROFILE_PICTURE"];
                 }
 
                 return ApUser;
