@@ -155,8 +155,7 @@ namespace MireVo.Reports.ReportBase.Utils
                                                         new DBParameter("USER_GUID",iUser.UserGuid.ToString())
                                                     };
 
-            DataSet attrDataSet = null;
-            attrDataSet = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORT_ATTR_NORMAL"), "REPORT_ATTRIBUTES", values);
+            DataSet attrDataSet = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORT_ATTR_NORMAL"), "REPORT_ATTRIBUTES", values);
             if ((attrDataSet.Tables["REPORT_ATTRIBUTES"] == null || attrDataSet.Tables["REPORT_ATTRIBUTES"].Rows == null || attrDataSet.Tables["REPORT_ATTRIBUTES"].Rows.Count == 0))
             {
                 values = new DBParameter[2]{
@@ -207,8 +206,7 @@ namespace MireVo.Reports.ReportBase.Utils
                                                         new DBParameter("USER_GUID",iUser.UserGuid.ToString())
                                                     };
 
-            DataSet attrDataSet = null;
-            attrDataSet = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORT_ALL_ATTRIBUTES_PARTICULAR"), "REPORT_ATTRIBUTES", values);
+            DataSet attrDataSet = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORT_ALL_ATTRIBUTES_PARTICULAR"), "REPORT_ATTRIBUTES", values);
 
             if ((attrDataSet.Tables["REPORT_ATTRIBUTES"] == null || attrDataSet.Tables["REPORT_ATTRIBUTES"].Rows == null || attrDataSet.Tables["REPORT_ATTRIBUTES"].Rows.Count == 0))
             {
@@ -248,8 +246,7 @@ namespace MireVo.Reports.ReportBase.Utils
                                                         new DBParameter("USER_GUID",iUser.UserGuid.ToString())
                                                     };
 
-            DataSet attrDataSet = null;
-            attrDataSet = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORT_ALL_ATTRIBUTES_SPECIAL"), "REPORT_ATTRIBUTES", values);
+            DataSet attrDataSet = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORT_ALL_ATTRIBUTES_SPECIAL"), "REPORT_ATTRIBUTES", values);
 
             if ((attrDataSet.Tables["REPORT_ATTRIBUTES"] == null || attrDataSet.Tables["REPORT_ATTRIBUTES"].Rows == null || attrDataSet.Tables["REPORT_ATTRIBUTES"].Rows.Count == 0))
             {
@@ -296,8 +293,7 @@ namespace MireVo.Reports.ReportBase.Utils
                                                         new DBParameter("USER_GUID",iUser.UserGuid.ToString())
                                                     };
 
-            DataSet attrDataSet = null;
-            attrDataSet = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORT_ATTR_SPECIAL"), "REPORT_ATTRIBUTES", values);
+            DataSet attrDataSet = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORT_ATTR_SPECIAL"), "REPORT_ATTRIBUTES", values);
 
             if ((attrDataSet.Tables["REPORT_ATTRIBUTES"] == null || attrDataSet.Tables["REPORT_ATTRIBUTES"].Rows == null || attrDataSet.Tables["REPORT_ATTRIBUTES"].Rows.Count == 0))
             {
