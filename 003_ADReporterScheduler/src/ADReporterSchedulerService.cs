@@ -25,12 +25,12 @@ namespace ADReporterScheduler
         /// timer ticks every minute, this limits the stop to one per night. It is cleared at any
         /// other hour.
         /// </summary>
-        private bool flag;
+        private bool isNotifierStopped;
         /// <summary>
         /// True once details have been sent on the current Monday, so the hourly timer sends them
         /// only once that day. It is cleared on any other day.
         /// </summary>
-        private bool SendConfigDetails;
+        private bool isConfigDetailsSent;
 
         private System.ComponentModel.IContainer components;
         private System.Timers.Timer _timer;
@@ -169,7 +169,7 @@ namespace ADReporterScheduler
 
                 //Service Details Sender Task Timer starting
                 _SendApplicationConfigDetails.Elapsed += new System.Timers.ElapsedEventHandler(_SendApplicationConfigDetails_Elapsed);
-                // Fires hourly. The Monday check and SendConfigDetails reduce this to one send per
+                // Fires hourly. The Monday check and isConfigDetailsSent reduce this to one send per
                 // week.
                 _SendApplicationConfigDetails.Interval = 3600000; //once in every hour
                 _SendApplicationConfigDetails.Enabled = true;
@@ -238,7 +238,7 @@ namespace ADReporterScheduler
                 // the whole hour after midnight, which is about 60 ticks.
                 if (System.DateTime.Now.Hour % 24 == 0)
                 {
-                    if (!flag)
+                    if (!isNotifierStopped)
                     {
                         try
                         {
@@ -248,12 +248,12 @@ namespace ADReporterScheduler
                         }
                         catch (Exception) { }
                         // Set even when Stop failed, so there is no retry until the next night.
-                        flag = true;
+                        isNotifierStopped = true;
                     }
                 }
                 else
                 {
-                    flag = false;
+                    isNotifierStopped = false;
                 }
             }
             catch (Exception ex)
@@ -353,19 +353,19 @@ namespace ADReporterScheduler
                 // Uses local time, so the week boundary follows the server's time zone.
                 if (System.DateTime.Now.DayOfWeek.Equals(DayOfWeek.Monday))
                 {
-                    if (!SendConfigDetails)
+                    if (!isConfigDetailsSent)
                     {
                         objApp = new ApplicationDetailsManager();
                         objApp.SendApplicationDetails();
 
                         // Set only after SendApplicationDetails returns. If the send throws, the
                         // flag stays false and the next hourly tick on Monday tries again.
-                        SendConfigDetails = true;
+                        isConfigDetailsSent = true;
                     }
                 }
                 else
                 {
-                    SendConfigDetails = false;
+                    isConfigDetailsSent = false;
                 }
             }
             catch 
