@@ -467,8 +467,8 @@ namespace ADReporterScheduler
             {
                 // Opens the file under the install directory with its associated program. Any
                 // failure, such as a missing file, is swallowed and the dialog stays open.
-                string debugDir = ProjectInstaller.targetDirectory + "\\Help\\SQL_Server_2005_Installation.rtf";
-                System.Diagnostics.Process.Start(debugDir);
+                string helpFile = ProjectInstaller.targetDirectory + "\\Help\\SQL_Server_2005_Installation.rtf";
+                System.Diagnostics.Process.Start(helpFile);
             }
             catch
             {
