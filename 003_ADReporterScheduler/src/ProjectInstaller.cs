@@ -96,13 +96,13 @@ namespace ADReporterScheduler
                 }
                 ConfigurationParameters parameters = new ConfigParams().ConfigurationParameters;
                 DatabaseInstaller installer = new DatabaseInstaller(parameters);
-                string server = installer.PrepareConnectionString(dialog.serverName, dialog.authType, dialog.userId, dialog.passwrod, dialog.portno);
+                string connectionString = installer.PrepareConnectionString(dialog.serverName, dialog.authType, dialog.userId, dialog.passwrod, dialog.portno);
                 if (!dialog.isDBExist)
                 {
-                    installer.CreateDatabase(server);
+                    installer.CreateDatabase(connectionString);
                 }
                 System.Configuration.Configuration settings = System.Configuration.ConfigurationManager.OpenExeConfiguration(program);
-                settings.AppSettings.Settings["ConnectionString"].Value = server + ";Initial Catalog=" + parameters.DatabaseName;
+                settings.AppSettings.Settings["ConnectionString"].Value = connectionString + ";Initial Catalog=" + parameters.DatabaseName;
                 settings.Save();
             }
         }
