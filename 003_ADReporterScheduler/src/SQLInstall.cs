@@ -141,9 +141,7 @@ namespace ADReporterScheduler
             this.rbtnNewDB.UseVisualStyleBackColor = true;
             this.cmboAuth.DropDownStyle = ComboBoxStyle.DropDownList;
             this.cmboAuth.FormattingEnabled = true;
-            ComboBox.ObjectCollection items = this.cmboAuth.Items;
-            object[] objArray1 = new object[] { "Windows Authentication", "SQL Server Authentication" };
-            items.AddRange(objArray1);
+            this.cmboAuth.Items.AddRange(new object[] { "Windows Authentication", "SQL Server Authentication" });
             this.cmboAuth.Location = new System.Drawing.Point(0x5e, 0x54);
             this.cmboAuth.Name = "cmboAuth";
             this.cmboAuth.Size = new System.Drawing.Size(0xac, 0x15);
