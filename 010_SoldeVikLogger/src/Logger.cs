@@ -18,7 +18,7 @@ namespace SoldeVik.Logger
         /// This is one static lock shared by every Logger, so only one thread at a time appends to
         /// or trims the log file.
         /// </summary>
-        private static object publish = "Publishing Object for Locking";
+        private static object publishLock = "Publishing Object for Locking";
 
         /// <summary>
         /// This constructor is used to access the instance data members while functions call 
@@ -54,7 +54,7 @@ namespace SoldeVik.Logger
             {
                 // The append and the trim must happen under the same lock, otherwise one thread
                 // could rewrite the file while another is appending to it.
-                lock (publish)
+                lock (publishLock)
                 {
                     string fileName = "ApplicationLog";
 
