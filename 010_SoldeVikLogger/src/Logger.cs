@@ -60,7 +60,7 @@ namespace SoldeVik.Logger
 
                     // The configured folder is a path relative to the base directory.
                     string folderLocation = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.GetProperty("LogFileFolder"));
-                    string filesize = ConfigurationManager.GetProperty("logFileMaxSizeInMB").ToString();
+                    string maxSizeInMB = ConfigurationManager.GetProperty("logFileMaxSizeInMB").ToString();
                     string NoOfLines = ConfigurationManager.GetProperty("NoOfLinesToRemoveInLogFile").ToString();
 
                     string filePath = folderLocation + "\\Log_" + fileName + ".log";
@@ -106,12 +106,12 @@ namespace SoldeVik.Logger
 
                     // The size in megabytes becomes bytes here, for example 5 gives 5 * 1048576 =
                     // 5242880. Int32 overflows above 2047 MB.
-                    int iFileSize = Convert.ToInt32(filesize) * 1048576;
+                    int maxSizeInBytes = Convert.ToInt32(maxSizeInMB) * 1048576;
                     FileInfo fi = new FileInfo(filePath);
 
                     // The size is checked only after writing, so the file can end up slightly
                     // larger than the limit.
-                    if (fi.Length > iFileSize)
+                    if (fi.Length > maxSizeInBytes)
                     {
                         // This drops the configured number of oldest lines, not entries. Each
                         // entry spans several lines, so the first entry left can be partial. If
