@@ -28,8 +28,7 @@ namespace SoldeVik.QueryHelper
         public static string GetQuery(string strQuery)
         {
             // A null filter means no condition.
-            string finalQuery = GetQuery(strQuery, null);
-            return finalQuery;
+            return GetQuery(strQuery, null);
         }
     }
 }
