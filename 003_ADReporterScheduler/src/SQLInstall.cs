@@ -141,9 +141,7 @@ namespace ADReporterScheduler
             this.rbtnNewDB.UseVisualStyleBackColor = true;
             this.cmboAuth.DropDownStyle = ComboBoxStyle.DropDownList;
             this.cmboAuth.FormattingEnabled = true;
-            ComboBox.ObjectCollection items = this.cmboAuth.Items;
-            object[] objArray1 = new object[] { "Windows Authentication", "SQL Server Authentication" };
-            items.AddRange(objArray1);
+            this.cmboAuth.Items.AddRange(new object[] { "Windows Authentication", "SQL Server Authentication" });
             this.cmboAuth.Location = new System.Drawing.Point(0x5e, 0x54);
             this.cmboAuth.Name = "cmboAuth";
             this.cmboAuth.Size = new System.Drawing.Size(0xac, 0x15);
@@ -467,8 +465,8 @@ namespace ADReporterScheduler
             {
                 // Opens the file under the install directory with its associated program. Any
                 // failure, such as a missing file, is swallowed and the dialog stays open.
-                string debugDir = ProjectInstaller.targetDirectory + "\\Help\\SQL_Server_2005_Installation.rtf";
-                System.Diagnostics.Process.Start(debugDir);
+                string helpFile = ProjectInstaller.targetDirectory + "\\Help\\SQL_Server_2005_Installation.rtf";
+                System.Diagnostics.Process.Start(helpFile);
             }
             catch
             {

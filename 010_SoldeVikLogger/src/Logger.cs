@@ -18,7 +18,7 @@ namespace SoldeVik.Logger
         /// This is one static lock shared by every Logger, so only one thread at a time appends to
         /// or trims the log file.
         /// </summary>
-        private static object publish = "Publishing Object for Locking";
+        private static object publishLock = "Publishing Object for Locking";
 
         /// <summary>
         /// This constructor is used to access the instance data members while functions call 
@@ -54,13 +54,13 @@ namespace SoldeVik.Logger
             {
                 // The append and the trim must happen under the same lock, otherwise one thread
                 // could rewrite the file while another is appending to it.
-                lock (publish)
+                lock (publishLock)
                 {
                     string fileName = "ApplicationLog";
 
                     // The configured folder is a path relative to the base directory.
                     string folderLocation = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.GetProperty("LogFileFolder"));
-                    string filesize = ConfigurationManager.GetProperty("logFileMaxSizeInMB").ToString();
+                    string maxSizeInMB = ConfigurationManager.GetProperty("logFileMaxSizeInMB").ToString();
                     string NoOfLines = ConfigurationManager.GetProperty("NoOfLinesToRemoveInLogFile").ToString();
 
                     string filePath = folderLocation + "\\Log_" + fileName + ".log";
@@ -106,12 +106,12 @@ namespace SoldeVik.Logger
 
                     // The size in megabytes becomes bytes here, for example 5 gives 5 * 1048576 =
                     // 5242880. Int32 overflows above 2047 MB.
-                    int iFileSize = Convert.ToInt32(filesize) * 1048576;
+                    int maxSizeInBytes = Convert.ToInt32(maxSizeInMB) * 1048576;
                     FileInfo fi = new FileInfo(filePath);
 
                     // The size is checked only after writing, so the file can end up slightly
                     // larger than the limit.
-                    if (fi.Length > iFileSize)
+                    if (fi.Length > maxSizeInBytes)
                     {
                         // This drops the configured number of oldest lines, not entries. Each
                         // entry spans several lines, so the first entry left can be partial. If
