@@ -70,7 +70,7 @@ namespace DalsaTra.ActiveDirectory.Entities
         /// <returns>Message That Need To Be Displayed</returns>
        public string ChangeGroup(string CompName, string Desciprtion, string UserName, string GroupName, string NewGroupName, string NewName, string beforeuser)
        {
-           string FianlMessage = string.Empty;
+           string FinalMessage = string.Empty;
            using (DirectoryEntry RootEntry = new DirectoryEntry("WinNT://" + CompName + ",computer"))
            {
                try
@@ -87,16 +87,16 @@ namespace DalsaTra.ActiveDirectory.Entities
                        string Path = string.Format("WinNT://{0},computer", CompName);
                        using (DirectoryEntry machineEntry = new DirectoryEntry(Path))
                        {
-                           string newGroupName = GroupName.TrimEnd(',');
-                           string[] Groupnames = newGroupName.Split(',');
+                           string trimmedGroupNames = GroupName.TrimEnd(',');
+                           string[] Groupnames = trimmedGroupNames.Split(',');
                            DirectoryEntry newUser = machineEntry.Children.Find(NewName, "user");
                            newUser.Invoke("Put", new object[] { "Description", Desciprtion });
                            foreach (string groupname in Groupnames)
                            {
-                               DirectoryEntry user1 = RootEntry.Children.Find(groupname.Trim(), "group");
-                               if (user1 != null)
+                               DirectoryEntry groupEntry = RootEntry.Children.Find(groupname.Trim(), "group");
+                               if (groupEntry != null)
                                {
-                                   ActiveDs.IADsGroup group = user1.NativeObject as ActiveDs.IADsGroup;
+                                   ActiveDs.IADsGroup group = groupEntry.NativeObject as ActiveDs.IADsGroup;
                                    group.Remove(newUser.Path.ToString());
                                }
                            }
@@ -111,17 +111,17 @@ namespace DalsaTra.ActiveDirectory.Entities
                        string Path = string.Format("WinNT://{0},computer", CompName);
                        using (DirectoryEntry machineEntry = new DirectoryEntry(Path))
                        {
-                           string newGroupName = GroupName.TrimEnd(',');
-                           string[] Groupnames = newGroupName.Split(',');
+                           string trimmedGroupNames = GroupName.TrimEnd(',');
+                           string[] Groupnames = trimmedGroupNames.Split(',');
                            DirectoryEntry newUser = machineEntry.Children.Find(UserName, "user");
                            newUser.Invoke("Put", new object[] { "Description", Desciprtion });
                            newUser.Properties["Description"].Value = Desciprtion;
                            foreach (string groupname in Groupnames)
                            {
-                               DirectoryEntry user1 = RootEntry.Children.Find(groupname.Trim(), "group");
-                               if (user1 != null)
+                               DirectoryEntry groupEntry = RootEntry.Children.Find(groupname.Trim(), "group");
+                               if (groupEntry != null)
                                {
-                                   ActiveDs.IADsGroup group = user1.NativeObject as ActiveDs.IADsGroup;
+                                   ActiveDs.IADsGroup group = groupEntry.NativeObject as ActiveDs.IADsGroup;
                                    group.Remove(newUser.Path.ToString());
                                }
                            }
@@ -130,11 +130,11 @@ namespace DalsaTra.ActiveDirectory.Entities
                            newUser.CommitChanges();
                        }
                    }
-                   FianlMessage = "MODIFIED_SUCESFULY_MSG";
+                   FinalMessage = "MODIFIED_SUCESFULY_MSG";
                }
                catch (System.Exception) { }
            }
-           return FianlMessage;
+           return FinalMessage;
        }
     }
 }
