@@ -56,14 +56,14 @@ namespace DalsaTra.ActiveDirectory.Persistance.Exchange
         /// <returns></returns>
         public static string GetExchangeServerVersion(int DomainId, IUser iUser)
         {
-            string ExchnageVer = string.Empty;
+            string exchangeVersion = string.Empty;
             try
             {
                 List<Domain> domains = ValidValuesFinder.GetDomains();
                 // An unknown DomainId leaves DomObj null; the loop then throws, and the error is
                 // logged, so an empty string is returned.
                 Domain DomObj = domains.Where(d => d.DomainId == DomainId).FirstOrDefault();
-                string TopObject = string.Empty;
+                string serialNumber = string.Empty;
                 foreach (DomainController Controller in DomObj.DomainControllers)
                 {
 
@@ -73,7 +73,7 @@ namespace DalsaTra.ActiveDirectory.Persistance.Exchange
                         // Only controllers whose database STATUS is "Y" are queried, and the
                         // search stops as soon as a serial number has been found.
                         bool isServerAvailable = dt.Rows[0]["STATUS"].ToString() == "Y" ? true : false;
-                        if (isServerAvailable && string.IsNullOrWhiteSpace(TopObject))
+                        if (isServerAvailable && string.IsNullOrWhiteSpace(serialNumber))
                         {
                             using (DirectoryEntry RootEntry = new DirectoryEntry(string.Format("LDAP://{0}/rootDSE", Controller.DomainControllerName), Controller.UserName, Controller.Password))
                             {
@@ -84,8 +84,8 @@ namespace DalsaTra.ActiveDirectory.Persistance.Exchange
                                         SearchResultCollection Results = Searcher.FindAll();
                                         foreach (SearchResult result in Results)
                                         {
-                                            TopObject = result.Properties["serialNumber"][0].ToString();
-                                            if (!string.IsNullOrWhiteSpace(TopObject))
+                                            serialNumber = result.Properties["serialNumber"][0].ToString();
+                                            if (!string.IsNullOrWhiteSpace(serialNumber))
                                             {
                                                 break;
                                             }
@@ -96,7 +96,7 @@ namespace DalsaTra.ActiveDirectory.Persistance.Exchange
                         }
                     }
                     catch {}
-                    if (!string.IsNullOrWhiteSpace(TopObject))
+                    if (!string.IsNullOrWhiteSpace(serialNumber))
                     {
                         break;
                     }
@@ -105,28 +105,28 @@ namespace DalsaTra.ActiveDirectory.Persistance.Exchange
                 // The version is taken from the text of the serialNumber. For example, a value
                 // that contains "Version 14" maps to "2010". Anything else leaves the result
                 // empty.
-                if (TopObject.Contains("Version 6"))
+                if (serialNumber.Contains("Version 6"))
                 {
-                    ExchnageVer = "2003";
+                    exchangeVersion = "2003";
                 }
-                else if (TopObject.Contains("Version 8"))
+                else if (serialNumber.Contains("Version 8"))
                 {
-                    ExchnageVer = "2007";
+                    exchangeVersion = "2007";
                 }
-                else if (TopObject.Contains("Version 14"))
+                else if (serialNumber.Contains("Version 14"))
                 {
-                    ExchnageVer = "2010";
+                    exchangeVersion = "2010";
                 }
-                else if (TopObject.Contains("Version 15"))
+                else if (serialNumber.Contains("Version 15"))
                 {
-                    ExchnageVer = "2013";
+                    exchangeVersion = "2013";
                 }
             }
             catch (Exception Ex)
             {
                 LogError.Publish(Ex);
             }
-            return ExchnageVer;
+            return exchangeVersion;
 
         }
     }
