@@ -40,7 +40,7 @@ namespace DalsaTra.ActiveDirectory.Persistance.PowerShell.DataAccess
         {
             // The result starts empty, so when the scripts run without error but produce no output
             // objects, the caller receives an empty string rather than "Success".
-            string strError = string.Empty;
+            string status = string.Empty;
             try
             {
                 // The array has one extra slot so that the GroupPolicy module import always runs
@@ -57,10 +57,10 @@ namespace DalsaTra.ActiveDirectory.Persistance.PowerShell.DataAccess
                 // the loop stops.
                 foreach (PSObject result in results)
                 {
-                    strError = "Success";
+                    status = "Success";
                     break;
                 }
-                return strError;
+                return status;
             }
             catch (Exception Ex)
             {
