@@ -73,7 +73,7 @@ namespace DalsaTra.ActiveDirectory.Utils
                                      where dRow.Field<int>("DOMAIN_ID") == domain.DomainId
                                      select dRow;
 
-                        List<DomainController> dmCNTrls = result.Select(dRow => new DomainController
+                        List<DomainController> controllers = result.Select(dRow => new DomainController
                         {
                             DomainControllerId = dRow.Field<int>("DOMAIN_CTRL_ID"),
                             DomainControllerGUID = dRow.Field<string>("DOMAIN_CTRL_GUID"),
@@ -85,7 +85,7 @@ namespace DalsaTra.ActiveDirectory.Utils
                             DistinguishedName = dRow.Field<string>("DISTINGUISHED_NAME")
                         }).ToList();
 
-                        domain.DomainControllers = dmCNTrls;
+                        domain.DomainControllers = controllers;
                     }
 
                     encManager = null;
@@ -129,12 +129,12 @@ namespace DalsaTra.ActiveDirectory.Utils
 
             try
             {
-                string[] finalVal = Ipadder.Split('/');// to split routeto
-                string[] FindNetMask = finalVal[1].Split(' ');// to split NEt Mask
-                string metric = FindNetMask[FindNetMask.Length - 1]; // Last value is metric
+                string[] routeParts = Ipadder.Split('/');// to split routeto
+                string[] prefixAndMetric = routeParts[1].Split(' ');// to split NEt Mask
+                string metric = prefixAndMetric[prefixAndMetric.Length - 1]; // Last value is metric
                 string NetmMaskValue = string.Empty;
 
-                DBParameter sqlParam = new DBParameter("CIDR", "/" + FindNetMask[0]);
+                DBParameter sqlParam = new DBParameter("CIDR", "/" + prefixAndMetric[0]);
 
                 dsCIDR = DBAccess.GetDataSet(_subnetMaskIPAddSQL, "SUBNET_MASK", sqlParam);
 
@@ -143,9 +143,9 @@ namespace DalsaTra.ActiveDirectory.Utils
 
                 // With no SUBNET_MASK row, the raw prefix such as "24" is shown as the subnet.
                 if (string.IsNullOrWhiteSpace(NetmMaskValue))
-                    NetmMaskValue = FindNetMask[0];
+                    NetmMaskValue = prefixAndMetric[0];
 
-                IpWithNetMask = string.Format(" IPAddress : {0} , SubNetAddress : {1} and Metric : {2} ", finalVal[0], NetmMaskValue, metric);
+                IpWithNetMask = string.Format(" IPAddress : {0} , SubNetAddress : {1} and Metric : {2} ", routeParts[0], NetmMaskValue, metric);
             }
 
             catch { }
