@@ -40,7 +40,7 @@ namespace DalsaTra.ActiveDirectory.Persistance.PSIntegration.Office365
                 powerShell_obj.Commands = command;
                 runspace_obj.Open();
                 powerShell_obj.Runspace = runspace_obj;
-                Collection<PSSession> psSessionOption = powerShell_obj.Invoke<PSSession>();
+                Collection<PSSession> sessions = powerShell_obj.Invoke<PSSession>();
 
                 foreach (ErrorRecord error in powerShell_obj.Streams.Error)
                 {
@@ -57,7 +57,7 @@ namespace DalsaTra.ActiveDirectory.Persistance.PSIntegration.Office365
                 command = new PSCommand();
                 command.AddCommand("Set-Variable");
                 command.AddParameter("Name", "ra");
-                command.AddParameter("Value", psSessionOption[0]);
+                command.AddParameter("Value", sessions[0]);
                 powerShell_obj.Commands = command;
                 powerShell_obj.Runspace = runspace_obj;
                 powerShell_obj.Invoke();
@@ -72,15 +72,15 @@ namespace DalsaTra.ActiveDirectory.Persistance.PSIntegration.Office365
                     throw new Exception(cmdlet_error);
                 }
 
-                PSCommand command01 = new PSCommand();
-                command01.AddScript("Set-ExecutionPolicy RemoteSigned");
-                powerShell_obj.Commands = command01;
+                PSCommand executionPolicyCommand = new PSCommand();
+                executionPolicyCommand.AddScript("Set-ExecutionPolicy RemoteSigned");
+                powerShell_obj.Commands = executionPolicyCommand;
                 powerShell_obj.Runspace = runspace_obj;
                 powerShell_obj.Invoke();
 
-                PSCommand command02 = new PSCommand();
-                command02.AddScript("Import-PSSession -AllowClobber -Session $ra");
-                powerShell_obj.Commands = command02;
+                PSCommand importSessionCommand = new PSCommand();
+                importSessionCommand.AddScript("Import-PSSession -AllowClobber -Session $ra");
+                powerShell_obj.Commands = importSessionCommand;
                 powerShell_obj.Runspace = runspace_obj;
                 powerShell_obj.Invoke();
 
@@ -103,7 +103,7 @@ namespace DalsaTra.ActiveDirectory.Persistance.PSIntegration.Office365
                 shellCommands.AddScript(cmdlet);
                 powerShell_obj.Commands = shellCommands;
                 powerShell_obj.Runspace = runspace_obj;
-                Collection<PSObject> psObjectListOption = powerShell_obj.Invoke();
+                Collection<PSObject> results = powerShell_obj.Invoke();
 
                 foreach (ErrorRecord error in powerShell_obj.Streams.Error)
                 {
@@ -117,9 +117,9 @@ namespace DalsaTra.ActiveDirectory.Persistance.PSIntegration.Office365
 
                 StringBuilder stringBuilder = new StringBuilder();
 
-                foreach (PSObject psObjectOption in psObjectListOption)
+                foreach (PSObject result in results)
                 {
-                    stringBuilder.AppendLine(psObjectOption.ToString());
+                    stringBuilder.AppendLine(result.ToString());
                 }
 
                 return stringBuilder.ToString();

@@ -125,20 +125,20 @@ namespace DalsaTra.ActiveDirectory.Persistance.PSIntegration.Office365
         public Collection<PSObject> ExecuteCmdlets(string cmdlets, bool useCredentials, string userName, string password)
         {
 
-            string cmdlets_s = cmdlets;
+            string script = cmdlets;
             if (cmdlets.ToUpper().Contains("-CREDENTIAL"))
             {
-                cmdlets_s = Regex.Replace(cmdlets, "-CREDENTIAL", " ", RegexOptions.IgnoreCase);
+                script = Regex.Replace(cmdlets, "-CREDENTIAL", " ", RegexOptions.IgnoreCase);
             }
             else if (cmdlets.ToUpper().Contains("CREDENTIAL"))
             {
-                cmdlets_s = Regex.Replace(cmdlets, "CREDENTIAL", " ", RegexOptions.IgnoreCase);
+                script = Regex.Replace(cmdlets, "CREDENTIAL", " ", RegexOptions.IgnoreCase);
             }
             Runspace runspace = GetRunspace();
             Collection<PSObject> results = null;
 
             Pipeline pipeline = runspace.CreatePipeline();
-            Command cmd = new Command(cmdlets_s, true);
+            Command cmd = new Command(script, true);
             if (useCredentials)
             {
                 LoginCredentials userLoginCreds = new LoginCredentials(userName, password);

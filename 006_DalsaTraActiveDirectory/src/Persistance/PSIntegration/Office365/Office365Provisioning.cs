@@ -84,11 +84,11 @@ namespace DalsaTra.ActiveDirectory.Persistance.PSIntegration.Office365
             {
                 if (result.Properties["Value"] != null)
                 {
-                    ArrayList psobject = (ArrayList)result.Properties["Value"].Value;
+                    ArrayList errors = (ArrayList)result.Properties["Value"].Value;
 
-                    if (psobject.Count > 0)
+                    if (errors.Count > 0)
                     {
-                        foreach (object val in psobject)
+                        foreach (object val in errors)
                         {
                             ErrorRecord err = (ErrorRecord)val;
                             cmdlet_error = err.ToString();
