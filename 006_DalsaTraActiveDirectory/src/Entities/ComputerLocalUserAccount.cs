@@ -26,7 +26,7 @@ namespace DalsaTra.ActiveDirectory.Entities
                user.Invoke("Put", new object[] { "Description", Desciprtion });
                user.CommitChanges();
                DirectoryEntry group = RootEntry.Children.Find(Group, "group");
-               if (group != null) { group.Invoke("Add", new object[] { user.Path.ToString() }); }
+               if (group != null) { group.Invoke("Add", new object[] { user.Path }); }
                FinalMessage = "NON_AD_USER_CREATED_MSG";
            }
            catch (System.Exception ex) { FinalMessage = ex.Message.Replace("\n", "").Replace("\r", ""); }
@@ -97,11 +97,11 @@ namespace DalsaTra.ActiveDirectory.Entities
                                if (groupEntry != null)
                                {
                                    ActiveDs.IADsGroup group = groupEntry.NativeObject as ActiveDs.IADsGroup;
-                                   group.Remove(newUser.Path.ToString());
+                                   group.Remove(newUser.Path);
                                }
                            }
                            DirectoryEntry newg = machineEntry.Children.Find(NewGroupName, "group");
-                           if (newg != null) { newg.Invoke("Add", new object[] { newUser.Path.ToString() }); }
+                           if (newg != null) { newg.Invoke("Add", new object[] { newUser.Path }); }
                            newUser.CommitChanges();
 
                        }
@@ -122,11 +122,11 @@ namespace DalsaTra.ActiveDirectory.Entities
                                if (groupEntry != null)
                                {
                                    ActiveDs.IADsGroup group = groupEntry.NativeObject as ActiveDs.IADsGroup;
-                                   group.Remove(newUser.Path.ToString());
+                                   group.Remove(newUser.Path);
                                }
                            }
                            DirectoryEntry newg = machineEntry.Children.Find(NewGroupName, "group");
-                           if (newg != null) { newg.Invoke("Add", new object[] { newUser.Path.ToString() }); }
+                           if (newg != null) { newg.Invoke("Add", new object[] { newUser.Path }); }
                            newUser.CommitChanges();
                        }
                    }

@@ -93,7 +93,7 @@ namespace DalsaTra.ActiveDirectory.Objects
                     // The split skips commas escaped with a backslash, so a name holding a comma
                     // stays whole (escaped); a first component shorter than three characters
                     // makes Substring throw.
-                    string[] dn = ValidValuesFinder.SplitDistinguishedName(DistinguishedName.ToString());
+                    string[] dn = ValidValuesFinder.SplitDistinguishedName(DistinguishedName);
                     return dn[0].Substring(3);
                 }
                 else

@@ -63,7 +63,7 @@ namespace DalsaTra.ActiveDirectory.Persistance.PSIntegration.Office365
                     return sb.ToString();
                 }
                 else{
-                    return cmdlet_error.ToString();
+                    return cmdlet_error;
                 }
             }
             finally
