@@ -80,7 +80,7 @@ namespace DalsaTra.ActiveDirectory.Persistance.PowerShell.Entities
                 return false;
             }
 
-            bool flag = true;
+            bool allFound = true;
 
             // This compares membership, not order. For example, [1,1,2] and [1,2,2] count as equal
             // because the counts match and each element of this list is found in the other.
@@ -88,12 +88,12 @@ namespace DalsaTra.ActiveDirectory.Persistance.PowerShell.Entities
             {
                 if (!anotherArrayList.Contains(value))
                 {
-                    flag = false;
+                    allFound = false;
                     break;
                 }
             }
 
-            return flag;
+            return allFound;
         }
 
         /// <summary>
