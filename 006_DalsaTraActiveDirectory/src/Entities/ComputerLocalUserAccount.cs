@@ -26,7 +26,7 @@ namespace DalsaTra.ActiveDirectory.Entities
                user.Invoke("Put", new object[] { "Description", Desciprtion });
                user.CommitChanges();
                DirectoryEntry group = RootEntry.Children.Find(Group, "group");
-               if (group != null) { group.Invoke("Add", new object[] { user.Path.ToString() }); }
+               if (group != null) { group.Invoke("Add", new object[] { user.Path }); }
                FinalMessage = "NON_AD_USER_CREATED_MSG";
            }
            catch (System.Exception ex) { FinalMessage = ex.Message.Replace("\n", "").Replace("\r", ""); }
@@ -70,7 +70,7 @@ namespace DalsaTra.ActiveDirectory.Entities
         /// <returns>Message That Need To Be Displayed</returns>
        public string ChangeGroup(string CompName, string Desciprtion, string UserName, string GroupName, string NewGroupName, string NewName, string beforeuser)
        {
-           string FianlMessage = string.Empty;
+           string FinalMessage = string.Empty;
            using (DirectoryEntry RootEntry = new DirectoryEntry("WinNT://" + CompName + ",computer"))
            {
                try
@@ -87,21 +87,21 @@ namespace DalsaTra.ActiveDirectory.Entities
                        string Path = string.Format("WinNT://{0},computer", CompName);
                        using (DirectoryEntry machineEntry = new DirectoryEntry(Path))
                        {
-                           string newGroupName = GroupName.TrimEnd(',');
-                           string[] Groupnames = newGroupName.Split(',');
+                           string trimmedGroupNames = GroupName.TrimEnd(',');
+                           string[] Groupnames = trimmedGroupNames.Split(',');
                            DirectoryEntry newUser = machineEntry.Children.Find(NewName, "user");
                            newUser.Invoke("Put", new object[] { "Description", Desciprtion });
                            foreach (string groupname in Groupnames)
                            {
-                               DirectoryEntry user1 = RootEntry.Children.Find(groupname.Trim(), "group");
-                               if (user1 != null)
+                               DirectoryEntry groupEntry = RootEntry.Children.Find(groupname.Trim(), "group");
+                               if (groupEntry != null)
                                {
-                                   ActiveDs.IADsGroup group = user1.NativeObject as ActiveDs.IADsGroup;
-                                   group.Remove(newUser.Path.ToString());
+                                   ActiveDs.IADsGroup group = groupEntry.NativeObject as ActiveDs.IADsGroup;
+                                   group.Remove(newUser.Path);
                                }
                            }
                            DirectoryEntry newg = machineEntry.Children.Find(NewGroupName, "group");
-                           if (newg != null) { newg.Invoke("Add", new object[] { newUser.Path.ToString() }); }
+                           if (newg != null) { newg.Invoke("Add", new object[] { newUser.Path }); }
                            newUser.CommitChanges();
 
                        }
@@ -111,30 +111,30 @@ namespace DalsaTra.ActiveDirectory.Entities
                        string Path = string.Format("WinNT://{0},computer", CompName);
                        using (DirectoryEntry machineEntry = new DirectoryEntry(Path))
                        {
-                           string newGroupName = GroupName.TrimEnd(',');
-                           string[] Groupnames = newGroupName.Split(',');
+                           string trimmedGroupNames = GroupName.TrimEnd(',');
+                           string[] Groupnames = trimmedGroupNames.Split(',');
                            DirectoryEntry newUser = machineEntry.Children.Find(UserName, "user");
                            newUser.Invoke("Put", new object[] { "Description", Desciprtion });
                            newUser.Properties["Description"].Value = Desciprtion;
                            foreach (string groupname in Groupnames)
                            {
-                               DirectoryEntry user1 = RootEntry.Children.Find(groupname.Trim(), "group");
-                               if (user1 != null)
+                               DirectoryEntry groupEntry = RootEntry.Children.Find(groupname.Trim(), "group");
+                               if (groupEntry != null)
                                {
-                                   ActiveDs.IADsGroup group = user1.NativeObject as ActiveDs.IADsGroup;
-                                   group.Remove(newUser.Path.ToString());
+                                   ActiveDs.IADsGroup group = groupEntry.NativeObject as ActiveDs.IADsGroup;
+                                   group.Remove(newUser.Path);
                                }
                            }
                            DirectoryEntry newg = machineEntry.Children.Find(NewGroupName, "group");
-                           if (newg != null) { newg.Invoke("Add", new object[] { newUser.Path.ToString() }); }
+                           if (newg != null) { newg.Invoke("Add", new object[] { newUser.Path }); }
                            newUser.CommitChanges();
                        }
                    }
-                   FianlMessage = "MODIFIED_SUCESFULY_MSG";
+                   FinalMessage = "MODIFIED_SUCESFULY_MSG";
                }
                catch (System.Exception) { }
            }
-           return FianlMessage;
+           return FinalMessage;
        }
     }
 }
