@@ -13,17 +13,17 @@ namespace BEL.Exchange
     /// </summary>
     public partial class ConnectMailboxBL
     {
-        public TortatiaMessage Create(List<ConnectMailbox> Tenity, int domianId, string containerGuid, IUser iUser, Dictionary<string, object> miscParams = null)
+        public TortatiaMessage Create(List<ConnectMailbox> entity, int domianId, string containerGuid, IUser iUser, Dictionary<string, object> miscParams = null)
         {
             throw new NotSupportedException();
         }
 
-        public TortatiaMessage Delete(List<ConnectMailbox> Tenity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
+        public TortatiaMessage Delete(List<ConnectMailbox> entity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
         {
             throw new NotSupportedException();
         }
 
-        public TortatiaMessage PerformOperation(List<ConnectMailbox> Tenity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
+        public TortatiaMessage PerformOperation(List<ConnectMailbox> entity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
         {
             throw new NotSupportedException();
         }

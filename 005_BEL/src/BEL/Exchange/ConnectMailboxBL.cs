@@ -21,10 +21,10 @@ namespace BEL.Exchange
         /// Passes the update straight to ConnectMailboxDL, whatever the caller's role. There is no
         /// workflow branch here, unlike the group facades.
         /// </summary>
-        public TortatiaMessage Update(List<ConnectMailbox> Tenity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
+        public TortatiaMessage Update(List<ConnectMailbox> entity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
         {
             ConnectMailboxDL connectMailboxDL = new ConnectMailboxDL();
-            return connectMailboxDL.Update(Tenity, domianId, iUser, miscParams);
+            return connectMailboxDL.Update(entity, domianId, iUser, miscParams);
         }
 
         #endregion

@@ -12,12 +12,12 @@ namespace BEL.Group
     /// </summary>
     public partial class BulkGroupBL
     {
-        public TortatiaMessage Delete(List<DalsaTra.ActiveDirectory.Objects.Group> Tenity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
+        public TortatiaMessage Delete(List<DalsaTra.ActiveDirectory.Objects.Group> entity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
         {
             throw new NotSupportedException();
         }
 
-        public TortatiaMessage Update(List<DalsaTra.ActiveDirectory.Objects.Group> Tenity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
+        public TortatiaMessage Update(List<DalsaTra.ActiveDirectory.Objects.Group> entity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
         {
             throw new NotSupportedException();
         }

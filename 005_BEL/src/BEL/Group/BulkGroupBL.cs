@@ -29,19 +29,19 @@ namespace BEL.Group
         /// record plus one workflow request per group, and the messages are combined at the end.
         /// miscParams must hold an int "PAGE_ID" on that path, or the cast throws.
         /// </summary>
-        public TortatiaMessage Create(List<DalsaTra.ActiveDirectory.Objects.Group> Tenity, int domianId, string containerGuid, DalsaTra.Entities.IUser iUser, Dictionary<string, object> miscParams = null)
+        public TortatiaMessage Create(List<DalsaTra.ActiveDirectory.Objects.Group> entity, int domianId, string containerGuid, DalsaTra.Entities.IUser iUser, Dictionary<string, object> miscParams = null)
         {
             if (ActiveDirectoryManager.Common.SecurityHelper.IsADOperation(iUser))
             {
                 BulkGroupDL bulkGroupDL = new BulkGroupDL();
-                return bulkGroupDL.Create(Tenity,domianId,containerGuid,iUser);
+                return bulkGroupDL.Create(entity,domianId,containerGuid,iUser);
             }
             else
             {
                  List<TortatiaMessage> msgList = new List<TortatiaMessage>();
                  TortatiaMessage cMessage1 = MessageBuilder.CreateMessage();
                  string wfResult = string.Empty;
-                foreach (DalsaTra.ActiveDirectory.Objects.Group group in Tenity)
+                foreach (DalsaTra.ActiveDirectory.Objects.Group group in entity)
                 {
                     // A fresh dataset is used for each group so that row 0 of AD_GROUP is always
                     // this group's row. The GUID and name are read from that row.
@@ -100,13 +100,13 @@ namespace BEL.Group
         /// Directory users take the GroupDAL.Delete path. Everyone else gets one update workflow
         /// request per group, with the group object attached.
         /// </summary>
-        public TortatiaMessage PerformOperation(List<DalsaTra.ActiveDirectory.Objects.Group> Tenity, int domianId, DalsaTra.Entities.IUser iUser, Dictionary<string, object> miscParams = null)
+        public TortatiaMessage PerformOperation(List<DalsaTra.ActiveDirectory.Objects.Group> entity, int domianId, DalsaTra.Entities.IUser iUser, Dictionary<string, object> miscParams = null)
         {
             if (ActiveDirectoryManager.Common.SecurityHelper.IsADOperation(iUser))
              {
 
                  GroupDAL groupDL = new GroupDAL();
-                 return groupDL.Delete(Tenity, domianId, iUser, miscParams);
+                 return groupDL.Delete(entity, domianId, iUser, miscParams);
              }
              else
              {
@@ -117,7 +117,7 @@ namespace BEL.Group
                  // PAGE_ID is read once before the loop because the loop removes it from
                  // miscParams. This mutates the caller's dictionary.
                  int pageId=(int)miscParams["PAGE_ID"];
-                 foreach (DalsaTra.ActiveDirectory.Objects.Group group in Tenity)
+                 foreach (DalsaTra.ActiveDirectory.Objects.Group group in entity)
                  {
                      MasterFacade masterFacade = new MasterFacade();
                      WorkFlowObject wfObject = new WorkFlowObject();

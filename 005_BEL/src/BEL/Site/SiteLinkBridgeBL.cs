@@ -18,25 +18,25 @@ namespace BEL.Site
     {
         #region IBusinessEntityFacade<SiteLink> Members
 
-        public TortatiaMessage Create(SiteLinkBridge Tenity, int domianId, string containerGuid, IUser iUser, Dictionary<string, object> miscParams = null)
+        public TortatiaMessage Create(SiteLinkBridge entity, int domianId, string containerGuid, IUser iUser, Dictionary<string, object> miscParams = null)
         {
             DAL.Site.SiteLinkBridgeDL BL = new DAL.Site.SiteLinkBridgeDL();
             // miscParams is not passed on to the data layer.
-            return BL.Create(Tenity, domianId, containerGuid, iUser);
+            return BL.Create(entity, domianId, containerGuid, iUser);
         }
 
-        public TortatiaMessage Delete(SiteLinkBridge Tenity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
+        public TortatiaMessage Delete(SiteLinkBridge entity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
         {
             throw new NotSupportedException();
         }
 
-        public TortatiaMessage PerformOperation(SiteLinkBridge Tenity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
+        public TortatiaMessage PerformOperation(SiteLinkBridge entity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
         {
             DAL.Site.SiteLinkBridgeDL BL = new DAL.Site.SiteLinkBridgeDL();
-            return BL.PerformOperation(Tenity, domianId, iUser);
+            return BL.PerformOperation(entity, domianId, iUser);
         }
 
-        public TortatiaMessage Update(SiteLinkBridge Tenity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
+        public TortatiaMessage Update(SiteLinkBridge entity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
         {
             throw new NotSupportedException();
         }

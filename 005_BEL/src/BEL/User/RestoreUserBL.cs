@@ -22,13 +22,13 @@ namespace BEL.User
         /// <summary>
         /// Create Restore User
         /// </summary>
-        /// <param name="Tenity"></param>
+        /// <param name="entity"></param>
         /// <param name="domianId"></param>
         /// <param name="containerGuid"></param>
         /// <param name="iUser"></param>
         /// <param name="miscParams"></param>
         /// <returns></returns>
-        public TortatiaMessage Create(List<ADUser> Tenity, int domianId, string containerGuid, IUser iUser, Dictionary<string, object> miscParams = null)
+        public TortatiaMessage Create(List<ADUser> entity, int domianId, string containerGuid, IUser iUser, Dictionary<string, object> miscParams = null)
         {
             TortatiaMessage message = MessageBuilder.CreateMessage();
             string retVal = string.Empty;
@@ -39,7 +39,7 @@ namespace BEL.User
             {
                 UserDL userBL = null;
                 List<TortatiaMessage> restored = new List<TortatiaMessage>();
-                foreach (ADUser user in Tenity)
+                foreach (ADUser user in entity)
                 {
                     // A new UserDL is created and called with a one-item list for each user, so
                     // every user is written separately.
@@ -53,7 +53,7 @@ namespace BEL.User
                 List<TortatiaMessage> cMesg = new List<TortatiaMessage>();
                 message = MessageBuilder.CreateMessage();
 
-                foreach (ADUser user in Tenity)
+                foreach (ADUser user in entity)
                 {
                     MireVo.ADM.Common.Utils.WorkFlowObject wFlowObj = new MireVo.ADM.Common.Utils.WorkFlowObject();
                     wFlowObj.ActionType = MireVo.ADM.Common.Utils.AppConstants.WF_ACTION.UPDATE;
@@ -111,7 +111,7 @@ namespace BEL.User
 
                 // With several users, all per-user messages are merged into one bulk message. For
                 // a single user, the last message is returned as is.
-                if (Tenity.Count > 1)
+                if (entity.Count > 1)
                 {
                     return ADOperationValidator.ParseTortatiaMessageForBulkOperation("Request", cMesg, ActiveDirectoryConstants.ADOperation.Update);
                 }
@@ -126,7 +126,7 @@ namespace BEL.User
         /// Removed funcinaltily
         /// </summary>
         /// <returns></returns>
-        public TortatiaMessage Delete(List<ADUser> Tenity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
+        public TortatiaMessage Delete(List<ADUser> entity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
         {
             throw new NotSupportedException();
         }
@@ -135,7 +135,7 @@ namespace BEL.User
         /// removed funcinality
         /// </summary>
         /// <returns></returns>
-        public TortatiaMessage PerformOperation(List<ADUser> Tenity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
+        public TortatiaMessage PerformOperation(List<ADUser> entity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
         {
             throw new NotSupportedException();
         }
@@ -144,7 +144,7 @@ namespace BEL.User
         /// removed funcinality
         /// </summary>
         /// <returns></returns>
-        public TortatiaMessage Update(List<ADUser> Tenity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
+        public TortatiaMessage Update(List<ADUser> entity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
         {
             throw new NotSupportedException();
         }

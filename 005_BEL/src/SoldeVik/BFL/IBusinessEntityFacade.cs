@@ -9,12 +9,12 @@ namespace SoldeVik.BFL
     /// </summary>
     public interface IBusinessEntityFacade<T>
     {
-        TortatiaMessage Create(T Tenity, int domianId, string containerGuid, IUser iUser, Dictionary<string, object> miscParams = null);
+        TortatiaMessage Create(T entity, int domianId, string containerGuid, IUser iUser, Dictionary<string, object> miscParams = null);
 
-        TortatiaMessage Delete(T Tenity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null);
+        TortatiaMessage Delete(T entity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null);
 
-        TortatiaMessage PerformOperation(T Tenity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null);
+        TortatiaMessage PerformOperation(T entity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null);
 
-        TortatiaMessage Update(T Tenity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null);
+        TortatiaMessage Update(T entity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null);
     }
 }
