@@ -23,14 +23,14 @@ namespace SoldeVik.BEL
         /// <summary>
         /// Delegation  based on server and properties - RBAC
         /// </summary>
-       public TortatiaMessage DelegateForServerNew(DataTable Roles, DataTable applyto, DataTable aaplyOn, string DomainName, IUser IUser)
+       public TortatiaMessage DelegateForServerNew(DataTable Roles, DataTable applyto, DataTable dtTrustees, string domainId, IUser IUser)
        {
            TortatiaMessage cmMessage = new TortatiaMessage();
 
            List<Delegation> dlgList = new List<Delegation>();
            // Trustee paths are collected once and shared by every Delegation built below, so each
            // target records the full trustee list even when some of its entries failed to build.
-           List<string> trustees = aaplyOn.AsEnumerable().Select(r => r.Field<string>("Path")).ToList();
+           List<string> trustees = dtTrustees.AsEnumerable().Select(r => r.Field<string>("Path")).ToList();
            AccessControlList acl = null;
 
            // Each applyto row gets its own fresh ACL. One Delegation per target row is added,
@@ -40,14 +40,14 @@ namespace SoldeVik.BEL
                acl = new AccessControlListClass();
                try
                {
-                   for (int lstTrustee = 0; lstTrustee < aaplyOn.Rows.Count; lstTrustee++)
+                   for (int trustee = 0; trustee < dtTrustees.Rows.Count; trustee++)
                    {
                        // A failure on any role row is logged and skips the remaining roles for
                        // that trustee only. Entries already added for that trustee stay in the
                        // ACL.
                        try
                        {
-                           for (int Permissions = 0; Permissions < Roles.Rows.Count; Permissions++)
+                           for (int role = 0; role < Roles.Rows.Count; role++)
                            {
                                ActiveDs.AccessControlEntry accOU1 = new ActiveDs.AccessControlEntryClass();
                                // Flags starts at 0 because the object type and OBJECT_GUID checks
@@ -56,8 +56,8 @@ namespace SoldeVik.BEL
                                // AceFlags of 10 combines the ADS inherit flags with values 2 and
                                // 8.
                                accOU1.AceFlags = (int)10;
-                               accOU1.Trustee = aaplyOn.Rows[lstTrustee]["Path"].ToString();
-                               if (Roles.Rows[Permissions]["PERMISSION_TYPE"].ToString() == "Allow")
+                               accOU1.Trustee = dtTrustees.Rows[trustee]["Path"].ToString();
+                               if (Roles.Rows[role]["PERMISSION_TYPE"].ToString() == "Allow")
                                {
                                    accOU1.AceType = (int)ActiveDs.ADS_ACETYPE_ENUM.ADS_ACETYPE_ACCESS_ALLOWED_OBJECT;
                                }
@@ -68,8 +68,8 @@ namespace SoldeVik.BEL
                                }
                                string[] RightAndRightValue = new string[2];
 
-                               RightAndRightValue[0] = Roles.Rows[Permissions]["PERMISSION_CODE"].ToString();
-                               RightAndRightValue[1] = Roles.Rows[Permissions]["PERMISSION_VALUE"].ToString();
+                               RightAndRightValue[0] = Roles.Rows[role]["PERMISSION_CODE"].ToString();
+                               RightAndRightValue[1] = Roles.Rows[role]["PERMISSION_VALUE"].ToString();
 
                                Guid guidtemp;
                                // In every case a non-empty PERMISSION_VALUE that is not a GUID is
@@ -113,12 +113,12 @@ namespace SoldeVik.BEL
                                            // Only CT sets ObjectType, and it does so on both
                                            // paths. The same OBJECT_GUID then also feeds
                                            // InheritedObjectType below.
-                                           accOU1.ObjectType = "{" + Roles.Rows[Permissions]["OBJECT_GUID"].ToString().ToUpper() + "}";
+                                           accOU1.ObjectType = "{" + Roles.Rows[role]["OBJECT_GUID"].ToString().ToUpper() + "}";
                                            break;
                                        }
 
                                        accOU1.AccessMask = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_CREATE_CHILD;
-                                       accOU1.ObjectType = "{" + Roles.Rows[Permissions]["OBJECT_GUID"].ToString().ToUpper() + "}";
+                                       accOU1.ObjectType = "{" + Roles.Rows[role]["OBJECT_GUID"].ToString().ToUpper() + "}";
                                        break;
                                    case "DT":
                                        if (!string.IsNullOrEmpty(RightAndRightValue[1]) && !Guid.TryParse(RightAndRightValue[1], out guidtemp))
@@ -208,10 +208,10 @@ namespace SoldeVik.BEL
                                // An OBJECT_GUID of "0" marks a role with no object type. Any other
                                // value adds flag 2 and is braced and upper-cased, for example
                                // "{6A...}".
-                               if (Roles.Rows[Permissions]["OBJECT_GUID"].ToString() != "0")
+                               if (Roles.Rows[role]["OBJECT_GUID"].ToString() != "0")
                                {
                                    accOU1.Flags += (int)2;
-                                   accOU1.InheritedObjectType = "{" + Roles.Rows[Permissions]["OBJECT_GUID"].ToString().ToUpper() + "}";
+                                   accOU1.InheritedObjectType = "{" + Roles.Rows[role]["OBJECT_GUID"].ToString().ToUpper() + "}";
                                }
 
                                acl.AddAce(accOU1);
@@ -239,10 +239,10 @@ namespace SoldeVik.BEL
                }
 
            }
-           // All targets are submitted in one Create call after the loop. DomainName must parse as
+           // All targets are submitted in one Create call after the loop. domainId must parse as
            // an integer id, or int.Parse throws here outside any try block.
            global::BEL.EntityFacade bl = new global::BEL.EntityFacade();
-           cmMessage = bl.Create<List<Delegation>>("ACLDELEGATION", dlgList, (int.Parse(DomainName)), null, IUser);
+           cmMessage = bl.Create<List<Delegation>>("ACLDELEGATION", dlgList, (int.Parse(domainId)), null, IUser);
            return cmMessage;
        }
 
@@ -299,24 +299,24 @@ namespace SoldeVik.BEL
         /// Grants every trustee generic-all, allow, with inherit on each target. A failed trustee
         /// is skipped silently, without logging.
         /// </summary>
-        public TortatiaMessage DelegateAll(DataTable Roles, DataTable applyto, DataTable aaplyOn, string DomainName, IUser IUser)
+        public TortatiaMessage DelegateAll(DataTable Roles, DataTable applyto, DataTable dtTrustees, string domainId, IUser IUser)
         {
             TortatiaMessage cmMessage = new TortatiaMessage();
 
             List<Delegation> dlgList = new List<Delegation>();
             AccessControlList acl = null;
-            List<string> trustees = aaplyOn.AsEnumerable().Select(r => r.Field<string>("Path")).ToList();
+            List<string> trustees = dtTrustees.AsEnumerable().Select(r => r.Field<string>("Path")).ToList();
 
             for (int apply = 0; apply < applyto.Rows.Count; apply++)
             {
                 acl = new AccessControlListClass();
 
-                for (int lstTrustee = 0; lstTrustee < aaplyOn.Rows.Count; lstTrustee++)
+                for (int trustee = 0; trustee < dtTrustees.Rows.Count; trustee++)
                 {
                     try
                     {
                         ActiveDs.AccessControlEntry aceTemp = new ActiveDs.AccessControlEntryClass();
-                        aceTemp.Trustee = aaplyOn.Rows[lstTrustee]["Path"].ToString();
+                        aceTemp.Trustee = dtTrustees.Rows[trustee]["Path"].ToString();
                         // Convert.ToInt16 on the enum goes through its numeric value, so only the
                         // inherit flag is set.
                         aceTemp.AceFlags = (int)Convert.ToInt16(ADS_ACEFLAG_ENUM.ADS_ACEFLAG_INHERIT_ACE);
@@ -339,7 +339,7 @@ namespace SoldeVik.BEL
                 });
             }
             global::BEL.EntityFacade bl = new global::BEL.EntityFacade();
-            cmMessage = bl.Create<List<Delegation>>("ACLDELEGATION", dlgList, (int.Parse(DomainName)), null, IUser);
+            cmMessage = bl.Create<List<Delegation>>("ACLDELEGATION", dlgList, (int.Parse(domainId)), null, IUser);
             return cmMessage;
         }
     }
