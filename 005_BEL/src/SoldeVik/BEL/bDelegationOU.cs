@@ -55,7 +55,7 @@ namespace SoldeVik.BEL
           ActiveDs.AccessControlList acl = new ActiveDs.AccessControlListClass();
             try
             {
-                foreach(string Trustees in lstTrustees)
+                foreach(string Trustee in lstTrustees)
                 {
                     for (int attribute = 0; attribute < dsAttr_Rights.Tables["ATTRIBUTES"].Rows.Count; attribute++)
                     {
@@ -71,7 +71,7 @@ namespace SoldeVik.BEL
                                 // objects whose class is the attribute row's id, so the OU itself
                                 // is not affected.
                                 ACE.AceFlags = ((int)(ActiveDs.ADS_ACEFLAG_ENUM.ADS_ACEFLAG_INHERIT_ACE | ActiveDs.ADS_ACEFLAG_ENUM.ADS_ACEFLAG_INHERIT_ONLY_ACE));
-                                ACE.Trustee = Trustees;
+                                ACE.Trustee = Trustee;
                                 // Flags starts from the new entry's value and this bit is added to
                                 // it. The "Create Child" and "Delete Child" cases below overwrite
                                 // Flags rather than add to it.
