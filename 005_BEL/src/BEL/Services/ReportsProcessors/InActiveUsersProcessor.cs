@@ -62,8 +62,8 @@ namespace BEL.Services.ReportsProcessors
                 ds = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORTSERVICE_DTLS_BY_REPORTCODE"), this.lstInActiveTables, pReportCode);
 
                 userGuid = ds.Tables["REPORTS_FROM_SERVICE"].Rows[0]["USER_GUID"].ToString();
-                IIdentity userName = new GenericIdentity(userGuid);
-                GenericPrincipal userPrincipal = new GenericPrincipal(userName, null);
+                IIdentity identity = new GenericIdentity(userGuid);
+                GenericPrincipal userPrincipal = new GenericPrincipal(identity, null);
 
                 UpdateReportStatusInDatabase(userGuid, reportCode, reportID, "", userPrincipal);
                 scheduledDomainIds = objReportByServiceManager.GetScheduledDomainForServiceReport(ds);
@@ -145,7 +145,7 @@ namespace BEL.Services.ReportsProcessors
                 // Marks the whole report finished. This is skipped if reading the report details
                 // threw before the loop.
                 UpdateReportStatusInDatabase(userGuid, reportCode, reportID, "", userPrincipal,"Y");
-                userName = null;
+                identity = null;
                 userPrincipal = null;
             }
             catch (Exception ex)

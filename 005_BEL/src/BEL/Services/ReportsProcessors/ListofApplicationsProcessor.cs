@@ -71,8 +71,8 @@ namespace BEL.Services.ReportsProcessors
                 // updater of every row written. If no row matches the code, this throws, the outer
                 // catch logs it, and no domain is processed.
                 userGuid = ds.Tables["REPORTS_FROM_SERVICE"].Rows[0]["USER_GUID"].ToString();
-                IIdentity userName = new GenericIdentity(userGuid);
-                GenericPrincipal userPrincipal = new GenericPrincipal(userName, null);
+                IIdentity identity = new GenericIdentity(userGuid);
+                GenericPrincipal userPrincipal = new GenericPrincipal(identity, null);
 
                 // The first status write passes no reportStatus, so REPORT_STATUS stays as it was
                 // until the final call after the loop.
