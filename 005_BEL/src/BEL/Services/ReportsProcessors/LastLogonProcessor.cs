@@ -32,7 +32,7 @@ namespace BEL.Services.ReportsProcessors
         private DalsaTra.Entities.IUser iUser;
         private MasterFacade objMaster;
         ReportsByServiceManager objReportByServiceManager;
-        private string[] lstInActiveTables = new string[] { "REPORTS_FROM_SERVICE", "RPT_SERVICE_SAVED_DOMAINS", "RPT_SERVICE_SAVED_FILTER_PARAMS" };
+        private string[] serviceTables = new string[] { "REPORTS_FROM_SERVICE", "RPT_SERVICE_SAVED_DOMAINS", "RPT_SERVICE_SAVED_FILTER_PARAMS" };
 
         #endregion "Private Variables"
 
@@ -67,7 +67,7 @@ namespace BEL.Services.ReportsProcessors
 
                 DBParameter prm = new DBParameter("REPORT_CODE", reportCode);
 
-                dsReport = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORTSERVICE_DTLS_BY_REPORTCODE"), lstInActiveTables, prm);
+                dsReport = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORTSERVICE_DTLS_BY_REPORTCODE"), serviceTables, prm);
 
                 // This throws if no service row exists for the code. The outer catch then logs the
                 // error, and no status is written.

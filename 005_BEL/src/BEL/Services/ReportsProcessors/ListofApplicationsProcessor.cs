@@ -27,7 +27,7 @@ namespace BEL.Services.ReportsProcessors
         /// Table names given to the dataset loader, in the order the query's result sets come back.
         /// GenerateReoprt reads REPORTS_FROM_SERVICE by this name.
         /// </summary>
-        private string[] lstInActiveTables = new string[] {"REPORTS_FROM_SERVICE",
+        private string[] serviceTables = new string[] {"REPORTS_FROM_SERVICE",
                                                         "RPT_SERVICE_SAVED_DOMAINS",
                                                         "RPT_SERVICE_SAVED_FILTER_PARAMS"};
         IUser iUser;
@@ -65,7 +65,7 @@ namespace BEL.Services.ReportsProcessors
                 scheduledDomainIds = new List<int>();
 
                 DBParameter pReportCode = new DBParameter("REPORT_CODE", reportCode);
-                ds = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORTSERVICE_DTLS_BY_REPORTCODE"), this.lstInActiveTables, pReportCode);
+                ds = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORTSERVICE_DTLS_BY_REPORTCODE"), this.serviceTables, pReportCode);
 
                 // The user on the first REPORTS_FROM_SERVICE row is recorded as creator and
                 // updater of every row written. If no row matches the code, this throws, the outer

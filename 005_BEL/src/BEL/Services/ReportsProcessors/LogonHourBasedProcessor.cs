@@ -23,7 +23,7 @@ namespace BEL.Services.ReportsProcessors
     {
         private IUser iUser;
         private MasterFacade objMaster = null;
-        private string[] lstInActiveTables = new string[] { "REPORTS_FROM_SERVICE", "RPT_SERVICE_SAVED_DOMAINS", "RPT_SERVICE_SAVED_FILTER_PARAMS" };
+        private string[] serviceTables = new string[] { "REPORTS_FROM_SERVICE", "RPT_SERVICE_SAVED_DOMAINS", "RPT_SERVICE_SAVED_FILTER_PARAMS" };
         BEL.Services.ReportsWithService.ReportsByServiceManager objReportByServiceManager = null;
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace BEL.Services.ReportsProcessors
                 lstScheduledDomainsIncludingLog = new List<int>();
                 
                 DalsaTra.Persistance.DBParameter dbParReportCode = new DalsaTra.Persistance.DBParameter("REPORT_CODE", reportCode);
-                dsReportConfigData = DalsaTra.Persistance.DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_REPORTSERVICE_DTLS_BY_REPORTCODE"), lstInActiveTables, dbParReportCode);
+                dsReportConfigData = DalsaTra.Persistance.DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_REPORTSERVICE_DTLS_BY_REPORTCODE"), serviceTables, dbParReportCode);
                 // This throws if no REPORTS_FROM_SERVICE row matches the report code. The outer
                 // catch logs it and no domain is processed.
                 userGuid = dsReportConfigData.Tables["REPORTS_FROM_SERVICE"].Rows[0]["USER_GUID"].ToString();

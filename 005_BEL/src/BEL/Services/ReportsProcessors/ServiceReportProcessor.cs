@@ -20,7 +20,7 @@ namespace BEL.Services.ReportsProcessors
     /// </summary>
     public class ServiceReportProcessor : IReportProcessor
     {
-        private string[] lstInActiveTables = new string[] { "REPORTS_FROM_SERVICE", "RPT_SERVICE_SAVED_DOMAINS", "RPT_SERVICE_SAVED_FILTER_PARAMS" };
+        private string[] serviceTables = new string[] { "REPORTS_FROM_SERVICE", "RPT_SERVICE_SAVED_DOMAINS", "RPT_SERVICE_SAVED_FILTER_PARAMS" };
         private readonly string reportTable;
         private IUser iUser;
         private MasterFacade objMaster;
@@ -53,7 +53,7 @@ namespace BEL.Services.ReportsProcessors
                 objReportByServiceManager = new ReportsByServiceManager();
 
                 DBParameter pReportCode = new DBParameter("REPORT_CODE", reportCode);
-                ds = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORTSERVICE_DTLS_BY_REPORTCODE"), this.lstInActiveTables, pReportCode);
+                ds = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORTSERVICE_DTLS_BY_REPORTCODE"), this.serviceTables, pReportCode);
 
                 userGuid = ds.Tables["REPORTS_FROM_SERVICE"].Rows[0]["USER_GUID"].ToString();
                 GenericPrincipal userPrincipal = new GenericPrincipal(new GenericIdentity(userGuid), null);
