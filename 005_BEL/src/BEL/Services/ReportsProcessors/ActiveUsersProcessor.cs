@@ -58,7 +58,7 @@ namespace BEL.Services.ReportsProcessors
             List<int> lstDomains = null;
             List<string> lstOus = null;
             List<string> scheduleConfigValues = null;
-            Dictionary<string, string> outCustmProp = null;
+            Dictionary<string, string> reportAttributes = null;
             Dictionary<string, KeyValuePair<string, string>> dctPropertyMapping = null;
             try
             {
@@ -95,21 +95,21 @@ namespace BEL.Services.ReportsProcessors
                         lstOus = new List<string>();
                         scheduleConfigValues = new List<string>();
                         dtResult = new DataTable();
-                        outCustmProp = new Dictionary<string, string>();
+                        reportAttributes = new Dictionary<string, string>();
                         dctPropertyMapping = new Dictionary<string, KeyValuePair<string, string>>();
                         //Fetching schedule configuration values
                         scheduleConfigValues = objReportByServiceManager.GetScheduleConfigParameterValuesForServiceReport(_dsReportWithService);
-                        outCustmProp = objReportByServiceManager.GetAllAttributesForServiceReport(reportID);
+                        reportAttributes = objReportByServiceManager.GetAllAttributesForServiceReport(reportID);
                         // ouname and expirationtime are taken out of the plain attribute list
                         // because they are produced through dctPropertyMapping instead: ouname
                         // from distinguishedname and expirationtime from pwdlastset.
-                        if (outCustmProp.ContainsKey("ouname"))
+                        if (reportAttributes.ContainsKey("ouname"))
                         {
-                            outCustmProp.Remove("ouname");
+                            reportAttributes.Remove("ouname");
                         }
-                        if (outCustmProp.ContainsKey("expirationtime"))
+                        if (reportAttributes.ContainsKey("expirationtime"))
                         {
-                            outCustmProp.Remove("expirationtime");
+                            reportAttributes.Remove("expirationtime");
                         }
                         dctPropertyMapping.Add("ouname", new KeyValuePair<string, string>("distinguishedname", "ouname"));
                         dctPropertyMapping.Add("expirationtime", new KeyValuePair<string, string>("pwdlastset", "expirationtime"));
@@ -123,7 +123,7 @@ namespace BEL.Services.ReportsProcessors
                         IResultMapper resultMapper = new DalsaTra.ActiveDirectory.Utils.ResultTableMapper();
                         ((DalsaTra.Utils.ResultTableMapper)resultMapper).AdditionalProperties = dctPropertyMapping;
                         // Preparing report search parameters
-                        ReportParameters objReportParameters = new ReportParameters() { Domains = new List<int>() { domainId }, OUs = lstOus, PageCode = reportCode, FilterParameters = scheduleConfigValues, IUser = iUser, ReportType = objReportByServiceManager.GetReportType(reportCode), ReportAttributes = outCustmProp };
+                        ReportParameters objReportParameters = new ReportParameters() { Domains = new List<int>() { domainId }, OUs = lstOus, PageCode = reportCode, FilterParameters = scheduleConfigValues, IUser = iUser, ReportType = objReportByServiceManager.GetReportType(reportCode), ReportAttributes = reportAttributes };
                         // The search is run for this single domain only, so DumpDataToDatabase can
                         // replace that domain's rows on their own.
                         dtResult = ReportBaseManager.GenerateReport(objReportParameters, resultMapper);
@@ -148,7 +148,7 @@ namespace BEL.Services.ReportsProcessors
                         }
                         lstOus = null;
                         scheduleConfigValues = null;
-                        outCustmProp = null;
+                        reportAttributes = null;
                         dctPropertyMapping = null;
 
                     }
@@ -174,7 +174,7 @@ namespace BEL.Services.ReportsProcessors
                 lstDomains = null;
                 lstOus = null;
                 scheduleConfigValues = null;
-                outCustmProp = null;
+                reportAttributes = null;
                 dctPropertyMapping = null;
                 GC.Collect();
                 GC.WaitForPendingFinalizers();

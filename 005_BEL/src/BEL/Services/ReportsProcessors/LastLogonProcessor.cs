@@ -413,21 +413,21 @@ namespace BEL.Services.ReportsProcessors
         {
             string strResult = string.Empty;
 
-            DataSet dsTreeViewPathData = null;
+            DataSet dsService = null;
 
             try
             {
                 objMaster = new MasterFacade();
-                dsTreeViewPathData = new DataSet();
+                dsService = new DataSet();
 
-                dsTreeViewPathData = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORTS_FROM_SERVICE", @"REPORT_ID='" + reportId + "'"), "REPORTS_FROM_SERVICE");
+                dsService = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORTS_FROM_SERVICE", @"REPORT_ID='" + reportId + "'"), "REPORTS_FROM_SERVICE");
 
                 // With no row for the report id, nothing is updated and an empty string is
                 // returned.
-                if (dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].Rows.Count > 0)
+                if (dsService.Tables["REPORTS_FROM_SERVICE"].Rows.Count > 0)
                 {
-                    dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].PrimaryKey = new DataColumn[] { dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].Columns["REPORTS_FROM_SERVICE_ID"] };
-                    foreach (DataRow serviceRow in dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].Rows)
+                    dsService.Tables["REPORTS_FROM_SERVICE"].PrimaryKey = new DataColumn[] { dsService.Tables["REPORTS_FROM_SERVICE"].Columns["REPORTS_FROM_SERVICE_ID"] };
+                    foreach (DataRow serviceRow in dsService.Tables["REPORTS_FROM_SERVICE"].Rows)
                     {
                         serviceRow["REPORT_ID"] = reportId;
                         serviceRow["REPORT_CODE"] = ReportCode;
@@ -442,7 +442,7 @@ namespace BEL.Services.ReportsProcessors
                         serviceRow["LAST_UPDT_BY"] = userGuid;
                         serviceRow["LAST_UPDT_DATE"] = DateTime.Now;
                     }
-                    strResult = objMaster.Update(dsTreeViewPathData, "REPORTS_FROM_SERVICE", "TABLE_GENERAL", iPrincipal);
+                    strResult = objMaster.Update(dsService, "REPORTS_FROM_SERVICE", "TABLE_GENERAL", iPrincipal);
                 }
             }
             catch (Exception exp)
@@ -452,10 +452,10 @@ namespace BEL.Services.ReportsProcessors
             finally
             {
                 objMaster = null;
-                if (dsTreeViewPathData != null)
+                if (dsService != null)
                 {
-                    dsTreeViewPathData.Dispose();
-                    dsTreeViewPathData = null;
+                    dsService.Dispose();
+                    dsService = null;
                 }
 
                 GC.Collect();
