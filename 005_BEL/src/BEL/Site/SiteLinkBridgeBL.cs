@@ -20,9 +20,9 @@ namespace BEL.Site
 
         public TortatiaMessage Create(SiteLinkBridge entity, int domianId, string containerGuid, IUser iUser, Dictionary<string, object> miscParams = null)
         {
-            DAL.Site.SiteLinkBridgeDL BL = new DAL.Site.SiteLinkBridgeDL();
+            DAL.Site.SiteLinkBridgeDL siteLinkBridgeDL = new DAL.Site.SiteLinkBridgeDL();
             // miscParams is not passed on to the data layer.
-            return BL.Create(entity, domianId, containerGuid, iUser);
+            return siteLinkBridgeDL.Create(entity, domianId, containerGuid, iUser);
         }
 
         public TortatiaMessage Delete(SiteLinkBridge entity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
@@ -32,8 +32,8 @@ namespace BEL.Site
 
         public TortatiaMessage PerformOperation(SiteLinkBridge entity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)
         {
-            DAL.Site.SiteLinkBridgeDL BL = new DAL.Site.SiteLinkBridgeDL();
-            return BL.PerformOperation(entity, domianId, iUser);
+            DAL.Site.SiteLinkBridgeDL siteLinkBridgeDL = new DAL.Site.SiteLinkBridgeDL();
+            return siteLinkBridgeDL.PerformOperation(entity, domianId, iUser);
         }
 
         public TortatiaMessage Update(SiteLinkBridge entity, int domianId, IUser iUser, Dictionary<string, object> miscParams = null)

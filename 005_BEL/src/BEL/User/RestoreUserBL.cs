@@ -37,14 +37,14 @@ namespace BEL.User
 
             if (SecurityHelper.IsADOperation(iUser))
             {
-                UserDL userBL = null;
+                UserDL userDL = null;
                 List<TortatiaMessage> restored = new List<TortatiaMessage>();
                 foreach (ADUser user in entity)
                 {
                     // A new UserDL is created and called with a one-item list for each user, so
                     // every user is written separately.
-                    userBL = new UserDL();
-                    restored.Add(userBL.Create(new List<ADUser>() { user }, domianId, containerGuid, iUser, null));
+                    userDL = new UserDL();
+                    restored.Add(userDL.Create(new List<ADUser>() { user }, domianId, containerGuid, iUser, null));
                 }
                 return restored.Count == 1 ? restored[0] : ADOperationValidator.ParseTortatiaMessageForBulkOperation("Users", restored, ActiveDirectoryConstants.ADOperation.BulkCreate);
             }
@@ -159,8 +159,8 @@ namespace BEL.User
         /// </summary>
         public string Create(System.Data.DataSet ds, string tableName, System.Data.IDbTransaction transation, System.Security.Principal.IPrincipal user)
         {
-            UserDL personalBL = new UserDL();
-            return personalBL.Create(ds, tableName, transation, user);
+            UserDL userDL = new UserDL();
+            return userDL.Create(ds, tableName, transation, user);
         }
 
         public string Delete(System.Data.DataSet ds, string tableName, System.Data.IDbTransaction transation, string whereCondition, System.Security.Principal.IPrincipal user)
