@@ -52,10 +52,10 @@ namespace SoldeVik.BEL
                                ActiveDs.AccessControlEntry accOU1 = new ActiveDs.AccessControlEntryClass();
                                // Flags starts at 0 because the object type and OBJECT_GUID checks
                                // below add their bits (1 and 2) to it.
-                               accOU1.Flags = (int)0;
+                               accOU1.Flags = 0;
                                // AceFlags of 10 combines the ADS inherit flags with values 2 and
                                // 8.
-                               accOU1.AceFlags = (int)10;
+                               accOU1.AceFlags = 10;
                                accOU1.Trustee = dtTrustees.Rows[trustee]["Path"].ToString();
                                if (Roles.Rows[role]["PERMISSION_TYPE"].ToString() == "Allow")
                                {

@@ -298,7 +298,7 @@ namespace BEL.Services.ReportsProcessors
                         {
                             string[] resultVal = dr["objectClass"].ToString().Split(ReportsByServiceManager.MultiValueSeparator);
                             // The last elemnet in the array will be the objecct class of the object selected, rest all details are the inherited object class of that object.
-                            dr["OBJECTCLASS"] = resultVal[resultVal.Length - 1].ToString();
+                            dr["OBJECTCLASS"] = resultVal[resultVal.Length - 1];
                         }
 
                         dr["CREATED_BY"] = userGuid;

@@ -285,7 +285,7 @@ namespace BEL.Services.ReportsProcessors
                                 // example, "top;person;user" would become "user" if the separator
                                 // were ';'.
                                 array = row["objectClass"].ToString().Split(ReportsByServiceManager.MultiValueSeparator);
-                                row["OBJECTCLASS"] = array[array.Length - 1].ToString();
+                                row["OBJECTCLASS"] = array[array.Length - 1];
                                 array = null;
                             }
                         }

@@ -128,7 +128,7 @@ namespace BEL.Services.ReportsProcessors
 
                         var resultMapper = new DalsaTra.ActiveDirectory.Utils.ResultTableMapper();
 
-                        (resultMapper as DalsaTra.ActiveDirectory.Utils.ResultTableMapper).AdditionalProperties = dictAdditionalProperties;
+                        resultMapper.AdditionalProperties = dictAdditionalProperties;
 
                            var rpArgs = new ReportParameters
                     {
@@ -325,7 +325,7 @@ namespace BEL.Services.ReportsProcessors
                             if (row["objectClass"] != null && row["objectClass"].ToString() != "" && row["objectClass"].ToString().Contains(ReportsByServiceManager.objectClassSeprator))
                             {
                                 objectClasses = row["objectClass"].ToString().Split(ReportsByServiceManager.MultiValueSeparator);
-                                row["OBJECTCLASS"] = objectClasses[objectClasses.Length - 1].ToString();
+                                row["OBJECTCLASS"] = objectClasses[objectClasses.Length - 1];
                             }
                         }
                         

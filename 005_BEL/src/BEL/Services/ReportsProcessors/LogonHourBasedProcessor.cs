@@ -346,7 +346,7 @@ namespace BEL.Services.ReportsProcessors
                                 // objectClassSeprator but the split uses MultiValueSeparator, so
                                 // the two constants must agree.
                                 string[] objectClassPart = dr["objectClass"].ToString().Split(ReportsByServiceManager.MultiValueSeparator);
-                                dr["OBJECTCLASS"] = (objectClassPart[(objectClassPart.Length - 1)]).ToString();
+                                dr["OBJECTCLASS"] = objectClassPart[objectClassPart.Length - 1];
                             }
                         }
 

@@ -362,7 +362,7 @@ namespace BEL.Services.ReportsProcessors
                                 // splits on MultiValueSeparator but is gated on
                                 // objectClassSeprator, so the two constants must agree.
                                 string[] objectClassPart = dr["objectClass"].ToString().Split(ReportsByServiceManager.MultiValueSeparator);
-                                dr["OBJECTCLASS"] = (objectClassPart[(objectClassPart.Length - 1)]).ToString();
+                                dr["OBJECTCLASS"] = objectClassPart[objectClassPart.Length - 1];
                             }
                         }
 
