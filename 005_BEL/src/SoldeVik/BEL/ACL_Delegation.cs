@@ -210,7 +210,7 @@ namespace SoldeVik.BEL
                                // "{6A...}".
                                if (Roles.Rows[role]["OBJECT_GUID"].ToString() != "0")
                                {
-                                   accOU1.Flags += (int)2;
+                                   accOU1.Flags += (int)ActiveDs.ADS_FLAGTYPE_ENUM.ADS_FLAG_INHERITED_OBJECT_TYPE_PRESENT;
                                    accOU1.InheritedObjectType = "{" + Roles.Rows[role]["OBJECT_GUID"].ToString().ToUpper() + "}";
                                }
 

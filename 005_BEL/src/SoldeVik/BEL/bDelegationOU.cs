@@ -109,10 +109,10 @@ namespace SoldeVik.BEL
                                         ACE.AccessMask = 40;
                                         break;
                                     case "Read All Properties":
-                                        ACE.AccessMask = 16;
+                                        ACE.AccessMask = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_READ_PROP;
                                         break;
                                     case "Write All Properties":
-                                        ACE.AccessMask = 32;
+                                        ACE.AccessMask = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_WRITE_PROP;
                                         break;
                                     case "Create Child":
                                         // For child create and delete, the entry applies to the OU
@@ -120,14 +120,14 @@ namespace SoldeVik.BEL
                                         // type. The inherit-only flag and the inherited type set
                                         // above are cleared for this.
                                         ACE.AceFlags = (int)ActiveDs.ADS_ACEFLAG_ENUM.ADS_ACEFLAG_INHERIT_ACE;
-                                        ACE.AccessMask = 1;
+                                        ACE.AccessMask = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_CREATE_CHILD;
                                         ACE.Flags = (int)ActiveDs.ADS_FLAGTYPE_ENUM.ADS_FLAG_OBJECT_TYPE_PRESENT;
                                         ACE.InheritedObjectType = null;
                                         ACE.ObjectType = "{" + dsAttr_Rights.Tables["ATTRIBUTES"].Rows[attribute]["ATTRIBUTES_ID"].ToString().Trim('{', '}') + "}";
                                         break;
                                     case "Delete Child":
                                         ACE.AceFlags = (int)ActiveDs.ADS_ACEFLAG_ENUM.ADS_ACEFLAG_INHERIT_ACE;
-                                        ACE.AccessMask = 2;
+                                        ACE.AccessMask = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_DELETE_CHILD;
                                         ACE.Flags = (int)ActiveDs.ADS_FLAGTYPE_ENUM.ADS_FLAG_OBJECT_TYPE_PRESENT;
                                         ACE.ObjectType = "{" + dsAttr_Rights.Tables["ATTRIBUTES"].Rows[attribute]["ATTRIBUTES_ID"].ToString().Trim('{', '}') + "}";
                                         ACE.InheritedObjectType = null;
@@ -220,27 +220,27 @@ namespace SoldeVik.BEL
                                     acEntryNew.AccessMask = 40;
                                     break;
                                 case "Read All Properties":
-                                    acEntryNew.AccessMask = 16;
+                                    acEntryNew.AccessMask = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_READ_PROP;
                                     break;
                                 case "Write All Properties":
-                                    acEntryNew.AccessMask = 32;
+                                    acEntryNew.AccessMask = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_WRITE_PROP;
                                     break;
                                 case "Create Child":
-                                    acEntryNew.AccessMask = 1;
+                                    acEntryNew.AccessMask = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_CREATE_CHILD;
                                     break;
                                 case "Delete Child":
-                                    acEntryNew.AccessMask = 2;
+                                    acEntryNew.AccessMask = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_DELETE_CHILD;
                                     break;
                                 case "Generate Resultant Set of policy(Planning)":
                                     // These cases name a fixed object type GUID and set the
                                     // matching flag so the GUID is read.
                                     acEntryNew.Flags = (int)(ActiveDs.ADS_FLAGTYPE_ENUM.ADS_FLAG_OBJECT_TYPE_PRESENT);
-                                    acEntryNew.AccessMask = 256;
+                                    acEntryNew.AccessMask = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_CONTROL_ACCESS;
                                     acEntryNew.ObjectType = "{b7b1b3dd-ab09-4242-9e30-9980e5d322f7}";
                                     break;
                                 case "Generate Resultant Set of policy(Logging)":
                                     acEntryNew.Flags = (int)(ActiveDs.ADS_FLAGTYPE_ENUM.ADS_FLAG_OBJECT_TYPE_PRESENT);
-                                    acEntryNew.AccessMask = 256;
+                                    acEntryNew.AccessMask = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_CONTROL_ACCESS;
                                     acEntryNew.ObjectType = "{b7b1b3de-ab09-4242-9e30-9980e5d322f7}";
                                     break;
                             }
@@ -320,7 +320,7 @@ namespace SoldeVik.BEL
                                     
                                     break;
                                 case "Reset Userpassword and force password change after next logon":
-                                    ruleNumber = 256;
+                                    ruleNumber = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_CONTROL_ACCESS;
                                     
                                     // Password reset pairs a right on the change password type
                                     // with a property entry on Pwd-Last-Set. Both apply only to
@@ -330,7 +330,7 @@ namespace SoldeVik.BEL
                                     acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("Pwd-Last-Set"), aclManager.FindKey("User"), ruleNumber));
                                     break;
                                 case "Read All User Information":
-                                    ruleNumber = 16;
+                                    ruleNumber = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_READ_PROP;
                                     
                                     acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, null, aclManager.FindKey("User"), ruleNumber));
                                     break;
@@ -360,12 +360,12 @@ namespace SoldeVik.BEL
                                     acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("GP-Options"), "", ruleNumber));
                                     break;
                                 case "Generate Resultant Set of policy(Planning)":
-                                    ruleNumber = 256;
+                                    ruleNumber = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_CONTROL_ACCESS;
 
                                     acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("Generate-RSoP-Planning"), null, ruleNumber));
                                     break;
                                 case "Generate Resultant Set of policy(Logging)":
-                                    ruleNumber = 256;
+                                    ruleNumber = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_CONTROL_ACCESS;
                                     acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("Generate-RSoP-Logging"), null, ruleNumber));
 
                                     break;
@@ -377,14 +377,14 @@ namespace SoldeVik.BEL
                                     acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, null, aclManager.FindKey("inetOrgPerson"), ruleNumber));
                                     break;
                                 case "Reset inetOrgPerson Passwords and force password change at next logon":
-                                    ruleNumber = 256;
+                                    ruleNumber = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_CONTROL_ACCESS;
                                     
                                     acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("User-Force-Change-Password"), aclManager.FindKey("inetOrgPerson"), ruleNumber));
                                     ruleNumber = 48;
                                     acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("Pwd-Last-Set"), aclManager.FindKey("inetOrgPerson"), ruleNumber));
                                     break;
                                 case "Read all inetOrgPerson information":
-                                    ruleNumber = 16;
+                                    ruleNumber = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_READ_PROP;
                                     
                                     acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, null, aclManager.FindKey("inetOrgPerson"), ruleNumber));
                                     break;
