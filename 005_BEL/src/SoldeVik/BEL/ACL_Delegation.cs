@@ -25,8 +25,6 @@ namespace SoldeVik.BEL
         /// </summary>
        public TortatiaMessage DelegateForServerNew(DataTable Roles, DataTable applyto, DataTable dtTrustees, string domainId, IUser IUser)
        {
-           TortatiaMessage cmMessage = new TortatiaMessage();
-
            List<Delegation> dlgList = new List<Delegation>();
            // Trustee paths are collected once and shared by every Delegation built below, so each
            // target records the full trustee list even when some of its entries failed to build.
@@ -242,8 +240,7 @@ namespace SoldeVik.BEL
            // All targets are submitted in one Create call after the loop. domainId must parse as
            // an integer id, or int.Parse throws here outside any try block.
            global::BEL.EntityFacade bl = new global::BEL.EntityFacade();
-           cmMessage = bl.Create<List<Delegation>>("ACLDELEGATION", dlgList, (int.Parse(domainId)), null, IUser);
-           return cmMessage;
+           return bl.Create<List<Delegation>>("ACLDELEGATION", dlgList, (int.Parse(domainId)), null, IUser);
        }
 
         /// <summary>
@@ -301,8 +298,6 @@ namespace SoldeVik.BEL
         /// </summary>
         public TortatiaMessage DelegateAll(DataTable Roles, DataTable applyto, DataTable dtTrustees, string domainId, IUser IUser)
         {
-            TortatiaMessage cmMessage = new TortatiaMessage();
-
             List<Delegation> dlgList = new List<Delegation>();
             AccessControlList acl = null;
             List<string> trustees = dtTrustees.AsEnumerable().Select(r => r.Field<string>("Path")).ToList();
@@ -339,8 +334,7 @@ namespace SoldeVik.BEL
                 });
             }
             global::BEL.EntityFacade bl = new global::BEL.EntityFacade();
-            cmMessage = bl.Create<List<Delegation>>("ACLDELEGATION", dlgList, (int.Parse(domainId)), null, IUser);
-            return cmMessage;
+            return bl.Create<List<Delegation>>("ACLDELEGATION", dlgList, (int.Parse(domainId)), null, IUser);
         }
     }
 }

@@ -495,8 +495,7 @@ namespace SoldeVik.BEL
             ds.Tables["OU_DELEGATION_TMPLT_PERMS"].PrimaryKey = new DataColumn[1] { ds.Tables["OU_DELEGATION_TMPLT_PERMS"].Columns["PERMISSION_ID"] };
             ds.Tables["OU_DELEGATION_TMPLT"].PrimaryKey = new DataColumn[1] { ds.Tables["OU_DELEGATION_TMPLT"].Columns["TEMPLATE_ID"] };
              MasterFacade masterFacade = new MasterFacade();
-            string retDelete= masterFacade.Update(ds, "OU_DELEGATION_TMPLT", "OU_DEL_TMPLT", iPrincipal);
-             return retDelete;
+            return masterFacade.Update(ds, "OU_DELEGATION_TMPLT", "OU_DEL_TMPLT", iPrincipal);
              
         }
 
