@@ -32,7 +32,7 @@ namespace BEL.Services.ReportsProcessors
         private DalsaTra.Entities.IUser iUser;
         private MasterFacade objMaster;
         ReportsByServiceManager objReportByServiceManager;
-        private string[] lstInActiveTables = new string[] { "REPORTS_FROM_SERVICE", "RPT_SERVICE_SAVED_DOMAINS", "RPT_SERVICE_SAVED_FILTER_PARAMS" };
+        private string[] serviceTables = new string[] { "REPORTS_FROM_SERVICE", "RPT_SERVICE_SAVED_DOMAINS", "RPT_SERVICE_SAVED_FILTER_PARAMS" };
 
         #endregion "Private Variables"
 
@@ -67,7 +67,7 @@ namespace BEL.Services.ReportsProcessors
 
                 DBParameter prm = new DBParameter("REPORT_CODE", reportCode);
 
-                dsReport = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORTSERVICE_DTLS_BY_REPORTCODE"), lstInActiveTables, prm);
+                dsReport = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORTSERVICE_DTLS_BY_REPORTCODE"), serviceTables, prm);
 
                 // This throws if no service row exists for the code. The outer catch then logs the
                 // error, and no status is written.
@@ -128,7 +128,7 @@ namespace BEL.Services.ReportsProcessors
 
                         var resultMapper = new DalsaTra.ActiveDirectory.Utils.ResultTableMapper();
 
-                        (resultMapper as DalsaTra.ActiveDirectory.Utils.ResultTableMapper).AdditionalProperties = dictAdditionalProperties;
+                        resultMapper.AdditionalProperties = dictAdditionalProperties;
 
                            var rpArgs = new ReportParameters
                     {
@@ -325,7 +325,7 @@ namespace BEL.Services.ReportsProcessors
                             if (row["objectClass"] != null && row["objectClass"].ToString() != "" && row["objectClass"].ToString().Contains(ReportsByServiceManager.objectClassSeprator))
                             {
                                 objectClasses = row["objectClass"].ToString().Split(ReportsByServiceManager.MultiValueSeparator);
-                                row["OBJECTCLASS"] = objectClasses[objectClasses.Length - 1].ToString();
+                                row["OBJECTCLASS"] = objectClasses[objectClasses.Length - 1];
                             }
                         }
                         
@@ -413,21 +413,21 @@ namespace BEL.Services.ReportsProcessors
         {
             string strResult = string.Empty;
 
-            DataSet dsTreeViewPathData = null;
+            DataSet dsService = null;
 
             try
             {
                 objMaster = new MasterFacade();
-                dsTreeViewPathData = new DataSet();
+                dsService = new DataSet();
 
-                dsTreeViewPathData = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORTS_FROM_SERVICE", @"REPORT_ID='" + reportId + "'"), "REPORTS_FROM_SERVICE");
+                dsService = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORTS_FROM_SERVICE", @"REPORT_ID='" + reportId + "'"), "REPORTS_FROM_SERVICE");
 
                 // With no row for the report id, nothing is updated and an empty string is
                 // returned.
-                if (dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].Rows.Count > 0)
+                if (dsService.Tables["REPORTS_FROM_SERVICE"].Rows.Count > 0)
                 {
-                    dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].PrimaryKey = new DataColumn[] { dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].Columns["REPORTS_FROM_SERVICE_ID"] };
-                    foreach (DataRow serviceRow in dsTreeViewPathData.Tables["REPORTS_FROM_SERVICE"].Rows)
+                    dsService.Tables["REPORTS_FROM_SERVICE"].PrimaryKey = new DataColumn[] { dsService.Tables["REPORTS_FROM_SERVICE"].Columns["REPORTS_FROM_SERVICE_ID"] };
+                    foreach (DataRow serviceRow in dsService.Tables["REPORTS_FROM_SERVICE"].Rows)
                     {
                         serviceRow["REPORT_ID"] = reportId;
                         serviceRow["REPORT_CODE"] = ReportCode;
@@ -442,7 +442,7 @@ namespace BEL.Services.ReportsProcessors
                         serviceRow["LAST_UPDT_BY"] = userGuid;
                         serviceRow["LAST_UPDT_DATE"] = DateTime.Now;
                     }
-                    strResult = objMaster.Update(dsTreeViewPathData, "REPORTS_FROM_SERVICE", "TABLE_GENERAL", iPrincipal);
+                    strResult = objMaster.Update(dsService, "REPORTS_FROM_SERVICE", "TABLE_GENERAL", iPrincipal);
                 }
             }
             catch (Exception exp)
@@ -452,10 +452,10 @@ namespace BEL.Services.ReportsProcessors
             finally
             {
                 objMaster = null;
-                if (dsTreeViewPathData != null)
+                if (dsService != null)
                 {
-                    dsTreeViewPathData.Dispose();
-                    dsTreeViewPathData = null;
+                    dsService.Dispose();
+                    dsService = null;
                 }
 
                 GC.Collect();

@@ -27,7 +27,7 @@ namespace BEL.Services.ReportsProcessors
         /// Table names given to the dataset loader, in the order the query's result sets come back.
         /// GenerateReoprt reads REPORTS_FROM_SERVICE by this name.
         /// </summary>
-        private string[] lstInActiveTables = new string[] {"REPORTS_FROM_SERVICE",
+        private string[] serviceTables = new string[] {"REPORTS_FROM_SERVICE",
                                                         "RPT_SERVICE_SAVED_DOMAINS",
                                                         "RPT_SERVICE_SAVED_FILTER_PARAMS"};
         IUser iUser;
@@ -65,14 +65,14 @@ namespace BEL.Services.ReportsProcessors
                 scheduledDomainIds = new List<int>();
 
                 DBParameter pReportCode = new DBParameter("REPORT_CODE", reportCode);
-                ds = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORTSERVICE_DTLS_BY_REPORTCODE"), this.lstInActiveTables, pReportCode);
+                ds = DBAccess.GetDataSet(QueryHelper.GetQuery("GET_REPORTSERVICE_DTLS_BY_REPORTCODE"), this.serviceTables, pReportCode);
 
                 // The user on the first REPORTS_FROM_SERVICE row is recorded as creator and
                 // updater of every row written. If no row matches the code, this throws, the outer
                 // catch logs it, and no domain is processed.
                 userGuid = ds.Tables["REPORTS_FROM_SERVICE"].Rows[0]["USER_GUID"].ToString();
-                IIdentity userName = new GenericIdentity(userGuid);
-                GenericPrincipal userPrincipal = new GenericPrincipal(userName, null);
+                IIdentity identity = new GenericIdentity(userGuid);
+                GenericPrincipal userPrincipal = new GenericPrincipal(identity, null);
 
                 // The first status write passes no reportStatus, so REPORT_STATUS stays as it was
                 // until the final call after the loop.
