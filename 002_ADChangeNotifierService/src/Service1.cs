@@ -1211,8 +1211,8 @@ namespace ADChangeNotifierService
                             boolCreate = false; boolModify = false; boolDelete = false;
                             EmailNotification = configuredNotification;
                             action = String.Empty; modifytime = string.Empty; timefilter = string.Empty;
-                            String gpoName = String.Empty;
-                            String gpoGUID = String.Empty;
+                            String propertyName = String.Empty;
+                            String gpoDisplayName = String.Empty;
                             Boolean worksStatn = false;
                             try
                             {
@@ -1248,21 +1248,21 @@ namespace ADChangeNotifierService
                                         // "CN={X}" (length 6) it starts at index 3 and takes 3
                                         // characters, giving "{X}". This relies on a two-letter
                                         // attribute name.
-                                        string gpoGUID1 = gpo.Substring(gpo.IndexOf("=") + 1, gpo.Length - 3);
+                                        string gpoGUID = gpo.Substring(gpo.IndexOf("=") + 1, gpo.Length - 3);
                                         // Looks up displayName because the report shows the
                                         // policy's name, not its GUID.
-                                        DirectorySearcher strchfld = new DirectorySearcher(pUFRoot);
-                                        strchfld.Filter = "(&(objectClass=groupPolicyContainer)(cn=" + gpoGUID1 + "))";
-                                        strchfld.PropertiesToLoad.AddRange(new string[] { "displayname" });
-                                        SearchResult rslt = strchfld.FindOne();
+                                        DirectorySearcher gpoSearcher = new DirectorySearcher(pUFRoot);
+                                        gpoSearcher.Filter = "(&(objectClass=groupPolicyContainer)(cn=" + gpoGUID + "))";
+                                        gpoSearcher.PropertiesToLoad.AddRange(new string[] { "displayname" });
+                                        SearchResult rslt = gpoSearcher.FindOne();
                                         foreach (String name_prop in rslt.Properties.PropertyNames)
                                         {
                                             foreach (Object value in rslt.Properties[name_prop])
                                             {
-                                                gpoName = name_prop.ToString();
-                                                if (gpoName == "displayname")
+                                                propertyName = name_prop;
+                                                if (propertyName == "displayname")
                                                 {
-                                                    gpoGUID = value.ToString();
+                                                    gpoDisplayName = value.ToString();
                                                 }
                                             }
                                         }
@@ -1276,7 +1276,7 @@ namespace ADChangeNotifierService
 
                                     if (action == "groupPolicyContainer")
                                     {
-                                        SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + path_ColVal1 + "<br/><b>GPO Name: </b>" + gpoGUID);
+                                        SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + path_ColVal1 + "<br/><b>GPO Name: </b>" + gpoDisplayName);
                                     }
                                     else
                                     {
@@ -1510,7 +1510,7 @@ namespace ADChangeNotifierService
 
                                         if (action == "groupPolicyContainer")
                                         {
-                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString() + " GPO Name: " + gpoGUID, modifytime, path_ColVal1, path_ColVal6, modifiedby);
+                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString() + " GPO Name: " + gpoDisplayName, modifytime, path_ColVal1, path_ColVal6, modifiedby);
                                         }
                                         else if (worksStatn)
                                         {
