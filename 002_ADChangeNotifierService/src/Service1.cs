@@ -1157,7 +1157,7 @@ namespace ADChangeNotifierService
                     DataTable dtEvents = null, dtSettings = null;
                     Boolean boolCreate = false, boolModify = false, boolDelete = false;
                     String action = String.Empty, timefilter = String.Empty;
-                    string modifytime = string.Empty;
+                    string changeType = string.Empty;
                     DirectoryEntry pUFRoot = null;
                     Utils _arrayUtils = null;
                     StringBuilder SAddModify = null, sDelete = null;
@@ -1210,7 +1210,7 @@ namespace ADChangeNotifierService
                             // AuditSettings only ever sets flags.
                             boolCreate = false; boolModify = false; boolDelete = false;
                             EmailNotification = configuredNotification;
-                            action = String.Empty; modifytime = string.Empty; timefilter = string.Empty;
+                            action = String.Empty; changeType = string.Empty; timefilter = string.Empty;
                             String propertyName = String.Empty;
                             String gpoDisplayName = String.Empty;
                             Boolean worksStatn = false;
@@ -1309,7 +1309,7 @@ namespace ADChangeNotifierService
                                         {
                                             SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: Red;'>ADD");
                                             SAddModify.Append("</TD>");
-                                            modifytime = "ADD";
+                                            changeType = "ADD";
                                             SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + mDatetime.ToString());
                                             SAddModify.Append("</TD>");
                                             SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + _arrayUtils.SpecialCaseAttr(entry, pUFRoot).ToString());
@@ -1370,7 +1370,7 @@ namespace ADChangeNotifierService
                                     {
                                         SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: Green;'>MODIFY");
                                         SAddModify.Append("</TD>");
-                                        modifytime = "MODIFY";
+                                        changeType = "MODIFY";
                                         SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + mDatetime.ToString());
                                         SAddModify.Append("</TD>");
 
@@ -1503,26 +1503,26 @@ namespace ADChangeNotifierService
                                         }
                                     }
 
-                                    // An empty modifytime means this entry produced no row, so
+                                    // An empty changeType means this entry produced no row, so
                                     // nothing is logged.
-                                    if (modifytime != "")
+                                    if (changeType != "")
                                     {
 
                                         if (action == "groupPolicyContainer")
                                         {
-                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString() + " GPO Name: " + gpoDisplayName, modifytime, path_ColVal1, path_ColVal6, modifiedby);
+                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString() + " GPO Name: " + gpoDisplayName, changeType, path_ColVal1, path_ColVal6, modifiedby);
                                         }
                                         else if (worksStatn)
                                         {
                                             // Locked-out users get the workstation added to the
                                             // details. The field is then cleared so a later entry
                                             // does not reuse it.
-                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString(), modifytime, path_ColVal1, path_ColVal6 + "Work station: " + workstn_name, modifiedby);
+                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString(), changeType, path_ColVal1, path_ColVal6 + "Work station: " + workstn_name, modifiedby);
                                             workstn_name = "";
                                         }
                                         else
                                         {
-                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString(), modifytime, path_ColVal1, path_ColVal6, modifiedby);
+                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString(), changeType, path_ColVal1, path_ColVal6, modifiedby);
                                         }
                                     }
                                 }
