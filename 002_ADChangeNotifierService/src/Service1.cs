@@ -1213,7 +1213,7 @@ namespace ADChangeNotifierService
                             action = String.Empty; changeType = string.Empty; timefilter = string.Empty;
                             String propertyName = String.Empty;
                             String gpoDisplayName = String.Empty;
-                            Boolean worksStatn = false;
+                            Boolean isLockedOut = false;
                             try
                             {
                                 _arrayUtils = new Utils();
@@ -1423,9 +1423,9 @@ namespace ADChangeNotifierService
                                                 SearchResultCollection allResults = lockedUsers.FindAll();
                                                 if (allResults.Count > 0)
                                                 {
-                                                    worksStatn = true;
+                                                    isLockedOut = true;
                                                 }
-                                                if (worksStatn)
+                                                if (isLockedOut)
                                                 {
                                                     List<string> string1 = new List<string>();
                                                     String rule2 = xdoc.SelectSingleNode("/SET_RULES/DOMAIN_RULES/RULE2").InnerText;
@@ -1512,7 +1512,7 @@ namespace ADChangeNotifierService
                                         {
                                             AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString() + " GPO Name: " + gpoDisplayName, changeType, path_ColVal1, path_ColVal6, modifiedby);
                                         }
-                                        else if (worksStatn)
+                                        else if (isLockedOut)
                                         {
                                             // Locked-out users get the workstation added to the
                                             // details. The field is then cleared so a later entry
