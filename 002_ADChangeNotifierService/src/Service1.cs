@@ -1271,16 +1271,16 @@ namespace ADChangeNotifierService
                                     AuditSettings(ref boolCreate, ref boolModify, ref boolDelete, action, entry.DistinguishedName, dtSettings);
                                     SAddModify.Append("<TR>");
 
-                                    String path_ColVal1 = _arrayUtils.ModifiedPath(pUFRoot.Path);
-                                    String path_ColVal6 = _arrayUtils.ChangedDetails(entry, pUFRoot).ToString();
+                                    String objectName = _arrayUtils.ModifiedPath(pUFRoot.Path);
+                                    String changedDetails = _arrayUtils.ChangedDetails(entry, pUFRoot).ToString();
 
                                     if (action == "groupPolicyContainer")
                                     {
-                                        SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + path_ColVal1 + "<br/><b>GPO Name: </b>" + gpoDisplayName);
+                                        SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + objectName + "<br/><b>GPO Name: </b>" + gpoDisplayName);
                                     }
                                     else
                                     {
-                                        SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + path_ColVal1);
+                                        SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + objectName);
                                     }
                                     SAddModify.Append("</TD>");
                                     SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + entry.DistinguishedName);
@@ -1510,19 +1510,19 @@ namespace ADChangeNotifierService
 
                                         if (action == "groupPolicyContainer")
                                         {
-                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString() + " GPO Name: " + gpoDisplayName, changeType, path_ColVal1, path_ColVal6, modifiedby);
+                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString() + " GPO Name: " + gpoDisplayName, changeType, objectName, changedDetails, modifiedby);
                                         }
                                         else if (isLockedOut)
                                         {
                                             // Locked-out users get the workstation added to the
                                             // details. The field is then cleared so a later entry
                                             // does not reuse it.
-                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString(), changeType, path_ColVal1, path_ColVal6 + "Work station: " + workstn_name, modifiedby);
+                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString(), changeType, objectName, changedDetails + "Work station: " + workstn_name, modifiedby);
                                             workstn_name = "";
                                         }
                                         else
                                         {
-                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString(), changeType, path_ColVal1, path_ColVal6, modifiedby);
+                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString(), changeType, objectName, changedDetails, modifiedby);
                                         }
                                     }
                                 }
