@@ -1427,7 +1427,7 @@ namespace ADChangeNotifierService
                                                 }
                                                 if (isLockedOut)
                                                 {
-                                                    List<string> string1 = new List<string>();
+                                                    List<string> matchingNames = new List<string>();
                                                     String rule2 = xdoc.SelectSingleNode("/SET_RULES/DOMAIN_RULES/RULE2").InnerText;
                                                     String[] users1 = null;
 
@@ -1439,7 +1439,7 @@ namespace ADChangeNotifierService
                                                     {
                                                         if (users1[i] == userName)
                                                         {
-                                                            string1.Add(users1[i]);
+                                                            matchingNames.Add(users1[i]);
                                                         }
                                                         else
                                                         {
@@ -1447,7 +1447,7 @@ namespace ADChangeNotifierService
                                                         }
 
                                                     }
-                                                    if (string1.Count > 0)
+                                                    if (matchingNames.Count > 0)
                                                     {
                                                         EmailNotification = "YES";
                                                     }
@@ -1464,7 +1464,7 @@ namespace ADChangeNotifierService
                                                 if (grpmember)
                                                 {
                                                     String userName = pUFRoot.Properties["sAMAccountName"].Value.ToString();
-                                                    List<string> string1 = new List<string>();
+                                                    List<string> matchingNames = new List<string>();
 
                                                     String rule3 = xdoc.SelectSingleNode("/SET_RULES/DOMAIN_RULES/RULE3").InnerText;
 
@@ -1480,7 +1480,7 @@ namespace ADChangeNotifierService
                                                     {
                                                         if (users1[i] == userName)
                                                         {
-                                                            string1.Add(users1[i]);
+                                                            matchingNames.Add(users1[i]);
 
                                                         }
                                                         else
@@ -1488,7 +1488,7 @@ namespace ADChangeNotifierService
                                                             EmailNotification = "NO";
                                                         }
                                                     }
-                                                    if (string1.Count > 0)
+                                                    if (matchingNames.Count > 0)
                                                     {
                                                         EmailNotification = "YES";
                                                     }
