@@ -1159,7 +1159,7 @@ namespace ADChangeNotifierService
                     String action = String.Empty, timefilter = String.Empty;
                     string changeType = string.Empty;
                     DirectoryEntry pUFRoot = null;
-                    Utils _arrayUtils = null;
+                    Utils utils = null;
                     StringBuilder SAddModify = null, sDelete = null;
                     SearchResultCollection collection = null;
                     string defaultName = string.Empty;
@@ -1216,7 +1216,7 @@ namespace ADChangeNotifierService
                             Boolean isLockedOut = false;
                             try
                             {
-                                _arrayUtils = new Utils();
+                                utils = new Utils();
                                 SAddModify = new StringBuilder();
                                 sDelete = new StringBuilder();
 
@@ -1271,8 +1271,8 @@ namespace ADChangeNotifierService
                                     AuditSettings(ref boolCreate, ref boolModify, ref boolDelete, action, entry.DistinguishedName, dtSettings);
                                     SAddModify.Append("<TR>");
 
-                                    String objectName = _arrayUtils.ModifiedPath(pUFRoot.Path);
-                                    String changedDetails = _arrayUtils.ChangedDetails(entry, pUFRoot).ToString();
+                                    String objectName = utils.ModifiedPath(pUFRoot.Path);
+                                    String changedDetails = utils.ChangedDetails(entry, pUFRoot).ToString();
 
                                     if (action == "groupPolicyContainer")
                                     {
@@ -1312,7 +1312,7 @@ namespace ADChangeNotifierService
                                             changeType = "ADD";
                                             SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + mDatetime.ToString());
                                             SAddModify.Append("</TD>");
-                                            SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + _arrayUtils.SpecialCaseAttr(entry, pUFRoot).ToString());
+                                            SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + utils.SpecialCaseAttr(entry, pUFRoot).ToString());
                                             SAddModify.Append("</TD>");
 
                                             // Every case builds the same filter. The switch only
@@ -1382,11 +1382,11 @@ namespace ADChangeNotifierService
                                         workstn_name = (_arrUser.Length.ToString() == "0") ? null : _arrUser[0]["WORKSTN_NAME"].ToString();
                                         if (!string.IsNullOrEmpty(workstn_name))
                                         {
-                                            SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + _arrayUtils.SpecialCaseAttr(entry, pUFRoot).ToString() + "<br/><b>Work station: </b>" + workstn_name);
+                                            SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + utils.SpecialCaseAttr(entry, pUFRoot).ToString() + "<br/><b>Work station: </b>" + workstn_name);
                                         }
                                         else
                                         {
-                                            SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + _arrayUtils.SpecialCaseAttr(entry, pUFRoot).ToString());
+                                            SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + utils.SpecialCaseAttr(entry, pUFRoot).ToString());
                                         }
                                         SAddModify.Append("</TD>");
 
@@ -1534,7 +1534,7 @@ namespace ADChangeNotifierService
                                         // Only tombstones changed in the last 60 minutes are
                                         // listed. The loop then picks the one whose DN equals the
                                         // entry's DN.
-                                        search.Filter = "(&(objectClass=*)(isDeleted=TRUE)(whenChanged>=" + _arrayUtils.ToADDateString(DateTime.UtcNow.AddMinutes(-60)) + "))";
+                                        search.Filter = "(&(objectClass=*)(isDeleted=TRUE)(whenChanged>=" + utils.ToADDateString(DateTime.UtcNow.AddMinutes(-60)) + "))";
 
                                         search.PropertiesToLoad.AddRange(new string[] { "objectclass", "whenchanged", "distinguishedname", "lastknownparent", "samaccountname", "Name" });
                                         // Tombstone must be on, or deleted objects are not
@@ -1565,7 +1565,7 @@ namespace ADChangeNotifierService
                                                         // the mail.
                                                         sbMail.Append("<TR>");
                                                     }
-                                                    sDelete.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + _arrayUtils.ModifiedPath(result1.Properties["adspath"][0].ToString()));
+                                                    sDelete.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + utils.ModifiedPath(result1.Properties["adspath"][0].ToString()));
                                                     sDelete.Append("</TD>");
                                                     sDelete.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + result1.Properties["distinguishedname"][0].ToString());
                                                     sDelete.Append("</TD>");
@@ -1633,7 +1633,7 @@ namespace ADChangeNotifierService
                             }
                             finally
                             {
-                                _arrayUtils = null;
+                                utils = null;
                                 SAddModify = null;
                                 sDelete = null;
                             }
