@@ -1773,7 +1773,7 @@ namespace ADChangeNotifierService
         /// </summary>
         public static void inserting(String filePath, SqlConnection con)
         {
-            String file = "", dateTime = "";
+            String line = "", dateTime = "";
             if (File.Exists(filePath))
             {
                 StreamReader reader = null;
@@ -1781,7 +1781,7 @@ namespace ADChangeNotifierService
                 {
                     int i = 0;
                     reader = new StreamReader(filePath);
-                    while ((file = reader.ReadLine()) != null)
+                    while ((line = reader.ReadLine()) != null)
                     {
                         i++;
                         // The first three lines are a header and are skipped.
@@ -1789,7 +1789,7 @@ namespace ADChangeNotifierService
                         {
                             // AuditLogger writes the fields separated by tabs: date, change
                             // type, "", object type, "", path, changed details, modifier.
-                            ArrayList values = new ArrayList(file.Split('\t'));
+                            ArrayList values = new ArrayList(line.Split('\t'));
                             dateTime = (string)values[0];
                             String ChangedDetails = (string)values[6];
                             String ModifiedBy = (string)values[7];
