@@ -548,7 +548,7 @@ namespace ADChangeNotifierService
                 var currentTime = st.ToString("HH:mm");
                 // The date string is passed as a parameter and converted by SQL Server. Its
                 // meaning therefore depends on the server's date settings.
-                string testtime = DateTime.Today.ToString("MM/dd/yyyy");
+                string reportDate = DateTime.Today.ToString("MM/dd/yyyy");
                 if (currentTime == "10:21")
                 {
                     String strConnStr = "";
@@ -596,11 +596,11 @@ namespace ADChangeNotifierService
                         SqlConnection con = new SqlConnection(strConnStr);
                         con.Open();
                         ds = new DataSet();
-                        string result = @"SELECT * FROM ADCN_EVENTS  WHERE CAST(CHANGED_DATE_TIME AS DATE)=@changedDate";
+                        string query = @"SELECT * FROM ADCN_EVENTS  WHERE CAST(CHANGED_DATE_TIME AS DATE)=@changedDate";
                         // The adapter opens its own connection from the string, separate from con.
                         // con only proves that the server is reachable.
-                        SqlDataAdapter adapter = new SqlDataAdapter(result, strConnStr);
-                        adapter.SelectCommand.Parameters.AddWithValue("@changedDate", testtime);
+                        SqlDataAdapter adapter = new SqlDataAdapter(query, strConnStr);
+                        adapter.SelectCommand.Parameters.AddWithValue("@changedDate", reportDate);
                         adapter.Fill(ds);
                         con.Close();
                     }
