@@ -192,10 +192,10 @@ namespace ADChangeNotifierService
                     // Hours become milliseconds, for example 2 × 3,600,000 = 7,200,000. The
                     // product is Int32 arithmetic, so the hour value must stay at or below 596 to
                     // fit.
-                    double baseValue = Convert.ToDouble(Convert.ToInt32(hours) * (60000 * 60));
+                    double intervalMilliseconds = Convert.ToDouble(Convert.ToInt32(hours) * (60000 * 60));
                     // Adds a handler each time this method runs. It is called once from OnStart.
                     this.timer1.Elapsed += new System.Timers.ElapsedEventHandler(this.timer1_Elapsed);
-                    this.timer1.Interval = baseValue;
+                    this.timer1.Interval = intervalMilliseconds;
                     this.timer1.Enabled = true;
                     this.timer1.Start();
                 }
