@@ -639,7 +639,7 @@ namespace ADChangeNotifierService
                 fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.xml");
                 xdoc = Driver.Decrypt(fileName, "CONFIG_KEY_USER", "CONFIG_KEY_PASSWORD");
                 XmlNodeList xlist = xdoc.GetElementsByTagName("Server");
-                XmlNodeList xlist1 = xdoc.GetElementsByTagName("Email");
+                XmlNodeList emailNodes = xdoc.GetElementsByTagName("Email");
                 // Email settings are reapplied on every poll, and the subject line is overwritten
                 // after this call.
                 Email.SetupEmail(xdoc.GetElementsByTagName("Email"));
@@ -653,7 +653,7 @@ namespace ADChangeNotifierService
                 strPassword = sPassword;
                 String loginUsername = xlist[0].Attributes["LogonUser"].InnerText;
                 loginUser = loginUsername;
-                String emailNotification = xlist1[0].ChildNodes[3].InnerText;
+                String emailNotification = emailNodes[0].ChildNodes[3].InnerText;
                 // Resets the notification switch from config on every poll. Changes made by the
                 // rules in endPollDirectory last only until the next run.
                 EmailNotification = emailNotification;
