@@ -51,7 +51,7 @@ namespace ADChangeNotifierService
         /// resets it to false and sets it to true, and the last call to finish decides what
         /// grp_member reads.
         /// </summary>
-        private static bool flag;
+        private static bool memberChanged;
         /// <summary>
         /// grp_member
         /// </summary>
@@ -59,11 +59,11 @@ namespace ADChangeNotifierService
         {
             get
             {
-                return flag;
+                return memberChanged;
             }
             set
             {
-                flag = value;
+                memberChanged = value;
             }
         }
 
@@ -661,7 +661,7 @@ namespace ADChangeNotifierService
         public StringBuilder SpecialCaseAttr(SearchResultEntry entry, DirectoryEntry dentry)
         {
             // Reset here so the flag reflects only the attributes of this entry.
-            flag = false;
+            memberChanged = false;
             string value = string.Empty;
             string displayName = string.Empty;
             StringBuilder details = new StringBuilder("<TABLE BORDER='0' ALIGN='CENTER' CELLSPACING='0' CELLPADDING='0' STYLE='border: 1px solid #d9e6f7;' width='100%'>");
@@ -678,7 +678,7 @@ namespace ADChangeNotifierService
                 // Tested before the switch, so a member change is flagged even if its value then
                 // fails to convert.
                 if (displayName.Contains("member"))
-                    flag = true;
+                    memberChanged = true;
                 details.Append("<TR>");
                 try
                 {
