@@ -133,8 +133,8 @@ namespace ADChangeNotifierService
             string domain = string.Empty;
             if (!string.IsNullOrEmpty(entryPath) && entryPath.Contains("DC="))
             {
-                string cnValue = entryPath.Substring(entryPath.IndexOf("DC="));
-                domain = cnValue.Replace("DC=", "").Replace(",", ".");
+                string dcComponents = entryPath.Substring(entryPath.IndexOf("DC="));
+                domain = dcComponents.Replace("DC=", "").Replace(",", ".");
             }
             return domain;
             #endregion
@@ -200,8 +200,8 @@ namespace ADChangeNotifierService
             string domain = string.Empty;
             if (entry != null)
             {
-                string cnValue = entry.Path;
-                domain = cnValue.Substring(cnValue.IndexOf("DC="));
+                string entryPath = entry.Path;
+                domain = entryPath.Substring(entryPath.IndexOf("DC="));
                 domain = domain.Replace("DC=", "").Replace(",", ".");
             }
             return domain;
