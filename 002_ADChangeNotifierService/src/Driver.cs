@@ -46,8 +46,7 @@ namespace ADChangeNotifierService
 		public static XmlDocument Decrypt(string xmlFilePath, string user, string pass)
 		{
 			XMLEncryptor encryptor = new XMLEncryptor(user, pass);
-			XmlDocument doc = encryptor.ReadEncryptedXML(xmlFilePath);
-			return doc;
+			return encryptor.ReadEncryptedXML(xmlFilePath);
 		}
 		
 	}

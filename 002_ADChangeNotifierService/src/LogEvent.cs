@@ -12,13 +12,12 @@ namespace ADChangeNotifierService
         {
             string sSource  = "ADChangeNotifier";
             string sLog     = "Application";
-            string sEvent   = message; 
             
             // Creating a source needs administrative rights.
             if(!EventLog.SourceExists(sSource))
                 EventLog.CreateEventSource(sSource, sLog);
 
-            EventLog.WriteEntry(sSource, sEvent, et, 234);
+            EventLog.WriteEntry(sSource, message, et, 234);
         }
 
     }

@@ -651,12 +651,10 @@ namespace ADChangeNotifierService
                 strUsername = sUsername;
                 String sPassword = xlist[0].Attributes["Pass"].InnerText;
                 strPassword = sPassword;
-                String loginUsername = xlist[0].Attributes["LogonUser"].InnerText;
-                loginUser = loginUsername;
-                String emailNotification = emailNodes[0].ChildNodes[3].InnerText;
+                loginUser = xlist[0].Attributes["LogonUser"].InnerText;
                 // Resets the notification switch from config on every poll. Changes made by the
                 // rules in endPollDirectory last only until the next run.
-                EmailNotification = emailNotification;
+                EmailNotification = emailNodes[0].ChildNodes[3].InnerText;
                 String defaultNamingContext = xlist[0].Attributes["DefContext"].InnerText;
                 DefaultNamingContext = defaultNamingContext;
                 if (Domain.Contains("."))
@@ -687,7 +685,7 @@ namespace ADChangeNotifierService
                 // Fire and forget: the IAsyncResult is not kept, and completion is handled only in
                 // the callback. The one-day timeout means a stalled request is not abandoned by
                 // this code.
-                IAsyncResult result = connect.BeginSendRequest(request, TimeSpan.FromDays(1), PartialResultProcessing.NoPartialResultSupport, new AsyncCallback(this.endPollDirectory), connect);
+                connect.BeginSendRequest(request, TimeSpan.FromDays(1), PartialResultProcessing.NoPartialResultSupport, new AsyncCallback(this.endPollDirectory), connect);
             }
             catch (Exception ex)
             {
@@ -1702,19 +1700,18 @@ namespace ADChangeNotifierService
         /// </summary>
         public static void moveFile(string filePath)
         {
-            string target = filePath;
             try
             {
                 if (!Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Completed")))
                 {
                     Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Completed"));
                 }
-                String sResult = Path.GetFileName(target);
+                String sResult = Path.GetFileName(filePath);
                 // The file name must contain a dot. Without one, IndexOf returns -1, Insert
                 // throws, the error is logged, and the file stays where it is.
                 sResult = sResult.Insert(sResult.IndexOf('.'), "-Time" + DateTime.Now.TimeOfDay.ToString().Substring(0, 5)).Replace(":", "-");
                 String sPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Completed\") + sResult;
-                File.Move(target, sPath);
+                File.Move(filePath, sPath);
             }
             catch (Exception Ex)
             {

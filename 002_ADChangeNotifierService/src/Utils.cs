@@ -160,8 +160,7 @@ namespace ADChangeNotifierService
         /// </summary>
         public void ProtocolStatus(string protocol, DataRow dr)
         {
-            string str = protocol;
-            switch (str)
+            switch (protocol)
             {
                 case "HTTP§0§1§§§§§§":
                     if (dr.Table.Columns.Contains("HTTP"))
