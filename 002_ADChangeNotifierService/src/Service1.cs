@@ -251,7 +251,7 @@ namespace ADChangeNotifierService
                         // privacy. The local machine uses the local namespace and the service's
                         // own identity, because WMI does not accept explicit credentials for local
                         // connections.
-                        if (server.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                        if (server.ToUpper() != Environment.MachineName.ToUpper())
                         {
                             options = new ConnectionOptions();
                             options.Username = xlist[0].Attributes["User"].InnerText;
@@ -367,12 +367,12 @@ namespace ADChangeNotifierService
                                         // text containing the GPO GUID. If the message layout
                                         // differs, the index throws and the event is skipped.
                                         string[] array = mo["Message"].ToString().Split(':');
-                                        string user = array[5].ToString();
+                                        string user = array[5];
                                         user = user.Trim();
                                         // Keeps the text up to the first carriage return. If there
                                         // is no '\r', IndexOf returns -1 and Substring throws.
                                         user = user.Substring(0, user.IndexOf('\r'));
-                                        string gpoGUID = array[15].ToString();
+                                        string gpoGUID = array[15];
                                         gpoGUID = gpoGUID.Trim();
                                         // Only text with a line break is trimmed to the GUID
                                         // between the first '{' and the last '}'. For example
@@ -382,7 +382,7 @@ namespace ADChangeNotifierService
                                         {
                                             gpoGUID = gpoGUID.Substring(0, gpoGUID.IndexOf('\r'));
                                             string[] array1 = gpoGUID.Split(',');
-                                            gpoGUID = array1[0].ToString().Remove(0, (array1[0].ToString().IndexOf('{') + 1));
+                                            gpoGUID = array1[0].Remove(0, (array1[0].IndexOf('{') + 1));
                                             gpoGUID = gpoGUID.Remove((gpoGUID.LastIndexOf('}')));
                                         }
 
