@@ -182,7 +182,6 @@ namespace ADChangeNotifierService
                 fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlConfig.xml");
                 if (File.Exists(fileName))
                 {
-                    xdoc = new XmlDocument();
                     //Decrypt the XML
                     xdoc = Decrypt(fileName, "CONFIG_KEY_USER", "CONFIG_KEY_PASSWORD");
                     XmlNodeList nodeList = xdoc.DocumentElement.GetElementsByTagName("SQL");
@@ -228,7 +227,6 @@ namespace ADChangeNotifierService
             XmlNodeList xlist = null;
             try
             {
-                xdoc = new XmlDocument();
                 fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.xml");
                 xdoc = Driver.Decrypt(fileName, "CONFIG_KEY_USER", "CONFIG_KEY_PASSWORD");
                 xlist = xdoc.GetElementsByTagName("Server");
@@ -555,7 +553,6 @@ namespace ADChangeNotifierService
                     string fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlConfig.xml");
                     if (File.Exists(fileName))
                     {
-                        xdoc = new XmlDocument();
                         //Decrypt the XML
                         xdoc = Decrypt(fileName, "CONFIG_KEY_USER", "CONFIG_KEY_PASSWORD");
                         XmlNodeList nodeList = xdoc.DocumentElement.GetElementsByTagName("SQL");
@@ -635,7 +632,6 @@ namespace ADChangeNotifierService
                 {
                     Save();
                 }
-                xdoc = new XmlDocument();
                 fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.xml");
                 xdoc = Driver.Decrypt(fileName, "CONFIG_KEY_USER", "CONFIG_KEY_PASSWORD");
                 XmlNodeList xlist = xdoc.GetElementsByTagName("Server");
@@ -1108,7 +1104,6 @@ namespace ADChangeNotifierService
             SearchResponse result = null;
             try
             {
-                xdoc = new XmlDocument();
                 // Rules_Settings.xml is loaded without resolving external entities. Its root is
                 // SET_RULES/DOMAIN_RULES, with DISABLE_RULES and RULE1 to RULE4.
                 xdoc.XmlResolver = null;
@@ -1165,8 +1160,6 @@ namespace ADChangeNotifierService
                     try
                     {
                         sbMail = new StringBuilder();
-                        dtEvents = new DataTable();
-                        dtSettings = new DataTable();
                         // Takes a snapshot of the recent events and then clears the shared table.
                         // The next ADEvents read queries the log again instead of reusing this
                         // batch.
@@ -1828,7 +1821,6 @@ namespace ADChangeNotifierService
                     string fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlConfig.xml");
                     if (File.Exists(fileName))
                     {
-                        xdoc = new XmlDocument();
                         //Decrypt the XML
                         xdoc = Decrypt(fileName, "CONFIG_KEY_USER", "CONFIG_KEY_PASSWORD");
                         XmlNodeList nodeList = xdoc.DocumentElement.GetElementsByTagName("SQL");
