@@ -529,13 +529,12 @@ namespace ADChangeNotifierService
                             // An empty or missing value is treated as "0", which means everything
                             // is enabled.
                             string propertyValue = string.IsNullOrEmpty(Convert.ToString(dentry.Properties["msExchOmaAdminWirelessEnable"].Value)) ? "0" : dentry.Properties["msExchOmaAdminWirelessEnable"].Value.ToString();
-                            string strFlags = propertyValue;
                             string outlookMobileValue = string.Empty;
                             string usrSynValue = string.Empty;
                             string notificationsValue = string.Empty;
                             // Values that are not listed, such as 4 or 6, fall to the default,
                             // which shows everything enabled.
-                            switch (strFlags)
+                            switch (propertyValue)
                             {
                                 case "0":
                                     outlookMobileValue = "Out Look Mobile Access : Enabled<br>";
@@ -887,11 +886,10 @@ namespace ADChangeNotifierService
                             // An empty or missing value is treated as "0", so all three options
                             // show Enabled.
                             string propertyValue = string.IsNullOrEmpty(Convert.ToString(dentry.Properties["msExchOmaAdminWirelessEnable"].Value)) ? "0" : dentry.Properties["msExchOmaAdminWirelessEnable"].Value.ToString();
-                            string strFlags = propertyValue;
                             string outlookMobileValue = string.Empty;
                             string usrSynValue = string.Empty;
                             string notificationsValue = string.Empty;
-                            switch (strFlags)
+                            switch (propertyValue)
                             {
                                 case "0":
                                     outlookMobileValue = "Out Look Mobile Access : Enabled<br>";
