@@ -1534,18 +1534,18 @@ namespace ADChangeNotifierService
                                         search.SearchScope = System.DirectoryServices.SearchScope.OneLevel;
                                         search.Tombstone = true;
                                         collection = search.FindAll();
-                                        foreach (SearchResult result1 in search.FindAll())
+                                        foreach (SearchResult tombstone in search.FindAll())
                                         {
-                                            if (result1.Properties["distinguishedname"][0].ToString().ToLower() == entry.DistinguishedName.ToLower())
+                                            if (tombstone.Properties["distinguishedname"][0].ToString().ToLower() == entry.DistinguishedName.ToLower())
                                             {
-                                                DateTime whenchanged = Convert.ToDateTime(result1.Properties["whenchanged"][0].ToString());
+                                                DateTime whenchanged = Convert.ToDateTime(tombstone.Properties["whenchanged"][0].ToString());
                                                 DateTime mDatetime = whenchanged.ToLocalTime();
-                                                action = result1.Properties["objectclass"][result1.Properties["objectclass"].Count - 1].ToString();
+                                                action = tombstone.Properties["objectclass"][tombstone.Properties["objectclass"].Count - 1].ToString();
 
                                                 // Container rules are applied through
                                                 // lastKnownParent, because a deleted object's DN no
                                                 // longer shows its original container.
-                                                AuditSettings(ref boolCreate, ref boolModify, ref boolDelete, action, result1.Properties["lastknownparent"][0].ToString(), dtSettings);
+                                                AuditSettings(ref boolCreate, ref boolModify, ref boolDelete, action, tombstone.Properties["lastknownparent"][0].ToString(), dtSettings);
                                                 if (boolDelete)
                                                 {
                                                     if (EmailNotification == "YES")
@@ -1556,11 +1556,11 @@ namespace ADChangeNotifierService
                                                         // the mail.
                                                         sbMail.Append("<TR>");
                                                     }
-                                                    sDelete.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + utils.ModifiedPath(result1.Properties["adspath"][0].ToString()));
+                                                    sDelete.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + utils.ModifiedPath(tombstone.Properties["adspath"][0].ToString()));
                                                     sDelete.Append("</TD>");
-                                                    sDelete.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + result1.Properties["distinguishedname"][0].ToString());
+                                                    sDelete.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + tombstone.Properties["distinguishedname"][0].ToString());
                                                     sDelete.Append("</TD>");
-                                                    if (result1.Properties["objectclass"] != null)
+                                                    if (tombstone.Properties["objectclass"] != null)
                                                     {
                                                         sDelete.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + action);
                                                         sDelete.Append("</TD>");
@@ -1571,7 +1571,7 @@ namespace ADChangeNotifierService
                                                     if (EmailNotification == "YES")
                                                     {
                                                         sbMail.Append(sDelete.ToString());
-                                                        sbMail.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + Convert.ToDateTime(result1.Properties["whenchanged"][0].ToString()).ToLocalTime().ToString());
+                                                        sbMail.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + Convert.ToDateTime(tombstone.Properties["whenchanged"][0].ToString()).ToLocalTime().ToString());
                                                         sbMail.Append("</TD>");
                                                         sbMail.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'> -- ");
                                                         sbMail.Append("</TD>");
@@ -1606,7 +1606,7 @@ namespace ADChangeNotifierService
                                                     // Deletes are always logged, whether or not mail is
                                                     // on. Backslashes in the DN become '/' in both path
                                                     // and details.
-                                                    AuditLogger.AddLog(mDatetime.ToString(), result1.Properties["objectclass"][result1.Properties["objectclass"].Count - 1].ToString(), "DELETE", result1.Properties["distinguishedname"][0].ToString().Replace("\\", "/"), result1.Properties["distinguishedname"][0].ToString().Replace("\\", "/"), modifiedby);
+                                                    AuditLogger.AddLog(mDatetime.ToString(), tombstone.Properties["objectclass"][tombstone.Properties["objectclass"].Count - 1].ToString(), "DELETE", tombstone.Properties["distinguishedname"][0].ToString().Replace("\\", "/"), tombstone.Properties["distinguishedname"][0].ToString().Replace("\\", "/"), modifiedby);
                                                     // Stops after the matching tombstone. A DN
                                                     // identifies exactly one deleted entry for this
                                                     // entry.
