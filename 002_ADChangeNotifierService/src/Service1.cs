@@ -182,7 +182,6 @@ namespace ADChangeNotifierService
                 fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlConfig.xml");
                 if (File.Exists(fileName))
                 {
-                    xdoc = new XmlDocument();
                     //Decrypt the XML
                     xdoc = Decrypt(fileName, "CONFIG_KEY_USER", "CONFIG_KEY_PASSWORD");
                     XmlNodeList nodeList = xdoc.DocumentElement.GetElementsByTagName("SQL");
@@ -192,10 +191,10 @@ namespace ADChangeNotifierService
                     // Hours become milliseconds, for example 2 × 3,600,000 = 7,200,000. The
                     // product is Int32 arithmetic, so the hour value must stay at or below 596 to
                     // fit.
-                    double baseValue = Convert.ToDouble(Convert.ToInt32(hours) * (60000 * 60));
+                    double intervalMilliseconds = Convert.ToDouble(Convert.ToInt32(hours) * (60000 * 60));
                     // Adds a handler each time this method runs. It is called once from OnStart.
                     this.timer1.Elapsed += new System.Timers.ElapsedEventHandler(this.timer1_Elapsed);
-                    this.timer1.Interval = baseValue;
+                    this.timer1.Interval = intervalMilliseconds;
                     this.timer1.Enabled = true;
                     this.timer1.Start();
                 }
@@ -228,7 +227,6 @@ namespace ADChangeNotifierService
             XmlNodeList xlist = null;
             try
             {
-                xdoc = new XmlDocument();
                 fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.xml");
                 xdoc = Driver.Decrypt(fileName, "CONFIG_KEY_USER", "CONFIG_KEY_PASSWORD");
                 xlist = xdoc.GetElementsByTagName("Server");
@@ -251,7 +249,7 @@ namespace ADChangeNotifierService
                         // privacy. The local machine uses the local namespace and the service's
                         // own identity, because WMI does not accept explicit credentials for local
                         // connections.
-                        if (server.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                        if (server.ToUpper() != Environment.MachineName.ToUpper())
                         {
                             options = new ConnectionOptions();
                             options.Username = xlist[0].Attributes["User"].InnerText;
@@ -367,12 +365,12 @@ namespace ADChangeNotifierService
                                         // text containing the GPO GUID. If the message layout
                                         // differs, the index throws and the event is skipped.
                                         string[] array = mo["Message"].ToString().Split(':');
-                                        string user = array[5].ToString();
+                                        string user = array[5];
                                         user = user.Trim();
                                         // Keeps the text up to the first carriage return. If there
                                         // is no '\r', IndexOf returns -1 and Substring throws.
                                         user = user.Substring(0, user.IndexOf('\r'));
-                                        string gpoGUID = array[15].ToString();
+                                        string gpoGUID = array[15];
                                         gpoGUID = gpoGUID.Trim();
                                         // Only text with a line break is trimmed to the GUID
                                         // between the first '{' and the last '}'. For example
@@ -382,7 +380,7 @@ namespace ADChangeNotifierService
                                         {
                                             gpoGUID = gpoGUID.Substring(0, gpoGUID.IndexOf('\r'));
                                             string[] array1 = gpoGUID.Split(',');
-                                            gpoGUID = array1[0].ToString().Remove(0, (array1[0].ToString().IndexOf('{') + 1));
+                                            gpoGUID = array1[0].Remove(0, (array1[0].IndexOf('{') + 1));
                                             gpoGUID = gpoGUID.Remove((gpoGUID.LastIndexOf('}')));
                                         }
 
@@ -548,14 +546,13 @@ namespace ADChangeNotifierService
                 var currentTime = st.ToString("HH:mm");
                 // The date string is passed as a parameter and converted by SQL Server. Its
                 // meaning therefore depends on the server's date settings.
-                string testtime = DateTime.Today.ToString("MM/dd/yyyy");
+                string reportDate = DateTime.Today.ToString("MM/dd/yyyy");
                 if (currentTime == "10:21")
                 {
                     String strConnStr = "";
                     string fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlConfig.xml");
                     if (File.Exists(fileName))
                     {
-                        xdoc = new XmlDocument();
                         //Decrypt the XML
                         xdoc = Decrypt(fileName, "CONFIG_KEY_USER", "CONFIG_KEY_PASSWORD");
                         XmlNodeList nodeList = xdoc.DocumentElement.GetElementsByTagName("SQL");
@@ -596,11 +593,11 @@ namespace ADChangeNotifierService
                         SqlConnection con = new SqlConnection(strConnStr);
                         con.Open();
                         ds = new DataSet();
-                        string result = @"SELECT * FROM ADCN_EVENTS  WHERE CAST(CHANGED_DATE_TIME AS DATE)=@changedDate";
+                        string query = @"SELECT * FROM ADCN_EVENTS  WHERE CAST(CHANGED_DATE_TIME AS DATE)=@changedDate";
                         // The adapter opens its own connection from the string, separate from con.
                         // con only proves that the server is reachable.
-                        SqlDataAdapter adapter = new SqlDataAdapter(result, strConnStr);
-                        adapter.SelectCommand.Parameters.AddWithValue("@changedDate", testtime);
+                        SqlDataAdapter adapter = new SqlDataAdapter(query, strConnStr);
+                        adapter.SelectCommand.Parameters.AddWithValue("@changedDate", reportDate);
                         adapter.Fill(ds);
                         con.Close();
                     }
@@ -635,11 +632,10 @@ namespace ADChangeNotifierService
                 {
                     Save();
                 }
-                xdoc = new XmlDocument();
                 fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.xml");
                 xdoc = Driver.Decrypt(fileName, "CONFIG_KEY_USER", "CONFIG_KEY_PASSWORD");
                 XmlNodeList xlist = xdoc.GetElementsByTagName("Server");
-                XmlNodeList xlist1 = xdoc.GetElementsByTagName("Email");
+                XmlNodeList emailNodes = xdoc.GetElementsByTagName("Email");
                 // Email settings are reapplied on every poll, and the subject line is overwritten
                 // after this call.
                 Email.SetupEmail(xdoc.GetElementsByTagName("Email"));
@@ -651,12 +647,10 @@ namespace ADChangeNotifierService
                 strUsername = sUsername;
                 String sPassword = xlist[0].Attributes["Pass"].InnerText;
                 strPassword = sPassword;
-                String loginUsername = xlist[0].Attributes["LogonUser"].InnerText;
-                loginUser = loginUsername;
-                String emailNotification = xlist1[0].ChildNodes[3].InnerText;
+                loginUser = xlist[0].Attributes["LogonUser"].InnerText;
                 // Resets the notification switch from config on every poll. Changes made by the
                 // rules in endPollDirectory last only until the next run.
-                EmailNotification = emailNotification;
+                EmailNotification = emailNodes[0].ChildNodes[3].InnerText;
                 String defaultNamingContext = xlist[0].Attributes["DefContext"].InnerText;
                 DefaultNamingContext = defaultNamingContext;
                 if (Domain.Contains("."))
@@ -687,7 +681,7 @@ namespace ADChangeNotifierService
                 // Fire and forget: the IAsyncResult is not kept, and completion is handled only in
                 // the callback. The one-day timeout means a stalled request is not abandoned by
                 // this code.
-                IAsyncResult result = connect.BeginSendRequest(request, TimeSpan.FromDays(1), PartialResultProcessing.NoPartialResultSupport, new AsyncCallback(this.endPollDirectory), connect);
+                connect.BeginSendRequest(request, TimeSpan.FromDays(1), PartialResultProcessing.NoPartialResultSupport, new AsyncCallback(this.endPollDirectory), connect);
             }
             catch (Exception ex)
             {
@@ -1110,7 +1104,6 @@ namespace ADChangeNotifierService
             SearchResponse result = null;
             try
             {
-                xdoc = new XmlDocument();
                 // Rules_Settings.xml is loaded without resolving external entities. Its root is
                 // SET_RULES/DOMAIN_RULES, with DISABLE_RULES and RULE1 to RULE4.
                 xdoc.XmlResolver = null;
@@ -1157,9 +1150,9 @@ namespace ADChangeNotifierService
                     DataTable dtEvents = null, dtSettings = null;
                     Boolean boolCreate = false, boolModify = false, boolDelete = false;
                     String action = String.Empty, timefilter = String.Empty;
-                    string modifytime = string.Empty;
+                    string changeType = string.Empty;
                     DirectoryEntry pUFRoot = null;
-                    Utils _arrayUtils = null;
+                    Utils utils = null;
                     StringBuilder SAddModify = null, sDelete = null;
                     SearchResultCollection collection = null;
                     string defaultName = string.Empty;
@@ -1167,8 +1160,6 @@ namespace ADChangeNotifierService
                     try
                     {
                         sbMail = new StringBuilder();
-                        dtEvents = new DataTable();
-                        dtSettings = new DataTable();
                         // Takes a snapshot of the recent events and then clears the shared table.
                         // The next ADEvents read queries the log again instead of reusing this
                         // batch.
@@ -1210,13 +1201,13 @@ namespace ADChangeNotifierService
                             // AuditSettings only ever sets flags.
                             boolCreate = false; boolModify = false; boolDelete = false;
                             EmailNotification = configuredNotification;
-                            action = String.Empty; modifytime = string.Empty; timefilter = string.Empty;
-                            String gpoName = String.Empty;
-                            String gpoGUID = String.Empty;
-                            Boolean worksStatn = false;
+                            action = String.Empty; changeType = string.Empty; timefilter = string.Empty;
+                            String propertyName = String.Empty;
+                            String gpoDisplayName = String.Empty;
+                            Boolean isLockedOut = false;
                             try
                             {
-                                _arrayUtils = new Utils();
+                                utils = new Utils();
                                 SAddModify = new StringBuilder();
                                 sDelete = new StringBuilder();
 
@@ -1248,21 +1239,21 @@ namespace ADChangeNotifierService
                                         // "CN={X}" (length 6) it starts at index 3 and takes 3
                                         // characters, giving "{X}". This relies on a two-letter
                                         // attribute name.
-                                        string gpoGUID1 = gpo.Substring(gpo.IndexOf("=") + 1, gpo.Length - 3);
+                                        string gpoGUID = gpo.Substring(gpo.IndexOf("=") + 1, gpo.Length - 3);
                                         // Looks up displayName because the report shows the
                                         // policy's name, not its GUID.
-                                        DirectorySearcher strchfld = new DirectorySearcher(pUFRoot);
-                                        strchfld.Filter = "(&(objectClass=groupPolicyContainer)(cn=" + gpoGUID1 + "))";
-                                        strchfld.PropertiesToLoad.AddRange(new string[] { "displayname" });
-                                        SearchResult rslt = strchfld.FindOne();
+                                        DirectorySearcher gpoSearcher = new DirectorySearcher(pUFRoot);
+                                        gpoSearcher.Filter = "(&(objectClass=groupPolicyContainer)(cn=" + gpoGUID + "))";
+                                        gpoSearcher.PropertiesToLoad.AddRange(new string[] { "displayname" });
+                                        SearchResult rslt = gpoSearcher.FindOne();
                                         foreach (String name_prop in rslt.Properties.PropertyNames)
                                         {
                                             foreach (Object value in rslt.Properties[name_prop])
                                             {
-                                                gpoName = name_prop.ToString();
-                                                if (gpoName == "displayname")
+                                                propertyName = name_prop;
+                                                if (propertyName == "displayname")
                                                 {
-                                                    gpoGUID = value.ToString();
+                                                    gpoDisplayName = value.ToString();
                                                 }
                                             }
                                         }
@@ -1271,16 +1262,16 @@ namespace ADChangeNotifierService
                                     AuditSettings(ref boolCreate, ref boolModify, ref boolDelete, action, entry.DistinguishedName, dtSettings);
                                     SAddModify.Append("<TR>");
 
-                                    String path_ColVal1 = _arrayUtils.ModifiedPath(pUFRoot.Path);
-                                    String path_ColVal6 = _arrayUtils.ChangedDetails(entry, pUFRoot).ToString();
+                                    String objectName = utils.ModifiedPath(pUFRoot.Path);
+                                    String changedDetails = utils.ChangedDetails(entry, pUFRoot).ToString();
 
                                     if (action == "groupPolicyContainer")
                                     {
-                                        SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + path_ColVal1 + "<br/><b>GPO Name: </b>" + gpoGUID);
+                                        SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + objectName + "<br/><b>GPO Name: </b>" + gpoDisplayName);
                                     }
                                     else
                                     {
-                                        SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + path_ColVal1);
+                                        SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + objectName);
                                     }
                                     SAddModify.Append("</TD>");
                                     SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + entry.DistinguishedName);
@@ -1309,10 +1300,10 @@ namespace ADChangeNotifierService
                                         {
                                             SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: Red;'>ADD");
                                             SAddModify.Append("</TD>");
-                                            modifytime = "ADD";
+                                            changeType = "ADD";
                                             SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + mDatetime.ToString());
                                             SAddModify.Append("</TD>");
-                                            SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + _arrayUtils.SpecialCaseAttr(entry, pUFRoot).ToString());
+                                            SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + utils.SpecialCaseAttr(entry, pUFRoot).ToString());
                                             SAddModify.Append("</TD>");
 
                                             // Every case builds the same filter. The switch only
@@ -1370,7 +1361,7 @@ namespace ADChangeNotifierService
                                     {
                                         SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: Green;'>MODIFY");
                                         SAddModify.Append("</TD>");
-                                        modifytime = "MODIFY";
+                                        changeType = "MODIFY";
                                         SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + mDatetime.ToString());
                                         SAddModify.Append("</TD>");
 
@@ -1382,11 +1373,11 @@ namespace ADChangeNotifierService
                                         workstn_name = (_arrUser.Length.ToString() == "0") ? null : _arrUser[0]["WORKSTN_NAME"].ToString();
                                         if (!string.IsNullOrEmpty(workstn_name))
                                         {
-                                            SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + _arrayUtils.SpecialCaseAttr(entry, pUFRoot).ToString() + "<br/><b>Work station: </b>" + workstn_name);
+                                            SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + utils.SpecialCaseAttr(entry, pUFRoot).ToString() + "<br/><b>Work station: </b>" + workstn_name);
                                         }
                                         else
                                         {
-                                            SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + _arrayUtils.SpecialCaseAttr(entry, pUFRoot).ToString());
+                                            SAddModify.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + utils.SpecialCaseAttr(entry, pUFRoot).ToString());
                                         }
                                         SAddModify.Append("</TD>");
 
@@ -1423,11 +1414,11 @@ namespace ADChangeNotifierService
                                                 SearchResultCollection allResults = lockedUsers.FindAll();
                                                 if (allResults.Count > 0)
                                                 {
-                                                    worksStatn = true;
+                                                    isLockedOut = true;
                                                 }
-                                                if (worksStatn)
+                                                if (isLockedOut)
                                                 {
-                                                    List<string> string1 = new List<string>();
+                                                    List<string> matchingNames = new List<string>();
                                                     String rule2 = xdoc.SelectSingleNode("/SET_RULES/DOMAIN_RULES/RULE2").InnerText;
                                                     String[] users1 = null;
 
@@ -1439,7 +1430,7 @@ namespace ADChangeNotifierService
                                                     {
                                                         if (users1[i] == userName)
                                                         {
-                                                            string1.Add(users1[i]);
+                                                            matchingNames.Add(users1[i]);
                                                         }
                                                         else
                                                         {
@@ -1447,7 +1438,7 @@ namespace ADChangeNotifierService
                                                         }
 
                                                     }
-                                                    if (string1.Count > 0)
+                                                    if (matchingNames.Count > 0)
                                                     {
                                                         EmailNotification = "YES";
                                                     }
@@ -1464,7 +1455,7 @@ namespace ADChangeNotifierService
                                                 if (grpmember)
                                                 {
                                                     String userName = pUFRoot.Properties["sAMAccountName"].Value.ToString();
-                                                    List<string> string1 = new List<string>();
+                                                    List<string> matchingNames = new List<string>();
 
                                                     String rule3 = xdoc.SelectSingleNode("/SET_RULES/DOMAIN_RULES/RULE3").InnerText;
 
@@ -1480,7 +1471,7 @@ namespace ADChangeNotifierService
                                                     {
                                                         if (users1[i] == userName)
                                                         {
-                                                            string1.Add(users1[i]);
+                                                            matchingNames.Add(users1[i]);
 
                                                         }
                                                         else
@@ -1488,7 +1479,7 @@ namespace ADChangeNotifierService
                                                             EmailNotification = "NO";
                                                         }
                                                     }
-                                                    if (string1.Count > 0)
+                                                    if (matchingNames.Count > 0)
                                                     {
                                                         EmailNotification = "YES";
                                                     }
@@ -1503,26 +1494,26 @@ namespace ADChangeNotifierService
                                         }
                                     }
 
-                                    // An empty modifytime means this entry produced no row, so
+                                    // An empty changeType means this entry produced no row, so
                                     // nothing is logged.
-                                    if (modifytime != "")
+                                    if (changeType != "")
                                     {
 
                                         if (action == "groupPolicyContainer")
                                         {
-                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString() + " GPO Name: " + gpoGUID, modifytime, path_ColVal1, path_ColVal6, modifiedby);
+                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString() + " GPO Name: " + gpoDisplayName, changeType, objectName, changedDetails, modifiedby);
                                         }
-                                        else if (worksStatn)
+                                        else if (isLockedOut)
                                         {
                                             // Locked-out users get the workstation added to the
                                             // details. The field is then cleared so a later entry
                                             // does not reuse it.
-                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString(), modifytime, path_ColVal1, path_ColVal6 + "Work station: " + workstn_name, modifiedby);
+                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString(), changeType, objectName, changedDetails + "Work station: " + workstn_name, modifiedby);
                                             workstn_name = "";
                                         }
                                         else
                                         {
-                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString(), modifytime, path_ColVal1, path_ColVal6, modifiedby);
+                                            AuditLogger.AddLog(mDatetime.ToString(), pUFRoot.Properties["objectclass"][pUFRoot.Properties["objectclass"].Count - 1].ToString(), changeType, objectName, changedDetails, modifiedby);
                                         }
                                     }
                                 }
@@ -1534,7 +1525,7 @@ namespace ADChangeNotifierService
                                         // Only tombstones changed in the last 60 minutes are
                                         // listed. The loop then picks the one whose DN equals the
                                         // entry's DN.
-                                        search.Filter = "(&(objectClass=*)(isDeleted=TRUE)(whenChanged>=" + _arrayUtils.ToADDateString(DateTime.UtcNow.AddMinutes(-60)) + "))";
+                                        search.Filter = "(&(objectClass=*)(isDeleted=TRUE)(whenChanged>=" + utils.ToADDateString(DateTime.UtcNow.AddMinutes(-60)) + "))";
 
                                         search.PropertiesToLoad.AddRange(new string[] { "objectclass", "whenchanged", "distinguishedname", "lastknownparent", "samaccountname", "Name" });
                                         // Tombstone must be on, or deleted objects are not
@@ -1543,18 +1534,18 @@ namespace ADChangeNotifierService
                                         search.SearchScope = System.DirectoryServices.SearchScope.OneLevel;
                                         search.Tombstone = true;
                                         collection = search.FindAll();
-                                        foreach (SearchResult result1 in search.FindAll())
+                                        foreach (SearchResult tombstone in search.FindAll())
                                         {
-                                            if (result1.Properties["distinguishedname"][0].ToString().ToLower() == entry.DistinguishedName.ToLower())
+                                            if (tombstone.Properties["distinguishedname"][0].ToString().ToLower() == entry.DistinguishedName.ToLower())
                                             {
-                                                DateTime whenchanged = Convert.ToDateTime(result1.Properties["whenchanged"][0].ToString());
+                                                DateTime whenchanged = Convert.ToDateTime(tombstone.Properties["whenchanged"][0].ToString());
                                                 DateTime mDatetime = whenchanged.ToLocalTime();
-                                                action = result1.Properties["objectclass"][result1.Properties["objectclass"].Count - 1].ToString();
+                                                action = tombstone.Properties["objectclass"][tombstone.Properties["objectclass"].Count - 1].ToString();
 
                                                 // Container rules are applied through
                                                 // lastKnownParent, because a deleted object's DN no
                                                 // longer shows its original container.
-                                                AuditSettings(ref boolCreate, ref boolModify, ref boolDelete, action, result1.Properties["lastknownparent"][0].ToString(), dtSettings);
+                                                AuditSettings(ref boolCreate, ref boolModify, ref boolDelete, action, tombstone.Properties["lastknownparent"][0].ToString(), dtSettings);
                                                 if (boolDelete)
                                                 {
                                                     if (EmailNotification == "YES")
@@ -1565,11 +1556,11 @@ namespace ADChangeNotifierService
                                                         // the mail.
                                                         sbMail.Append("<TR>");
                                                     }
-                                                    sDelete.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + _arrayUtils.ModifiedPath(result1.Properties["adspath"][0].ToString()));
+                                                    sDelete.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + utils.ModifiedPath(tombstone.Properties["adspath"][0].ToString()));
                                                     sDelete.Append("</TD>");
-                                                    sDelete.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + result1.Properties["distinguishedname"][0].ToString());
+                                                    sDelete.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + tombstone.Properties["distinguishedname"][0].ToString());
                                                     sDelete.Append("</TD>");
-                                                    if (result1.Properties["objectclass"] != null)
+                                                    if (tombstone.Properties["objectclass"] != null)
                                                     {
                                                         sDelete.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + action);
                                                         sDelete.Append("</TD>");
@@ -1580,7 +1571,7 @@ namespace ADChangeNotifierService
                                                     if (EmailNotification == "YES")
                                                     {
                                                         sbMail.Append(sDelete.ToString());
-                                                        sbMail.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + Convert.ToDateTime(result1.Properties["whenchanged"][0].ToString()).ToLocalTime().ToString());
+                                                        sbMail.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'>" + Convert.ToDateTime(tombstone.Properties["whenchanged"][0].ToString()).ToLocalTime().ToString());
                                                         sbMail.Append("</TD>");
                                                         sbMail.Append("<TD  ALIGN='LEFT' VALIGN='TOP' BGCOLOR='#F4FAFF' STYLE='font-family:Verdana, Arial, Helvetica, sans-serif;font-size: 11px;font-weight: normal;color: #314973;'> -- ");
                                                         sbMail.Append("</TD>");
@@ -1615,7 +1606,7 @@ namespace ADChangeNotifierService
                                                     // Deletes are always logged, whether or not mail is
                                                     // on. Backslashes in the DN become '/' in both path
                                                     // and details.
-                                                    AuditLogger.AddLog(mDatetime.ToString(), result1.Properties["objectclass"][result1.Properties["objectclass"].Count - 1].ToString(), "DELETE", result1.Properties["distinguishedname"][0].ToString().Replace("\\", "/"), result1.Properties["distinguishedname"][0].ToString().Replace("\\", "/"), modifiedby);
+                                                    AuditLogger.AddLog(mDatetime.ToString(), tombstone.Properties["objectclass"][tombstone.Properties["objectclass"].Count - 1].ToString(), "DELETE", tombstone.Properties["distinguishedname"][0].ToString().Replace("\\", "/"), tombstone.Properties["distinguishedname"][0].ToString().Replace("\\", "/"), modifiedby);
                                                     // Stops after the matching tombstone. A DN
                                                     // identifies exactly one deleted entry for this
                                                     // entry.
@@ -1633,7 +1624,7 @@ namespace ADChangeNotifierService
                             }
                             finally
                             {
-                                _arrayUtils = null;
+                                utils = null;
                                 SAddModify = null;
                                 sDelete = null;
                             }
@@ -1702,19 +1693,18 @@ namespace ADChangeNotifierService
         /// </summary>
         public static void moveFile(string filePath)
         {
-            string target = filePath;
             try
             {
                 if (!Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Completed")))
                 {
                     Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Completed"));
                 }
-                String sResult = Path.GetFileName(target);
+                String sResult = Path.GetFileName(filePath);
                 // The file name must contain a dot. Without one, IndexOf returns -1, Insert
                 // throws, the error is logged, and the file stays where it is.
                 sResult = sResult.Insert(sResult.IndexOf('.'), "-Time" + DateTime.Now.TimeOfDay.ToString().Substring(0, 5)).Replace(":", "-");
                 String sPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Completed\") + sResult;
-                File.Move(target, sPath);
+                File.Move(filePath, sPath);
             }
             catch (Exception Ex)
             {
@@ -1773,7 +1763,7 @@ namespace ADChangeNotifierService
         /// </summary>
         public static void inserting(String filePath, SqlConnection con)
         {
-            String file = "", dateTime = "";
+            String line = "", dateTime = "";
             if (File.Exists(filePath))
             {
                 StreamReader reader = null;
@@ -1781,7 +1771,7 @@ namespace ADChangeNotifierService
                 {
                     int i = 0;
                     reader = new StreamReader(filePath);
-                    while ((file = reader.ReadLine()) != null)
+                    while ((line = reader.ReadLine()) != null)
                     {
                         i++;
                         // The first three lines are a header and are skipped.
@@ -1789,7 +1779,7 @@ namespace ADChangeNotifierService
                         {
                             // AuditLogger writes the fields separated by tabs: date, change
                             // type, "", object type, "", path, changed details, modifier.
-                            ArrayList values = new ArrayList(file.Split('\t'));
+                            ArrayList values = new ArrayList(line.Split('\t'));
                             dateTime = (string)values[0];
                             String ChangedDetails = (string)values[6];
                             String ModifiedBy = (string)values[7];
@@ -1831,7 +1821,6 @@ namespace ADChangeNotifierService
                     string fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlConfig.xml");
                     if (File.Exists(fileName))
                     {
-                        xdoc = new XmlDocument();
                         //Decrypt the XML
                         xdoc = Decrypt(fileName, "CONFIG_KEY_USER", "CONFIG_KEY_PASSWORD");
                         XmlNodeList nodeList = xdoc.DocumentElement.GetElementsByTagName("SQL");

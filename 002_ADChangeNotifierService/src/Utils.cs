@@ -51,7 +51,7 @@ namespace ADChangeNotifierService
         /// resets it to false and sets it to true, and the last call to finish decides what
         /// grp_member reads.
         /// </summary>
-        private static bool flag;
+        private static bool memberChanged;
         /// <summary>
         /// grp_member
         /// </summary>
@@ -59,11 +59,11 @@ namespace ADChangeNotifierService
         {
             get
             {
-                return flag;
+                return memberChanged;
             }
             set
             {
-                flag = value;
+                memberChanged = value;
             }
         }
 
@@ -133,8 +133,8 @@ namespace ADChangeNotifierService
             string domain = string.Empty;
             if (!string.IsNullOrEmpty(entryPath) && entryPath.Contains("DC="))
             {
-                string cnValue = entryPath.Substring(entryPath.IndexOf("DC="));
-                domain = cnValue.Replace("DC=", "").Replace(",", ".");
+                string dcComponents = entryPath.Substring(entryPath.IndexOf("DC="));
+                domain = dcComponents.Replace("DC=", "").Replace(",", ".");
             }
             return domain;
             #endregion
@@ -160,8 +160,7 @@ namespace ADChangeNotifierService
         /// </summary>
         public void ProtocolStatus(string protocol, DataRow dr)
         {
-            string str = protocol;
-            switch (str)
+            switch (protocol)
             {
                 case "HTTP§0§1§§§§§§":
                     if (dr.Table.Columns.Contains("HTTP"))
@@ -200,8 +199,8 @@ namespace ADChangeNotifierService
             string domain = string.Empty;
             if (entry != null)
             {
-                string cnValue = entry.Path;
-                domain = cnValue.Substring(cnValue.IndexOf("DC="));
+                string entryPath = entry.Path;
+                domain = entryPath.Substring(entryPath.IndexOf("DC="));
                 domain = domain.Replace("DC=", "").Replace(",", ".");
             }
             return domain;
@@ -530,13 +529,12 @@ namespace ADChangeNotifierService
                             // An empty or missing value is treated as "0", which means everything
                             // is enabled.
                             string propertyValue = string.IsNullOrEmpty(Convert.ToString(dentry.Properties["msExchOmaAdminWirelessEnable"].Value)) ? "0" : dentry.Properties["msExchOmaAdminWirelessEnable"].Value.ToString();
-                            string strFlags = propertyValue;
                             string outlookMobileValue = string.Empty;
                             string usrSynValue = string.Empty;
                             string notificationsValue = string.Empty;
                             // Values that are not listed, such as 4 or 6, fall to the default,
                             // which shows everything enabled.
-                            switch (strFlags)
+                            switch (propertyValue)
                             {
                                 case "0":
                                     outlookMobileValue = "Out Look Mobile Access : Enabled<br>";
@@ -661,7 +659,7 @@ namespace ADChangeNotifierService
         public StringBuilder SpecialCaseAttr(SearchResultEntry entry, DirectoryEntry dentry)
         {
             // Reset here so the flag reflects only the attributes of this entry.
-            flag = false;
+            memberChanged = false;
             string value = string.Empty;
             string displayName = string.Empty;
             StringBuilder details = new StringBuilder("<TABLE BORDER='0' ALIGN='CENTER' CELLSPACING='0' CELLPADDING='0' STYLE='border: 1px solid #d9e6f7;' width='100%'>");
@@ -678,7 +676,7 @@ namespace ADChangeNotifierService
                 // Tested before the switch, so a member change is flagged even if its value then
                 // fails to convert.
                 if (displayName.Contains("member"))
-                    flag = true;
+                    memberChanged = true;
                 details.Append("<TR>");
                 try
                 {
@@ -888,11 +886,10 @@ namespace ADChangeNotifierService
                             // An empty or missing value is treated as "0", so all three options
                             // show Enabled.
                             string propertyValue = string.IsNullOrEmpty(Convert.ToString(dentry.Properties["msExchOmaAdminWirelessEnable"].Value)) ? "0" : dentry.Properties["msExchOmaAdminWirelessEnable"].Value.ToString();
-                            string strFlags = propertyValue;
                             string outlookMobileValue = string.Empty;
                             string usrSynValue = string.Empty;
                             string notificationsValue = string.Empty;
-                            switch (strFlags)
+                            switch (propertyValue)
                             {
                                 case "0":
                                     outlookMobileValue = "Out Look Mobile Access : Enabled<br>";
