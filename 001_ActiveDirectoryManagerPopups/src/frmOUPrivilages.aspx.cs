@@ -290,10 +290,10 @@ namespace ActiveDirectoryManager.Popups
                         DataTable sserResults = new DataTable();
                         if (results.AsEnumerable().Count() > 0)
                             sserResults = results.CopyToDataTable();
-                        DataSet dsRig = new DataSet();
-                        dsRig.Tables.Add(sserResults);
-                        LeftTreeDataSource = dsRig;
-                        if (dsRig == null || dsRig.Tables == null || dsRig.Tables[0].Rows == null || dsRig.Tables[0].Rows.Count == 0)
+                        DataSet dsLeftTree = new DataSet();
+                        dsLeftTree.Tables.Add(sserResults);
+                        LeftTreeDataSource = dsLeftTree;
+                        if (dsLeftTree == null || dsLeftTree.Tables == null || dsLeftTree.Tables[0].Rows == null || dsLeftTree.Tables[0].Rows.Count == 0)
                             LeftTreeDataSource = DsModel;
                         DataRow[] ouRow = LeftTreeDataSource.Tables[0].Select("OU_GUID='1'");
                         if (ouRow == null || ouRow.Length == 0)
@@ -341,10 +341,10 @@ namespace ActiveDirectoryManager.Popups
                     DataTable sserResults = new DataTable();
                     if (results.AsEnumerable().Count() > 0)
                         sserResults = results.CopyToDataTable();
-                    DataSet dsRig = new DataSet();
-                    dsRig.Tables.Add(sserResults);
-                    LeftTreeDataSource = dsRig;
-                    if (dsRig == null || dsRig.Tables == null || dsRig.Tables[0].Rows == null || dsRig.Tables[0].Rows.Count == 0)
+                    DataSet dsLeftTree = new DataSet();
+                    dsLeftTree.Tables.Add(sserResults);
+                    LeftTreeDataSource = dsLeftTree;
+                    if (dsLeftTree == null || dsLeftTree.Tables == null || dsLeftTree.Tables[0].Rows == null || dsLeftTree.Tables[0].Rows.Count == 0)
                         LeftTreeDataSource = DsModel;
                     tvLeft.DataSource = new MireVo.ADM.Common.Utils.HierarchicalDataSet(LeftTreeDataSource, "OU_GUID", "PARENT_GUID");
                     tvLeft.DataBind();
