@@ -287,11 +287,11 @@ namespace ActiveDirectoryManager.Popups
                         var r = from b in RightTreeDataSource.Tables[0].AsEnumerable() select new { OUGuid = b["OU_GUID"].ToString() };
                         var difference = l.Except(r);
                         var results = from c in dt.AsEnumerable() join cd in difference on c["OU_GUID"].ToString() equals cd.OUGuid select c;
-                        DataTable sserResults = new DataTable();
+                        DataTable dtResults = new DataTable();
                         if (results.AsEnumerable().Count() > 0)
-                            sserResults = results.CopyToDataTable();
+                            dtResults = results.CopyToDataTable();
                         DataSet dsLeftTree = new DataSet();
-                        dsLeftTree.Tables.Add(sserResults);
+                        dsLeftTree.Tables.Add(dtResults);
                         LeftTreeDataSource = dsLeftTree;
                         if (dsLeftTree == null || dsLeftTree.Tables == null || dsLeftTree.Tables[0].Rows == null || dsLeftTree.Tables[0].Rows.Count == 0)
                             LeftTreeDataSource = DsModel;
@@ -338,11 +338,11 @@ namespace ActiveDirectoryManager.Popups
                     var r = from b in RightTreeDataSource.Tables[0].AsEnumerable() select new { OUGuid = b["OU_GUID"].ToString() };
                     var difference = l.Except(r);
                     var results = from c in dt.AsEnumerable() join cd in difference on c["OU_GUID"].ToString() equals cd.OUGuid select c;
-                    DataTable sserResults = new DataTable();
+                    DataTable dtResults = new DataTable();
                     if (results.AsEnumerable().Count() > 0)
-                        sserResults = results.CopyToDataTable();
+                        dtResults = results.CopyToDataTable();
                     DataSet dsLeftTree = new DataSet();
-                    dsLeftTree.Tables.Add(sserResults);
+                    dsLeftTree.Tables.Add(dtResults);
                     LeftTreeDataSource = dsLeftTree;
                     if (dsLeftTree == null || dsLeftTree.Tables == null || dsLeftTree.Tables[0].Rows == null || dsLeftTree.Tables[0].Rows.Count == 0)
                         LeftTreeDataSource = DsModel;
@@ -355,11 +355,11 @@ namespace ActiveDirectoryManager.Popups
                         r = from b in LeftTreeDataSource.Tables[0].AsEnumerable() select new { OUGuid = b["OU_GUID"].ToString() };
                         difference = l.Except(r);
                         results = from c in dt.AsEnumerable() join cd in difference on c["OU_GUID"].ToString() equals cd.OUGuid select c;
-                        sserResults = new DataTable();
+                        dtResults = new DataTable();
                         if (results.AsEnumerable().Count() > 0)
-                            sserResults = results.CopyToDataTable();
+                            dtResults = results.CopyToDataTable();
                         DataSet dsRigTree = new DataSet();
-                        dsRigTree.Tables.Add(sserResults);
+                        dsRigTree.Tables.Add(dtResults);
                         AttachMissingParents(ref dsRigTree);
                         RightTreeDataSource = dsRigTree;
                         if (dsRigTree == null || dsRigTree.Tables == null || dsRigTree.Tables[0].Rows == null || dsRigTree.Tables[0].Rows.Count == 0)
