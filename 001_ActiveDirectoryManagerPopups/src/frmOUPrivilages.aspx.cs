@@ -399,20 +399,20 @@ namespace ActiveDirectoryManager.Popups
             }
         }
 
-        private void AttachMissingParents(ref DataSet dsLeft)
+        private void AttachMissingParents(ref DataSet dsTree)
         {
-            var dtrTRansposed = new List<DataRow>();
+            var missingParents = new List<DataRow>();
             DataTable dtAllOUs = AllOUs;
             try
             {
-                foreach (DataRow dr in dsLeft.Tables[0].Rows)
+                foreach (DataRow dr in dsTree.Tables[0].Rows)
                 {
                     try
                     {
-                        DataRow[] parentRow = dsLeft.Tables[0].Select("OU_GUID='" + dr["PARENT_GUID"] + "'");
+                        DataRow[] parentRow = dsTree.Tables[0].Select("OU_GUID='" + dr["PARENT_GUID"] + "'");
                         if (parentRow == null || parentRow.Length == 0)
                         {
-                            dtrTRansposed.Add(dtAllOUs.Select("OU_GUID='" + dr["PARENT_GUID"] + "'")[0]);
+                            missingParents.Add(dtAllOUs.Select("OU_GUID='" + dr["PARENT_GUID"] + "'")[0]);
                         }
                     }
                     catch (Exception)
@@ -422,24 +422,24 @@ namespace ActiveDirectoryManager.Popups
             catch (Exception)
             {
             }
-            int iRows = dsLeft.Tables[0].Rows.Count;
-            foreach (DataRow dtr in dtrTRansposed)
+            int iRows = dsTree.Tables[0].Rows.Count;
+            foreach (DataRow dtr in missingParents)
             {
                 try
                 {
-                    DataRow[] ouRow = dsLeft.Tables[0].Select("OU_GUID='" + dtr["OU_GUID"] + "'");
+                    DataRow[] ouRow = dsTree.Tables[0].Select("OU_GUID='" + dtr["OU_GUID"] + "'");
                     if (ouRow == null || ouRow.Length == 0)
                     {
-                        dsLeft.Tables[0].Rows.Add(dtr.ItemArray);
+                        dsTree.Tables[0].Rows.Add(dtr.ItemArray);
                     }
                 }
                 catch (Exception)
                 {
                 }
             }
-            if (dsLeft.Tables[0].Rows.Count > iRows)
+            if (dsTree.Tables[0].Rows.Count > iRows)
             {
-                AttachMissingParents(ref dsLeft);
+                AttachMissingParents(ref dsTree);
             }
         }
 
