@@ -170,8 +170,8 @@ namespace ActiveDirectoryManager.Popups
                 string roleid = Request.QueryString["RoleId"];
                 if (roleid == null)
                 {
-                    string domainid1 = Session["AddHDDmnId"].ToString();
-                    DomainName = DBAccess.ExecuteScalar("SELECT D.DOMAIN_NAME FROM DOMAIN D WHERE D.DOMAIN_ID='" + EscapeSqlValue(domainid1) + "'").ToString();
+                    string domainid = Session["AddHDDmnId"].ToString();
+                    DomainName = DBAccess.ExecuteScalar("SELECT D.DOMAIN_NAME FROM DOMAIN D WHERE D.DOMAIN_ID='" + EscapeSqlValue(domainid) + "'").ToString();
                 }
                 else
                 {
