@@ -53,7 +53,7 @@ namespace ActiveDirectoryManager.Popups
                     else
                     {
                         DomainID = Request.QueryString["DMNID"];
-                        DomainName = DomainName = DBAccess.ExecuteScalar("SELECT D.DOMAIN_NAME FROM DOMAIN D WHERE D.DOMAIN_ID='" + EscapeSqlValue(DomainID) + "'").ToString();
+                        DomainName = DBAccess.ExecuteScalar("SELECT D.DOMAIN_NAME FROM DOMAIN D WHERE D.DOMAIN_ID='" + EscapeSqlValue(DomainID) + "'").ToString();
                     }
                     DataTable dtNew = new DataTable();
                     dtNew.Columns.Add("OU_GUID", typeof(string));
@@ -111,7 +111,7 @@ namespace ActiveDirectoryManager.Popups
             }
             set
             {
-                ViewState["Type"] = (_Mode)value;
+                ViewState["Type"] = value;
             }
         }
 
@@ -288,7 +288,7 @@ namespace ActiveDirectoryManager.Popups
                         var difference = l.Except(r);
                         var results = from c in dt.AsEnumerable() join cd in difference on c["OU_GUID"].ToString() equals cd.OUGuid select c;
                         DataTable dtResults = new DataTable();
-                        if (results.AsEnumerable().Count() > 0)
+                        if (results.Count() > 0)
                             dtResults = results.CopyToDataTable();
                         DataSet dsLeftTree = new DataSet();
                         dsLeftTree.Tables.Add(dtResults);
@@ -339,7 +339,7 @@ namespace ActiveDirectoryManager.Popups
                     var difference = l.Except(r);
                     var results = from c in dt.AsEnumerable() join cd in difference on c["OU_GUID"].ToString() equals cd.OUGuid select c;
                     DataTable dtResults = new DataTable();
-                    if (results.AsEnumerable().Count() > 0)
+                    if (results.Count() > 0)
                         dtResults = results.CopyToDataTable();
                     DataSet dsLeftTree = new DataSet();
                     dsLeftTree.Tables.Add(dtResults);
@@ -356,7 +356,7 @@ namespace ActiveDirectoryManager.Popups
                         difference = l.Except(r);
                         results = from c in dt.AsEnumerable() join cd in difference on c["OU_GUID"].ToString() equals cd.OUGuid select c;
                         dtResults = new DataTable();
-                        if (results.AsEnumerable().Count() > 0)
+                        if (results.Count() > 0)
                             dtResults = results.CopyToDataTable();
                         DataSet dsRigTree = new DataSet();
                         dsRigTree.Tables.Add(dtResults);
@@ -577,7 +577,7 @@ namespace ActiveDirectoryManager.Popups
             Response.AppendHeader("Pragma", "no-cache");
             if (!IsPostBack)
             {
-                if (Request.QueryString["TYPE"] != null && Request.QueryString["TYPE"].ToString() == _Mode.AddonMultiUsers.ToString())
+                if (Request.QueryString["TYPE"] != null && Request.QueryString["TYPE"] == _Mode.AddonMultiUsers.ToString())
                 {
                     Mode = _Mode.AddonMultiUsers;
                 }
@@ -613,7 +613,7 @@ namespace ActiveDirectoryManager.Popups
                 var difference = r.Except(l);
                 var results = from a in RightTreeDataSource.Tables[0].AsEnumerable() join ab in difference on a["OU_GUID"].ToString() equals ab.OUGuid select a;
                 DataTable selectedOUs = new DataTable();
-                if (results.AsEnumerable().Count() > 0)
+                if (results.Count() > 0)
                     selectedOUs = results.CopyToDataTable();
                 if (selectedOUs.Rows.Count == 0)
                 {
