@@ -154,7 +154,7 @@ namespace ActiveDirectoryManager.Popups
                     fillPageGrpsDataset(Login_User_Id);
                     if (Request.QueryString["GrpId"] != null)
                     {
-                        string grp = Request.QueryString["GrpId"].ToString();
+                        string grp = Request.QueryString["GrpId"];
                         hdnGrpId.Value = grp;
                         //Bind group Name
                         const String cmpnt = "DashBoard_Reports";
@@ -186,11 +186,10 @@ namespace ActiveDirectoryManager.Popups
 
                 Dashboard_DataSet.DASHBOARD_GROUPSRow objDashboardGrpRow =
                     (Dashboard_DataSet.DASHBOARD_GROUPSRow)
-                    ((DataTable)
-                        dsDashboard.DASHBOARD_GROUPS).Select(dsDashboard.DASHBOARD_GROUPS.GROUP_IDColumn.ColumnName + "='" + hdnGrpId.Value + "'")[0];
+                        dsDashboard.DASHBOARD_GROUPS.Select(dsDashboard.DASHBOARD_GROUPS.GROUP_IDColumn.ColumnName + "='" + hdnGrpId.Value + "'")[0];
                 objDashboardGrpRow.DESCRIPTION = txtGrpName.Text;
 
-                DataTable dt = ((DataTable)dsDashboard.DASHBOARD_PAGES).Copy();
+                DataTable dt = dsDashboard.DASHBOARD_PAGES.Copy();
                 int iRows = dt.Rows.Count;
                 if (iRows > 0)
                 {
@@ -206,7 +205,7 @@ namespace ActiveDirectoryManager.Popups
 
                                 var hdnChkSelected = (HiddenField)currRow.FindControl("hdnPageId");
                                 var txtDescription = (TextBox)currRow.FindControl("txtPage");
-                                DataRow[] currDashboardPageRow = ((DataTable)dsDashboard.DASHBOARD_PAGES).Select("page_id='" + hdnChkSelected.Value + "'");
+                                DataRow[] currDashboardPageRow = dsDashboard.DASHBOARD_PAGES.Select("page_id='" + hdnChkSelected.Value + "'");
                                 if (currDashboardPageRow.Length == 0)
                                 {
                                     objDashboardPagesRow = dsDashboard.DASHBOARD_PAGES.NewDASHBOARD_PAGESRow();
@@ -217,10 +216,10 @@ namespace ActiveDirectoryManager.Popups
                                     dsDashboard.DASHBOARD_PAGES.AddDASHBOARD_PAGESRow(objDashboardPagesRow);
                                 }
 
-                                if (dr["PAGE_ID"].ToString() == hdnChkSelected.Value.ToString())
+                                if (dr["PAGE_ID"].ToString() == hdnChkSelected.Value)
                                 {
-                                    objDashboardPagesRow = (Dashboard_DataSet.DASHBOARD_PAGESRow)((DataTable)
-                                        dsDashboard.DASHBOARD_PAGES).Select("PAGE_ID='" + dr["PAGE_ID"] + "'")[0];
+                                    objDashboardPagesRow = (Dashboard_DataSet.DASHBOARD_PAGESRow)
+                                        dsDashboard.DASHBOARD_PAGES.Select("PAGE_ID='" + dr["PAGE_ID"] + "'")[0];
                                     objDashboardPagesRow.DESCRIPTION = txtDescription.Text;
                                     blChk = true;
                                 }
@@ -228,7 +227,7 @@ namespace ActiveDirectoryManager.Popups
                         }
                         if (!blChk)
                         {
-                            ((DataTable)dsDashboard.DASHBOARD_PAGES).Select("PAGE_ID='" + dr["PAGE_ID"] + "'")[0].Delete();
+                            dsDashboard.DASHBOARD_PAGES.Select("PAGE_ID='" + dr["PAGE_ID"] + "'")[0].Delete();
                         }
                     }
                 }
@@ -249,9 +248,9 @@ namespace ActiveDirectoryManager.Popups
                 }
 
                 bool blDescp = false;
-                for (int k = 0; k < ((DataTable)dsDashboard.DASHBOARD_PAGES).Rows.Count; k++)
+                for (int k = 0; k < dsDashboard.DASHBOARD_PAGES.Rows.Count; k++)
                 {
-                    if (((DataTable)dsDashboard.DASHBOARD_PAGES).Rows[k].RowState.ToString() != "Deleted" && ((DataTable)dsDashboard.DASHBOARD_PAGES).Rows[k]["DESCRIPTION"].ToString() == "")
+                    if (dsDashboard.DASHBOARD_PAGES.Rows[k].RowState.ToString() != "Deleted" && dsDashboard.DASHBOARD_PAGES.Rows[k]["DESCRIPTION"].ToString() == "")
                     {
                         blDescp = true;
                     }
