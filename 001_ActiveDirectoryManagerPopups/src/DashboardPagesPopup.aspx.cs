@@ -247,17 +247,17 @@ namespace ActiveDirectoryManager.Popups
                     }
                 }
 
-                bool blDescp = false;
+                bool hasEmptyDescription = false;
                 for (int k = 0; k < dsDashboard.DASHBOARD_PAGES.Rows.Count; k++)
                 {
                     if (dsDashboard.DASHBOARD_PAGES.Rows[k].RowState.ToString() != "Deleted" && dsDashboard.DASHBOARD_PAGES.Rows[k]["DESCRIPTION"].ToString() == "")
                     {
-                        blDescp = true;
+                        hasEmptyDescription = true;
                     }
                 }
 
 
-                if (!blDescp)
+                if (!hasEmptyDescription)
                 {
                     var objMaster = new MasterFacade();
                     string strupdResult = objMaster.Update(dsDashboard, dsDashboard.Tables["DASHBOARD_GROUPS"].TableName, "DASHBOARD_SETTINGS", User);
