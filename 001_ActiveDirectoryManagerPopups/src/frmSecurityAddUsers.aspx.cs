@@ -109,7 +109,7 @@ namespace ActiveDirectoryManager.Popups
                     if (hdnlist[rowId] != "")
                     {
                         DataRow dr = dt.NewRow();
-                        dr["USER_GUID"] = hdnlist[rowId].ToString().Substring(hdnlist[rowId].LastIndexOf('♠') + 1);
+                        dr["USER_GUID"] = hdnlist[rowId].Substring(hdnlist[rowId].LastIndexOf('♠') + 1);
                         dr["ROLE_ID"] = RoleId;
                         dr["USER_NAME"] = lstMembers.Items[rowId].Text;
                         dt.Rows.Add(dr);
@@ -132,7 +132,7 @@ namespace ActiveDirectoryManager.Popups
                         {
                             #region CheckExistense
                             string[] strar = new string[] { "DASHBOARD_SETTINGS_NEW", "DASHBOARD_GROUPS", "DASHBOARD_PAGES" };
-                            DBParameter paramSecurity = new DBParameter("USER_ID", hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1));
+                            DBParameter paramSecurity = new DBParameter("USER_ID", hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1));
                             dsDashboardNew = new Dashboard_DataSet();
                             dsDashboardNew.Merge(DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_DASH_ALL_GRAPHS_USR", null), strar, paramSecurity));
                             this.dsDashboard = dsDashboardNew;//Assgin dsHomeDashboard to dsDashboard dataset
@@ -152,10 +152,10 @@ namespace ActiveDirectoryManager.Popups
                                     NewPageRow = dsDashboard.DASHBOARD_SETTINGS_NEW.NewDASHBOARD_SETTINGS_NEWRow();
                                     NewPageRow.PAGE_CODE = dsNewHomePage.Tables[strar[0]].Rows[i]["PAGE_CODE"].ToString();
                                     NewPageRow.PARENT_ID = dsNewHomePage.Tables[strar[0]].Rows[i]["PARENT_ID"].ToString();
-                                    NewPageRow.USER_ID = hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1);
-                                    NewPageRow.CREATED_BY = hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1);
+                                    NewPageRow.USER_ID = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
+                                    NewPageRow.CREATED_BY = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
                                     NewPageRow.CREATED_DATE = DateTime.Now;
-                                    NewPageRow.LAST_UPDT_BY = hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1);
+                                    NewPageRow.LAST_UPDT_BY = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
                                     NewPageRow.LAST_UPDT_DATE = DateTime.Now;
                                     dsDashboard.DASHBOARD_SETTINGS_NEW.AddDASHBOARD_SETTINGS_NEWRow(NewPageRow);
                                 }
@@ -173,10 +173,10 @@ namespace ActiveDirectoryManager.Popups
                                     NewGroupsRow.PAGE_GROUP_NAME = dsNewHomePage.Tables[strar[1]].Rows[i]["PAGE_GROUP_NAME"].ToString();
                                     NewGroupsRow.DESCRIPTION = dsNewHomePage.Tables[strar[1]].Rows[i]["DESCRIPTION"].ToString();
                                     NewGroupsRow.GROUP_ID = Convert.ToInt32(dsNewHomePage.Tables[strar[1]].Rows[i]["GROUP_ID"].ToString());
-                                    NewGroupsRow.USER_ID = hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1);
-                                    NewGroupsRow.CREATED_BY = hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1);
+                                    NewGroupsRow.USER_ID = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
+                                    NewGroupsRow.CREATED_BY = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
                                     NewGroupsRow.CREATED_DATE = DateTime.Now;
-                                    NewGroupsRow.LAST_UPDT_BY = hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1);
+                                    NewGroupsRow.LAST_UPDT_BY = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
                                     NewGroupsRow.LAST_UPDT_DATE = DateTime.Now;
                                     //Gets the recent sort order
                                     NewGroupsRow.SORT_ORDER = dsNewHomePage.Tables[strar[1]].Rows[i]["SORT_ORDER"].ToString();
@@ -195,10 +195,10 @@ namespace ActiveDirectoryManager.Popups
                                     NewGrpPagesRow.PAGE_ID = dsNewHomePage.Tables[strar[2]].Rows[i]["PAGE_ID"].ToString();
                                     NewGrpPagesRow.DESCRIPTION = dsNewHomePage.Tables[strar[2]].Rows[i]["DESCRIPTION"].ToString();
                                     NewGrpPagesRow.PAGE_GROUP_ID = dsNewHomePage.Tables[strar[2]].Rows[i]["PAGE_GROUP_ID"].ToString();
-                                    NewGrpPagesRow.USER_ID = hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1);
-                                    NewGrpPagesRow.CREATED_BY = hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1);
+                                    NewGrpPagesRow.USER_ID = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
+                                    NewGrpPagesRow.CREATED_BY = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
                                     NewGrpPagesRow.CREATED_DATE = DateTime.Now;
-                                    NewGrpPagesRow.LAST_UPDT_BY = hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1);
+                                    NewGrpPagesRow.LAST_UPDT_BY = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
                                     NewGrpPagesRow.LAST_UPDT_DATE = DateTime.Now;
                                     //Set Sequence we get from dataset
                                     NewGrpPagesRow.SORT_ORDER = dsNewHomePage.Tables[strar[2]].Rows[i]["SORT_ORDER"].ToString();
