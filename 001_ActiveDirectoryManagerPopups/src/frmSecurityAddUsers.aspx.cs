@@ -139,11 +139,11 @@ namespace ActiveDirectoryManager.Popups
                             DataTable dsHomePage = dsDashboard.DASHBOARD_SETTINGS_NEW.Copy();
                             DataTable dsHomeGroup = dsDashboard.DASHBOARD_GROUPS.Copy();
                             DataTable dsHomePages = dsDashboard.DASHBOARD_PAGES.Copy();
-                            int Rwct = dsHomePage.Rows.Count;
-                            int Gct = dsHomeGroup.Rows.Count;
-                            int Pct = dsHomePages.Rows.Count;
+                            int homePageCount = dsHomePage.Rows.Count;
+                            int groupCount = dsHomeGroup.Rows.Count;
+                            int pageCount = dsHomePages.Rows.Count;
                             //This code for if user have not Home Page
-                            if (Rwct == 0)
+                            if (homePageCount == 0)
                             {
                                 DBParameter paramHomePage = new DBParameter("USER_ID", "1");
                                 DataSet dsNewHomePage = DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_DASH_GRAPHS_USR", null), strar[0], paramHomePage);
@@ -163,7 +163,7 @@ namespace ActiveDirectoryManager.Popups
                                 Result = objBFLMasters.Update(dsDashboard, "DASHBOARD_SETTINGS_NEW", "DASHBOARD_SETTINGS", User);
                             }
                             //This code for if user have not Group
-                            if (Gct == 0)
+                            if (groupCount == 0)
                             {
                                 DBParameter paramGrp = new DBParameter("USER_ID", "1");
                                 DataSet dsNewHomePage = DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_ALL_DASHBOARD_GRPS_USR", null), strar[1], paramGrp);
@@ -185,7 +185,7 @@ namespace ActiveDirectoryManager.Popups
                                 objBFLMasters = new SoldeVik.BFL.MasterFacade();
                                 Result = objBFLMasters.Update(dsDashboard, "DASHBOARD_GROUPS", "DASHBOARD_SETTINGS", User);
                             }
-                            if (Pct == 0)
+                            if (pageCount == 0)
                             {
                                 DBParameter paramBP = new DBParameter("USER_ID", "1");
                                 DataSet dsNewHomePage = DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_ALL_DASHBOARD_PAGES_USR", null), strar[2], paramBP);
