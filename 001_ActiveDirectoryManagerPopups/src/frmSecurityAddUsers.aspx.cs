@@ -166,20 +166,20 @@ namespace ActiveDirectoryManager.Popups
                             if (groupCount == 0)
                             {
                                 DBParameter paramGrp = new DBParameter("USER_ID", "1");
-                                DataSet dsNewHomePage = DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_ALL_DASHBOARD_GRPS_USR", null), strar[1], paramGrp);
-                                for (int i = 0; i < dsNewHomePage.Tables[strar[1]].Rows.Count; i++)
+                                DataSet dsDefaultGroups = DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_ALL_DASHBOARD_GRPS_USR", null), strar[1], paramGrp);
+                                for (int i = 0; i < dsDefaultGroups.Tables[strar[1]].Rows.Count; i++)
                                 {
                                     NewGroupsRow = dsDashboard.DASHBOARD_GROUPS.NewDASHBOARD_GROUPSRow();
-                                    NewGroupsRow.PAGE_GROUP_NAME = dsNewHomePage.Tables[strar[1]].Rows[i]["PAGE_GROUP_NAME"].ToString();
-                                    NewGroupsRow.DESCRIPTION = dsNewHomePage.Tables[strar[1]].Rows[i]["DESCRIPTION"].ToString();
-                                    NewGroupsRow.GROUP_ID = Convert.ToInt32(dsNewHomePage.Tables[strar[1]].Rows[i]["GROUP_ID"].ToString());
+                                    NewGroupsRow.PAGE_GROUP_NAME = dsDefaultGroups.Tables[strar[1]].Rows[i]["PAGE_GROUP_NAME"].ToString();
+                                    NewGroupsRow.DESCRIPTION = dsDefaultGroups.Tables[strar[1]].Rows[i]["DESCRIPTION"].ToString();
+                                    NewGroupsRow.GROUP_ID = Convert.ToInt32(dsDefaultGroups.Tables[strar[1]].Rows[i]["GROUP_ID"].ToString());
                                     NewGroupsRow.USER_ID = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
                                     NewGroupsRow.CREATED_BY = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
                                     NewGroupsRow.CREATED_DATE = DateTime.Now;
                                     NewGroupsRow.LAST_UPDT_BY = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
                                     NewGroupsRow.LAST_UPDT_DATE = DateTime.Now;
                                     //Gets the recent sort order
-                                    NewGroupsRow.SORT_ORDER = dsNewHomePage.Tables[strar[1]].Rows[i]["SORT_ORDER"].ToString();
+                                    NewGroupsRow.SORT_ORDER = dsDefaultGroups.Tables[strar[1]].Rows[i]["SORT_ORDER"].ToString();
                                     dsDashboard.DASHBOARD_GROUPS.AddDASHBOARD_GROUPSRow(NewGroupsRow);
                                 }
                                 objBFLMasters = new SoldeVik.BFL.MasterFacade();
@@ -188,20 +188,20 @@ namespace ActiveDirectoryManager.Popups
                             if (pageCount == 0)
                             {
                                 DBParameter paramBP = new DBParameter("USER_ID", "1");
-                                DataSet dsNewHomePage = DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_ALL_DASHBOARD_PAGES_USR", null), strar[2], paramBP);
-                                for (int i = 0; i < dsNewHomePage.Tables[strar[2]].Rows.Count; i++)
+                                DataSet dsDefaultPages = DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_ALL_DASHBOARD_PAGES_USR", null), strar[2], paramBP);
+                                for (int i = 0; i < dsDefaultPages.Tables[strar[2]].Rows.Count; i++)
                                 {
                                     NewGrpPagesRow = dsDashboard.DASHBOARD_PAGES.NewDASHBOARD_PAGESRow();
-                                    NewGrpPagesRow.PAGE_ID = dsNewHomePage.Tables[strar[2]].Rows[i]["PAGE_ID"].ToString();
-                                    NewGrpPagesRow.DESCRIPTION = dsNewHomePage.Tables[strar[2]].Rows[i]["DESCRIPTION"].ToString();
-                                    NewGrpPagesRow.PAGE_GROUP_ID = dsNewHomePage.Tables[strar[2]].Rows[i]["PAGE_GROUP_ID"].ToString();
+                                    NewGrpPagesRow.PAGE_ID = dsDefaultPages.Tables[strar[2]].Rows[i]["PAGE_ID"].ToString();
+                                    NewGrpPagesRow.DESCRIPTION = dsDefaultPages.Tables[strar[2]].Rows[i]["DESCRIPTION"].ToString();
+                                    NewGrpPagesRow.PAGE_GROUP_ID = dsDefaultPages.Tables[strar[2]].Rows[i]["PAGE_GROUP_ID"].ToString();
                                     NewGrpPagesRow.USER_ID = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
                                     NewGrpPagesRow.CREATED_BY = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
                                     NewGrpPagesRow.CREATED_DATE = DateTime.Now;
                                     NewGrpPagesRow.LAST_UPDT_BY = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
                                     NewGrpPagesRow.LAST_UPDT_DATE = DateTime.Now;
                                     //Set Sequence we get from dataset
-                                    NewGrpPagesRow.SORT_ORDER = dsNewHomePage.Tables[strar[2]].Rows[i]["SORT_ORDER"].ToString();
+                                    NewGrpPagesRow.SORT_ORDER = dsDefaultPages.Tables[strar[2]].Rows[i]["SORT_ORDER"].ToString();
                                     dsDashboard.DASHBOARD_PAGES.AddDASHBOARD_PAGESRow(NewGrpPagesRow);
                                 }
                                 objBFLMasters = new SoldeVik.BFL.MasterFacade();
