@@ -112,10 +112,10 @@ namespace ActiveDirectoryManager.Popups
                 {
                     mbfUsers.MailboxFeatures = objMailboxFeatures;
                 }
-                Dictionary<string, object> orDet = new System.Collections.Generic.Dictionary<string, object>();
-                orDet.Add("PAGE_ID", 2604);
+                Dictionary<string, object> miscParams = new Dictionary<string, object>();
+                miscParams.Add("PAGE_ID", 2604);
                 EntityFacade entityFacade = new EntityFacade();
-                objMessage = entityFacade.Update<List<MailboxFeatures.User>>("USER_EXCH_MODIFY", usrList, DomainId, IUser, orDet);
+                objMessage = entityFacade.Update<List<MailboxFeatures.User>>("USER_EXCH_MODIFY", usrList, DomainId, IUser, miscParams);
                 PersistantDisplayMessage = objMessage;
                 ScriptManager.RegisterClientScriptBlock(this, GetType(), "SaveSuccess", "jPopUpParentCallBack('');jPopUpParentClose()", true);
             }
