@@ -8,7 +8,6 @@ using System.DirectoryServices.Protocols;
 using MailboxFeatures = DalsaTra.ActiveDirectory.Objects;
 using DalsaTra.Entities;
 using TortatiaUtils = DalsaTra.ActiveDirectory.Utils;
-using TortatiaMessage = DalsaTra.ActiveDirectory.Utils.MessageBuilder;
 using ActiveDirectoryManager.Common;
 using System.Data;
 using BEL;
