@@ -53,7 +53,7 @@ namespace ActiveDirectoryManager.Popups
                     else
                     {
                         DomainID = Request.QueryString["DMNID"];
-                        DomainName = DomainName = DBAccess.ExecuteScalar("SELECT D.DOMAIN_NAME FROM DOMAIN D WHERE D.DOMAIN_ID='" + EscapeSqlValue(DomainID) + "'").ToString();
+                        DomainName = DBAccess.ExecuteScalar("SELECT D.DOMAIN_NAME FROM DOMAIN D WHERE D.DOMAIN_ID='" + EscapeSqlValue(DomainID) + "'").ToString();
                     }
                     DataTable dtNew = new DataTable();
                     dtNew.Columns.Add("OU_GUID", typeof(string));
@@ -111,7 +111,7 @@ namespace ActiveDirectoryManager.Popups
             }
             set
             {
-                ViewState["Type"] = (_Mode)value;
+                ViewState["Type"] = value;
             }
         }
 
@@ -170,8 +170,8 @@ namespace ActiveDirectoryManager.Popups
                 string roleid = Request.QueryString["RoleId"];
                 if (roleid == null)
                 {
-                    string domainid1 = Session["AddHDDmnId"].ToString();
-                    DomainName = DBAccess.ExecuteScalar("SELECT D.DOMAIN_NAME FROM DOMAIN D WHERE D.DOMAIN_ID='" + EscapeSqlValue(domainid1) + "'").ToString();
+                    string domainid = Session["AddHDDmnId"].ToString();
+                    DomainName = DBAccess.ExecuteScalar("SELECT D.DOMAIN_NAME FROM DOMAIN D WHERE D.DOMAIN_ID='" + EscapeSqlValue(domainid) + "'").ToString();
                 }
                 else
                 {
@@ -287,13 +287,13 @@ namespace ActiveDirectoryManager.Popups
                         var r = from b in RightTreeDataSource.Tables[0].AsEnumerable() select new { OUGuid = b["OU_GUID"].ToString() };
                         var difference = l.Except(r);
                         var results = from c in dt.AsEnumerable() join cd in difference on c["OU_GUID"].ToString() equals cd.OUGuid select c;
-                        DataTable sserResults = new DataTable();
-                        if (results.AsEnumerable().Count() > 0)
-                            sserResults = results.CopyToDataTable();
-                        DataSet dsRig = new DataSet();
-                        dsRig.Tables.Add(sserResults);
-                        LeftTreeDataSource = dsRig;
-                        if (dsRig == null || dsRig.Tables == null || dsRig.Tables[0].Rows == null || dsRig.Tables[0].Rows.Count == 0)
+                        DataTable dtResults = new DataTable();
+                        if (results.Count() > 0)
+                            dtResults = results.CopyToDataTable();
+                        DataSet dsLeftTree = new DataSet();
+                        dsLeftTree.Tables.Add(dtResults);
+                        LeftTreeDataSource = dsLeftTree;
+                        if (dsLeftTree == null || dsLeftTree.Tables == null || dsLeftTree.Tables[0].Rows == null || dsLeftTree.Tables[0].Rows.Count == 0)
                             LeftTreeDataSource = DsModel;
                         DataRow[] ouRow = LeftTreeDataSource.Tables[0].Select("OU_GUID='1'");
                         if (ouRow == null || ouRow.Length == 0)
@@ -338,13 +338,13 @@ namespace ActiveDirectoryManager.Popups
                     var r = from b in RightTreeDataSource.Tables[0].AsEnumerable() select new { OUGuid = b["OU_GUID"].ToString() };
                     var difference = l.Except(r);
                     var results = from c in dt.AsEnumerable() join cd in difference on c["OU_GUID"].ToString() equals cd.OUGuid select c;
-                    DataTable sserResults = new DataTable();
-                    if (results.AsEnumerable().Count() > 0)
-                        sserResults = results.CopyToDataTable();
-                    DataSet dsRig = new DataSet();
-                    dsRig.Tables.Add(sserResults);
-                    LeftTreeDataSource = dsRig;
-                    if (dsRig == null || dsRig.Tables == null || dsRig.Tables[0].Rows == null || dsRig.Tables[0].Rows.Count == 0)
+                    DataTable dtResults = new DataTable();
+                    if (results.Count() > 0)
+                        dtResults = results.CopyToDataTable();
+                    DataSet dsLeftTree = new DataSet();
+                    dsLeftTree.Tables.Add(dtResults);
+                    LeftTreeDataSource = dsLeftTree;
+                    if (dsLeftTree == null || dsLeftTree.Tables == null || dsLeftTree.Tables[0].Rows == null || dsLeftTree.Tables[0].Rows.Count == 0)
                         LeftTreeDataSource = DsModel;
                     tvLeft.DataSource = new MireVo.ADM.Common.Utils.HierarchicalDataSet(LeftTreeDataSource, "OU_GUID", "PARENT_GUID");
                     tvLeft.DataBind();
@@ -355,11 +355,11 @@ namespace ActiveDirectoryManager.Popups
                         r = from b in LeftTreeDataSource.Tables[0].AsEnumerable() select new { OUGuid = b["OU_GUID"].ToString() };
                         difference = l.Except(r);
                         results = from c in dt.AsEnumerable() join cd in difference on c["OU_GUID"].ToString() equals cd.OUGuid select c;
-                        sserResults = new DataTable();
-                        if (results.AsEnumerable().Count() > 0)
-                            sserResults = results.CopyToDataTable();
+                        dtResults = new DataTable();
+                        if (results.Count() > 0)
+                            dtResults = results.CopyToDataTable();
                         DataSet dsRigTree = new DataSet();
-                        dsRigTree.Tables.Add(sserResults);
+                        dsRigTree.Tables.Add(dtResults);
                         AttachMissingParents(ref dsRigTree);
                         RightTreeDataSource = dsRigTree;
                         if (dsRigTree == null || dsRigTree.Tables == null || dsRigTree.Tables[0].Rows == null || dsRigTree.Tables[0].Rows.Count == 0)
@@ -399,20 +399,20 @@ namespace ActiveDirectoryManager.Popups
             }
         }
 
-        private void AttachMissingParents(ref DataSet dsLeft)
+        private void AttachMissingParents(ref DataSet dsTree)
         {
-            var dtrTRansposed = new List<DataRow>();
+            var missingParents = new List<DataRow>();
             DataTable dtAllOUs = AllOUs;
             try
             {
-                foreach (DataRow dr in dsLeft.Tables[0].Rows)
+                foreach (DataRow dr in dsTree.Tables[0].Rows)
                 {
                     try
                     {
-                        DataRow[] parentRow = dsLeft.Tables[0].Select("OU_GUID='" + dr["PARENT_GUID"] + "'");
+                        DataRow[] parentRow = dsTree.Tables[0].Select("OU_GUID='" + dr["PARENT_GUID"] + "'");
                         if (parentRow == null || parentRow.Length == 0)
                         {
-                            dtrTRansposed.Add(dtAllOUs.Select("OU_GUID='" + dr["PARENT_GUID"] + "'")[0]);
+                            missingParents.Add(dtAllOUs.Select("OU_GUID='" + dr["PARENT_GUID"] + "'")[0]);
                         }
                     }
                     catch (Exception)
@@ -422,24 +422,24 @@ namespace ActiveDirectoryManager.Popups
             catch (Exception)
             {
             }
-            int iRows = dsLeft.Tables[0].Rows.Count;
-            foreach (DataRow dtr in dtrTRansposed)
+            int iRows = dsTree.Tables[0].Rows.Count;
+            foreach (DataRow dtr in missingParents)
             {
                 try
                 {
-                    DataRow[] ouRow = dsLeft.Tables[0].Select("OU_GUID='" + dtr["OU_GUID"] + "'");
+                    DataRow[] ouRow = dsTree.Tables[0].Select("OU_GUID='" + dtr["OU_GUID"] + "'");
                     if (ouRow == null || ouRow.Length == 0)
                     {
-                        dsLeft.Tables[0].Rows.Add(dtr.ItemArray);
+                        dsTree.Tables[0].Rows.Add(dtr.ItemArray);
                     }
                 }
                 catch (Exception)
                 {
                 }
             }
-            if (dsLeft.Tables[0].Rows.Count > iRows)
+            if (dsTree.Tables[0].Rows.Count > iRows)
             {
-                AttachMissingParents(ref dsLeft);
+                AttachMissingParents(ref dsTree);
             }
         }
 
@@ -577,7 +577,7 @@ namespace ActiveDirectoryManager.Popups
             Response.AppendHeader("Pragma", "no-cache");
             if (!IsPostBack)
             {
-                if (Request.QueryString["TYPE"] != null && Request.QueryString["TYPE"].ToString() == _Mode.AddonMultiUsers.ToString())
+                if (Request.QueryString["TYPE"] != null && Request.QueryString["TYPE"] == _Mode.AddonMultiUsers.ToString())
                 {
                     Mode = _Mode.AddonMultiUsers;
                 }
@@ -613,7 +613,7 @@ namespace ActiveDirectoryManager.Popups
                 var difference = r.Except(l);
                 var results = from a in RightTreeDataSource.Tables[0].AsEnumerable() join ab in difference on a["OU_GUID"].ToString() equals ab.OUGuid select a;
                 DataTable selectedOUs = new DataTable();
-                if (results.AsEnumerable().Count() > 0)
+                if (results.Count() > 0)
                     selectedOUs = results.CopyToDataTable();
                 if (selectedOUs.Rows.Count == 0)
                 {

@@ -109,7 +109,7 @@ namespace ActiveDirectoryManager.Popups
                     if (hdnlist[rowId] != "")
                     {
                         DataRow dr = dt.NewRow();
-                        dr["USER_GUID"] = hdnlist[rowId].ToString().Substring(hdnlist[rowId].LastIndexOf('♠') + 1);
+                        dr["USER_GUID"] = hdnlist[rowId].Substring(hdnlist[rowId].LastIndexOf('♠') + 1);
                         dr["ROLE_ID"] = RoleId;
                         dr["USER_NAME"] = lstMembers.Items[rowId].Text;
                         dt.Rows.Add(dr);
@@ -132,18 +132,18 @@ namespace ActiveDirectoryManager.Popups
                         {
                             #region CheckExistense
                             string[] strar = new string[] { "DASHBOARD_SETTINGS_NEW", "DASHBOARD_GROUPS", "DASHBOARD_PAGES" };
-                            DBParameter paramSecurity = new DBParameter("USER_ID", hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1));
+                            DBParameter paramSecurity = new DBParameter("USER_ID", hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1));
                             dsDashboardNew = new Dashboard_DataSet();
                             dsDashboardNew.Merge(DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_DASH_ALL_GRAPHS_USR", null), strar, paramSecurity));
                             this.dsDashboard = dsDashboardNew;//Assgin dsHomeDashboard to dsDashboard dataset
                             DataTable dsHomePage = dsDashboard.DASHBOARD_SETTINGS_NEW.Copy();
                             DataTable dsHomeGroup = dsDashboard.DASHBOARD_GROUPS.Copy();
                             DataTable dsHomePages = dsDashboard.DASHBOARD_PAGES.Copy();
-                            int Rwct = dsHomePage.Rows.Count;
-                            int Gct = dsHomeGroup.Rows.Count;
-                            int Pct = dsHomePages.Rows.Count;
+                            int homePageCount = dsHomePage.Rows.Count;
+                            int groupCount = dsHomeGroup.Rows.Count;
+                            int pageCount = dsHomePages.Rows.Count;
                             //This code for if user have not Home Page
-                            if (Rwct == 0)
+                            if (homePageCount == 0)
                             {
                                 DBParameter paramHomePage = new DBParameter("USER_ID", "1");
                                 DataSet dsNewHomePage = DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_DASH_GRAPHS_USR", null), strar[0], paramHomePage);
@@ -152,10 +152,10 @@ namespace ActiveDirectoryManager.Popups
                                     NewPageRow = dsDashboard.DASHBOARD_SETTINGS_NEW.NewDASHBOARD_SETTINGS_NEWRow();
                                     NewPageRow.PAGE_CODE = dsNewHomePage.Tables[strar[0]].Rows[i]["PAGE_CODE"].ToString();
                                     NewPageRow.PARENT_ID = dsNewHomePage.Tables[strar[0]].Rows[i]["PARENT_ID"].ToString();
-                                    NewPageRow.USER_ID = hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1);
-                                    NewPageRow.CREATED_BY = hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1);
+                                    NewPageRow.USER_ID = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
+                                    NewPageRow.CREATED_BY = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
                                     NewPageRow.CREATED_DATE = DateTime.Now;
-                                    NewPageRow.LAST_UPDT_BY = hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1);
+                                    NewPageRow.LAST_UPDT_BY = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
                                     NewPageRow.LAST_UPDT_DATE = DateTime.Now;
                                     dsDashboard.DASHBOARD_SETTINGS_NEW.AddDASHBOARD_SETTINGS_NEWRow(NewPageRow);
                                 }
@@ -163,45 +163,45 @@ namespace ActiveDirectoryManager.Popups
                                 Result = objBFLMasters.Update(dsDashboard, "DASHBOARD_SETTINGS_NEW", "DASHBOARD_SETTINGS", User);
                             }
                             //This code for if user have not Group
-                            if (Gct == 0)
+                            if (groupCount == 0)
                             {
                                 DBParameter paramGrp = new DBParameter("USER_ID", "1");
-                                DataSet dsNewHomePage = DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_ALL_DASHBOARD_GRPS_USR", null), strar[1], paramGrp);
-                                for (int i = 0; i < dsNewHomePage.Tables[strar[1]].Rows.Count; i++)
+                                DataSet dsDefaultGroups = DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_ALL_DASHBOARD_GRPS_USR", null), strar[1], paramGrp);
+                                for (int i = 0; i < dsDefaultGroups.Tables[strar[1]].Rows.Count; i++)
                                 {
                                     NewGroupsRow = dsDashboard.DASHBOARD_GROUPS.NewDASHBOARD_GROUPSRow();
-                                    NewGroupsRow.PAGE_GROUP_NAME = dsNewHomePage.Tables[strar[1]].Rows[i]["PAGE_GROUP_NAME"].ToString();
-                                    NewGroupsRow.DESCRIPTION = dsNewHomePage.Tables[strar[1]].Rows[i]["DESCRIPTION"].ToString();
-                                    NewGroupsRow.GROUP_ID = Convert.ToInt32(dsNewHomePage.Tables[strar[1]].Rows[i]["GROUP_ID"].ToString());
-                                    NewGroupsRow.USER_ID = hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1);
-                                    NewGroupsRow.CREATED_BY = hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1);
+                                    NewGroupsRow.PAGE_GROUP_NAME = dsDefaultGroups.Tables[strar[1]].Rows[i]["PAGE_GROUP_NAME"].ToString();
+                                    NewGroupsRow.DESCRIPTION = dsDefaultGroups.Tables[strar[1]].Rows[i]["DESCRIPTION"].ToString();
+                                    NewGroupsRow.GROUP_ID = Convert.ToInt32(dsDefaultGroups.Tables[strar[1]].Rows[i]["GROUP_ID"].ToString());
+                                    NewGroupsRow.USER_ID = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
+                                    NewGroupsRow.CREATED_BY = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
                                     NewGroupsRow.CREATED_DATE = DateTime.Now;
-                                    NewGroupsRow.LAST_UPDT_BY = hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1);
+                                    NewGroupsRow.LAST_UPDT_BY = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
                                     NewGroupsRow.LAST_UPDT_DATE = DateTime.Now;
                                     //Gets the recent sort order
-                                    NewGroupsRow.SORT_ORDER = dsNewHomePage.Tables[strar[1]].Rows[i]["SORT_ORDER"].ToString();
+                                    NewGroupsRow.SORT_ORDER = dsDefaultGroups.Tables[strar[1]].Rows[i]["SORT_ORDER"].ToString();
                                     dsDashboard.DASHBOARD_GROUPS.AddDASHBOARD_GROUPSRow(NewGroupsRow);
                                 }
                                 objBFLMasters = new SoldeVik.BFL.MasterFacade();
                                 Result = objBFLMasters.Update(dsDashboard, "DASHBOARD_GROUPS", "DASHBOARD_SETTINGS", User);
                             }
-                            if (Pct == 0)
+                            if (pageCount == 0)
                             {
                                 DBParameter paramBP = new DBParameter("USER_ID", "1");
-                                DataSet dsNewHomePage = DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_ALL_DASHBOARD_PAGES_USR", null), strar[2], paramBP);
-                                for (int i = 0; i < dsNewHomePage.Tables[strar[2]].Rows.Count; i++)
+                                DataSet dsDefaultPages = DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_ALL_DASHBOARD_PAGES_USR", null), strar[2], paramBP);
+                                for (int i = 0; i < dsDefaultPages.Tables[strar[2]].Rows.Count; i++)
                                 {
                                     NewGrpPagesRow = dsDashboard.DASHBOARD_PAGES.NewDASHBOARD_PAGESRow();
-                                    NewGrpPagesRow.PAGE_ID = dsNewHomePage.Tables[strar[2]].Rows[i]["PAGE_ID"].ToString();
-                                    NewGrpPagesRow.DESCRIPTION = dsNewHomePage.Tables[strar[2]].Rows[i]["DESCRIPTION"].ToString();
-                                    NewGrpPagesRow.PAGE_GROUP_ID = dsNewHomePage.Tables[strar[2]].Rows[i]["PAGE_GROUP_ID"].ToString();
-                                    NewGrpPagesRow.USER_ID = hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1);
-                                    NewGrpPagesRow.CREATED_BY = hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1);
+                                    NewGrpPagesRow.PAGE_ID = dsDefaultPages.Tables[strar[2]].Rows[i]["PAGE_ID"].ToString();
+                                    NewGrpPagesRow.DESCRIPTION = dsDefaultPages.Tables[strar[2]].Rows[i]["DESCRIPTION"].ToString();
+                                    NewGrpPagesRow.PAGE_GROUP_ID = dsDefaultPages.Tables[strar[2]].Rows[i]["PAGE_GROUP_ID"].ToString();
+                                    NewGrpPagesRow.USER_ID = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
+                                    NewGrpPagesRow.CREATED_BY = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
                                     NewGrpPagesRow.CREATED_DATE = DateTime.Now;
-                                    NewGrpPagesRow.LAST_UPDT_BY = hdnlist[j].ToString().Substring(hdnlist[j].LastIndexOf('♠') + 1);
+                                    NewGrpPagesRow.LAST_UPDT_BY = hdnlist[j].Substring(hdnlist[j].LastIndexOf('♠') + 1);
                                     NewGrpPagesRow.LAST_UPDT_DATE = DateTime.Now;
                                     //Set Sequence we get from dataset
-                                    NewGrpPagesRow.SORT_ORDER = dsNewHomePage.Tables[strar[2]].Rows[i]["SORT_ORDER"].ToString();
+                                    NewGrpPagesRow.SORT_ORDER = dsDefaultPages.Tables[strar[2]].Rows[i]["SORT_ORDER"].ToString();
                                     dsDashboard.DASHBOARD_PAGES.AddDASHBOARD_PAGESRow(NewGrpPagesRow);
                                 }
                                 objBFLMasters = new SoldeVik.BFL.MasterFacade();
