@@ -29,12 +29,12 @@ public class ACLManager: BaseManager
     /// GUID-to-cn pairs. getAllPopupClasses replaces it with an empty table, so the next lookup
     /// rebuilds it unless the ACLOBJECTS cache entry is present.
     /// </summary>
-    private static Hashtable hastable;
+    private static Hashtable objectTypesByGuid;
 
     /// <summary>
-    /// Held while hastable is filled, replaced or read, as requests share it.
+    /// Held while objectTypesByGuid is filled, replaced or read, as requests share it.
     /// </summary>
-    private static readonly object hastableLock = new object();
+    private static readonly object objectTypesByGuidLock = new object();
 
     /// <summary>
     /// The directory service rights of an access mask.
@@ -310,15 +310,15 @@ public class ACLManager: BaseManager
     {
 
         ObjectGuid = ObjectGuid.ToUpper();
-        lock (hastableLock)
+        lock (objectTypesByGuidLock)
         {
             if ((HttpContext.Current.Cache["ACLOBJECTS"] == null))
             {
                 // If the cache entry is gone but the static map is still filled, the map is neither
                 // rebuilt nor put back into the cache. The lookup below then uses the static map.
-                if (hastable == null || hastable.Count == 0)
+                if (objectTypesByGuid == null || objectTypesByGuid.Count == 0)
                 {
-                    hastable = new Hashtable();
+                    objectTypesByGuid = new Hashtable();
 
                     EntryPathBuilder pathBuilder = new EntryPathBuilder();
                     pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Extended-Rights");
@@ -334,10 +334,10 @@ public class ACLManager: BaseManager
                                 // Children with no rightsGuid throw here and are skipped. Add throws
                                 // when the upper-cased key already exists, and the catch skips that
                                 // child, so the first cn stored for a GUID wins.
-                                if (!hastable.Contains(hasRightsGuid.Value))
+                                if (!objectTypesByGuid.Contains(hasRightsGuid.Value))
                                 {
 
-                                    hastable.Add(hasRightsGuid.Value.ToString().ToUpper(), child.Properties["cn"].Value);
+                                    objectTypesByGuid.Add(hasRightsGuid.Value.ToString().ToUpper(), child.Properties["cn"].Value);
                                 }
 
 
@@ -365,10 +365,10 @@ public class ACLManager: BaseManager
                                 if (hasRightsGuid.Value != null)
                                 {
                                     System.Guid guid = new Guid((byte[])hasRightsGuid.Value);
-                                    if (!hastable.Contains(guid.ToString()))
+                                    if (!objectTypesByGuid.Contains(guid.ToString()))
                                     {
 
-                                        hastable.Add(guid.ToString().ToUpper(), child.Properties["cn"].Value);
+                                        objectTypesByGuid.Add(guid.ToString().ToUpper(), child.Properties["cn"].Value);
                                     }
                                 }
                             }
@@ -380,19 +380,19 @@ public class ACLManager: BaseManager
                     }
                     // Stored with default cache settings, so ASP.NET may evict it. The next call then
                     // falls back to the static map.
-                    HttpContext.Current.Cache["ACLOBJECTS"] = hastable;
+                    HttpContext.Current.Cache["ACLOBJECTS"] = objectTypesByGuid;
                 }
             }
             else
-                hastable = (Hashtable)HttpContext.Current.Cache["ACLOBJECTS"];
+                objectTypesByGuid = (Hashtable)HttpContext.Current.Cache["ACLOBJECTS"];
             {
 
 
                 string key = "";
-                if (hastable.ContainsKey(ObjectGuid.ToString()))
+                if (objectTypesByGuid.ContainsKey(ObjectGuid.ToString()))
                 {
 
-                    key = (string)hastable[ObjectGuid.ToString()];
+                    key = (string)objectTypesByGuid[ObjectGuid.ToString()];
                 }
 
 
@@ -471,9 +471,9 @@ public class ACLManager: BaseManager
     public DataTable getAllPopupClasses()
     {
         DataTable usbcontroldata=new DataTable();
-        lock (hastableLock)
+        lock (objectTypesByGuidLock)
         {
-            hastable = new Hashtable();
+            objectTypesByGuid = new Hashtable();
         }
        
         EntryPathBuilder pathBuilder = new EntryPathBuilder();
@@ -510,17 +510,17 @@ public class ACLManager: BaseManager
     /// </summary>
     public string FindKey(string Value)
     {
-        lock (hastableLock)
+        lock (objectTypesByGuidLock)
         {
             Value = Value.ToUpper();
 
-            if (hastable == null || hastable.Count == 0)
+            if (objectTypesByGuid == null || objectTypesByGuid.Count == 0)
             {
                 GetObjectType("");
             }
 
             string key = "";
-            IDictionaryEnumerator enumerator = hastable.GetEnumerator();
+            IDictionaryEnumerator enumerator = objectTypesByGuid.GetEnumerator();
             while (enumerator.MoveNext())
             {
                 if (enumerator.Value.ToString().ToUpper().Equals(Value.ToUpper()))
@@ -538,10 +538,10 @@ public class ACLManager: BaseManager
     /// </summary>
     public string FindValue(string key)
     {
-        lock (hastableLock)
+        lock (objectTypesByGuidLock)
         {
             string value = "";
-            IDictionaryEnumerator enumerator = hastable.GetEnumerator();
+            IDictionaryEnumerator enumerator = objectTypesByGuid.GetEnumerator();
             while (enumerator.MoveNext())
             {
                 if (enumerator.Key.ToString().ToUpper().Equals(key.ToUpper()))
