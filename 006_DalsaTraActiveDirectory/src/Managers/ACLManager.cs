@@ -323,21 +323,21 @@ public class ACLManager: BaseManager
                     EntryPathBuilder pathBuilder = new EntryPathBuilder();
                     pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Extended-Rights");
                     pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Configuration");
-                    using (ActiveDirectoryAccess struserADE =
+                    using (ActiveDirectoryAccess containerAccess =
                             new ActiveDirectoryAccess(DomainId, pathBuilder, true, IUser))
                     {
-                        foreach (DirectoryEntry child in struserADE.DirectoryEntry.Children)
+                        foreach (DirectoryEntry child in containerAccess.DirectoryEntry.Children)
                         {
                             try
                             {
-                                PropertyValueCollection hasRightsGuid = child.Properties["rightsGuid"];
+                                PropertyValueCollection rightsGuid = child.Properties["rightsGuid"];
                                 // Children with no rightsGuid throw here and are skipped. Add throws
                                 // when the upper-cased key already exists, and the catch skips that
                                 // child, so the first cn stored for a GUID wins.
-                                if (!objectTypesByGuid.Contains(hasRightsGuid.Value))
+                                if (!objectTypesByGuid.Contains(rightsGuid.Value))
                                 {
 
-                                    objectTypesByGuid.Add(hasRightsGuid.Value.ToString().ToUpper(), child.Properties["cn"].Value);
+                                    objectTypesByGuid.Add(rightsGuid.Value.ToString().ToUpper(), child.Properties["cn"].Value);
                                 }
 
 
@@ -351,20 +351,20 @@ public class ACLManager: BaseManager
                     pathBuilder = new EntryPathBuilder();
                     pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Schema");
                     pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Configuration");
-                    using (ActiveDirectoryAccess struserADE =
+                    using (ActiveDirectoryAccess containerAccess =
                            new ActiveDirectoryAccess(DomainId, pathBuilder, true, IUser))
                     {
-                        foreach (DirectoryEntry child in struserADE.DirectoryEntry.Children)
+                        foreach (DirectoryEntry child in containerAccess.DirectoryEntry.Children)
                         {
                             try
                             {
                                 // schemaIDGUID is binary, unlike the string rightsGuid. It is turned
                                 // into a Guid and then into text, so both sources share one upper-case
                                 // key format.
-                                PropertyValueCollection hasRightsGuid = child.Properties["schemaIDGUID"];
-                                if (hasRightsGuid.Value != null)
+                                PropertyValueCollection schemaIdGuid = child.Properties["schemaIDGUID"];
+                                if (schemaIdGuid.Value != null)
                                 {
-                                    System.Guid guid = new Guid((byte[])hasRightsGuid.Value);
+                                    System.Guid guid = new Guid((byte[])schemaIdGuid.Value);
                                     if (!objectTypesByGuid.Contains(guid.ToString()))
                                     {
 
@@ -412,18 +412,18 @@ public class ACLManager: BaseManager
         EntryPathBuilder pathBuilder= new EntryPathBuilder();
         pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Extended-Rights");
         pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Configuration");
-        using (ActiveDirectoryAccess struserADE =
+        using (ActiveDirectoryAccess containerAccess =
                 new ActiveDirectoryAccess(DomainId, pathBuilder, true, IUser))
         {
-            foreach (DirectoryEntry child in struserADE.DirectoryEntry.Children)
+            foreach (DirectoryEntry child in containerAccess.DirectoryEntry.Children)
             {
                 try
                 {
-                PropertyValueCollection hasRightsGuid = child.Properties["rightsGuid"];
-                if (!ht.Contains(hasRightsGuid.Value))
+                PropertyValueCollection rightsGuid = child.Properties["rightsGuid"];
+                if (!ht.Contains(rightsGuid.Value))
                 {
 
-                    ht.Add(hasRightsGuid.Value.ToString().ToUpper(), child.Properties["cn"].Value);
+                    ht.Add(rightsGuid.Value.ToString().ToUpper(), child.Properties["cn"].Value);
                 }
                 
 
@@ -437,18 +437,18 @@ public class ACLManager: BaseManager
         pathBuilder = new EntryPathBuilder();
         pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Schema");
         pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Configuration");
-        using (ActiveDirectoryAccess struserADE =
+        using (ActiveDirectoryAccess containerAccess =
                new ActiveDirectoryAccess(DomainId, pathBuilder, true, IUser))
         {
           
-            foreach (DirectoryEntry child in struserADE.DirectoryEntry.Children)
+            foreach (DirectoryEntry child in containerAccess.DirectoryEntry.Children)
             {
                 try
                 {
-                PropertyValueCollection hasRightsGuid = child.Properties["schemaIDGUID"];
-                if (hasRightsGuid.Value != null)
+                PropertyValueCollection schemaIdGuid = child.Properties["schemaIDGUID"];
+                if (schemaIdGuid.Value != null)
                 {
-                    System.Guid guid = new Guid((byte[])hasRightsGuid.Value);
+                    System.Guid guid = new Guid((byte[])schemaIdGuid.Value);
                     if (!ht.Contains(guid.ToString()))
                     {
 
@@ -470,7 +470,7 @@ public class ACLManager: BaseManager
     /// </summary>
     public DataTable getAllPopupClasses()
     {
-        DataTable usbcontroldata=new DataTable();
+        DataTable classes=new DataTable();
         lock (objectTypesByGuidLock)
         {
             objectTypesByGuid = new Hashtable();
@@ -482,25 +482,25 @@ public class ACLManager: BaseManager
         SearchFilterBuilder<Objects.Schema> filterBuilder = new SearchFilterBuilder<Objects.Schema>();
         filterBuilder.AddAttribute("objectcategory", FilterOperator.Equal, "classSchema");
         
-        using (ActiveDirectoryAccess struserADE = new ActiveDirectoryAccess(DomainId, pathBuilder, IUser))
+        using (ActiveDirectoryAccess containerAccess = new ActiveDirectoryAccess(DomainId, pathBuilder, IUser))
         {
 
             string _filter = filterBuilder.GetSearchFilter();
-            ActiveDirectorySearcher _Search = new ActiveDirectorySearcher(struserADE, _filter);
+            ActiveDirectorySearcher _Search = new ActiveDirectorySearcher(containerAccess, _filter);
             List<Schema> _ScheamList=_Search.ParseSearchResults<Schema>(_Search.FindAll());
-            usbcontroldata.Columns.Add("Name", typeof (System.String));
-            usbcontroldata.Columns.Add("Guid", typeof (System.String));
+            classes.Columns.Add("Name", typeof (System.String));
+            classes.Columns.Add("Guid", typeof (System.String));
             DataRow _newRw;
             foreach(Schema _schema in _ScheamList)
             {
-                _newRw=usbcontroldata.NewRow();
+                _newRw=classes.NewRow();
                 _newRw["Name"]=_schema.DisplayName;
                 _newRw["Guid"]=_schema.Guid.ToString();
-                usbcontroldata.Rows.Add(_newRw);
+                classes.Rows.Add(_newRw);
             }
 
         }
-        return usbcontroldata;
+        return classes;
     }
 
     /// <summary>
@@ -609,23 +609,23 @@ public class ACLManager: BaseManager
             pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Extended-Rights");
             pathBuilder.AddAttribute("CN", FilterOperator.Equal, "Configuration");
             string filter = "(&(objectClass=controlAccessRight)(appliesto=" + EscapeLdapFilterValue(guid) + ")(validaccesses=" + validAccess + "))";
-            using (ActiveDirectoryAccess struserADE = new ActiveDirectoryAccess(DomainId, pathBuilder, true, IUser))
+            using (ActiveDirectoryAccess containerAccess = new ActiveDirectoryAccess(DomainId, pathBuilder, true, IUser))
             {
-                ActiveDirectorySearcher Search = new ActiveDirectorySearcher(struserADE, filter);
+                ActiveDirectorySearcher Search = new ActiveDirectorySearcher(containerAccess, filter);
                 SearchResultCollection res = Search.DirectorySearcher.FindAll();
                 foreach (SearchResult sr in res)
                 {
                     TreeNode trchild = new TreeNode();
                     trchild.Text = type+sr.GetDirectoryEntry().Properties["cn"].Value.ToString();
-                    String rrval = right+sr.GetDirectoryEntry().Properties["rightsguid"].Value.ToString();
-                    trchild.Value = rrval;
+                    String rightValue = right+sr.GetDirectoryEntry().Properties["rightsguid"].Value.ToString();
+                    trchild.Value = rightValue;
                     trchild.SelectAction = TreeNodeSelectAction.None;
                     treenode.ChildNodes.Add(trchild);
                     if (validAccess != 256)
                     {
                         // The match uses the prefixed value, so a row in Attributes matches only
                         // if its AttributeSecGuid carries the same right prefix.
-                        DataRow[] resrows = Attributes.Select("AttributeSecGuid='" + rrval + "'");
+                        DataRow[] resrows = Attributes.Select("AttributeSecGuid='" + rightValue + "'");
                         for (int i = 0; i < resrows.Length; i++)
                         {
                             TreeNode trchild1 = new TreeNode();
@@ -661,14 +661,14 @@ public class ACLManager: BaseManager
                 EntryPathBuilder pathBuilder = new EntryPathBuilder();
                 // Substring(3) drops the leading "CN=" of the schema naming context.
                 pathBuilder.AddAttribute("CN", FilterOperator.Equal, schemaname.Substring(3));
-                using (ActiveDirectoryAccess disDirEntry1 = new ActiveDirectoryAccess(DomainId,
+                using (ActiveDirectoryAccess schemaAccess = new ActiveDirectoryAccess(DomainId,
                      pathBuilder, false, IUser))
                 {
-                    string filter2 = "(&(objectcategory=classSchema)(systemPossSuperiors=" + EscapeLdapFilterValue(classname) + "))";
+                    string filter = "(&(objectcategory=classSchema)(systemPossSuperiors=" + EscapeLdapFilterValue(classname) + "))";
 
-                    ActiveDirectorySearcher Search = new ActiveDirectorySearcher(disDirEntry1, filter2);
-                    SearchResultCollection res2 = Search.DirectorySearcher.FindAll();
-                    foreach (SearchResult sr in res2)
+                    ActiveDirectorySearcher Search = new ActiveDirectorySearcher(schemaAccess, filter);
+                    SearchResultCollection results = Search.DirectorySearcher.FindAll();
+                    foreach (SearchResult sr in results)
                     {
                         TreeNode trchild = new TreeNode();
                         trchild.Text = type + sr.GetDirectoryEntry().Properties["ldapdisplayname"].Value.ToString();
