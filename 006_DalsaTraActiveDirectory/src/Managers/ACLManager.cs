@@ -621,7 +621,7 @@ public class ACLManager: BaseManager
                     trchild.Value = rightValue;
                     trchild.SelectAction = TreeNodeSelectAction.None;
                     treenode.ChildNodes.Add(trchild);
-                    if (validAccess != 256)
+                    if (validAccess != ACLRIGHTS._ADS_RIGHT_DS_CONTROL_ACCESS)
                     {
                         // The match uses the prefixed value, so a row in Attributes matches only
                         // if its AttributeSecGuid carries the same right prefix.
