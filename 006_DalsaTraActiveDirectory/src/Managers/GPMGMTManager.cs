@@ -112,13 +112,13 @@ namespace DalsaTra.ActiveDirectory.Managers
                     // the indexer throws and the catch turns that into the returned message.
                     objGPO = (GPMGPO)objGPOCollection[1];
 
-                    // Import takes progress and cancel arguments by ref and reports status through
-                    // the out argument. They stay null because the call runs synchronously.
-                    object Processed = null;
-                    object counter = null;
-                    object currItem = null;
+                    // Import takes migration table and progress arguments by ref and gives back a
+                    // cancel object. They stay null because the call runs synchronously.
+                    object cancel = null;
+                    object migrationTable = null;
+                    object progress = null;
                     //Import the settings of the selected backup into the GPO
-                    objGPO.Import(0, objBackupDir.GetBackup(gpmgmtOBJ.BackupID), ref counter, ref currItem, out Processed);
+                    objGPO.Import(0, objBackupDir.GetBackup(gpmgmtOBJ.BackupID), ref migrationTable, ref progress, out cancel);
 
                     // The audit and the success message are reached only after Import returns
                     // without throwing.
@@ -151,15 +151,15 @@ namespace DalsaTra.ActiveDirectory.Managers
                 GPMConstants gpmConstants = gpmObj.GetConstants();
                 GPMDomain gpmDomain = gpmObj.GetDomain(DomainName, "", gpmConstants.UseAnyDC);
                 GPMBackupDir gpmBackupDir = gpmObj.GetBackupDir(gpmgmtObj.BackupPath);
-                object status = null;
-                object ReportStatusRestore;
+                object progress = null;
+                object cancel;
                 IGPMDomain restoreDomain;
                 // RestoreGPO is called through the IGPMDomain interface. The backup itself carries
                 // the GPO identity, so no GPO search is needed.
                 restoreDomain = (IGPMDomain)gpmDomain;
                 // DoNotValidateDC skips the check on the chosen domain controller that GPMC would
                 // otherwise do before restoring.
-                restoreDomain.RestoreGPO(gpmBackupDir.GetBackup(gpmgmtObj.BackupID), gpmConstants.DoNotValidateDC, ref status, out ReportStatusRestore);
+                restoreDomain.RestoreGPO(gpmBackupDir.GetBackup(gpmgmtObj.BackupID), gpmConstants.DoNotValidateDC, ref progress, out cancel);
                 strMessage = "OBJECT_RESTORED_SUCCESSFULLY_MSG";
                 AuditManager.AuditObject(gpmgmtObj, DomainId, ActiveDirectoryConstants.ActionType.Restore, IUser);
                 // Name and GUID are joined as "name-guid", for example "Default-{…}", so GPOs that
@@ -204,10 +204,10 @@ namespace DalsaTra.ActiveDirectory.Managers
                 if (gpmGPOCollection.Count >= 1)
                 {
                     GPMGPO gpmGPO = (GPMGPO)gpmGPOCollection[1];
-                    Object status = null;
-                    Object progress;
+                    Object progress = null;
+                    Object cancel;
 
-                     results = gpmGPO.GenerateReport(GPMReportType.repHTML, ref status, out progress);
+                     results = gpmGPO.GenerateReport(GPMReportType.repHTML, ref progress, out cancel);
                 }
                 if (results != null)
                 {
@@ -342,9 +342,9 @@ namespace DalsaTra.ActiveDirectory.Managers
                 if (gpmGPOCollection.Count >= 1)
                 {
                     GPMGPO gpmGPO = (GPMGPO)gpmGPOCollection[1];
-                    object status = null;
                     object progress = null;
-                    GPMResult results = gpmGPO.GenerateReport(GPMReportType.repHTML, ref status, out progress);
+                    object cancel = null;
+                    GPMResult results = gpmGPO.GenerateReport(GPMReportType.repHTML, ref progress, out cancel);
                     // Result holds the report text as an object and is cast to string for HTML
                     // reports.
                     return (string)results.Result;
@@ -373,9 +373,9 @@ namespace DalsaTra.ActiveDirectory.Managers
                 // The backup is located by BackupID inside BackupPath. No GPO search is needed for
                 // a backup report.
                 GPMBackup gpmBackup = gpmBackupDir.GetBackup(gpmgmtObj.BackupID);
-                Object status = null;
-                Object progress;
-                GPMResult results = gpmBackup.GenerateReport(GPMReportType.repHTML, ref status, out progress);
+                Object progress = null;
+                Object cancel;
+                GPMResult results = gpmBackup.GenerateReport(GPMReportType.repHTML, ref progress, out cancel);
                 return (string)results.Result;
             }
             catch (Exception)
@@ -483,9 +483,9 @@ namespace DalsaTra.ActiveDirectory.Managers
                             // Backup needs the target folder to exist. CreateDirectory does
                             // nothing if it is already there and creates missing parent folders.
                             System.IO.Directory.CreateDirectory(gm.BackupPath);
-                            object status = null;
                             object progress = null;
-                            GPOCollection.Backup(gm.BackupPath, gm.Description, ref status, out progress);
+                            object cancel = null;
+                            GPOCollection.Backup(gm.BackupPath, gm.Description, ref progress, out cancel);
                             messages.Add(ADOperationValidator.ParseTortatiaMessage(GPOCollection.DisplayName, ActiveDirectoryConstants.ADOperation.Backup));
 
                             // Callers that back up as part of a larger operation pass false to
@@ -754,14 +754,14 @@ namespace DalsaTra.ActiveDirectory.Managers
                 {
                     try
                     {
-                        Object status = null;
+                        Object cancel = null;
                         // newName is passed in this by-ref argument of CopyTo and becomes the
                         // copy's display name.
-                        Object disableUser = newName;
-                        Object disableComputer = null;
-                        Object sourceStarterGPO = null;
+                        Object newDisplayName = newName;
+                        Object migrationTable = null;
+                        Object progress = null;
                         // CopyTo with flags 0 creates the copy in the same domain.
-                        gpmgpo.CopyTo(0, gpmDomain, ref disableUser, ref disableComputer, ref sourceStarterGPO, out status);
+                        gpmgpo.CopyTo(0, gpmDomain, ref newDisplayName, ref migrationTable, ref progress, out cancel);
                         messages.Add(ADOperationValidator.ParseTortatiaMessage(gpmgpo.DisplayName, ActiveDirectoryConstants.ADOperation.Update));
                         countGPOs++;
                         // The copy's name is put on the input object so the audit entry records
