@@ -476,7 +476,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                     // An inner try per GPO means one failed backup does not stop the rest. Each
                     // outcome adds exactly one message.
-                    foreach (GPMGPO GPOCollection in ResGPOCollection)
+                    foreach (GPMGPO gpo in ResGPOCollection)
                     {
                         try
                         {
@@ -485,8 +485,8 @@ namespace DalsaTra.ActiveDirectory.Managers
                             System.IO.Directory.CreateDirectory(gm.BackupPath);
                             object progress = null;
                             object cancel = null;
-                            GPOCollection.Backup(gm.BackupPath, gm.Description, ref progress, out cancel);
-                            messages.Add(ADOperationValidator.ParseTortatiaMessage(GPOCollection.DisplayName, ActiveDirectoryConstants.ADOperation.Backup));
+                            gpo.Backup(gm.BackupPath, gm.Description, ref progress, out cancel);
+                            messages.Add(ADOperationValidator.ParseTortatiaMessage(gpo.DisplayName, ActiveDirectoryConstants.ADOperation.Backup));
 
                             // Callers that back up as part of a larger operation pass false to
                             // avoid a second audit entry.
@@ -497,7 +497,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                         }
                         catch (Exception ex)
                         {
-                            cmessage = ADOperationValidator.ProcessException(ex, GPOCollection.DisplayName);
+                            cmessage = ADOperationValidator.ProcessException(ex, gpo.DisplayName);
                             messages.Add(cmessage);
                         }
                     }
@@ -734,10 +734,10 @@ namespace DalsaTra.ActiveDirectory.Managers
         /// <summary>
         /// method to copy the contents of one gpo to another
         /// </summary>
-        /// <param name="gpmGPO">object of type GPMGMT (Class) that contains all the properties of GPO</param>
+        /// <param name="gpmgmtObj">object of type GPMGMT (Class) that contains all the properties of GPO</param>
         /// <param name="newName">the name of the duplicate gpo</param>
         /// <returns>TortatiaMessage with the status of operation performed.</returns>
-        public TortatiaMessage CopyGPO(GPMGMT gpmGPO, string newName)
+        public TortatiaMessage CopyGPO(GPMGMT gpmgmtObj, string newName)
         {
             TortatiaMessage cmessage = MessageBuilder.CreateMessage(null, null, null, AppConstants.TortatiaMessageType.Warning);
             List<TortatiaMessage> messages = new List<TortatiaMessage>();
@@ -748,7 +748,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 GPMConstants gpmConstants = gpmObj.GetConstants();
                 GPMDomain gpmDomain = gpmObj.GetDomain(DomainName, "", gpmConstants.UseAnyDC);
                 GPMSearchCriteria gpmSearchCriteria = gpmObj.CreateSearchCriteria();
-                gpmSearchCriteria.Add(GPMSearchProperty.gpoID, GPMSearchOperation.opEquals, gpmGPO.GPOId);
+                gpmSearchCriteria.Add(GPMSearchProperty.gpoID, GPMSearchOperation.opEquals, gpmgmtObj.GPOId);
                 GPMGPOCollection gpmGPOCollection = gpmDomain.SearchGPOs(gpmSearchCriteria);
                 foreach (GPMGPO gpmgpo in gpmGPOCollection)
                 {
@@ -766,8 +766,8 @@ namespace DalsaTra.ActiveDirectory.Managers
                         countGPOs++;
                         // The copy's name is put on the input object so the audit entry records
                         // the created GPO, not the source.
-                        gpmGPO.DispalyName = newName;
-                        AuditManager.AuditObject(gpmGPO, DomainId, ActiveDirectoryConstants.ActionType.Create, IUser);
+                        gpmgmtObj.DispalyName = newName;
+                        AuditManager.AuditObject(gpmgmtObj, DomainId, ActiveDirectoryConstants.ActionType.Create, IUser);
 
                     }
                     catch (Exception ex)
