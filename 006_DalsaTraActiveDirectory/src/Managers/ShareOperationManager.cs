@@ -885,8 +885,8 @@ namespace DalsaTra.ActiveDirectory.Managers
         public bool AssignPermissions(string domain, string userName, ShareObject shareObj, ManagementScope _mgmtScope)
         {
             ManagementObject shareSecuritySetting = null;
-            ManagementBaseObject inParams = null;
-            ManagementBaseObject outParams = null;
+            ManagementBaseObject getDescriptorResult = null;
+            ManagementBaseObject descriptor = null;
             ManagementObject userAccountObject = null;
             ManagementObject trustee = null;
             ManagementObject sidOfuser = null;
@@ -899,19 +899,19 @@ namespace DalsaTra.ActiveDirectory.Managers
                 if (shareSecuritySetting == null)
                     return false;
 
-                inParams = shareSecuritySetting.InvokeMethod("GetSecurityDescriptor", null, null);
-                if (inParams == null)
+                getDescriptorResult = shareSecuritySetting.InvokeMethod("GetSecurityDescriptor", null, null);
+                if (getDescriptorResult == null)
                     return false;
                 // A non-zero ReturnValue from GetSecurityDescriptor ends the method as a failure.
-                int returnValue = Convert.ToInt32(inParams.Properties["ReturnValue"].Value);
+                int returnValue = Convert.ToInt32(getDescriptorResult.Properties["ReturnValue"].Value);
                 if (returnValue != 0)
                     return false;
 
-                outParams = inParams.Properties["Descriptor"].Value as ManagementBaseObject;
+                descriptor = getDescriptorResult.Properties["Descriptor"].Value as ManagementBaseObject;
 
                 int newSizeDaclArray = 0;
 
-                var discretionaryAccessControlList = outParams.Properties["DACL"].Value as ManagementBaseObject[];
+                var discretionaryAccessControlList = descriptor.Properties["DACL"].Value as ManagementBaseObject[];
                 // With no DACL the array is created with one slot and the index stays 0, so the
                 // new entry becomes the only one.
                 if (discretionaryAccessControlList == null)
@@ -949,10 +949,10 @@ namespace DalsaTra.ActiveDirectory.Managers
                 // The entry is appended and nothing is removed, so assigning the same user twice
                 // leaves two entries. Update removes one matching entry first for that reason.
                 discretionaryAccessControlList[newSizeDaclArray] = accessControlEntry;
-                outParams.Properties["DACL"].Value = discretionaryAccessControlList;
+                descriptor.Properties["DACL"].Value = discretionaryAccessControlList;
 
                 setDaclStepParameters = shareSecuritySetting.GetMethodParameters("SetSecurityDescriptor");
-                setDaclStepParameters["Descriptor"] = outParams;
+                setDaclStepParameters["Descriptor"] = descriptor;
                 // A non-zero ReturnValue of SetSecurityDescriptor is a refused write.
                 return Convert.ToInt32(shareSecuritySetting.InvokeMethod("SetSecurityDescriptor", setDaclStepParameters, null)["ReturnValue"]) == 0;
 
@@ -968,11 +968,11 @@ namespace DalsaTra.ActiveDirectory.Managers
                 if (shareSecuritySetting != null)
                     shareSecuritySetting.Dispose();
 
-                if (inParams != null)
-                    inParams.Dispose();
+                if (getDescriptorResult != null)
+                    getDescriptorResult.Dispose();
 
-                if (outParams != null)
-                    outParams.Dispose();
+                if (descriptor != null)
+                    descriptor.Dispose();
 
                 if (userAccountObject != null)
                     userAccountObject.Dispose();
@@ -1190,8 +1190,8 @@ namespace DalsaTra.ActiveDirectory.Managers
         private bool RemovePermissions(string domainName, string userName, ShareObject shareObj, ManagementScope _mgmtScope)
         {
             ManagementObject shareSecuritySetting = null;
-            ManagementBaseObject inParams = null;
-            ManagementBaseObject outParams = null;
+            ManagementBaseObject getDescriptorResult = null;
+            ManagementBaseObject descriptor = null;
             ManagementObject securityDescriptor = null;
             ManagementBaseObject setDaclStepParameters = null;
 
@@ -1201,22 +1201,22 @@ namespace DalsaTra.ActiveDirectory.Managers
                 if (shareSecuritySetting == null)
                     return false;
 
-                inParams = shareSecuritySetting.InvokeMethod("GetSecurityDescriptor", null, null);
-                if (inParams == null)
+                getDescriptorResult = shareSecuritySetting.InvokeMethod("GetSecurityDescriptor", null, null);
+                if (getDescriptorResult == null)
                     return false;
-                int returnValue = Convert.ToInt32(inParams.Properties["ReturnValue"].Value);
+                int returnValue = Convert.ToInt32(getDescriptorResult.Properties["ReturnValue"].Value);
                 if (returnValue != 0)
                     return false;
-                outParams = inParams.Properties["Descriptor"].Value as ManagementBaseObject;
-                ManagementBaseObject[] accessArr = outParams.Properties["DACL"].Value as ManagementBaseObject[];
-                int userExit = -1;
+                descriptor = getDescriptorResult.Properties["Descriptor"].Value as ManagementBaseObject;
+                ManagementBaseObject[] accessArr = descriptor.Properties["DACL"].Value as ManagementBaseObject[];
+                int matchIndex = -1;
 
 
                 for (int i = 0; i < accessArr.Count(); i++)
                 {
-                    ManagementBaseObject index = accessArr[i];
+                    ManagementBaseObject entry = accessArr[i];
 
-                    var objTrusteeProperty = index["Trustee"] as ManagementBaseObject;
+                    var objTrusteeProperty = entry["Trustee"] as ManagementBaseObject;
 
                     string objDomain = (string)objTrusteeProperty["Domain"];
 
@@ -1225,7 +1225,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                     // the same name. Entries with a null trustee name are skipped.
                     if (((ManagementBaseObject)accessArr[i].Properties["Trustee"].Value).Properties["Name"].Value != null && userName.ToLower() == ((ManagementBaseObject)accessArr[i].Properties["Trustee"].Value).Properties["Name"].Value.ToString().ToLower())
                     {
-                        userExit = i;
+                        matchIndex = i;
                         break;
                     }
 
@@ -1233,7 +1233,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 // Returns with the share unchanged when no entry matches, so removing a user that
                 // has no entry is a silent no-op.
-                if (userExit < 0)
+                if (matchIndex < 0)
                     return true;
 
                 // The user search above runs first, so a null DACL throws inside the loop and is
@@ -1245,14 +1245,14 @@ namespace DalsaTra.ActiveDirectory.Managers
                 else
                 {
                     // The matched entry is left out, so the DACL is one entry shorter.
-                    accessArr = accessArr.Where((ace, i) => i != userExit).ToArray();
+                    accessArr = accessArr.Where((ace, i) => i != matchIndex).ToArray();
                 }
 
-                outParams.Properties["DACL"].Value = accessArr;
+                descriptor.Properties["DACL"].Value = accessArr;
 
                 setDaclStepParameters = shareSecuritySetting.GetMethodParameters("SetSecurityDescriptor");
 
-                setDaclStepParameters["Descriptor"] = outParams;
+                setDaclStepParameters["Descriptor"] = descriptor;
 
                 return Convert.ToInt32(shareSecuritySetting.InvokeMethod("SetSecurityDescriptor", setDaclStepParameters, null)["ReturnValue"]) == 0;
             }
@@ -1266,11 +1266,11 @@ namespace DalsaTra.ActiveDirectory.Managers
                 if (shareSecuritySetting != null)
                     shareSecuritySetting.Dispose();
 
-                if (inParams != null)
-                    inParams.Dispose();
+                if (getDescriptorResult != null)
+                    getDescriptorResult.Dispose();
 
-                if (outParams != null)
-                    outParams.Dispose();
+                if (descriptor != null)
+                    descriptor.Dispose();
 
                 if (securityDescriptor != null)
                     securityDescriptor.Dispose();
