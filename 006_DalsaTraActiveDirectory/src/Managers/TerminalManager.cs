@@ -285,13 +285,13 @@ namespace DalsaTra.ActiveDirectory.Managers
             var lstResult = new List<T>();
             var lstAdditionalResult = new List<T>();
 
-            var objSearchResult = new SearchManager(DomainId, IUser);
+            var searchManager = new SearchManager(DomainId, IUser);
 
 
             // One searcher is returned per unit, or per domain when no units are given, depending
             // on the search manager. Users found by more than one searcher are added once for
             // each.
-            List<ActiveDirectorySearcher> collection = objSearchResult.GetResultCollection(filter, DomainId, lstOUS,
+            List<ActiveDirectorySearcher> collection = searchManager.GetResultCollection(filter, DomainId, lstOUS,
                                                                mappedProperties.Keys.ToList());
 
             // Using each searcher to get result
@@ -409,14 +409,14 @@ namespace DalsaTra.ActiveDirectory.Managers
                 // The unit name is the second part of the distinguished name with its first three
                 // characters cut off. For example, "CN=Ann,OU=Sales,DC=corp,DC=local" gives
                 // "Sales". A name without a comma throws and the unit stays unset.
-                string strUserType = result.GetDirectoryEntry().Properties["distinguishedName"].Value.ToString();
+                string distinguishedName = result.GetDirectoryEntry().Properties["distinguishedName"].Value.ToString();
 
-                if (strUserType != null)
+                if (distinguishedName != null)
                 {
                     // Only a comma after an even run of backslashes separates parts, so a name
                     // part holding "\," stays whole.
-                    string[] strOnlyUserType = ValidValuesFinder.SplitDistinguishedName(strUserType);
-                    strOUNAME = strOnlyUserType[1].Substring(3);
+                    string[] dnParts = ValidValuesFinder.SplitDistinguishedName(distinguishedName);
+                    strOUNAME = dnParts[1].Substring(3);
                 }
 
                 item.GetType().GetProperty(ResultMapper.MappedProperties["ou"]).
@@ -605,12 +605,12 @@ namespace DalsaTra.ActiveDirectory.Managers
                                 string strOUNAME = string.Empty;
                                 // The unit name is worked out the same way as in FillOUs. For
                                 // example, "CN=Ann,OU=Sales,DC=x" gives "Sales".
-                                string strUserType = item.GetDirectoryEntry().Properties["distinguishedName"].Value.ToString();
+                                string distinguishedName = item.GetDirectoryEntry().Properties["distinguishedName"].Value.ToString();
 
-                                if (strUserType != null)
+                                if (distinguishedName != null)
                                 {
-                                    string[] strOnlyUserType = ValidValuesFinder.SplitDistinguishedName(strUserType);
-                                    strOUNAME = strOnlyUserType[1].Substring(3);
+                                    string[] dnParts = ValidValuesFinder.SplitDistinguishedName(distinguishedName);
+                                    strOUNAME = dnParts[1].Substring(3);
                                 }
                                 ((ResultTableMapper)resultMapper).ResultMappedTable.Select("Guid='" + item.GetDirectoryEntry().Guid.ToString() + "'")[0]["OU Name"] = strOUNAME;
                             }
@@ -636,12 +636,12 @@ namespace DalsaTra.ActiveDirectory.Managers
                             ((ResultTableMapper)resultMapper).ResultMappedTable.Select("Guid='" + item.GetDirectoryEntry().Guid.ToString() + "'")[0]["Allow Logon"] = ADsTSUser.AllowLogon;
 
                             string strOUNAME = string.Empty;
-                            string strUserType = item.GetDirectoryEntry().Properties["distinguishedName"].Value.ToString();
+                            string distinguishedName = item.GetDirectoryEntry().Properties["distinguishedName"].Value.ToString();
 
-                            if (strUserType != null)
+                            if (distinguishedName != null)
                             {
-                                string[] strOnlyUserType = ValidValuesFinder.SplitDistinguishedName(strUserType);
-                                strOUNAME = strOnlyUserType[1].Substring(3);
+                                string[] dnParts = ValidValuesFinder.SplitDistinguishedName(distinguishedName);
+                                strOUNAME = dnParts[1].Substring(3);
                             }
                             ((ResultTableMapper)resultMapper).ResultMappedTable.Select("Guid='" + item.GetDirectoryEntry().Guid.ToString() + "'")[0]["OU Name"] = strOUNAME;
 
