@@ -116,11 +116,11 @@ namespace DalsaTra.ActiveDirectory.Managers
                 {
                     var domainName = ValidValuesFinder.GetFriendlyDomainName(domainId);
                     dTableMapper.AdditionalProperties.Add(domainName, new KeyValuePair<string, string>(domainName, "Domain Name"));
-                    bool iResult = false;
+                    bool impersonationSwitchedOn = false;
                     if (IUser.UserGuid != "1" && !IUser.ImpersonationEnabled)
                     {
                         IUser.ImpersonationEnabled = true;
-                        iResult = true;
+                        impersonationSwitchedOn = true;
                     }
                     using (ActiveDirectoryAccess psaccess = new ActiveDirectoryAccess(domainId, IUser))
                     {
@@ -172,7 +172,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                             }
                         }
                     }
-                    if (iResult)
+                    if (impersonationSwitchedOn)
                     {
                         IUser.ImpersonationEnabled = false;
                     }
@@ -223,11 +223,11 @@ namespace DalsaTra.ActiveDirectory.Managers
             {
                 foreach (var domainId in domainIds)
                 {
-                    bool iResult = false;
+                    bool impersonationSwitchedOn = false;
                     if (IUser.UserGuid != "1" && !IUser.ImpersonationEnabled)
                     {
                         IUser.ImpersonationEnabled = true;
-                        iResult = true;
+                        impersonationSwitchedOn = true;
                     }
                     using (ActiveDirectoryAccess psaccess = new ActiveDirectoryAccess(domainId, IUser))
                     {
@@ -284,7 +284,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                             }
                         }
                     }
-                    if (iResult)
+                    if (impersonationSwitchedOn)
                     {
                         IUser.ImpersonationEnabled = false;
                     }
