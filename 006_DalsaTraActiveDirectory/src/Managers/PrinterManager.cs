@@ -49,12 +49,12 @@ namespace DalsaTra.ActiveDirectory.Managers
                     mgmtScope = new ManagementScope(@"\\" + computerName + mgmtPath);
 
 
-                foreach (var lstPrints in lstPrinters)
+                foreach (var printer in lstPrinters)
                 {
                     try
                     {
 
-                        ObjectQuery queryObj = new ObjectQuery("SELECT * FROM Win32_Printer where Name = '" + EscapeWqlValue(lstPrints.PrinterName) + "'");
+                        ObjectQuery queryObj = new ObjectQuery("SELECT * FROM Win32_Printer where Name = '" + EscapeWqlValue(printer.PrinterName) + "'");
                         mgmtObjSearcher = new ManagementObjectSearcher(mgmtScope, queryObj);
                         mgmtObjCollection = mgmtObjSearcher.Get();
 
@@ -63,11 +63,11 @@ namespace DalsaTra.ActiveDirectory.Managers
                         {
                             foreach (ManagementObject obj in mgmtObjCollection)
                             {
-                                uint result = (uint)obj.InvokeMethod(lstPrints.Operation, null);
+                                uint result = (uint)obj.InvokeMethod(printer.Operation, null);
                                 if (result.ToString() == "0")
                                 {
-                                    AuditManager.AuditObject(lstPrints, DomainId, ActiveDirectoryConstants.ActionType.Update, IUser);
-                                    lstCMessages.Add(ADOperationValidator.ParseTortatiaMessage(lstPrints, lstPrints.PrinterName + "  Service", ActiveDirectoryConstants.ADOperation.Update));
+                                    AuditManager.AuditObject(printer, DomainId, ActiveDirectoryConstants.ActionType.Update, IUser);
+                                    lstCMessages.Add(ADOperationValidator.ParseTortatiaMessage(printer, printer.PrinterName + "  Service", ActiveDirectoryConstants.ADOperation.Update));
                                 }
                                 else
                                 {
@@ -87,7 +87,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                     }
                     catch (Exception exp)
                     {
-                        cMessage = ADOperationValidator.ProcessException(exp, lstPrints.ComputerName);
+                        cMessage = ADOperationValidator.ProcessException(exp, printer.ComputerName);
                         lstCMessages.Add(cMessage);
                     }
                 }
