@@ -58,11 +58,11 @@ namespace DalsaTra.ActiveDirectory.Managers
             List<TortatiaMessage> cMessages = new List<TortatiaMessage>();
             TortatiaMessage message = MessageBuilder.CreateMessage();
             // The link is bound by its GUID, so Guid has to be filled in from an earlier read.
-            using (ActiveDirectoryAccess subnetEntity = new ActiveDirectoryAccess(DomainId, siteLinkObj.Guid.ToString(), IUser))
+            using (ActiveDirectoryAccess siteLinkEntity = new ActiveDirectoryAccess(DomainId, siteLinkObj.Guid.ToString(), IUser))
             {
                 try
                 {
-                    subnetEntity.UpdateObject<SiteLink>(siteLinkObj, true);
+                    siteLinkEntity.UpdateObject<SiteLink>(siteLinkObj, true);
                     message = ADOperationValidator.ParseTortatiaMessage(siteLinkObj, siteLinkObj.SiteLinkName + "  SiteLink", ActiveDirectoryConstants.ADOperation.Update);
                 }
                 // If updation failed, send error list and set success to false
