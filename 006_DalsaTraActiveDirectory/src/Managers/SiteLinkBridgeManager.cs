@@ -93,7 +93,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             {
                 ActiveDirectoyWMIAccess ADConnector = new ActiveDirectoyWMIAccess(Convert.ToInt32(DomainId));
 
-                ConnectionOptions impersonation = ADConnector.GetConnectionOptions();
+                ConnectionOptions connectionOptions = ADConnector.GetConnectionOptions();
 
                 // Only the first listed domain controller is configured; if the list is empty,
                 // this throws and falls to the catch.
@@ -111,13 +111,13 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 else
                 {
-                    scope = new ManagementScope("//" + strComputerTar + "/root/default", impersonation);
+                    scope = new ManagementScope("//" + strComputerTar + "/root/default", connectionOptions);
 
                 }
 
-                ManagementClass key = new ManagementClass(scope, new ManagementPath("StdRegProv"), null);
+                ManagementClass registry = new ManagementClass(scope, new ManagementPath("StdRegProv"), null);
                 ManagementBaseObject methodResults;
-                ManagementBaseObject inputMethodParams = key.GetMethodParameters("SetMultiStringValue");
+                ManagementBaseObject inputMethodParams = registry.GetMethodParameters("SetMultiStringValue");
                 inputMethodParams["hDefKey"] = HKEY_LOCAL_MACHINE;
 
                 inputMethodParams["sSubKeyName"] = "SYSTEM\\CurrentControlSet\\Services\\Netlogon\\Parameters";
@@ -125,7 +125,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 // SiteCoverage is a multi-string value; the site list replaces any coverage the
                 // controller already had.
                 inputMethodParams["sValue"] = siteobj.SiteLinkList;
-                methodResults = key.InvokeMethod("SetMultiStringValue", inputMethodParams, null);
+                methodResults = registry.InvokeMethod("SetMultiStringValue", inputMethodParams, null);
 
                 // StdRegProv returns 0 on success, so only a nonpositive return value is audited
                 // and reported as configured.
