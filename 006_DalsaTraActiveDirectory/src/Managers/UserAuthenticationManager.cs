@@ -72,10 +72,10 @@ namespace DalsaTra.ActiveDirectory.Managers
                     if (adsUser.IsAccountLocked) throw new Exception("USER_ACC_LOCKED_INAD_MSG");
                     // If pwdLastSet is missing or unreadable, the converter returns 1, so the
                     // must-change-password check is skipped rather than tripped.
-                    long accountInformationChangedDate = ConvertADSLargeIntegerToInt64(userEntry.Properties["pwdLastSet"].Value);
+                    long passwordLastSet = ConvertADSLargeIntegerToInt64(userEntry.Properties["pwdLastSet"].Value);
                     // A pwdLastSet of zero means the user must change their password at next
                     // logon.
-                    if (accountInformationChangedDate == 0) throw new Exception("USER_MUST_CHNG_PWD");
+                    if (passwordLastSet == 0) throw new Exception("USER_MUST_CHNG_PWD");
                 }
             }
             returnObject = new User();
