@@ -68,9 +68,9 @@ namespace DalsaTra.ActiveDirectory.Managers
                     EntPath.AddAttribute("CN", FilterOperator.Equal, "Schema");
                     EntPath.AddAttribute("CN", FilterOperator.Equal, "Configuration");
                 }
-                using (ActiveDirectoryAccess rootDSE = new ActiveDirectoryAccess(DomainId, EntPath, IUser))
+                using (ActiveDirectoryAccess schemaAccess = new ActiveDirectoryAccess(DomainId, EntPath, IUser))
                 {
-                    foreach (DirectoryEntry ChildEntry in rootDSE.DirectoryEntry.Children)
+                    foreach (DirectoryEntry ChildEntry in schemaAccess.DirectoryEntry.Children)
                     {
                         PropertyValueCollection propval = ChildEntry.Properties["schemaIDGUID"];
                         if (propval.Value != null)
@@ -212,10 +212,10 @@ namespace DalsaTra.ActiveDirectory.Managers
             try
             {
                 ActiveDirectorySchema ADSchema = null;
-                using (ActiveDirectoryAccess entitfyaccess = new ActiveDirectoryAccess(DomainId, IUser))
+                using (ActiveDirectoryAccess domainAccess = new ActiveDirectoryAccess(DomainId, IUser))
                 {
                     // The schema is taken before the access object is disposed and used after it.
-                    ADSchema = entitfyaccess.DirectorySchema;
+                    ADSchema = domainAccess.DirectorySchema;
                 }
                 // A class that is not found throws, which is logged, and an empty table is
                 // returned.
