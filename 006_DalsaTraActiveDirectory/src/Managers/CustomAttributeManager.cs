@@ -26,7 +26,7 @@ namespace DalsaTra.ActiveDirectory.Managers
         /// </summary>
         private static ActiveDirectorySchema Get(string Domain)
         {
-            ActiveDirectorySchema forest = null;
+            ActiveDirectorySchema schema = null;
 
             try
             {
@@ -38,7 +38,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 using (ActiveDirectoryAccess _ada = new ActiveDirectoryAccess(Convert.ToInt32(Domain),_iUser))
                 {
-                    forest = _ada.DirectorySchema;
+                    schema = _ada.DirectorySchema;
                 }
 
             }
@@ -47,7 +47,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 throw e;
             }            
 
-            return forest;
+            return schema;
         }
 
        
