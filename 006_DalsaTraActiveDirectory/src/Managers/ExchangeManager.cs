@@ -94,9 +94,9 @@ namespace DalsaTra.ActiveDirectory.Managers
                     }
                 }
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                LogError.Publish(exception2);
+                LogError.Publish(ex);
             }
             finally
             {
@@ -149,9 +149,9 @@ namespace DalsaTra.ActiveDirectory.Managers
                     }
                 }
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                LogError.Publish(exception2);
+                LogError.Publish(ex);
             }
             finally
             {
@@ -510,7 +510,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             return cMessage;
         }
 
-        public TortatiaMessage CreateQueryBasedGroup(ExchQueryBasedGroup UserObjects)
+        public TortatiaMessage CreateQueryBasedGroup(ExchQueryBasedGroup queryBasedGroup)
         {
             string result = string.Empty;
             List<TortatiaMessage> messages = new List<TortatiaMessage>();
@@ -524,12 +524,12 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 try
                 {
-                    result = _exchServer.CreateQueryBasedGroup(UserObjects);
+                    result = _exchServer.CreateQueryBasedGroup(queryBasedGroup);
 
                     if (result == "Success")
                     {
-                        AuditManager.AuditObject(UserObjects, DomainId, ActiveDirectoryConstants.ActionType.Create, IUser);
-                        messages.Add(ADOperationValidator.ParseTortatiaMessage(UserObjects.QueryBasedGroupName + "  Query Based Distribution Group", ActiveDirectoryConstants.ADOperation.Create));
+                        AuditManager.AuditObject(queryBasedGroup, DomainId, ActiveDirectoryConstants.ActionType.Create, IUser);
+                        messages.Add(ADOperationValidator.ParseTortatiaMessage(queryBasedGroup.QueryBasedGroupName + "  Query Based Distribution Group", ActiveDirectoryConstants.ADOperation.Create));
                     }
                     else
                     {
