@@ -354,18 +354,18 @@ namespace DalsaTra.ActiveDirectory.Managers
             ManagementObjectCollection Collection = null;
             try
             {         
-                string itemInfo = @"\root\CIMV2";
+                string mgmtPath = @"\root\CIMV2";
                 ActiveDirectoyWMIAccess actDirAccess = new ActiveDirectoyWMIAccess(DomainId);
                 Options = actDirAccess.GetConnectionOptions();
                 string domainNameFriendly = ValidValuesFinder.GetFriendlyDomainName(DomainId);
                 string server = string.IsNullOrEmpty(serviceObj.ComputerName) ? actDirAccess.Server : serviceObj.ComputerName;
                 if (server.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
                 {
-                    Scope = new ManagementScope(@"\\" + server + itemInfo, Options);
+                    Scope = new ManagementScope(@"\\" + server + mgmtPath, Options);
                 }
                 else
                 {
-                    Scope = new ManagementScope(@"\\" + server + itemInfo);
+                    Scope = new ManagementScope(@"\\" + server + mgmtPath);
                 }
                 // Connecting explicitly makes unreachable hosts and bad credentials fail here,
                 // before any query runs.
