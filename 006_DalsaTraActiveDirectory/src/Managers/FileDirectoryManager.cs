@@ -88,7 +88,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 string computerName = string.IsNullOrEmpty(ComputerName) ? wmiAccess.Server : ComputerName;
 
-                if (computerName.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                 {
                     scope = new ManagementScope(@"\\" + computerName + mgmtPath, co);
                 }
@@ -157,7 +157,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             finally
             {
@@ -212,7 +212,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 ActiveDirectoyWMIAccess wmiAccess = new ActiveDirectoyWMIAccess(DomainId);
                 co = wmiAccess.GetConnectionOptions();
                 string computerName = string.IsNullOrEmpty(ComputerName) ? wmiAccess.Server : ComputerName;
-                if (computerName.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                 {
                     scope = new ManagementScope(@"\\" + computerName + mgmtPath, co);
                 }
@@ -303,7 +303,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             finally
             {
@@ -371,7 +371,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                     ActiveDirectoyWMIAccess wmiAccess = new ActiveDirectoyWMIAccess(DomainId);
                     co = wmiAccess.GetConnectionOptions();
                     string computerName = string.IsNullOrEmpty(objDirFile.ComputerName) ? wmiAccess.Server : objDirFile.ComputerName;
-                    if (computerName.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                    if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                     {
                         scope = new ManagementScope(@"\\" + computerName + mgmtPath, co);
                     }
@@ -395,7 +395,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                             methodPath.ClassName = "Win32_Process";
                             methodPath.NamespacePath = @"root\CIMV2";
                             methodScope = null;
-                            if (computerName.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                            if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                             {
                                 methodScope = new ManagementScope(methodPath, co);
                             }
@@ -493,7 +493,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                     string computerName = string.IsNullOrEmpty(objDirFile.ComputerName) ? wmiAccess.Server : objDirFile.ComputerName;
 
-                    if (computerName.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                    if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                     {
                         scope = new ManagementScope(@"\\" + computerName + mgmtPath, co);
                     }
@@ -599,7 +599,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                     string computerName = string.IsNullOrEmpty(objDirFile.ComputerName) ? wmiAccess.Server : objDirFile.ComputerName;
 
-                    if (computerName.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                    if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                     {
                         scope = new ManagementScope(@"\\" + computerName + mgmtPath, co);
                     }

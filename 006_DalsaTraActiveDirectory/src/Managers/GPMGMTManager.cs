@@ -285,7 +285,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             catch (Exception ex)
             {
                 cmessage.Code = "ERROR_MSG";
-                cmessage.Description = ex.Message.ToString();
+                cmessage.Description = ex.Message;
             }
             return cmessage;
         }
@@ -318,7 +318,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             catch (Exception ex)
             {
                 cmessage.Code = "ERROR_MSG";
-                cmessage.Description = ex.Message.ToString();
+                cmessage.Description = ex.Message;
             }
             return cmessage;
         }

@@ -990,7 +990,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                             tnChild.Text = r.Properties["Name"][0].ToString();
                         }
                         // Value holds the full ADsPath of the result.
-                        tnChild.Value = r.Path.ToString();
+                        tnChild.Value = r.Path;
                         tnChild.ImageToolTip = r.Properties["distinguishedName"][0].ToString();
 
                         string myobject = string.Empty;

@@ -43,7 +43,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 connSettings = wmiAccess.GetConnectionOptions();
                 ValidValuesFinder.GetFriendlyDomainName(DomainId);
                 var computerName = string.IsNullOrEmpty(lstPrinters[0].ComputerName) ? wmiAccess.Server : lstPrinters[0].ComputerName;
-                if (computerName.ToUpper().ToString() != System.Environment.MachineName.ToUpper().ToString())
+                if (computerName.ToUpper() != System.Environment.MachineName.ToUpper())
                     mgmtScope = new ManagementScope(@"\\" + computerName + mgmtPath, connSettings);
                 else
                     mgmtScope = new ManagementScope(@"\\" + computerName + mgmtPath);
@@ -134,7 +134,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 connSettings = wmiAccess.GetConnectionOptions();
                 ValidValuesFinder.GetFriendlyDomainName(DomainId);
                 var computerName = string.IsNullOrEmpty(printerObj.ComputerName) ? wmiAccess.Server : printerObj.ComputerName;
-                if (computerName.ToUpper().ToString() != System.Environment.MachineName.ToUpper().ToString())
+                if (computerName.ToUpper() != System.Environment.MachineName.ToUpper())
                     mgmtScope = new ManagementScope(@"\\" + computerName + mgmtPath, connSettings);
                 else
                     mgmtScope = new ManagementScope(@"\\" + computerName + mgmtPath);

@@ -117,7 +117,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
             // WMI rejects explicit credentials on local connections, so the local machine connects
             // without them.
-            if (Environment.MachineName.ToLower().ToString() == computerName)
+            if (Environment.MachineName.ToLower() == computerName)
             {
                 scope = new ManagementScope("//" + computerName + "/root/default");
 

@@ -68,7 +68,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 // Credentials go only to remote scopes; WMI rejects user credentials on a local
                 // connection, so the local machine connects as the current process.
-                if (computerName.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                 {
                     _mgmtScope = new ManagementScope(@"\\" + computerName + mgmtPath, options);
                 }
@@ -171,7 +171,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 // list throws here, and the result is then read from an empty list at the end.
                 string computerName = string.IsNullOrEmpty(lstShareObj[0].ComputerName) ? activeDirectoyWMIAccess.Server : lstShareObj[0].ComputerName;
 
-                if (computerName.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                 {
                     _mgmtScope = new ManagementScope(@"\\" + computerName + mgmtPath, options);
                 }
@@ -272,7 +272,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 string computerName = string.IsNullOrEmpty(shareObj.ComputerName) ? activeDirectoyWMIAccess.Server : shareObj.ComputerName;
 
-                if (computerName.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                 {
                     _mgmtScope = new ManagementScope(@"\\" + computerName + mgmtPath, options);
                 }
@@ -370,7 +370,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 string computerName = string.IsNullOrEmpty(shareObj.ComputerName) ? activeDirectoyWMIAccess.Server : shareObj.ComputerName;
 
-                if (computerName.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                 {
                     utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + ComputerObjectName, options);
                 }
@@ -515,7 +515,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 string computerName = string.IsNullOrEmpty(shareObj.ComputerName) ? activeDirectoyWMIAccess.Server : shareObj.ComputerName;
 
-                if (computerName.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                 {
                     utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + ComputerObjectName, options);
                 }
@@ -653,7 +653,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 computerName = string.IsNullOrEmpty(computerName) ? activeDirectoyWMIAccess.Server : computerName;
 
-                if (computerName.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                 {
                     utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + ComputerObjectName, options);
                 }
@@ -780,7 +780,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 computerName = string.IsNullOrEmpty(computerName) ? activeDirectoyWMIAccess.Server : computerName;
 
-                if (computerName.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                 {
                     utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + ComputerObjectName, options);
                 }
@@ -1147,7 +1147,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                             trustee.Properties["SID"].Value = sidInBytes;
                             trustee.Properties["SidLength"].Value = sidInBytes.Length;
-                            trustee.Properties["SIDString"].Value = sid.ToString();
+                            trustee.Properties["SIDString"].Value = sid;
                         }
                     }
                 }

@@ -103,7 +103,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 // WMI does not accept explicit credentials for a local connection, so the
                 // connection options are passed only when the target is a remote machine.
-                if (Environment.MachineName.ToLower().ToString() == strComputerTar.ToLower().ToString())
+                if (Environment.MachineName.ToLower() == strComputerTar.ToLower())
                 {
 
                     scope = new ManagementScope("//" + strComputerTar + "/root/default");

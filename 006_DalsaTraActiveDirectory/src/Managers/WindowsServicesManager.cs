@@ -61,7 +61,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 // because WMI rejects explicit credentials on a local connection. The comparison
                 // ignores case but only matches the bare machine name, so a fully qualified local
                 // name or "localhost" still gets credentials.
-                if (server.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                if (server.ToUpper() != Environment.MachineName.ToUpper())
                 {
                     // mgmtPath must begin with a backslash. For example, server "SRV01" with
                     // @"\root\CIMV2" gives @"\\SRV01\root\CIMV2".
@@ -245,7 +245,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 Options = actDirAccess.GetConnectionOptions();
                 string domainNameFriendly = ValidValuesFinder.GetFriendlyDomainName(DomainId);
                 string server = string.IsNullOrEmpty(lstserviceObj[0].ComputerName) ? actDirAccess.Server : lstserviceObj[0].ComputerName;
-                if (server.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                if (server.ToUpper() != Environment.MachineName.ToUpper())
                 {
                     Scope = new ManagementScope(@"\\" + server + mgmtPath, Options);
                 }
@@ -359,7 +359,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 Options = actDirAccess.GetConnectionOptions();
                 string domainNameFriendly = ValidValuesFinder.GetFriendlyDomainName(DomainId);
                 string server = string.IsNullOrEmpty(serviceObj.ComputerName) ? actDirAccess.Server : serviceObj.ComputerName;
-                if (server.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                if (server.ToUpper() != Environment.MachineName.ToUpper())
                 {
                     Scope = new ManagementScope(@"\\" + server + mgmtPath, Options);
                 }
