@@ -433,7 +433,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                                         else
                                         {
                                             tortatiaMsgDetails.IsError = true;
-                                            tortatiaMsgDetails.Description = retValue != 0 && dicErrorCodes.ContainsKey(Convert.ToInt32(retValue.ToString())) ? dicErrorCodes[Convert.ToInt32(retValue.ToString())] : "Specified path is not valid ";
+                                            tortatiaMsgDetails.Description = retValue != 0 && dicErrorCodes.ContainsKey(retValue) ? dicErrorCodes[retValue] : "Specified path is not valid ";
                                         }
                                     }
                                 }

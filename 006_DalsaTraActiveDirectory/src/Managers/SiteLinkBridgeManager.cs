@@ -91,7 +91,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             string Description = string.Empty;
             try
             {
-                ActiveDirectoyWMIAccess ADConnector = new ActiveDirectoyWMIAccess(Convert.ToInt32(DomainId));
+                ActiveDirectoyWMIAccess ADConnector = new ActiveDirectoyWMIAccess(DomainId);
 
                 ConnectionOptions connectionOptions = ADConnector.GetConnectionOptions();
 
