@@ -133,7 +133,6 @@ namespace DalsaTra.ActiveDirectory.Managers
                 foreach (ActiveDirectorySchemaProperty prop in _class.OptionalProperties)
                 {                    
                     row = table.NewRow();
-                    row = table.NewRow();
                     row["Name"] = prop.Name.Trim();
                     if (onlyCustomAttributes.Contains(prop.Name.ToLower().Trim()))
                     {
@@ -186,7 +185,6 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 foreach (ActiveDirectorySchemaProperty prop in _class.OptionalProperties)
                 {
-                    row = table.NewRow();
                     row = table.NewRow();
                     row["Name"] = prop.Name.Trim();
                     

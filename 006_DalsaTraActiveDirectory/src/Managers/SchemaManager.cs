@@ -59,7 +59,6 @@ namespace DalsaTra.ActiveDirectory.Managers
                     #endregion
                 }
 
-                htADschemaName[0] = new Hashtable();
                 htADschemaName[0] = htExtRightSchmName;
 
                 EntPath = new EntryPathBuilder();
@@ -85,7 +84,6 @@ namespace DalsaTra.ActiveDirectory.Managers
                 }
                 #endregion
 
-                htADschemaName[1] = new Hashtable();
                 htADschemaName[1] = htADschemaNames;
 
 
