@@ -16,7 +16,6 @@ using DataClasses.Entities;
 using DalsaTra.Filters;
 using DalsaTra.Utils;
 using DalsaTra.Persistance;
-using DalsaTra.Utils;
 using SoldeVik.Logger;
 using User = DalsaTra.ActiveDirectory.Objects.User;
 

@@ -10,7 +10,6 @@ using DalsaTra.Entities;
 using DataClasses.Entities;
 using DalsaTra.Filters;
 using DalsaTra.Utils;
-using DalsaTra.Utils;
 
 namespace DalsaTra.ActiveDirectory.Managers
 {

@@ -16,7 +16,6 @@ using DalsaTra.ActiveDirectory.Objects;
 using DalsaTra.Utils;
 using DalsaTra.Entities;
 using DataClasses.Entities;
-using DalsaTra.Utils;
 using System.DirectoryServices.AccountManagement;
 using DalsaTra.ActiveDirectory.Objects.WmiObjects;
 
