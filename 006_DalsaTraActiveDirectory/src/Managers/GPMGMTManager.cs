@@ -13,7 +13,6 @@ using DalsaTra.Utils;
 using System.DirectoryServices.ActiveDirectory;
 using System.IO;
 using System.DirectoryServices;
-using WMIL = Microsoft.Win32;
 using System.Security.Principal;
 using DalsaTra.Filters;
 using System.Management;

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.DirectoryServices;
 using System.Runtime.CompilerServices;
 
-using system = System;
-using searcher = System.DirectoryServices;
-using directory = System.DirectoryServices;
 using System.Collections.ObjectModel;
 using System.Management;
 
