@@ -356,7 +356,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             ManagementBaseObject outParams = null;
             ManagementBaseObject properties = null;
             ManagementBaseObject properties2 = null;
-            string ComputerObjectName = "\\root\\CIMV2";
+            string mgmtPath = "\\root\\CIMV2";
 
             #endregion
             try
@@ -372,11 +372,11 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                 {
-                    utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + ComputerObjectName, options);
+                    utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + mgmtPath, options);
                 }
                 else
                 {
-                    utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + ComputerObjectName);
+                    utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + mgmtPath);
                 }
 
                 utilsRelatedWmiScope.Connect();
@@ -501,7 +501,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             ManagementBaseObject outParams = null;
             ManagementBaseObject properties = null;
             ManagementBaseObject properties2 = null;
-            string ComputerObjectName = "\\root\\CIMV2";
+            string mgmtPath = "\\root\\CIMV2";
 
             #endregion
             try
@@ -517,11 +517,11 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                 {
-                    utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + ComputerObjectName, options);
+                    utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + mgmtPath, options);
                 }
                 else
                 {
-                    utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + ComputerObjectName);
+                    utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + mgmtPath);
                 }
 
                 utilsRelatedWmiScope.Connect();
@@ -639,7 +639,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             ManagementBaseObject outParams = null;
             ManagementBaseObject properties = null;
             ManagementBaseObject properties2 = null;
-            string ComputerObjectName = "\\root\\CIMV2";
+            string mgmtPath = "\\root\\CIMV2";
 
             #endregion
             try
@@ -655,11 +655,11 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                 {
-                    utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + ComputerObjectName, options);
+                    utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + mgmtPath, options);
                 }
                 else
                 {
-                    utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + ComputerObjectName);
+                    utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + mgmtPath);
                 }
 
                 utilsRelatedWmiScope.Connect();
@@ -766,7 +766,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             ManagementBaseObject outParams = null;
             ManagementBaseObject properties = null;
             ManagementBaseObject properties2 = null;
-            string ComputerObjectName = "\\root\\CIMV2";
+            string mgmtPath = "\\root\\CIMV2";
 
             #endregion
             try
@@ -782,11 +782,11 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                 {
-                    utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + ComputerObjectName, options);
+                    utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + mgmtPath, options);
                 }
                 else
                 {
-                    utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + ComputerObjectName);
+                    utilsRelatedWmiScope = new ManagementScope(@"\\" + computerName + mgmtPath);
                 }
 
                 utilsRelatedWmiScope.Connect();
@@ -1126,7 +1126,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 {
                     // Used when WMI found no account. The domain account or group is looked up by
                     // sAMAccountName and its objectSid fills the trustee.
-                    SearchLdapManager _managers = new SearchLdapManager(DomainId, IUser);
+                    SearchLdapManager ldapManager = new SearchLdapManager(DomainId, IUser);
                     List<string> lstProperties = new List<string>                {
                                     "objectSid"
                                 };
@@ -1141,7 +1141,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                         // and Name.
                         foreach (SearchResult entry in _directorySearcher.FindAll())
                         {
-                            var sid = _managers.ObjectSidToString(entry.Properties["objectSid"][0] as byte[]);
+                            var sid = ldapManager.ObjectSidToString(entry.Properties["objectSid"][0] as byte[]);
 
                             var sidInBytes = entry.Properties["objectSid"][0] as byte[];
 
