@@ -363,8 +363,8 @@ namespace DalsaTra.ActiveDirectory.Managers
                     int indexDuplicateDrive = dirName.IndexOf(":");
                     if (indexDuplicateDrive != -1)
                     {
-                        string[] driveName1 = dirName.Split(':');
-                        strDriveName = driveName1[0];
+                        string[] driveParts = dirName.Split(':');
+                        strDriveName = driveParts[0];
                         dirName = dirName.Substring((indexDuplicateDrive + 2));
                     }
                     //to establish connection options
@@ -407,9 +407,9 @@ namespace DalsaTra.ActiveDirectory.Managers
                             ManagementClass objManagementClass = new ManagementClass(methodScope, methodPath, null);
                             using (objManagementClass)
                             {
-                                string profilePath;
-                                profilePath = dirName.Replace("@" + strDriveName + @"\", "");
-                                string strCmdLine = string.Format("cmd /C  mkdir {0} ", profilePath);
+                                string folderPath;
+                                folderPath = dirName.Replace("@" + strDriveName + @"\", "");
+                                string strCmdLine = string.Format("cmd /C  mkdir {0} ", folderPath);
                                 using (ManagementBaseObject inParameters = objManagementClass.GetMethodParameters("Create"))
                                 {
                                     // Fill in input parameters
