@@ -389,10 +389,10 @@ public class ACLManager: BaseManager
 
 
                 string key = "";
-                if (objectTypesByGuid.ContainsKey(ObjectGuid.ToString()))
+                if (objectTypesByGuid.ContainsKey(ObjectGuid))
                 {
 
-                    key = (string)objectTypesByGuid[ObjectGuid.ToString()];
+                    key = (string)objectTypesByGuid[ObjectGuid];
                 }
 
 
