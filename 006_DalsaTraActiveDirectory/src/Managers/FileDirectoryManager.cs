@@ -88,7 +88,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 string computerName = string.IsNullOrEmpty(ComputerName) ? wmiAccess.Server : ComputerName;
 
-                if (computerName.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                 {
                     scope = new ManagementScope(@"\\" + computerName + mgmtPath, co);
                 }
@@ -157,7 +157,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             finally
             {
@@ -212,7 +212,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 ActiveDirectoyWMIAccess wmiAccess = new ActiveDirectoyWMIAccess(DomainId);
                 co = wmiAccess.GetConnectionOptions();
                 string computerName = string.IsNullOrEmpty(ComputerName) ? wmiAccess.Server : ComputerName;
-                if (computerName.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                 {
                     scope = new ManagementScope(@"\\" + computerName + mgmtPath, co);
                 }
@@ -303,7 +303,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             finally
             {
@@ -363,15 +363,15 @@ namespace DalsaTra.ActiveDirectory.Managers
                     int indexDuplicateDrive = dirName.IndexOf(":");
                     if (indexDuplicateDrive != -1)
                     {
-                        string[] driveName1 = dirName.Split(':');
-                        strDriveName = driveName1[0];
+                        string[] driveParts = dirName.Split(':');
+                        strDriveName = driveParts[0];
                         dirName = dirName.Substring((indexDuplicateDrive + 2));
                     }
                     //to establish connection options
                     ActiveDirectoyWMIAccess wmiAccess = new ActiveDirectoyWMIAccess(DomainId);
                     co = wmiAccess.GetConnectionOptions();
                     string computerName = string.IsNullOrEmpty(objDirFile.ComputerName) ? wmiAccess.Server : objDirFile.ComputerName;
-                    if (computerName.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                    if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                     {
                         scope = new ManagementScope(@"\\" + computerName + mgmtPath, co);
                     }
@@ -395,7 +395,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                             methodPath.ClassName = "Win32_Process";
                             methodPath.NamespacePath = @"root\CIMV2";
                             methodScope = null;
-                            if (computerName.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                            if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                             {
                                 methodScope = new ManagementScope(methodPath, co);
                             }
@@ -407,9 +407,9 @@ namespace DalsaTra.ActiveDirectory.Managers
                             ManagementClass objManagementClass = new ManagementClass(methodScope, methodPath, null);
                             using (objManagementClass)
                             {
-                                string profilePath;
-                                profilePath = dirName.Replace("@" + strDriveName + @"\", "");
-                                string strCmdLine = string.Format("cmd /C  mkdir {0} ", profilePath);
+                                string folderPath;
+                                folderPath = dirName.Replace("@" + strDriveName + @"\", "");
+                                string strCmdLine = string.Format("cmd /C  mkdir {0} ", folderPath);
                                 using (ManagementBaseObject inParameters = objManagementClass.GetMethodParameters("Create"))
                                 {
                                     // Fill in input parameters
@@ -433,7 +433,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                                         else
                                         {
                                             tortatiaMsgDetails.IsError = true;
-                                            tortatiaMsgDetails.Description = retValue != 0 && dicErrorCodes.ContainsKey(Convert.ToInt32(retValue.ToString())) ? dicErrorCodes[Convert.ToInt32(retValue.ToString())] : "Specified path is not valid ";
+                                            tortatiaMsgDetails.Description = retValue != 0 && dicErrorCodes.ContainsKey(retValue) ? dicErrorCodes[retValue] : "Specified path is not valid ";
                                         }
                                     }
                                 }
@@ -493,7 +493,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                     string computerName = string.IsNullOrEmpty(objDirFile.ComputerName) ? wmiAccess.Server : objDirFile.ComputerName;
 
-                    if (computerName.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                    if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                     {
                         scope = new ManagementScope(@"\\" + computerName + mgmtPath, co);
                     }
@@ -599,7 +599,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                     string computerName = string.IsNullOrEmpty(objDirFile.ComputerName) ? wmiAccess.Server : objDirFile.ComputerName;
 
-                    if (computerName.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                    if (computerName.ToUpper() != Environment.MachineName.ToUpper())
                     {
                         scope = new ManagementScope(@"\\" + computerName + mgmtPath, co);
                     }

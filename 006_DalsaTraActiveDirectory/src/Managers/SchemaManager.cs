@@ -59,7 +59,6 @@ namespace DalsaTra.ActiveDirectory.Managers
                     #endregion
                 }
 
-                htADschemaName[0] = new Hashtable();
                 htADschemaName[0] = htExtRightSchmName;
 
                 EntPath = new EntryPathBuilder();
@@ -68,9 +67,9 @@ namespace DalsaTra.ActiveDirectory.Managers
                     EntPath.AddAttribute("CN", FilterOperator.Equal, "Schema");
                     EntPath.AddAttribute("CN", FilterOperator.Equal, "Configuration");
                 }
-                using (ActiveDirectoryAccess rootDSE = new ActiveDirectoryAccess(DomainId, EntPath, IUser))
+                using (ActiveDirectoryAccess schemaAccess = new ActiveDirectoryAccess(DomainId, EntPath, IUser))
                 {
-                    foreach (DirectoryEntry ChildEntry in rootDSE.DirectoryEntry.Children)
+                    foreach (DirectoryEntry ChildEntry in schemaAccess.DirectoryEntry.Children)
                     {
                         PropertyValueCollection propval = ChildEntry.Properties["schemaIDGUID"];
                         if (propval.Value != null)
@@ -85,7 +84,6 @@ namespace DalsaTra.ActiveDirectory.Managers
                 }
                 #endregion
 
-                htADschemaName[1] = new Hashtable();
                 htADschemaName[1] = htADschemaNames;
 
 
@@ -117,7 +115,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
             // WMI rejects explicit credentials on local connections, so the local machine connects
             // without them.
-            if (Environment.MachineName.ToLower().ToString() == computerName)
+            if (Environment.MachineName.ToLower() == computerName)
             {
                 scope = new ManagementScope("//" + computerName + "/root/default");
 
@@ -212,10 +210,10 @@ namespace DalsaTra.ActiveDirectory.Managers
             try
             {
                 ActiveDirectorySchema ADSchema = null;
-                using (ActiveDirectoryAccess entitfyaccess = new ActiveDirectoryAccess(DomainId, IUser))
+                using (ActiveDirectoryAccess domainAccess = new ActiveDirectoryAccess(DomainId, IUser))
                 {
                     // The schema is taken before the access object is disposed and used after it.
-                    ADSchema = entitfyaccess.DirectorySchema;
+                    ADSchema = domainAccess.DirectorySchema;
                 }
                 // A class that is not found throws, which is logged, and an empty table is
                 // returned.

@@ -91,9 +91,9 @@ namespace DalsaTra.ActiveDirectory.Managers
             string Description = string.Empty;
             try
             {
-                ActiveDirectoyWMIAccess ADConnector = new ActiveDirectoyWMIAccess(Convert.ToInt32(DomainId));
+                ActiveDirectoyWMIAccess ADConnector = new ActiveDirectoyWMIAccess(DomainId);
 
-                ConnectionOptions impersonation = ADConnector.GetConnectionOptions();
+                ConnectionOptions connectionOptions = ADConnector.GetConnectionOptions();
 
                 // Only the first listed domain controller is configured; if the list is empty,
                 // this throws and falls to the catch.
@@ -103,7 +103,7 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 // WMI does not accept explicit credentials for a local connection, so the
                 // connection options are passed only when the target is a remote machine.
-                if (Environment.MachineName.ToLower().ToString() == strComputerTar.ToLower().ToString())
+                if (Environment.MachineName.ToLower() == strComputerTar.ToLower())
                 {
 
                     scope = new ManagementScope("//" + strComputerTar + "/root/default");
@@ -111,13 +111,13 @@ namespace DalsaTra.ActiveDirectory.Managers
 
                 else
                 {
-                    scope = new ManagementScope("//" + strComputerTar + "/root/default", impersonation);
+                    scope = new ManagementScope("//" + strComputerTar + "/root/default", connectionOptions);
 
                 }
 
-                ManagementClass key = new ManagementClass(scope, new ManagementPath("StdRegProv"), null);
+                ManagementClass registry = new ManagementClass(scope, new ManagementPath("StdRegProv"), null);
                 ManagementBaseObject methodResults;
-                ManagementBaseObject inputMethodParams = key.GetMethodParameters("SetMultiStringValue");
+                ManagementBaseObject inputMethodParams = registry.GetMethodParameters("SetMultiStringValue");
                 inputMethodParams["hDefKey"] = HKEY_LOCAL_MACHINE;
 
                 inputMethodParams["sSubKeyName"] = "SYSTEM\\CurrentControlSet\\Services\\Netlogon\\Parameters";
@@ -125,7 +125,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 // SiteCoverage is a multi-string value; the site list replaces any coverage the
                 // controller already had.
                 inputMethodParams["sValue"] = siteobj.SiteLinkList;
-                methodResults = key.InvokeMethod("SetMultiStringValue", inputMethodParams, null);
+                methodResults = registry.InvokeMethod("SetMultiStringValue", inputMethodParams, null);
 
                 // StdRegProv returns 0 on success, so only a nonpositive return value is audited
                 // and reported as configured.

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.DirectoryServices;
 using System.Runtime.CompilerServices;
 
-using system = System;
-using searcher = System.DirectoryServices;
-using directory = System.DirectoryServices;
 using System.Collections.ObjectModel;
 using System.Management;
 
@@ -16,7 +13,6 @@ using DalsaTra.ActiveDirectory.Objects;
 using DalsaTra.Utils;
 using DalsaTra.Entities;
 using DataClasses.Entities;
-using DalsaTra.Utils;
 using System.DirectoryServices.AccountManagement;
 using DalsaTra.ActiveDirectory.Objects.WmiObjects;
 
@@ -61,7 +57,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 // because WMI rejects explicit credentials on a local connection. The comparison
                 // ignores case but only matches the bare machine name, so a fully qualified local
                 // name or "localhost" still gets credentials.
-                if (server.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                if (server.ToUpper() != Environment.MachineName.ToUpper())
                 {
                     // mgmtPath must begin with a backslash. For example, server "SRV01" with
                     // @"\root\CIMV2" gives @"\\SRV01\root\CIMV2".
@@ -245,7 +241,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 Options = actDirAccess.GetConnectionOptions();
                 string domainNameFriendly = ValidValuesFinder.GetFriendlyDomainName(DomainId);
                 string server = string.IsNullOrEmpty(lstserviceObj[0].ComputerName) ? actDirAccess.Server : lstserviceObj[0].ComputerName;
-                if (server.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                if (server.ToUpper() != Environment.MachineName.ToUpper())
                 {
                     Scope = new ManagementScope(@"\\" + server + mgmtPath, Options);
                 }
@@ -354,18 +350,18 @@ namespace DalsaTra.ActiveDirectory.Managers
             ManagementObjectCollection Collection = null;
             try
             {         
-                string itemInfo = @"\root\CIMV2";
+                string mgmtPath = @"\root\CIMV2";
                 ActiveDirectoyWMIAccess actDirAccess = new ActiveDirectoyWMIAccess(DomainId);
                 Options = actDirAccess.GetConnectionOptions();
                 string domainNameFriendly = ValidValuesFinder.GetFriendlyDomainName(DomainId);
                 string server = string.IsNullOrEmpty(serviceObj.ComputerName) ? actDirAccess.Server : serviceObj.ComputerName;
-                if (server.ToUpper().ToString() != Environment.MachineName.ToUpper().ToString())
+                if (server.ToUpper() != Environment.MachineName.ToUpper())
                 {
-                    Scope = new ManagementScope(@"\\" + server + itemInfo, Options);
+                    Scope = new ManagementScope(@"\\" + server + mgmtPath, Options);
                 }
                 else
                 {
-                    Scope = new ManagementScope(@"\\" + server + itemInfo);
+                    Scope = new ManagementScope(@"\\" + server + mgmtPath);
                 }
                 // Connecting explicitly makes unreachable hosts and bad credentials fail here,
                 // before any query runs.
