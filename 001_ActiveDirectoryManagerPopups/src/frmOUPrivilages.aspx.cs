@@ -472,7 +472,7 @@ namespace ActiveDirectoryManager.Popups
             {
 
             }
-            return null; ;
+            return null;
         }
 
         private void LeftTreeView(TreeNode tn)
@@ -653,9 +653,9 @@ namespace ActiveDirectoryManager.Popups
                                 dr["OU_NAME"] = dtr["OU_NAME"];
                                 dr["USER_GUID"] = Id.ToString();
                                 dr["DOMAIN_ID"] = DomainID;
-                                dr["CREATED_BY"] = this.Page.User.Identity.Name; ;
+                                dr["CREATED_BY"] = this.Page.User.Identity.Name;
                                 dr["CREATED_DATE"] = DateTime.Now;
-                                dr["LAST_UPDT_BY"] = this.Page.User.Identity.Name; ;
+                                dr["LAST_UPDT_BY"] = this.Page.User.Identity.Name;
                                 dr["LAST_UPDT_DATE"] = DateTime.Now;
                                 dt.Rows.Add(dr.ItemArray);
                             }
@@ -748,9 +748,9 @@ namespace ActiveDirectoryManager.Popups
                         drNew["OU_NAME"] = dr["OU_NAME"];
                         drNew["USER_GUID"] = Id.ToString();
                         drNew["DOMAIN_ID"] = DomainID;
-                        drNew["CREATED_BY"] = this.Page.User.Identity.Name; ;
+                        drNew["CREATED_BY"] = this.Page.User.Identity.Name;
                         drNew["CREATED_DATE"] = DateTime.Now;
-                        drNew["LAST_UPDT_BY"] = this.Page.User.Identity.Name; ;
+                        drNew["LAST_UPDT_BY"] = this.Page.User.Identity.Name;
                         drNew["LAST_UPDT_DATE"] = DateTime.Now;
                         SecOURolesDS.Tables["SECURITY_USER_OU_PERMISSIONS"].Rows.Add(drNew);
                         lstDr.Add(dr);
