@@ -166,7 +166,7 @@ namespace SoldeVik.BEL
             }
             {
                 global::BEL.EntityFacade entityFacade = new global::BEL.EntityFacade();
-                retMsgIntegration = entityFacade.Create<List<Delegation>>("ACLDELEGATION", lstDelegation, DomainId, null, IUser); ;
+                retMsgIntegration = entityFacade.Create<List<Delegation>>("ACLDELEGATION", lstDelegation, DomainId, null, IUser);
                 return retMsgIntegration;
             }
         }
@@ -271,7 +271,7 @@ namespace SoldeVik.BEL
             }
             {
                 global::BEL.EntityFacade entityFacade = new global::BEL.EntityFacade();
-                retMsgIntegration = entityFacade.Create<List<Delegation>>("ACLDELEGATION", lstDelegation, DomainId, null, IUser); ;
+                retMsgIntegration = entityFacade.Create<List<Delegation>>("ACLDELEGATION", lstDelegation, DomainId, null, IUser);
                 return retMsgIntegration;
             }
         }
