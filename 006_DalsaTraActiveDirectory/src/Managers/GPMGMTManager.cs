@@ -234,7 +234,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             try
             {
                 GPM gpmObj = new GPM();
-                GPMConstants gpmConstants = gpmObj.GetConstants(); ;
+                GPMConstants gpmConstants = gpmObj.GetConstants();
                 GPMDomain gpmDomain = gpmObj.GetDomain(DomainName, "", gpmConstants.UseAnyDC);
                 GPMBackupDir gpmBackupDir = gpmObj.GetBackupDir(lstGPOS[0].BackupPath);
                 int count;
@@ -265,7 +265,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             try
             {
                 GPM gpmObj = new GPM();
-                GPMConstants gpmConstants = gpmObj.GetConstants(); ;
+                GPMConstants gpmConstants = gpmObj.GetConstants();
                 GPMDomain gpmDomain = gpmObj.GetDomain(DomainName, "", gpmConstants.UseAnyDC);
 
                 GPMSearchCriteria gpmSearchCriteria = gpmObj.CreateSearchCriteria();
@@ -300,7 +300,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             try
             {
                 GPM gpmObj = new GPM();
-                GPMConstants gpmConstants = gpmObj.GetConstants(); ;
+                GPMConstants gpmConstants = gpmObj.GetConstants();
                 GPMDomain gpmDomain = gpmObj.GetDomain(DomainName, "", gpmConstants.UseAnyDC);
                 GPMSearchCriteria gpmSearchCriteria = gpmObj.CreateSearchCriteria();
                 gpmSearchCriteria.Add(gpmConstants.SearchPropertyGPOID, gpmConstants.SearchOpEquals, gpmgmtObj.GPOId);
@@ -333,7 +333,7 @@ namespace DalsaTra.ActiveDirectory.Managers
             try
             {
                 GPM gpmObj = new GPM();
-                GPMConstants gpmConstants = gpmObj.GetConstants(); ;
+                GPMConstants gpmConstants = gpmObj.GetConstants();
                 GPMDomain gpmDomain = gpmObj.GetDomain(DomainName, "", gpmConstants.UseAnyDC);
                 GPMSearchCriteria gpmSearchCriteria = gpmObj.CreateSearchCriteria();
                 gpmSearchCriteria.Add(gpmConstants.SearchPropertyGPOID, gpmConstants.SearchOpEquals, gpmgmtObj.GPOId);

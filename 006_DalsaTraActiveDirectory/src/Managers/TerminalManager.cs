@@ -197,7 +197,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                             {
 
                                 TSUSEREXLib.ADsTSUserEx ADsTSUser = null;
-                                ADsTSUser = (TSUSEREXLib.ADsTSUserEx)objResult.GetDirectoryEntry().NativeObject; ;
+                                ADsTSUser = (TSUSEREXLib.ADsTSUserEx)objResult.GetDirectoryEntry().NativeObject;
 
                                 int TSTime = 0;
 
@@ -305,7 +305,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                     {
 
                         TSUSEREXLib.ADsTSUserEx ADsTSUser = null;
-                        ADsTSUser = (TSUSEREXLib.ADsTSUserEx)objResult.GetDirectoryEntry().NativeObject; ;
+                        ADsTSUser = (TSUSEREXLib.ADsTSUserEx)objResult.GetDirectoryEntry().NativeObject;
 
                         int TSTime = 0;
 
@@ -538,7 +538,7 @@ namespace DalsaTra.ActiveDirectory.Managers
                 {
 
                     TSUSEREXLib.ADsTSUserEx ADsTSUser = null;
-                    ADsTSUser = (TSUSEREXLib.ADsTSUserEx)item.GetDirectoryEntry().NativeObject; ;
+                    ADsTSUser = (TSUSEREXLib.ADsTSUserEx)item.GetDirectoryEntry().NativeObject;
 
                     int TSTime = 0;
 

@@ -187,7 +187,7 @@ namespace DalsaTra.ActiveDirectory.Utils
                 cmessage.Description = DescMessage;
                 DisplayMessage = string.Format(DisplayMessageFunction, DisplayMessageType.INFO_MESSAGE_WITH_DETAILS.ToString(), HttpUtility.JavaScriptStringEncode(cmessage.Description));
             }
-            return DisplayMessage; ;
+            return DisplayMessage;
         }
 
         /// <summary>
