@@ -36,9 +36,9 @@ namespace BEL.Services.ReportsProcessors
             string retVal = string.Empty;
             string userGuid = string.Empty;
             DataSet dsReportConfigData = null;
-            List<int> lstScheduledDomainsIncludingLog = null;
+            List<int> scheduledDomainIds = null;
             List<string> lstScheduledOus = null;
-            List<string> lstPasswordConfigurationAttr = null;
+            List<string> filterParameters = null;
             Dictionary<string, string> dicReportAttributes = null;
             Dictionary<string, KeyValuePair<string, string>> dicAdditionalProperties = null;
             try
@@ -54,7 +54,7 @@ namespace BEL.Services.ReportsProcessors
 
                 dsReportConfigData = new DataSet();
                 objReportByServiceManager = new BEL.Services.ReportsWithService.ReportsByServiceManager();
-                lstScheduledDomainsIncludingLog = new List<int>();
+                scheduledDomainIds = new List<int>();
                 
                 DalsaTra.Persistance.DBParameter dbParReportCode = new DalsaTra.Persistance.DBParameter("REPORT_CODE", reportCode);
                 dsReportConfigData = DalsaTra.Persistance.DBAccess.GetDataSet(SoldeVik.QueryHelper.QueryHelper.GetQuery("GET_REPORTSERVICE_DTLS_BY_REPORTCODE"), serviceTables, dbParReportCode);
@@ -67,10 +67,10 @@ namespace BEL.Services.ReportsProcessors
                 UpdateReportStatusInDatabase(userGuid, reportCode, reportID, "", iUserPrincipal);
 
                 //get the domains list
-                lstScheduledDomainsIncludingLog = objReportByServiceManager.GetScheduledDomainForServiceReport(dsReportConfigData);
+                scheduledDomainIds = objReportByServiceManager.GetScheduledDomainForServiceReport(dsReportConfigData);
 
 
-                foreach (int domainID in lstScheduledDomainsIncludingLog)
+                foreach (int domainID in scheduledDomainIds)
                 {
                     
                     DataTable dtReportResult = null;
@@ -80,7 +80,7 @@ namespace BEL.Services.ReportsProcessors
                         // after every iteration.
                         lstScheduledOus = new List<string>();
 
-                        lstPasswordConfigurationAttr = new List<string>();
+                        filterParameters = new List<string>();
 
                         dicReportAttributes = new Dictionary<string, string>();
                         dicAdditionalProperties = new Dictionary<string, KeyValuePair<string, string>>();
@@ -91,7 +91,7 @@ namespace BEL.Services.ReportsProcessors
 
 
                         #region GetConfigurationParameterValues
-                        lstPasswordConfigurationAttr = objReportByServiceManager.GetScheduleConfigParameterValuesForServiceReport(dsReportConfigData);
+                        filterParameters = objReportByServiceManager.GetScheduleConfigParameterValuesForServiceReport(dsReportConfigData);
 
                         #endregion
 
@@ -138,7 +138,7 @@ namespace BEL.Services.ReportsProcessors
                             Domains = new List<int>() { domainID },
                             OUs = lstScheduledOus,
                             PageCode = reportCode,
-                            FilterParameters = lstPasswordConfigurationAttr,
+                            FilterParameters = filterParameters,
                             IUser = this.iUser,
                             ReportType = objReportByServiceManager.GetReportType(reportCode),
                             ReportAttributes = dicReportAttributes
@@ -176,7 +176,7 @@ namespace BEL.Services.ReportsProcessors
 
                         lstScheduledOus = null;
                         
-                        lstPasswordConfigurationAttr = null;
+                        filterParameters = null;
                         
                         dicReportAttributes = null;
                         dicAdditionalProperties = null;
@@ -203,10 +203,10 @@ namespace BEL.Services.ReportsProcessors
                     dsReportConfigData = null;
                 }
 
-                lstScheduledDomainsIncludingLog = null;
+                scheduledDomainIds = null;
 
                 lstScheduledOus = null;
-                lstPasswordConfigurationAttr = null;
+                filterParameters = null;
 
                 dicReportAttributes = null;
                 dicAdditionalProperties = null;

@@ -37,9 +37,9 @@ namespace BEL.Services.ReportsProcessors
             string retVal = string.Empty;
             string userGuid = string.Empty;
             DataSet dsReportConfigData = null;
-            List<int> lstScheduledDomainsIncludingLog = null;
+            List<int> scheduledDomainIds = null;
             List<string> lstScheduledOus = null;
-            List<string> lstPasswordConfigurationAttr = null;
+            List<string> filterParameters = null;
             Dictionary<string, string> dicReportAttributes = null;
             Dictionary<string, KeyValuePair<string, string>> dicAdditionalProperties = null;
             try
@@ -56,7 +56,7 @@ namespace BEL.Services.ReportsProcessors
 
                 dsReportConfigData = new DataSet();
                 objReportByServiceManager = new BEL.Services.ReportsWithService.ReportsByServiceManager();
-                lstScheduledDomainsIncludingLog = new List<int>();
+                scheduledDomainIds = new List<int>();
                 
 
                 DalsaTra.Persistance.DBParameter dbParReportCode = new DalsaTra.Persistance.DBParameter("REPORT_CODE", reportCode);
@@ -71,10 +71,10 @@ namespace BEL.Services.ReportsProcessors
 
 
                 //get the domains list
-                lstScheduledDomainsIncludingLog = objReportByServiceManager.GetScheduledDomainForServiceReport(dsReportConfigData);
+                scheduledDomainIds = objReportByServiceManager.GetScheduledDomainForServiceReport(dsReportConfigData);
 
 
-                foreach (int domainID in lstScheduledDomainsIncludingLog)
+                foreach (int domainID in scheduledDomainIds)
                 {
                     
                     DataTable dtReportResult = null;
@@ -84,7 +84,7 @@ namespace BEL.Services.ReportsProcessors
                         // them after every iteration.
                         lstScheduledOus = new List<string>();
 
-                        lstPasswordConfigurationAttr = new List<string>();
+                        filterParameters = new List<string>();
 
                         dicReportAttributes = new Dictionary<string, string>();
                         dicAdditionalProperties = new Dictionary<string, KeyValuePair<string, string>>();
@@ -95,7 +95,7 @@ namespace BEL.Services.ReportsProcessors
 
                         #region GetConfigurationParameterValues
         
-                        lstPasswordConfigurationAttr = objReportByServiceManager.GetScheduleConfigParameterValuesForServiceReport(dsReportConfigData);
+                        filterParameters = objReportByServiceManager.GetScheduleConfigParameterValuesForServiceReport(dsReportConfigData);
 
                         #endregion
 
@@ -146,7 +146,7 @@ namespace BEL.Services.ReportsProcessors
                             Domains = new List<int>() { domainID },
                             OUs = lstScheduledOus,
                             PageCode = reportCode,
-                            FilterParameters = lstPasswordConfigurationAttr,
+                            FilterParameters = filterParameters,
                             IUser = this.iUser,
                             ReportType = objReportByServiceManager.GetReportType(reportCode),
                             ReportAttributes = dicReportAttributes
@@ -184,7 +184,7 @@ namespace BEL.Services.ReportsProcessors
 
                         lstScheduledOus = null;
                         
-                        lstPasswordConfigurationAttr = null;
+                        filterParameters = null;
                         
                         dicReportAttributes = null;
                         dicAdditionalProperties = null;
@@ -211,10 +211,10 @@ namespace BEL.Services.ReportsProcessors
                     dsReportConfigData = null;
                 }
 
-                lstScheduledDomainsIncludingLog = null;
+                scheduledDomainIds = null;
 
                 lstScheduledOus = null;
-                lstPasswordConfigurationAttr = null;
+                filterParameters = null;
 
                 dicReportAttributes = null;
                 dicAdditionalProperties = null;
