@@ -305,88 +305,88 @@ namespace SoldeVik.BEL
                         try
                         {
                             DataRow dtPermissionRow = dtPermission.Rows[rowNumber];
-                            int ruleNumber = 0;
+                            int accessMask = 0;
                             switch (dtPermissionRow["PERMISSION_NAME"].ToString())
                             {
                                 case "Create,Delete , and Manage User Accounts":
                                     // Create/delete/manage tasks use two entries. The first gives
                                     // child create and delete for the class on the OU. The second,
                                     // inherit-only, gives the full mask on objects of that class.
-                                    ruleNumber = 3;
+                                    accessMask = 3;
                                     
-                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("User"), null, ruleNumber));
-                                    ruleNumber = 983551;
-                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, null, aclManager.FindKey("User"), ruleNumber));
+                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("User"), null, accessMask));
+                                    accessMask = 983551;
+                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, null, aclManager.FindKey("User"), accessMask));
                                     
                                     break;
                                 case "Reset Userpassword and force password change after next logon":
-                                    ruleNumber = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_CONTROL_ACCESS;
+                                    accessMask = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_CONTROL_ACCESS;
                                     
                                     // Password reset pairs a right on the change password type
                                     // with a property entry on Pwd-Last-Set. Both apply only to
                                     // the named class.
-                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("User-Force-Change-Password"), aclManager.FindKey("User"), ruleNumber));
-                                    ruleNumber = 48;
-                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("Pwd-Last-Set"), aclManager.FindKey("User"), ruleNumber));
+                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("User-Force-Change-Password"), aclManager.FindKey("User"), accessMask));
+                                    accessMask = 48;
+                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("Pwd-Last-Set"), aclManager.FindKey("User"), accessMask));
                                     break;
                                 case "Read All User Information":
-                                    ruleNumber = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_READ_PROP;
+                                    accessMask = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_READ_PROP;
                                     
-                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, null, aclManager.FindKey("User"), ruleNumber));
+                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, null, aclManager.FindKey("User"), accessMask));
                                     break;
                                 case "Create ,Delete and Manage groups":
 
-                                    ruleNumber = 3;
+                                    accessMask = 3;
                                     
-                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("Group"), null, ruleNumber));
-                                    ruleNumber = 983551;
+                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("Group"), null, accessMask));
+                                    accessMask = 983551;
 
-                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, null, aclManager.FindKey("Group"), ruleNumber));
+                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, null, aclManager.FindKey("Group"), accessMask));
                                     break;
                                 case "Modify the membership of group":
-                                    ruleNumber = 48;
-                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("Self-Membership"), aclManager.FindKey("Group"), ruleNumber));
+                                    accessMask = 48;
+                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("Self-Membership"), aclManager.FindKey("Group"), accessMask));
                                     break;
                                 case "Manage group policy link":
 
-                                    ruleNumber = 48;
+                                    accessMask = 48;
                                     
-                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("GP-Link"), null, ruleNumber));
-                                    ruleNumber = 48;
+                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("GP-Link"), null, accessMask));
+                                    accessMask = 48;
 
                                     // An empty string counts as no inherited type, the same as
                                     // null, so this entry applies to the OU and its children of
                                     // any class.
-                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("GP-Options"), "", ruleNumber));
+                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("GP-Options"), "", accessMask));
                                     break;
                                 case "Generate Resultant Set of policy(Planning)":
-                                    ruleNumber = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_CONTROL_ACCESS;
+                                    accessMask = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_CONTROL_ACCESS;
 
-                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("Generate-RSoP-Planning"), null, ruleNumber));
+                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("Generate-RSoP-Planning"), null, accessMask));
                                     break;
                                 case "Generate Resultant Set of policy(Logging)":
-                                    ruleNumber = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_CONTROL_ACCESS;
-                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("Generate-RSoP-Logging"), null, ruleNumber));
+                                    accessMask = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_CONTROL_ACCESS;
+                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("Generate-RSoP-Logging"), null, accessMask));
 
                                     break;
                                 case "Create ,Delete and Manage inetOrgPerson Accounts":
 
-                                    ruleNumber = 3;
-                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("inetOrgPerson"), null, ruleNumber));
-                                    ruleNumber = 983551;
-                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, null, aclManager.FindKey("inetOrgPerson"), ruleNumber));
+                                    accessMask = 3;
+                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("inetOrgPerson"), null, accessMask));
+                                    accessMask = 983551;
+                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, null, aclManager.FindKey("inetOrgPerson"), accessMask));
                                     break;
                                 case "Reset inetOrgPerson Passwords and force password change at next logon":
-                                    ruleNumber = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_CONTROL_ACCESS;
+                                    accessMask = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_CONTROL_ACCESS;
                                     
-                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("User-Force-Change-Password"), aclManager.FindKey("inetOrgPerson"), ruleNumber));
-                                    ruleNumber = 48;
-                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("Pwd-Last-Set"), aclManager.FindKey("inetOrgPerson"), ruleNumber));
+                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("User-Force-Change-Password"), aclManager.FindKey("inetOrgPerson"), accessMask));
+                                    accessMask = 48;
+                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, aclManager.FindKey("Pwd-Last-Set"), aclManager.FindKey("inetOrgPerson"), accessMask));
                                     break;
                                 case "Read all inetOrgPerson information":
-                                    ruleNumber = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_READ_PROP;
+                                    accessMask = ACLManager.ACLRIGHTS._ADS_RIGHT_DS_READ_PROP;
                                     
-                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, null, aclManager.FindKey("inetOrgPerson"), ruleNumber));
+                                    acl.AddAce(SetCommonPermissionDelegation(ouPath, Trustee, null, aclManager.FindKey("inetOrgPerson"), accessMask));
                                     break;
 
                             }
